@@ -1,0 +1,38 @@
+using UnityEngine;
+
+class MoveEffect : MonoBehaviour
+{
+	public Vector3 m_VFrom;
+	public Vector3 m_VTo;
+	public float m_fMoveTime;
+	private float fBeginTime;
+	
+	public void Start()
+	{
+		// A zero or negative move time disables the component to avoid dividing by zero.
+		if (m_fMoveTime <= 0)
+		{
+			enabled = false;
+			return;	
+		}
+		fBeginTime = Time.time;
+	}
+	
+	void Update()
+	{
+		float fTime = Time.time - fBeginTime;
+		// The last frame stops at the last interpolated point rather than setting m_VTo exactly.
+		if (fTime >= m_fMoveTime)
+		{
+			enabled = false;
+		}
+		else
+		{
+			transform.localPosition = new Vector3(
+				m_VFrom.x + (m_VTo.x - m_VFrom.x) * fTime / m_fMoveTime,
+				m_VFrom.y + (m_VTo.y - m_VFrom.y) * fTime / m_fMoveTime,
+				m_VFrom.z + (m_VTo.z - m_VFrom.z) * fTime / m_fMoveTime
+			);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+/*
+ * An empty component that only marks the object it sits on.
+ */
+using UnityEngine;
+
+public class T4MPlantObjSC : MonoBehaviour
+{
+	
+}

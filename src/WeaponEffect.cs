@@ -1,0 +1,8 @@
+/*
+ * A component type with no fields or behaviour of its own.
+ */
+using UnityEngine;
+
+public class WeaponEffect : MonoBehaviour
+{
+}
