@@ -13,6 +13,6 @@ public class MSDKMessage : MonoBehaviour
 	
     void Start()
     {
-        XGSDK2.instance.setCallback();
+        XGSDK2.instance.setCallback(new XGSDKCallbackImpl());
     }
 }

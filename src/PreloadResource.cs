@@ -10,13 +10,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-internal static class Gb2312toUnicodeDictinary
+internal static partial class Gb2312toUnicodeDictinary
 {
-    /// <summary>
-    /// Must be assigned before TryGetChar is called, since the lookup reads it directly.
-    /// </summary>
-    public static Dictionary<ushort, ushort> gb2312toUnicode;
-
     /// <summary>
     /// Expects a two-byte code with the high byte first. The bytes are swapped in place, so the
     /// caller's array is changed; they are then read as a ushort, and 0x8080 is subtracted to form

@@ -522,7 +522,7 @@ public class UiManager {
     public static void EnableDragSprite(string szAtlas, string szSprite) {
         m_DragSprite.gameObject.SetActive(true);
         ResourceLoader.OnFinishEventHandler onLoad = WndCom.OnFinishLoadAtlas;
-        ResourceLoader.LoadResourceAsync(szAtlas, onLoad, m_DragSprite, szSprite, true, false, m_DragSprite.nVersion);
+        ResourceLoader.LoadResourceAsync(szAtlas, onLoad, new object[] { m_DragSprite, szSprite, true, false, m_DragSprite.nVersion });
         UpdateDragImagePos();
     }
 

@@ -188,7 +188,7 @@ namespace ResCache
             // being called immediately.
             if (bAllDone)                       //如果已经全部加载完成的，直接进入完成加载阶段
             {
-                AsyncBaseNP.AsyncBase.AddNormalTask(szRes, null, new ResourceLoader.OnFinishEventHandler(fnOnAssetBundleLoad.Invoke), null);
+                AsyncBaseNP.AsyncBase.AddNormalTask(szRes, null, new ResourceLoader.OnFinishEventHandler((o, p) => fnOnAssetBundleLoad((string)o, (CoreInterface.ObjectInfo)p)), null);
                 return true;
             }
             // The Res is completed later by LoadABRes, once none of these bundles is marked as

@@ -1,0 +1,42 @@
+// Tests share the engine stand-in's static state, so they run one at a time, each on a fresh engine.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class EngineTest : IDisposable
+{
+    protected readonly string m_szTempDir;
+
+    protected EngineTest()
+    {
+        Host.Reset();
+        Host.WriteToConsole = false;
+        m_szTempDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(m_szTempDir);
+    }
+
+    /// Steps frames until the condition holds; fails after nMaxFrames (each frame may sleep a little
+    /// so that background work such as file or HTTP reads can finish).
+    protected static void StepUntil(Func<bool> condition, int nMaxFrames = 300)
+    {
+        for (int i = 0; i < nMaxFrames; i++)
+        {
+            if (condition())
+            {
+                return;
+            }
+            Host.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+        Assert.True(condition(), "condition not met after " + nMaxFrames + " frames");
+    }
+
+    public virtual void Dispose()
+    {
+        Host.Reset();
+        try { Directory.Delete(m_szTempDir, true); } catch (IOException) { }
+    }
+}
