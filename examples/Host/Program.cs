@@ -1,9 +1,9 @@
 /*
- * Does the engine's part of the start and no more: sets the stand-in's paths and screen, creates what
- * the start scene holds, then steps frames until Application.Quit or the frame count given on the
- * command line (default 300), with the log printed as it goes.
+ * Does the engine's part of the start and no more: sets the stand-in's screen, creates what the start
+ * scene holds (the splash, the inactive MainObj with Main, the UI root with the children UiManager
+ * looks up, the Loading screen's widgets, Wwise's global object), then steps frames until Application.Quit or the frame count
+ * given on the command line (default 300), with the log printed as it goes.
  */
-using System;
 using UnityEngine;
 
 public static class Program
@@ -12,21 +12,8 @@ public static class Program
     {
         int nFrames = args.Length > 0 ? int.Parse(args[0]) : 300;
         Screen.SetResolution(1280, 720, true);
-
-        // The start scene: the inactive MainObj and the splash that hands over to it.
-        GameObject mainObj = new GameObject("MainObj");
-        mainObj.SetActive(false);
-        mainObj.AddComponent<global::Main>();
-
-        GameObject splash = new GameObject("Splash");
-        GameObject texture = new GameObject("Texture");
-        texture.transform.parent = splash.transform;
-        Launcher launcher = splash.AddComponent<Launcher>();
-        launcher.mTexture = texture.AddComponent<UITexture>();
-        launcher.MainObj = mainObj;
-        launcher.StartTime = 30;
-        launcher.ShowTime = 60;
-        launcher.EndTime = 30;
+        GameObject splash = BuildStartScene();
+        GameObject mainObj = s_MainObj;
 
         bool bHandedOver = false;
         for (int i = 0; i < nFrames && !Host.QuitRequested; i++)
@@ -37,8 +24,68 @@ public static class Program
                 bHandedOver = true;
                 Debug.Log("[Host] frame " + Time.frameCount + ": splash handed over to MainObj (splash destroyed: " + (splash == null) + ")");
             }
+            System.Threading.Thread.Sleep(1);
         }
-        Debug.Log("[Host] stopped after " + Time.frameCount + " frames" + (Host.QuitRequested ? " (Application.Quit)" : ""));
+        Debug.Log("[Host] stopped after " + Time.frameCount + " frames" + (Host.QuitRequested ? " (Application.Quit)" : "")
+            + ", Main.m_bInit = " + global::Main.m_bInit + ", logic frames = " + GameWorld.m_nLogicFrame);
         return 0;
+    }
+
+    /// <summary>The start scene's MainObj, inactive until the splash hands over.</summary>
+    public static GameObject s_MainObj;
+
+    /// <summary>Creates the start scene's objects and returns the splash object.</summary>
+    public static GameObject BuildStartScene()
+    {
+        GameObject uiRoot = new GameObject("UIRoot");
+        uiRoot.AddComponent<UIRoot>();
+        GameObject blackBg = Child(uiRoot, "BlackBg");
+        blackBg.AddComponent<UIPanel>();
+        Child(blackBg, "BackTexture").AddComponent<UITexture>();
+        Child(uiRoot, "GuideBlackBg").AddComponent<UIPanel>();
+        Child(uiRoot, "ForbiddenOperation").AddComponent<UIPanel>();
+        Child(uiRoot, "AutoHideUiView");
+        Child(uiRoot, "UiView");
+
+        GameObject loadingObj = Child(uiRoot, "Loading");
+        Loading loading = loadingObj.AddComponent<Loading>();
+        loading.m_Loading = Child(loadingObj, "Loading").transform;
+        loading.m_Percent = Child(loading.m_Loading.gameObject, "Percent").AddComponent<UIProgressBar>();
+        loading.loadingTips = Child(loading.m_Loading.gameObject, "Tips").AddComponent<UILabel>();
+        loading.version = Child(loadingObj, "Version").AddComponent<UILabel>();
+        loading.m_Update = Child(loadingObj, "Update").transform;
+        loading.m_UpdateInfo = Child(loading.m_Update.gameObject, "Info").AddComponent<UILabel>();
+        loading.m_UpdateProgress = Child(loading.m_Update.gameObject, "Progress").AddComponent<UIProgressBar>();
+        loading.m_MsgBox = Child(loadingObj, "MsgBox").transform;
+        loading.m_MsgInfo = Child(loading.m_MsgBox.gameObject, "Info").AddComponent<UILabel>();
+        loading.m_BtnOK = Child(loading.m_MsgBox.gameObject, "BtnOK").transform;
+        loading.m_BtnOkInfo = Child(loading.m_BtnOK.gameObject, "Label").AddComponent<UILabel>();
+        loading.m_BtnCanel = Child(loading.m_MsgBox.gameObject, "BtnCancel").transform;
+        loading.m_BtnCanelInfo = Child(loading.m_BtnCanel.gameObject, "Label").AddComponent<UILabel>();
+
+        new GameObject("WwiseGlobal").AddComponent<AkAudioListener>();
+
+        GameObject mainObj = new GameObject("MainObj");
+        mainObj.SetActive(false);
+        global::Main main = mainObj.AddComponent<global::Main>();
+        main.m_UiRoot = uiRoot;
+        main.m_Loading = loading;
+        s_MainObj = mainObj;
+
+        GameObject splash = new GameObject("Splash");
+        Launcher launcher = splash.AddComponent<Launcher>();
+        launcher.mTexture = Child(splash, "Texture").AddComponent<UITexture>();
+        launcher.MainObj = mainObj;
+        launcher.StartTime = 30;
+        launcher.ShowTime = 60;
+        launcher.EndTime = 30;
+        return splash;
+    }
+
+    private static GameObject Child(GameObject parent, string szName)
+    {
+        GameObject obj = new GameObject(szName);
+        obj.transform.parent = parent.transform;
+        return obj;
     }
 }

@@ -312,7 +312,6 @@ public class UIInput : MonoBehaviour
     /// <summary>Maximum number of characters (0 = no limit).</summary>
     public int characterLimit = 0;
     public List<EventDelegate> onChange = new List<EventDelegate>();
-    public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
     [SerializeField] string mValue = "";
     [SerializeField] string mDefaultText = "";
@@ -373,7 +372,7 @@ public class UIInput : MonoBehaviour
         else if (mSelection == this) mSelection = null;
     }
 
-    /// <summary>While selected, applies the typed characters: backspace deletes, return submits.</summary>
+    /// <summary>While selected, applies the typed characters: backspace deletes, return sends OnSubmit to this object.</summary>
     void Update()
     {
         if (!isSelected) return;
@@ -386,10 +385,7 @@ public class UIInput : MonoBehaviour
             else if (c == '\n' || c == '\r')
             {
                 value = v;
-                UIInput before = current;
-                current = this;
-                EventDelegate.Execute(onSubmit);
-                current = before;
+                UICamera.Notify(gameObject, "OnSubmit", null);
                 v = mValue;
             }
             else if (characterLimit == 0 || v.Length < characterLimit) v += c;
@@ -545,24 +541,13 @@ public class TypewriterEffect : MonoBehaviour
 /// <summary>Springs a panel's position to a target, keeping its clip region where it was on screen.</summary>
 public class SpringPanel : MonoBehaviour
 {
-    public static SpringPanel current;
-
-    public delegate void OnFinished();
-
     public Vector3 target = Vector3.zero;
     public float strength = 10f;
-    public OnFinished onFinished;
-
-    static SpringPanel()
-    {
-        Host.Resetting += () => current = null;
-    }
 
     void Update()
     {
-        float delta = Time.unscaledDeltaTime;
         Vector3 before = transform.localPosition;
-        Vector3 after = NGUIMath.SpringLerp(before, target, strength, delta);
+        Vector3 after = NGUIMath.SpringLerp(before, target, strength, Time.unscaledDeltaTime);
         bool done = (after - target).sqrMagnitude < 0.01f;
         if (done) after = target;
         transform.localPosition = after;
@@ -576,28 +561,6 @@ public class SpringPanel : MonoBehaviour
             co.y -= offset.y;
             panel.clipOffset = co;
         }
-
-        if (done)
-        {
-            enabled = false;
-            if (onFinished != null)
-            {
-                current = this;
-                onFinished();
-                current = null;
-            }
-        }
-    }
-
-    /// <summary>Starts (or retargets) the spring on go.</summary>
-    public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
-    {
-        SpringPanel sp = go.GetComponent<SpringPanel>();
-        if (sp == null) sp = go.AddComponent<SpringPanel>();
-        sp.target = pos;
-        sp.strength = strength;
-        sp.onFinished = null;
-        sp.enabled = true;
-        return sp;
+        if (done) enabled = false;
     }
 }

@@ -11,11 +11,6 @@ public class UIPanel : UIRect
     /// <summary>Every enabled panel, sorted by depth after each refresh.</summary>
     public static List<UIPanel> list = new List<UIPanel>();
 
-    public delegate void OnClippingMoved(UIPanel panel);
-
-    /// <summary>Called when clipOffset changes.</summary>
-    public OnClippingMoved onClipMove;
-
     /// <summary>First render queue given out (to the lowest panel).</summary>
     public int startingRenderQueue = 3000;
 
@@ -81,12 +76,7 @@ public class UIPanel : UIRect
     public Vector2 clipOffset
     {
         get { return mClipOffset; }
-        set
-        {
-            if (mClipOffset == value) return;
-            mClipOffset = value;
-            if (onClipMove != null) onClipMove(this);
-        }
+        set { mClipOffset = value; }
     }
 
     public Vector2 clipSoftness

@@ -41,7 +41,8 @@ public class XGSDK2
     public string lastRoleReport { get; private set; }
     public XGSDKEntity.RoleInfo lastRoleInfo { get; private set; }
 
-    public void setCallback(XGSDKCallback cb) { m_Callback = cb; }
+    // The platform SDK starts with the app: the callback set here gets its init answer.
+    public void setCallback(XGSDKCallback cb) { m_Callback = cb; init(); }
 
     public void init()
     {

@@ -99,17 +99,41 @@ namespace UnityEngine
                    t == typeof(Transform) || t == typeof(Object) || t == typeof(object);
         }
 
+        // Fields declared by the engine stand-ins (this assembly) are all copied, as the engine copies
+        // its own state; fields declared by game scripts only when the engine would serialize them.
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
+            Assembly engine = typeof(Object).Assembly;
             for (Type t = src.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
             {
+                bool script = t.Assembly != engine;
                 foreach (FieldInfo f in t.GetFields(FieldFlags))
                 {
                     if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (script && !IsSerializedField(f)) continue;
                     object value;
                     if (TryCloneValue(f.GetValue(src), map, out value)) f.SetValue(dst, value);
                 }
             }
+        }
+
+        static bool IsSerializedField(FieldInfo f)
+        {
+            if (f.IsInitOnly || f.IsLiteral) return false;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
+            return IsSerializableType(f.FieldType, true);
+        }
+
+        static bool IsSerializableType(Type t, bool allowCollection)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+            if (typeof(Object).IsAssignableFrom(t)) return true;
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsPointer) return false;
+            if (t.IsArray) return allowCollection && t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType(), false);
+            if (t.IsGenericType)
+                return allowCollection && t.GetGenericTypeDefinition() == typeof(List<>) && IsSerializableType(t.GetGenericArguments()[0], false);
+            if (t.Assembly == typeof(Object).Assembly && t.Namespace != null && t.Namespace.StartsWith("UnityEngine")) return true;
+            return t.IsSerializable;
         }
 
         // Copies one serialized value; false when the engine would not serialize it.

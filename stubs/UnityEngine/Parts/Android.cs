@@ -68,8 +68,6 @@ namespace UnityEngine
         public void Set<T>(string fieldName, T val) { Record("Set", fieldName, new object[] { val }, typeof(void)); }
         public void SetStatic<T>(string fieldName, T val) { Record("SetStatic", fieldName, new object[] { val }, typeof(void)); }
 
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
 
         public void Dispose() { }
 
