@@ -39,6 +39,9 @@ public static class Program
     {
         GameObject uiRoot = new GameObject("UIRoot");
         uiRoot.AddComponent<UIRoot>();
+        GameObject uiCamera = Child(uiRoot, "Camera");
+        uiCamera.AddComponent<Camera>();
+        uiCamera.AddComponent<UICamera>();
         GameObject blackBg = Child(uiRoot, "BlackBg");
         blackBg.AddComponent<UIPanel>();
         Child(blackBg, "BackTexture").AddComponent<UITexture>();

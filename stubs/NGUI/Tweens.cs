@@ -43,7 +43,7 @@ public abstract class UITweener : MonoBehaviour
             if (mDuration != duration)
             {
                 mDuration = duration;
-                mAmountPerDelta = Mathf.Abs(duration > 0f ? 1f / duration : 1000f) * Mathf.Sign(mAmountPerDelta);
+                mAmountPerDelta = Mathf.Abs(duration > 0f ? 1f / duration : 1000f) * (mAmountPerDelta < 0f ? -1f : 1f);
             }
             return mAmountPerDelta;
         }

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         internal AndroidJavaObject(string target, bool isClass) { m_Target = target ?? ""; }
 
-        public string JavaTarget { get { return m_Target; } }
-
         object Record(string kind, string member, object[] args, Type resultType)
         {
             AndroidJavaCall call = new AndroidJavaCall();
@@ -67,7 +65,6 @@ namespace UnityEngine
         public T GetStatic<T>(string fieldName) { return Result<T>("GetStatic", fieldName, null); }
         public void Set<T>(string fieldName, T val) { Record("Set", fieldName, new object[] { val }, typeof(void)); }
         public void SetStatic<T>(string fieldName, T val) { Record("SetStatic", fieldName, new object[] { val }, typeof(void)); }
-
 
         public void Dispose() { }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Keyframe, AnimationCurve and WrapMode: a key list evaluated with Hermite
-// interpolation between keys, as Unity's curves are.
+// interpolation between keys, as Unity's curves are (held at the end values outside the keys).
 using System;
 using System.Collections.Generic;
 
@@ -34,25 +34,8 @@ namespace UnityEngine
         readonly List<Keyframe> m_Keys = new List<Keyframe>();
         readonly List<bool> m_Smooth = new List<bool>();
 
-        public WrapMode preWrapMode = WrapMode.ClampForever;
-        public WrapMode postWrapMode = WrapMode.ClampForever;
-
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        }
 
         public Keyframe[] keys
         {
@@ -75,17 +58,6 @@ namespace UnityEngine
             return i;
         }
         public int AddKey(Keyframe key) { return Insert(key, false); }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return Insert(key, false);
-        }
-        public void RemoveKey(int index)
-        {
-            m_Keys.RemoveAt(index); m_Smooth.RemoveAt(index);
-            UpdateSmoothTangents();
-        }
 
         int Insert(Keyframe key, bool smooth)
         {
@@ -120,22 +92,12 @@ namespace UnityEngine
             int n = m_Keys.Count;
             if (n == 0) return 0f;
             if (n == 1) return m_Keys[0].value;
-            float start = m_Keys[0].time, end = m_Keys[n - 1].time, span = end - start;
-            if (time < start) time = Wrap(time, start, span, preWrapMode);
-            else if (time > end) time = Wrap(time, start, span, postWrapMode);
+            float start = m_Keys[0].time, end = m_Keys[n - 1].time;
             if (time <= start) return m_Keys[0].value;
             if (time >= end) return m_Keys[n - 1].value;
             int i = 1;
             while (m_Keys[i].time < time) i++;
             return Hermite(m_Keys[i - 1], m_Keys[i], time);
-        }
-
-        static float Wrap(float time, float start, float span, WrapMode mode)
-        {
-            if (span <= 0f) return start;
-            if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
-            if (mode == WrapMode.PingPong) return start + Mathf.PingPong(time - start, span);
-            return time;
         }
 
         static float Hermite(Keyframe k0, Keyframe k1, float time)

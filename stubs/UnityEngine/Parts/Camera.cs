@@ -8,9 +8,6 @@ namespace UnityEngine
 
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
 
-    [System.Flags]
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-
     public class Camera : Behaviour
     {
         float m_Aspect = -1f;
@@ -22,15 +19,10 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float depth;
         public int cullingMask = -1;
-        public int eventMask = -1;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
         public RenderTexture targetTexture;
-        public DepthTextureMode depthTextureMode;
-        public bool useOcclusionCulling = true;
-        public bool allowHDR;
-        public bool hdr;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
         // The enabled cameras of the active objects in the scene.
@@ -69,8 +61,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get { return null; } }
-
         public Rect pixelRect
         {
             get
@@ -101,7 +91,6 @@ namespace UnityEngine
             }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // World to camera space: Unity's camera space looks down -z.
         public Matrix4x4 worldToCameraMatrix
@@ -175,15 +164,10 @@ namespace UnityEngine
             if (other == null) return;
             fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
             orthographic = other.orthographic; orthographicSize = other.orthographicSize; depth = other.depth;
-            cullingMask = other.cullingMask; eventMask = other.eventMask; clearFlags = other.clearFlags;
-            backgroundColor = other.backgroundColor; renderingPath = other.renderingPath; targetTexture = other.targetTexture;
-            depthTextureMode = other.depthTextureMode; useOcclusionCulling = other.useOcclusionCulling;
-            allowHDR = other.allowHDR; hdr = other.hdr; rect = other.rect; m_Aspect = other.m_Aspect;
+            cullingMask = other.cullingMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor;
+            renderingPath = other.renderingPath; targetTexture = other.targetTexture; rect = other.rect; m_Aspect = other.m_Aspect;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;
         }
-
-        // Nothing is drawn by the stand-in.
-        public void Render() { }
     }
 }

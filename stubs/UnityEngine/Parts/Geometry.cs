@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Rect, Bounds, Ray and Plane: plain geometry with Unity's definitions.
+// Stand-in for the Unity engine's Rect, Bounds and Ray: plain geometry with Unity's definitions.
 using System;
 using System.Globalization;
 
@@ -13,7 +13,6 @@ namespace UnityEngine
         public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
 
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
         public float y { get { return m_YMin; } set { m_YMin = value; } }
@@ -40,10 +39,6 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
         public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
 
         public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
         public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
@@ -83,25 +78,12 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
 
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
-        public bool Intersects(Bounds b)
-        {
-            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-        public Vector3 ClosestPoint(Vector3 point) { return Vector3.Max(min, Vector3.Min(max, point)); }
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
 
         // Slab test; distance is along the (normalized) ray direction, 0 when the origin is inside.
         public bool IntersectRay(Ray ray, out float distance)
@@ -127,7 +109,6 @@ namespace UnityEngine
             distance = tMin > 0f ? tMin : 0f;
             return true;
         }
-        public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
 
         public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
         public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
@@ -148,31 +129,5 @@ namespace UnityEngine
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
         public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
-    }
-
-    public struct Plane
-    {
-        Vector3 m_Normal;
-        float m_Distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-        public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-        public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vdot = Vector3.Dot(ray.direction, m_Normal);
-            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
-            enter = ndot / vdot;
-            return enter > 0f;
-        }
     }
 }

@@ -11,14 +11,11 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
-
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
 
     public static class Input
     {
@@ -36,12 +33,8 @@ namespace UnityEngine
         static string s_InputString = "";
         static int s_InputStringFrame = int.MinValue;
 
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
-        public static DeviceOrientation deviceOrientation { get; set; }
-        public static bool touchSupported { get; set; } = true;
 
         // Input is set between frames (Host.Step counts the frame first), so an edge belongs to the next frame.
         static int EdgeFrame() { return Time.frameCount + 1; }
@@ -85,30 +78,10 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { Button b; return s_Mouse.TryGetValue(button, out b) && b.downFrame == Time.frameCount; }
         public static bool GetMouseButtonUp(int button) { Button b; return s_Mouse.TryGetValue(button, out b) && b.upFrame == Time.frameCount; }
 
-        public static bool anyKey
-        {
-            get
-            {
-                foreach (Button b in s_Keys.Values) if (b.held) return true;
-                foreach (Button b in s_Mouse.Values) if (b.held) return true;
-                return false;
-            }
-        }
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (Button b in s_Keys.Values) if (b.downFrame == Time.frameCount) return true;
-                foreach (Button b in s_Mouse.Values) if (b.downFrame == Time.frameCount) return true;
-                return false;
-            }
-        }
-
         // The characters typed during this frame.
         public static string inputString { get { return s_InputStringFrame == Time.frameCount ? s_InputString : ""; } }
 
         public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static int touchCount { get { return s_Touches.Length; } }
         public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
@@ -120,7 +93,6 @@ namespace UnityEngine
             s_Touches = new Touch[0];
             s_InputString = ""; s_InputStringFrame = int.MinValue;
             mousePosition = Vector3.zero; acceleration = Vector3.zero;
-            deviceOrientation = DeviceOrientation.Unknown;
         }
     }
 }

@@ -35,17 +35,6 @@ namespace UnityEngine
             return s_Names[layer];
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l != -1) mask |= 1 << l;
-            }
-            return mask;
-        }
-
         // For the host or a test: names a user layer (8..31), as the project's layer settings would.
         public static void SetLayerName(int layer, string layerName)
         {

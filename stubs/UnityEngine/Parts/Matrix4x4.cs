@@ -57,17 +57,6 @@ namespace UnityEngine
             get { Matrix4x4 m = new Matrix4x4(); m.m00 = 1f; m.m11 = 1f; m.m22 = 1f; m.m33 = 1f; return m; }
         }
 
-        public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-        public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             Matrix4x4 r = new Matrix4x4();
@@ -142,7 +131,6 @@ namespace UnityEngine
         {
             return Translate(pos) * Rotate(q) * Scale(s);
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
@@ -167,27 +155,6 @@ namespace UnityEngine
             return m;
         }
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
-        public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
-        public float determinant
-        {
-            get
-            {
-                float[] inv; float det;
-                Invert(this, out inv, out det);
-                return det;
-            }
-        }
-
         public Matrix4x4 inverse
         {
             get
@@ -202,8 +169,6 @@ namespace UnityEngine
             }
         }
         public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
-
-        public bool isIdentity { get { return this == identity; } }
 
         // Cofactor expansion on the column-major array; inv is the adjugate, det the determinant.
         static void Invert(Matrix4x4 mat, out float[] inv, out float det)

@@ -1,5 +1,5 @@
-// Stand-in support: clears the static state of the engine parts (input, screen, settings, Java calls)
-// when the host resets the engine stand-in (Host.Reset raises Host.Resetting).
+// Stand-in support: clears the static state of the engine parts (input, screen, settings, render textures,
+// Java calls, shaders) when the host resets the engine stand-in (Host.Reset raises Host.Resetting).
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -16,10 +16,14 @@ namespace UnityEngine
         {
             Input.ResetAll();
             Screen.ResetAll();
+            SystemInfo.ResetAll();
             GUI.ResetAll();
+            Gizmos.color = Color.white;
             AndroidJavaObject.ResetAll();
             AudioListener.ResetAll();
-            RenderTexture.active = null;
+            RenderTexture.ResetAll();
+            Shader.ResetAll();
+            QualitySettings.ResetAll();
             RenderSettings.fog = false;
             LightmapSettings.lightmaps = null;
         }

@@ -16,17 +16,12 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray, out h, float.PositiveInfinity, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, float maxDistance) { RaycastHit h; return Raycast(ray, out h, maxDistance, DefaultRaycastLayers); }
@@ -69,7 +64,6 @@ namespace UnityEngine
             {
                 Collider c = (Collider)o;
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (c.isTrigger && !queriesHitTriggers) continue;
                 RaycastHit h;
                 if (c.Raycast(ray, out h, maxDistance)) hits.Add(h);
             }
@@ -82,33 +76,14 @@ namespace UnityEngine
         bool m_Enabled = true;
 
         public bool isTrigger;
-        public PhysicMaterial sharedMaterial;
-        public PhysicMaterial material;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-
-        public Rigidbody attachedRigidbody { get { return gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null; } }
 
         // The shape in local space, as a box.
         internal virtual Bounds LocalShape() { return new Bounds(Vector3.zero, Vector3.zero); }
 
         // World-space axis-aligned bounds of the shape under the transform.
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds local = LocalShape();
-                Transform t = transform;
-                Vector3 c = local.center, e = local.extents;
-                Bounds world = new Bounds(t.TransformPoint(c), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z);
-                    world.Encapsulate(t.TransformPoint(c + corner));
-                }
-                return world;
-            }
-        }
+        public Bounds bounds { get { return Renderer.WorldBounds(transform, LocalShape()); } }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -123,8 +98,6 @@ namespace UnityEngine
             hitInfo.m_Normal = FaceNormal(b, p, ray.direction);
             return true;
         }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         static Vector3 FaceNormal(Bounds b, Vector3 p, Vector3 dir)
         {
@@ -180,13 +153,6 @@ namespace UnityEngine
         internal override Bounds LocalShape() { return sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero); }
     }
 
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction = 0.6f;
-        public float staticFriction = 0.6f;
-        public float bounciness;
-    }
-
     [System.Flags]
     public enum RigidbodyConstraints
     {
@@ -198,16 +164,10 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public float mass = 1f;
-        public float drag;
-        public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
         public bool useConeFriction;
-        public bool detectCollisions = true;
         public RigidbodyConstraints constraints = RigidbodyConstraints.None;
-        public Vector3 velocity;
-        public Vector3 angularVelocity;
 
         public bool freezeRotation
         {
@@ -218,9 +178,5 @@ namespace UnityEngine
                 else constraints &= ~RigidbodyConstraints.FreezeRotation;
             }
         }
-
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-
     }
 }

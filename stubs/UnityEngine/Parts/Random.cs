@@ -29,26 +29,5 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
             }
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
-        }
     }
 }
