@@ -15,7 +15,8 @@ public class XGSDK2
     public const int RESULT_OK = 0;
     public const int RESULT_UNAVAILABLE = -1;
 
-    static readonly HashSet<string> s_Supported = new HashSet<string>()
+    /// <summary>The methods isMethodSupport answers true for.</summary>
+    public static readonly HashSet<string> supportedMethods = new HashSet<string>()
     {
         "init", "login", "logout", "switchAccount", "pay", "exit", "onEnterGame", "onRoleLevelup", "onCreateRole"
     };
@@ -58,7 +59,7 @@ public class XGSDK2
 
     public string getChannelId() { return LOCAL_CHANNEL_ID; }
 
-    public bool isMethodSupport(string methodName) { return s_Supported.Contains(methodName); }
+    public bool isMethodSupport(string methodName) { return supportedMethods.Contains(methodName); }
 
     public void login(string customParams)
     {
