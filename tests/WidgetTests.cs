@@ -134,4 +134,124 @@ public class WidgetTests : EngineTest
         Assert.Equal("a #9 <b>", label.text);
         Assert.Empty(label.transform.Find("UIWidget"));
     }
+
+    // ---------------------------------------------------------------- recycling list
+
+    // Window "Bag" > "ScrollView" (clip 200 x 300, vertical) > "Grid"; rows are 60 high.
+    static CustomScrollView MakeList(out WndCom wnd)
+    {
+        LuaManager.m_Lua.DoString(@"local create = Ui.CreateComLua
+            function Ui:CreateComLua(com, root, name)
+                local t = create(self, com, root, name)
+                t.com = com
+                if name == 'ScrollView' then
+                    t.fnSetItem = function(item, row)
+                        table.insert(log, item.name .. '=' .. row)
+                        item.com:Label_SetText('Name', 'Row ' .. row)
+                    end
+                end
+                return t
+            end");
+        GameObject row = new GameObject("Row");
+        row.AddComponent<UIWidget>().SetDimensions(200, 60);
+        row.AddComponent<CustomDragScrollView>();
+        GameObject name = new GameObject("Name");
+        name.AddComponent<UILabel>();
+        name.transform.parent = row.transform;
+        WndCom rowCom = row.AddComponent<WndCom>();
+        Host.PutResource("UI/Prefabs/Bag/Row", row);
+
+        GameObject sv = new GameObject("ScrollView");
+        UIPanel panel = sv.AddComponent<UIPanel>();
+        panel.clipping = UIDrawCall.Clipping.SoftClip;
+        panel.baseClipRegion = new Vector4(0, 0, 200, 300);
+        CustomScrollView scroll = sv.AddComponent<CustomScrollView>();
+        sv.AddComponent<WndCom>();
+        GameObject grid = new GameObject("Grid");
+        grid.transform.parent = sv.transform;
+        grid.AddComponent<CustomGrid>().WndContPrefab = rowCom;
+        grid.AddComponent<WndCom>();
+        wnd = MakeWindow("Bag", sv);
+        return scroll;
+    }
+
+    static Dictionary<string, string> Shown(CustomScrollView scroll)
+    {
+        Dictionary<string, string> shown = new Dictionary<string, string>();
+        foreach (Transform item in scroll.transform.Find("Grid"))
+            if (item.localPosition.x > -10000)
+                shown[item.name] = item.Find("Name").GetComponent<UILabel>().text + " y" + item.localPosition.y;
+        return shown;
+    }
+
+    [Fact]
+    public void RecyclingList_FillsFewViewsThroughLua_ReusesThemWhileDragging()
+    {
+        WndCom wnd;
+        CustomScrollView scroll = MakeList(out wnd);
+        WndCom list = scroll.GetComponent<WndCom>();
+        wnd.InitScrollView("ScrollView");
+        list.UpdateScrollView(20);
+
+        // ceil(300 / 60) + 1 = 6 views; rows 1-5 fill the clip, the sixth view waits off the panel.
+        Assert.Equal(6, scroll.transform.Find("Grid").childCount);
+        Assert.Equal(new List<string> { "Item0=1", "Item1=2", "Item2=3", "Item3=4", "Item4=5" }, LuaLog());
+        Assert.Equal("Row 1 y-30", Shown(scroll)["Item0"]);
+        Assert.Equal(5, Shown(scroll).Count);
+
+        // Drag the contents up by 150 through a row's CustomDragScrollView.
+        Host.Step();
+        GameObject item0 = scroll.transform.Find("Grid/Item0").gameObject;
+        UICamera.currentTouch.pos = new Vector2(100, 100);
+        UICamera.Notify(item0, "OnPress", true);
+        UICamera.currentTouch.pos = new Vector2(100, 250);
+        UICamera.Notify(item0, "OnDrag", new Vector2(0, 150));
+        UICamera.Notify(item0, "OnPress", false);
+        Host.Step();
+
+        Assert.Equal(150f, scroll.transform.localPosition.y);
+        Assert.Equal(-150f, scroll.panel.clipOffset.y);
+        // Rows 3-5 keep their views; rows 6-8 go to the views that scrolled away.
+        Assert.Equal(new List<string> { "Item5=6", "Item0=7", "Item1=8" }, LuaLog().GetRange(5, 3));
+        Assert.Equal("Row 7 y-390", Shown(scroll)["Item0"]);
+        Assert.Equal(6, scroll.transform.Find("Grid").childCount);
+    }
+
+    [Fact]
+    public void RecyclingList_RowSizesFromLua_TopBottomIndex_ShrinkParksViews_NotInitedLogs()
+    {
+        WndCom wnd;
+        CustomScrollView scroll = MakeList(out wnd);
+        WndCom list = scroll.GetComponent<WndCom>();
+        list.UpdateScrollView(5);
+        Assert.Contains(Host.Log, l => l.Contains("ScrollView is not inited!"));
+
+        wnd.InitScrollView("ScrollView");
+        list.UpdateScrollView(20);
+        Assert.True(list.ScrollViewIsTop());
+        Assert.False(list.ScrollViewIsBottom());
+
+        list.ScrollViewGoBottom();
+        Assert.True(list.ScrollViewIsBottom());
+        Assert.False(list.ScrollViewIsTop());
+        Assert.Equal("Row 20 y-1170", Shown(scroll)["Item1"]);
+
+        list.ScrollViewGoToIndex("ScrollView", 10);
+        Assert.Equal(-304f, scroll.panel.clipOffset.y);   // less the 4 px soft edge
+        Assert.Contains("Row 10 y-570", Shown(scroll).Values);
+        list.ScrollViewGoTop();
+        Assert.True(list.ScrollViewIsTop());
+
+        // Row 1 becomes 30 high: 11 views are needed; a shorter list then parks the spare views.
+        LuaManager.m_Lua.DoString("heights = { [1] = 30 }");
+        list.UpdateItemHeight(LuaManager.m_Lua.GetTable("heights"));
+        list.UpdateScrollView(20);
+        Assert.Equal(11, scroll.transform.Find("Grid").childCount);
+        list.UpdateScrollView(3);
+        Dictionary<string, string> shown = Shown(scroll);
+        Assert.Equal(3, shown.Count);
+        Assert.Contains("Row 1 y-15", shown.Values);
+        Assert.Contains("Row 3 y-120", shown.Values);
+        Assert.True(list.ScrollViewIsBottom());
+    }
 }
