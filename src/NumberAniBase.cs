@@ -244,6 +244,7 @@ public class NumberAniBase : MonoBehaviour
             }
             else
             {
+                m_lstObj[i].SetActive(true);
                 if (IsVeitical)
                 {
                     tempP.y = nIndex * m_nLength * m_nSign;

@@ -254,4 +254,82 @@ public class WidgetTests : EngineTest
         Assert.Contains("Row 3 y-120", shown.Values);
         Assert.True(list.ScrollViewIsBottom());
     }
+
+    // ---------------------------------------------------------------- rolling number
+
+    // "Score" with three digit places 20 high (ones on the right).
+    static WndCom MakeScore(out NumberAniBase[] digits)
+    {
+        GameObject score = new GameObject("Score");
+        digits = new NumberAniBase[3];
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject d = new GameObject("D" + i);
+            d.transform.parent = score.transform;
+            d.transform.localPosition = new Vector3(40 - 20 * i, 0, 0);
+            d.AddComponent<UILabel>().SetDimensions(20, 20);
+            digits[i] = d.AddComponent<NumberAniBase>();
+        }
+        score.AddComponent<NumberAni>();
+        return MakeWindow("Panel", score);
+    }
+
+    static string Digits(NumberAniBase[] digits)
+    {
+        return digits[2].GetComponent<UILabel>().text + digits[1].GetComponent<UILabel>().text + digits[0].GetComponent<UILabel>().text;
+    }
+
+    [Fact]
+    public void RollingNumber_RollsEachPlaceAndEndsOnFinalDigitsWithoutClones()
+    {
+        NumberAniBase[] digits;
+        WndCom wnd = MakeScore(out digits);
+        wnd.NumberAni_SetNumberDirect("Score", 5, true);
+        Assert.Equal("005", Digits(digits));
+        Assert.False(digits[1].gameObject.activeSelf);
+
+        wnd.NumberAni_SetNumber("Score", 123, true);
+        Assert.Equal(123, wnd.NumberAni_GetValue("Score"));
+        // The ones place rolls 10 cells (the cap for 1 s) to 3: clones above it show 3, 4, 5.
+        Transform ones = digits[0].transform;
+        Assert.Equal(-200f, ones.localPosition.y);
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal(200f - 20 * i, ones.GetChild(i).localPosition.y);
+            Assert.Equal((3 + i).ToString(), ones.GetChild(i).GetComponent<UILabel>().text);
+        }
+        Host.Step(6);
+        // Mid roll: the ones strip has moved off its place and carries three clones.
+        Assert.True(digits[1].gameObject.activeSelf);
+        Assert.Equal(3, digits[0].transform.childCount);
+        Assert.True(digits[0].transform.localPosition.y < 0);
+
+        Host.Step(30);
+        Assert.Equal("123", Digits(digits));
+        foreach (NumberAniBase d in digits)
+        {
+            Assert.Equal(0, d.transform.childCount);
+            Assert.Equal(0f, d.transform.localPosition.y);
+        }
+    }
+
+    [Fact]
+    public void RollingNumber_RestartNearTheEnd_ShowsEveryCloneAgain_AndEndsOnNewDigits()
+    {
+        NumberAniBase[] digits;
+        WndCom wnd = MakeScore(out digits);
+        wnd.NumberAni_SetNumber("Score", 123);
+        Host.Step(28);
+        Transform ones = digits[0].transform;
+        Assert.Contains(false, new[] { ones.GetChild(0).gameObject.activeSelf, ones.GetChild(1).gameObject.activeSelf, ones.GetChild(2).gameObject.activeSelf });
+
+        wnd.NumberAni_SetNumber("Score", 456);
+        Assert.Equal(3, ones.childCount);
+        foreach (Transform clone in ones)
+            Assert.True(clone.gameObject.activeSelf);
+
+        Host.Step(40);
+        Assert.Equal("456", Digits(digits));
+        Assert.Equal(0, ones.childCount);
+    }
 }
