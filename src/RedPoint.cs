@@ -67,7 +67,7 @@ public class RedPoint : MonoBehaviour
             PointName = szName;
         }
 
-        if (PointName != null)
+        if (!string.IsNullOrEmpty(PointName))
         {
             bRegister = true;
             if (nPointId == 0)
@@ -84,7 +84,7 @@ public class RedPoint : MonoBehaviour
     /// </summary>
     public void UnRegisterRedPoint()
     {
-        if (PointName != null)
+        if (!string.IsNullOrEmpty(PointName))
         {
             LuaManager.Call("Ui:UnRegisterRedPoint", PointName);
         }

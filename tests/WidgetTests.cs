@@ -332,4 +332,115 @@ public class WidgetTests : EngineTest
         Assert.Equal("456", Digits(digits));
         Assert.Equal(0, ones.childCount);
     }
+
+    // ---------------------------------------------------------------- progress bar, cooldown
+
+    [Fact]
+    public void ProgressBar_RisesAcrossLevels_WritingLevelPercentAndFill()
+    {
+        GameObject exp = new GameObject("Exp");
+        UIProgressBar bar = exp.AddComponent<UIProgressBar>();
+        ProgressBarAni ani = exp.AddComponent<ProgressBarAni>();
+        ani.m_Level = new GameObject("Level").AddComponent<UILabel>();
+        ani.m_Percent = new GameObject("Percent").AddComponent<UILabel>();
+        WndCom wnd = MakeWindow("Role", exp);
+
+        wnd.PlayProgressBarAni("Exp", 3, 5, 0.5f, 0.2f);
+        Host.Step();
+        Assert.Equal("3 51%", ani.m_Level.text + " " + ani.m_Percent.text);
+        Assert.Equal(0.51f, bar.value, 3);
+        Host.Step(60);
+        Assert.Equal("4", ani.m_Level.text);
+        Host.Step(150);
+        Assert.Equal("5 20%", ani.m_Level.text + " " + ani.m_Percent.text);
+        Assert.InRange(bar.value, 0.2f, 0.211f);
+
+        // An end not above the start plays nothing.
+        wnd.PlayProgressBarAni("Exp", 5, 5, 0.5f, 0.3f);
+        Host.Step();
+        Assert.Equal("5 20%", ani.m_Level.text + " " + ani.m_Percent.text);
+    }
+
+    [Fact]
+    public void Cooldown_FillsDownOverTimeLeft_HidesAtZero_InvertedFillsUp()
+    {
+        GameObject skill = new GameObject("Skill");
+        UISprite sprite = skill.AddComponent<UISprite>();
+        CDControl cd = skill.AddComponent<CDControl>();
+        cd.m_Label = new GameObject("Sec").AddComponent<UILabel>();
+        cd.m_Label.transform.parent = skill.transform;
+        WndCom wnd = MakeWindow("Fight", skill);
+        skill.SetActive(false);
+
+        wnd.Sprite_SetCDControl("Skill", 3f, 10f);
+        Assert.True(skill.activeSelf);
+        Host.Step(15);          // 2.5 s left
+        Assert.Equal(0.25f, sprite.fillAmount, 3);
+        Assert.Equal("3", cd.m_Label.text);
+        Host.Step(74);
+        Assert.Equal("1", cd.m_Label.text);
+        Host.Step(2);
+        Assert.False(skill.activeSelf);
+        Assert.False(cd.m_Label.gameObject.activeSelf);
+
+        cd.m_bInvert = true;
+        wnd.Sprite_SetCDControl("Skill", 4f, 10f);
+        Host.Step(30);
+        Assert.Equal(0.7f, sprite.fillAmount, 3);
+        wnd.Sprite_SetCDControl("Skill", 0f, 10f);
+        Assert.False(skill.activeSelf);
+    }
+
+    // ---------------------------------------------------------------- red points, help
+
+    [Fact]
+    public void RedPoint_RegistersWithLua_RenamesShowsHides_UnregistersOnDestroy()
+    {
+        GameObject bag = new GameObject("Bag");
+        GameObject mail = new GameObject("Mail");
+        mail.SetActive(false);
+        RedPoint placed = mail.AddComponent<RedPoint>();
+        placed.PointName = "mail";
+        WndCom wnd = MakeWindow("Home", bag, mail);
+        mail.SetActive(true);           // Awake: a name set on the prefab registers at once
+
+        wnd.RegisterRedPoint("Bag", "bag");
+        RedPoint rp = bag.GetComponent<RedPoint>();
+        wnd.RegisterRedPoint("Bag", "bag2");
+        UiManager.SetRedPointActive(rp.nPointId, false);
+        Assert.False(bag.activeSelf);
+        UiManager.SetRedPointActive(rp.nPointId, true);
+        Assert.True(bag.activeSelf);
+
+        Object.Destroy(bag);
+        Host.Step();
+        UiManager.SetRedPointActive(rp.nPointId, false);
+        Assert.False(RedPoint.ms_RedPointList.ContainsKey(rp.nPointId));
+        Assert.Equal(new List<string> { "reg mail " + placed.nPointId, "reg bag " + rp.nPointId,
+            "unreg bag", "reg bag2 " + rp.nPointId, "unreg bag2" }, LuaLog());
+    }
+
+    [Fact]
+    public void RedPoint_BlankNameFromInspector_NeitherRegistersNorUnregisters()
+    {
+        GameObject go = new GameObject("Shop");
+        go.SetActive(false);
+        go.AddComponent<RedPoint>().PointName = "";     // an unset name as the inspector saves it
+        go.SetActive(true);
+        Object.Destroy(go);
+        Host.Step();
+        Assert.Empty(LuaLog());
+    }
+
+    [Fact]
+    public void HelpButton_ClickCallsLuaWithHelpKey()
+    {
+        GameObject help = new GameObject("Help");
+        help.AddComponent<GeneralHelp>().HelpKey = "bag_help";
+        WndCom wnd = MakeWindow("Bag", help);
+        UICamera.Notify(help, "OnClick", null);
+        wnd.ResetGeneralHelp("Help", "shop_help");
+        UICamera.Notify(help, "OnClick", null);
+        Assert.Equal(new List<string> { "help bag_help", "help shop_help" }, LuaLog());
+    }
 }
