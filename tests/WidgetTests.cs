@@ -140,6 +140,7 @@ public class WidgetTests : EngineTest
     // Window "Bag" > "ScrollView" (clip 200 x 300, vertical) > "Grid"; rows are 60 high.
     static CustomScrollView MakeList(out WndCom wnd)
     {
+        UiManager.m_bForbidScrollView = false;
         LuaManager.m_Lua.DoString(@"local create = Ui.CreateComLua
             function Ui:CreateComLua(com, root, name)
                 local t = create(self, com, root, name)
@@ -205,6 +206,10 @@ public class WidgetTests : EngineTest
         UICamera.currentTouch.pos = new Vector2(100, 100);
         UICamera.Notify(item0, "OnPress", true);
         UICamera.currentTouch.pos = new Vector2(100, 250);
+        UiManager.m_bForbidScrollView = true;     // a window locked to the guide layer
+        UICamera.Notify(item0, "OnDrag", new Vector2(0, 150));
+        Assert.Equal(0f, scroll.transform.localPosition.y);
+        UiManager.m_bForbidScrollView = false;
         UICamera.Notify(item0, "OnDrag", new Vector2(0, 150));
         UICamera.Notify(item0, "OnPress", false);
         Host.Step();
