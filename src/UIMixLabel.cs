@@ -334,7 +334,7 @@ public class UIMixLabel : MonoBehaviour
                 // 计算当前表情前部分字符的长度
                 vTextSize = NGUIText.CalculatePrintedSize(text.Substring(nPreCutPos, j - nPreCutPos));
                 
-                // 检查当前行是否溢出 (one at a line start stays there, however wide)
+                // 检查当前行是否溢出
                 if (j > nPreCutPos && Mathf.RoundToInt(vTextSize.x) > NGUIText.rectWidth - nEmotionLen)
                 {
                     m_textLineList.Add((text.Substring(nPreCutPos, j - nPreCutPos) + "\n"));
