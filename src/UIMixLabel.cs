@@ -335,7 +335,7 @@ public class UIMixLabel : MonoBehaviour
                 vTextSize = NGUIText.CalculatePrintedSize(text.Substring(nPreCutPos, j - nPreCutPos));
                 
                 // 检查当前行是否溢出
-                if (Mathf.RoundToInt(vTextSize.x) > NGUIText.rectWidth - nEmotionLen)
+                if (j > nPreCutPos && Mathf.RoundToInt(vTextSize.x) > NGUIText.rectWidth - nEmotionLen)
                 {
                     m_textLineList.Add((text.Substring(nPreCutPos, j - nPreCutPos) + "\n"));
                     text = text.Insert(j++, "\n");
