@@ -160,6 +160,7 @@ class SceneMgr
         PreloadResource.ClearRecycleQueue();
      
         //只要不是单机 都需要加载场景中间跳转过场景
+        szDstLevelName = szMapName;
         if (0 == nMapTemplateID)
         {
             ResourceLoader.LoadSceneAsync(szMapName);
@@ -167,9 +168,6 @@ class SceneMgr
         else
         {
             SceneManager.LoadScene("Loading");
-            // For template 0 szDstLevelName keeps the previous map's name, which OnLevelWasLoaded
-            // later passes to OnSceneLoadOver.
-            szDstLevelName = szMapName;
         }
 
         //Change Map时 及时清除Npc额外效果

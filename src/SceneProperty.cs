@@ -459,8 +459,6 @@ public class SceneProperty : MonoBehaviour
         }
 
         int nStackTop = 0;
-        // The fill starts at nStackTop 0; the seeds stored from slot 0 are read from there.
-        m_stack[nStackTop].Set(x, z);
         while (nStackTop < nStackTail)
         {
             x = m_stack[nStackTop].x;
