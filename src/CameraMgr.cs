@@ -199,7 +199,7 @@ public class CameraMgr
         s_bIsInCameraAnimation = false;
         s_bIsMove = false;
 
-        if (bSetTrans)
+        if (bSetTrans && s_CurSceneCamera != null)
         {
             float YRotation = 0.0f;
             // The offset is built from the camera's current facing reversed, so the camera stays
@@ -651,7 +651,7 @@ public class CameraMgr
 	{
 		// Vector3.zero means no saved rotation, so the first animation records the pose to restore
 		// and nested starts keep it; an actual rotation of exactly zero is never saved.
-		if(s_LastCameraRotation == Vector3.zero)
+		if(s_LastCameraRotation == Vector3.zero && s_CurSceneCamera != null)
 		{
 			Transform localtransform = s_CurSceneCamera.GetComponent<Transform>();
 			s_LastCameraRotation = localtransform.rotation.eulerAngles;
@@ -673,7 +673,7 @@ public class CameraMgr
 
 	public static void LeaveCameraAnimationState()
 	{
-		Animator Animator = s_CurSceneCamera.GetComponent<Animator>();
+		Animator Animator = s_CurSceneCamera != null ? s_CurSceneCamera.GetComponent<Animator>() : null;
 
 		if (Animator != null  )
 		{
