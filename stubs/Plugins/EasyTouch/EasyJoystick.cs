@@ -27,6 +27,16 @@ public class EasyJoystick : MonoBehaviour
 
     static readonly List<EasyJoystick> s_Sticks = new List<EasyJoystick>();
 
+    static EasyJoystick()
+    {
+        Host.Resetting += () =>
+        {
+            s_Sticks.Clear();
+            On_JoystickTouchStart = null; On_JoystickTouchUp = null;
+            On_JoystickMoveStart = null; On_JoystickMove = null; On_JoystickMoveEnd = null;
+        };
+    }
+
     bool m_bEnable = true;
     bool m_bTouching;
     bool m_bMoving;

@@ -34,8 +34,19 @@ public class EasyTouch
     public static float GetSlideDistance() { return slideDistance; }
     public static float GetDoubleTapDistance() { return doubleTapDistance; }
 
+    static EasyTouch()
+    {
+        Host.Resetting += () =>
+        {
+            On_TouchStart = null; On_TouchDown = null; On_TouchUp = null; On_SimpleTap = null;
+            On_DoubleTap = null; On_LongTapStart = null; On_TouchStart2Fingers = null; On_TouchDown2Fingers = null;
+        };
+    }
+
+    // A touch moves the mouse position too, as on a phone.
     static Gesture MakeGesture(Vector2 position, float actionTime, int touchCount, float twoFingerDistance)
     {
+        Input.mousePosition = position;
         Gesture g = new Gesture();
         g.position = position;
         g.actionTime = actionTime;

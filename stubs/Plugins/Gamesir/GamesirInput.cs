@@ -36,6 +36,11 @@ namespace Gamesir
 
         public bool hiddenConnectIcon { get; private set; }
 
+        static GamesirInput()
+        {
+            UnityEngine.Host.Resetting += () => s_Instance = null;
+        }
+
         public static GamesirInput Instance()
         {
             if (s_Instance == null)
