@@ -80,6 +80,7 @@ public class Main : MonoBehaviour
         FrameInterpolation.Init(GameWorld.m_nGameFPS);
         KGSpeechCallBack.CreateSDKManager();
         ChatRoomMgr.Init();
+        gameObject.AddComponent<EasyJoystick>();
         gameObject.AddComponent<TouchMgr>();
         m_bInit = true;
         Debug.Log("[Main] Started");
