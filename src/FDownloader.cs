@@ -292,15 +292,13 @@ public class FDownloader
             if (!bMd5File)
             {
                 fs = GetTmpFile(true);
-                // After a failed check the download restarts from zero with lDstLen at 0, so the
-                // progress division below divides by zero.
-                m_nTotalReceive = 0;
-                lDstLen = 0;
                 m_szInfo += " [check md5 fail]";
             }
             else
             {
                 m_fPrecent = 1;
+                if (File.Exists(m_szDst))
+                    File.Delete(m_szDst);
                 try
                 {
                     File.Move(m_szDst + m_szTmpEnd, m_szDst);
@@ -334,7 +332,9 @@ public class FDownloader
         // Requests only the missing tail; with a 1000-byte temp file the range starts at byte
         // 1000. The cast limits resumable offsets to int range.
         req.AddRange((int)fs.Length);
-        Stream dw_stream = req.GetResponse().GetResponseStream();
+        Stream dw_stream = null;
+        try { dw_stream = req.GetResponse().GetResponseStream(); }
+        catch (Exception e) { m_szError = e.ToString(); fs.Close(); return; }
         // Written only after the response arrives, so a later run can tell whether the remote
         // length changed.
         SetResLength(lDstLen);

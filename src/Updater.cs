@@ -284,11 +284,13 @@ public static class Updater
         }
         Debug.Log("Server Version File Info: " + dw.text);
 		
-        if (!long.TryParse(dw.text, out s_nServerVersion))
+        long nServerVersion = 0;
+        if (!long.TryParse(dw.text, out nServerVersion))
         {
             Debug.LogError("Server Version File ERR !! text is :" + dw.text );
             yield break;
         }
+        s_nServerVersion = nServerVersion;
 
         dw.Close();
     }
@@ -486,7 +488,7 @@ public static class Updater
         }
 
         if (s_nTotalSize > 0 && 
-            ToolFunction.GetNetWorkType() != 3 /*移动网络*/ &&
+            ToolFunction.GetNetWorkType() == 3 /*移动网络*/ &&
             Application.internetReachability != NetworkReachability.ReachableViaLocalAreaNetwork /* 是否wifi */
             )
         {
@@ -561,7 +563,7 @@ public static class Updater
 
         if (szFileName == s_szGamePackName)
         {
-			sw = new StreamWriter(s_szPersistentDataPath + s_szAPKVerFile, true);
+			sw = new StreamWriter(s_szPersistentDataPath + s_szAPKVerFile, false);
 			sw.WriteLine(s_nOutAPKVer);
             sw.Flush();
             sw.Dispose();
