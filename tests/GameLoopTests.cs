@@ -130,6 +130,7 @@ public class DebugSettingsTests : EngineTest
     [Fact]
     public void DebugIni_SetsSwitchesAndUrlOverrides()
     {
+        int nMaxLoading = ResCache.CacheAssetBundle.nMaxLoadingCount;
         FtDebug.m_szDebugPath = Path.Combine(m_szTempDir, "debug.ini");
         File.WriteAllText(FtDebug.m_szDebugPath,
             "[Res]\nNotCopyRes=1\nScriptPath=scripts\nMaxLoadingCount=3\n[Url]\nUpdateUrl=http://127.0.0.1:1/res/\n[Sdk]\nSkip=1\n");
@@ -151,6 +152,8 @@ public class DebugSettingsTests : EngineTest
         Assert.Equal("shown", FtDebug.szDebugInfo);
         Assert.Equal(new Rect(0, 10, 1024, 900), FtDebug.rect);
         FtDebug.bShowDebugInfo = false;
+        FtDebug.bNotCopyRes = false;
+        ResCache.CacheAssetBundle.nMaxLoadingCount = nMaxLoading;
         FtDebug.szScriptPath = string.Empty;
         FtDebug.szUpdateUrl = string.Empty;
     }

@@ -49,6 +49,7 @@ public class WidgetTests : EngineTest
         foreach (string f in new[] { "m_emotionInfo", "s_emotionPrefab", "s_chatLinkPrefab", "s_emotionAtlas" })
             typeof(UIMixLabel).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         ResCache.CacheResource.s_dicCacheResource.Clear();
+        FtDebug.bNormalVar = false;                     // loose resources, not the packed bundles
         ResourceLoader.s_RuningTask.Clear();
         ResourceLoader.s_lstLoadResAsync.Clear();
 
