@@ -387,7 +387,7 @@ public class SoundManager
         SoundTemplate SoundTemp = GetSoundTemplate(nSoundID);
         if (SoundTemp == null)
         {
-            CoreInterface.CoreDll.Log(CLogType.eLogError, "PauseSound Not Sound ID", nSoundID);
+            CoreInterface.CoreDll.Log(CLogType.eLogError, "ResumeSound Not Sound ID", nSoundID);
             return;
         }
 

@@ -234,8 +234,8 @@ namespace ValnoBex
         /// <param name="size">Revert data buffer size.</param>
         public static void PlayAudioBuffer(IntPtr buffer, int size)
         {
-            // Returns early only when the pointer is zero and size is 2 or less.
-            if (buffer == IntPtr.Zero && size <= 2)
+            // Returns early when the pointer is zero or size is 2 or less.
+            if (buffer == IntPtr.Zero || size <= 2)
             {
                 return;
             }

@@ -11,6 +11,8 @@ public static class AkBankManager
     static readonly Dictionary<string, int> s_Loaded = new Dictionary<string, int>();
     static readonly List<string> s_ToUnload = new List<string>();
 
+    internal static void ResetAll() { s_Loaded.Clear(); s_ToUnload.Clear(); }
+
     public static void LoadBank(string name)
     {
         int n;

@@ -13,6 +13,8 @@ public static class AkCallbackManager
     static readonly List<KeyValuePair<int, Action>> s_Queue = new List<KeyValuePair<int, Action>>();
     static AkCallbackPump s_Pump;
 
+    internal static void ResetAll() { s_Queue.Clear(); }
+
     internal static void Enqueue(Action callback)
     {
         s_Queue.Add(new KeyValuePair<int, Action>(Time.frameCount, callback));

@@ -19,6 +19,8 @@ public static class AkSoundEngine
     static readonly Dictionary<GameObject, float> s_BusVolume = new Dictionary<GameObject, float>();
     static uint s_nNextPlayingId = 1;
 
+    internal static void ResetAll() { s_Playing.Clear(); s_BusVolume.Clear(); s_nNextPlayingId = 1; }
+
     public static uint PostEvent(string eventName, GameObject gameObject)
     {
         PlayingEvent e = new PlayingEvent();

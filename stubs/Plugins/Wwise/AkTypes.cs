@@ -1,6 +1,17 @@
 // Stand-in for the Wwise sound engine's Unity integration: result codes and action enums, and the
 // components the game looks for (AkGameObj on sounding objects, AkAudioListener on the listener).
+// A reset of the engine stand-in (Host.Reset) also clears the sound engine's state.
+using System.Runtime.CompilerServices;
 using UnityEngine;
+
+internal static class AkReset
+{
+    [ModuleInitializer]
+    internal static void Register()
+    {
+        Host.Resetting += delegate { AkSoundEngine.ResetAll(); AkBankManager.ResetAll(); AkCallbackManager.ResetAll(); };
+    }
+}
 
 public enum AKRESULT
 {

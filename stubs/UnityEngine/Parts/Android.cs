@@ -2,6 +2,7 @@
 // Every call is recorded in AndroidJavaObject.Calls so a test can see what the Java side was asked; results
 // come from AndroidJavaObject.Responder when the host or a test sets one, else default(T), except that a
 // result of type AndroidJavaObject is a new empty object standing for what Java would have returned.
+// A Java plug-in's stand-in may register itself in AndroidJavaObject.Plugins to see its class's calls.
 using System;
 using System.Collections.Generic;
 
@@ -28,6 +29,9 @@ namespace UnityEngine
         // Optional answer for a call (null result: the default described above).
         public static Func<AndroidJavaCall, object> Responder;
 
+        // Java plug-in stand-ins by class name (kept across resets); the Responder's answer wins.
+        public static readonly Dictionary<string, Func<AndroidJavaCall, object>> Plugins = new Dictionary<string, Func<AndroidJavaCall, object>>();
+
         internal readonly string m_Target;
 
         public AndroidJavaObject(string className, params object[] args)
@@ -45,8 +49,10 @@ namespace UnityEngine
             call.Args = args != null ? (object[])args.Clone() : new object[0];
             call.ResultType = resultType;
             Calls.Add(call);
+            Func<AndroidJavaCall, object> p;
+            object v = Plugins.TryGetValue(m_Target, out p) ? p(call) : null;
             Func<AndroidJavaCall, object> r = Responder;
-            return r != null ? r(call) : null;
+            return r != null ? r(call) ?? v : v;
         }
 
         T Result<T>(string kind, string member, object[] args)
