@@ -98,7 +98,7 @@ public class StartTests : EngineTest
 
         bool bDone = false;
         CoroutineManager.FTStartCoroutine(Wrap(Tips.Init(), () => bDone = true));
-        StepUntil(() => bDone);
+        StepUntil(() => bDone, 3000);
 
         Assert.Equal("First text", Tips.GetTips(9001));
         Assert.Equal("Other", Tips.GetTips(9002));
