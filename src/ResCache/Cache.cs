@@ -86,7 +86,7 @@ namespace ResCache
             szABName = szABName.ToLower();
             // The compressed extension is stripped, so the cache key matches the name later
             // lookups use.
-            if (szABName.EndsWith(ResourceLoader.s_szCompressExt)) //判断是不是压缩格式，是的话去除后缀，方法名没有LoadCompress的原因是使用时路径均自动加后缀
+            if (szABName.EndsWith(ResourceLoader.s_szCompressExt.ToLower())) //判断是不是压缩格式，是的话去除后缀，方法名没有LoadCompress的原因是使用时路径均自动加后缀
             {
                 szABName = szABName.Substring(0, szABName.Length - ResourceLoader.s_szCompressExt.Length);
             }
@@ -112,7 +112,7 @@ namespace ResCache
                 object[] ret = LuaManager.Call("Ui:OnCallFromUnity", "CacheAssetBundle_LoadAssetBundleByName", szABName);
                 if (ret != null && ret.Length >= 1)
                 {
-                    return (bool)ret[1];
+                    return (bool)ret[0];
                 }
             }
             szABName = szABName.ToLower();
@@ -129,8 +129,8 @@ namespace ResCache
                 szOutPath = s_szStreamingPath + szABName;
             // Once anything is queued, every new request joins the queue too, so queued bundles
             // still load in request order. Loads start directly only while the queue is empty and
-            // the loading map holds no more than nMaxLoadingCount entries.
-            if (qCachePath.Count > 0 || dicABLoading.Count > nMaxLoadingCount)    //如果有缓存的就放入缓存队列中，并且记录当前AssetBundle为正在加载
+            // the loading map holds fewer than nMaxLoadingCount entries.
+            if (qCachePath.Count > 0 || dicABLoading.Count >= nMaxLoadingCount)    //如果有缓存的就放入缓存队列中，并且记录当前AssetBundle为正在加载
             {
                 qCachePath.Enqueue(szOutPath);
                 // A queued bundle is marked as loading straight away. Repeat requests then skip
@@ -159,7 +159,7 @@ namespace ResCache
                 object[] ret = LuaManager.Call("Ui:OnCallFromUnity", "CacheAssetBundle_LoadAssetBundleByRes", lstABInfo, szRes);
                 if (ret != null && ret.Length >= 1)
                 {
-                    return (bool)ret[1];
+                    return (bool)ret[0];
                 }
             }
             // A Res already waiting for its bundles is not registered twice, and its list is not

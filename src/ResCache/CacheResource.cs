@@ -32,7 +32,7 @@ namespace ResCache
             // cached here. Null objects are never cached, and an existing path is overwritten.
             if (s_LuaApi_GetOrCacheRes)
             {
-                object[] vecRet = LuaManager.Call("Ui:OnCallFromUnity", "CacheResource_DoCacheResource");
+                object[] vecRet = LuaManager.Call("Ui:OnCallFromUnity", "CacheResource_DoCacheResource", szPath, obj);
                 if (vecRet != null && vecRet.Length >= 1 && vecRet[0] is bool && (bool)vecRet[0]) return;
             }
 
@@ -44,7 +44,7 @@ namespace ResCache
         {
             if (s_LuaApi_GetOrCacheRes)
             {
-                object[] vecRet = LuaManager.Call("Ui:OnCallFromUnity", "CacheResource_GetCacheResource");
+                object[] vecRet = LuaManager.Call("Ui:OnCallFromUnity", "CacheResource_GetCacheResource", szPath);
                 // Any non-empty Lua result wins, even a null first element, and the local cache is
                 // then not read.
                 if (vecRet != null && vecRet.Length >= 1) return vecRet[0];
