@@ -12,6 +12,8 @@ public abstract class EngineTest : IDisposable
 
     protected EngineTest()
     {
+        // Background reads (WWW) need pool threads while the test thread steps frames.
+        System.Threading.ThreadPool.SetMinThreads(8, 8);
         Host.Reset();
         Host.WriteToConsole = false;
         m_szTempDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));

@@ -32,8 +32,6 @@ public class ResourceTests : EngineTest
         Directory.CreateDirectory(m_szStream);
         ResetStatics();
         Main.m_bInit = true;
-        // WWW reads on the thread pool, which the blocked test thread can starve on small machines.
-        System.Threading.ThreadPool.SetMinThreads(8, 8);
         GameObject mainObj = new GameObject("MainObj");
         UnityEngine.Object.DontDestroyOnLoad(mainObj);
         mainObj.AddComponent<AsyncPump>();

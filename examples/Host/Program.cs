@@ -16,15 +16,21 @@ public static class Program
         GameObject mainObj = s_MainObj;
 
         bool bHandedOver = false;
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         for (int i = 0; i < nFrames && !Host.QuitRequested; i++)
         {
+            // Frames run at the engine's frame rate in real time.
+            int nWait = (int)((i + 1) * Host.frameTime * 1000 - clock.ElapsedMilliseconds);
+            if (nWait > 0)
+            {
+                System.Threading.Thread.Sleep(nWait);
+            }
             Host.Step();
             if (!bHandedOver && mainObj.activeSelf)
             {
                 bHandedOver = true;
                 Debug.Log("[Host] frame " + Time.frameCount + ": splash handed over to MainObj (splash destroyed: " + (splash == null) + ")");
             }
-            System.Threading.Thread.Sleep(1);
         }
         Debug.Log("[Host] stopped after " + Time.frameCount + " frames" + (Host.QuitRequested ? " (Application.Quit)" : "")
             + ", Main.m_bInit = " + global::Main.m_bInit + ", logic frames = " + GameWorld.m_nLogicFrame);
