@@ -441,15 +441,13 @@ public static class RepresentSetting
     // 加载模版数值
     private static void LoadNpcRes()
     {
+        m_NpcALLRes = new Dictionary<int, NpcResTemplate>();
         TabFile TbFile = new TabFile();
         //Npc资源
         if (!TbFile.LoadFile("Setting/Npc/Res/NpcRes.tab"))
         {
             return;
         }
-        // The dictionary is created only after a successful load. If NpcRes.tab is missing,
-        // GetNpcRes throws on the null field.
-        m_NpcALLRes = new Dictionary<int, NpcResTemplate>();
         int nRowCount = TbFile.nRowCount;
         for (int i = 2; i <= nRowCount; ++i)
         {
@@ -581,8 +579,8 @@ public static class RepresentSetting
         {
             return;
         }
-        // As with NpcRes, the dictionary exists only after a successful load. GetEffectRes checks
-        // for null for this reason.
+        // The dictionary exists only after a successful load. GetEffectRes checks for null for
+        // this reason.
         m_DicEffectRes = new Dictionary<int, EffectResInfo>();
         int nRowCount = TbFile.nRowCount;
         for (int i = 2; i <= nRowCount; ++i)
@@ -849,14 +847,12 @@ public static class RepresentSetting
     // 槽口表
     private static void LoadPartSlot()
     {        
+        m_DicPartSlot = new Dictionary<int, string>();
         TabFile PartSlot = new TabFile();
         if (!PartSlot.LoadFile("Setting/Npc/Res/PartSlot.tab"))
         {
             return;
         }
-        // Created only after a successful load. If PartSlot.tab is missing, GetSlotName throws on
-        // the null field.
-        m_DicPartSlot = new Dictionary<int, string>();
         int nRowCount = PartSlot.nRowCount;
         for (int i = 2; i <= nRowCount; ++i)
         {
@@ -899,8 +895,7 @@ public static class RepresentSetting
             TalkSetting.GetInteger(i, "TemplateID", 0, out nTemplateID);
             TalkSetting.GetInteger(i, "IntervalMin", 0, out nIntervalMin);
             TalkSetting.GetInteger(i, "IntervalMax", 0, out nIntervalMax);
-            // A missing Duration cell reads as 0.
-            TalkSetting.GetInteger(i, "Duration", 0, out nDuration);
+            TalkSetting.GetInteger(i, "Duration", 3, out nDuration);
             TalkSetting.GetInteger(i, "Distance", 0, out nDistance);
             TalkSetting.GetInteger(i, "MapID", 0, out nMapID);
             if (!m_DicTalk.ContainsKey(nMapID))

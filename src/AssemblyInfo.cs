@@ -1,0 +1,2 @@
+// Lets the tests reach the internal classes (SceneMgr, FollowTarget, ...).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]

@@ -1,0 +1,232 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using CoreInterface;
+using UnityEngine;
+using Xunit;
+
+/// Starts the managers as Main does and drives the core stand-in as the native logic would.
+public abstract class RepresentTest : EngineTest
+{
+    [DllImport("ClientScene")] protected static extern int StubRaiseRepresentEvent(int nType, int p1, int p2, int p3, int p4, int p5);
+    [DllImport("ClientScene")] protected static extern int StubRaiseRepresentStrEvent(int nType, int p1,
+        [MarshalAs(UnmanagedType.LPUTF8Str)] string s1, [MarshalAs(UnmanagedType.LPUTF8Str)] string s2);
+    [DllImport("ClientScene")] protected static extern int StubGetLastLogicReptEvent(int[] out5);
+    [DllImport("ClientScene")] protected static extern int StubGetLastRepFinish(int bMissile, out int nId, out IntPtr pRepData);
+
+    protected static readonly Vector3 s_vMap = new Vector3(100, 3, 200);
+
+    /// Main's start-up from Lua to the managers (no splash, no updater); bEffects: the marker prefabs load.
+    protected void StartGame(bool bMarkers = true)
+    {
+        Host.PersistentDataPath = m_szTempDir;
+        ResourceLoader.szPersistentDataPath = null;
+        // Loads, caches and pools of earlier tests hold objects the engine reset destroyed.
+        ResCache.CacheResource.s_dicCacheResource.Clear();
+        ResourceLoader.s_RuningTask.Clear();
+        ResourceLoader.s_lstLoadResAsync.Clear();
+        foreach (Type t in new[] { typeof(AvatarHeadMgr), typeof(AvatarFlyCharMgr) })
+        {
+            ((IList)t.GetField("m_Unused", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
+        UnityEngine.Object.DestroyImmediate(Program.BuildStartScene());
+        UnityEngine.Object.DestroyImmediate(Program.s_MainObj);
+        GameObject uiRoot = GameObject.Find("UIRoot");
+        Prefab("UI/Prefabs/HUDText.prefab").AddComponent<HUDText>().gameObject.AddComponent<UIFollowTarget>();
+        LuaManager.Init();
+        GameWorld.m_szUserPath = Application.persistentDataPath;
+        CoreDll.CoreInit(LuaManager.m_Lua.L, GameWorld.m_szUserPath, false, "");
+        bool bDone = false;
+        CoroutineManager.FTStartCoroutine(Wrap(ResourceLoader.Init(), () => bDone = true));
+        StepUntil(() => bDone);
+        GameWorld.Init(uiRoot);
+        // UiManager.Init (another issue) stops at its missing UI tables; the head panel it makes is set here.
+        UiManager.m_UiRoot = uiRoot;
+        UiManager.m_HeadUiPanel = new GameObject("HeadUiPanel").transform;
+        SceneMgr.Init();
+        SceneMgr.s_vCurMapInfo = s_vMap;
+        RepresentMgr.Init();
+        PreloadResource.Init();
+        AvatarHeadMgr.Init();
+        AvatarHeadInfoMgr.Init();
+        FrameInterpolation.Init(GameWorld.m_nGameFPS);
+        if (bMarkers)
+        {
+            StepUntil(() => RepresentMgr.m_targetPeopleCircleGreen != null && RepresentMgr.m_targetPositionArrow != null);
+        }
+    }
+
+    static IEnumerator Wrap(IEnumerator inner, Action done)
+    {
+        yield return CoroutineManager.FTStartCoroutine(inner);
+        done();
+    }
+
+    /// A prefab under a resource path, with the named children (a path "a/b" nests b under a).
+    protected static GameObject Prefab(string szPath, params string[] children)
+    {
+        GameObject root = new GameObject(Path.GetFileNameWithoutExtension(szPath));
+        foreach (string szChild in children)
+        {
+            Transform parent = root.transform;
+            foreach (string szName in szChild.Split('/'))
+            {
+                Transform t = parent.Find(szName);
+                if (t == null)
+                {
+                    t = new GameObject(szName).transform;
+                    t.parent = parent;
+                }
+                parent = t;
+            }
+        }
+        Host.PutResource(szPath, root);
+        return root;
+    }
+
+    protected static AnimationClip Clip(float fLength)
+    {
+        AnimationClip clip = new AnimationClip();
+        clip.SetCurve("", typeof(Transform), "x", new AnimationCurve(new Keyframe(0, 0), new Keyframe(fLength, 1)));
+        return clip;
+    }
+
+    protected static NpcRepresent Create(int nId, int nX, int nY, int nRes, bool bPlayer = false)
+    {
+        Assert.Equal(1, StubRaiseRepresentEvent(13, nId, nX, nY, nRes, bPlayer ? 1 : 0));
+        return RepresentMgr.GetNpcRepresent(nId);
+    }
+
+    /// Writes the NPC's data block the way the core does.
+    protected static void Write(NpcRepresent npc, Func<NpcRepresentData, NpcRepresentData> change)
+    {
+        NpcRepresentData data = Marshal.PtrToStructure<NpcRepresentData>(npc.m_RepDataPtr);
+        Marshal.StructureToPtr(change(data), npc.m_RepDataPtr, false);
+    }
+
+    /// Runs frames (GameWorld.Update as Main does) until the core has run at least one logic frame.
+    protected static void Tick()
+    {
+        long nFrame = GameWorld.m_nLogicFrame;
+        while (GameWorld.m_nLogicFrame == nFrame)
+        {
+            System.Threading.Thread.Sleep(10);
+            GameWorld.Update();
+        }
+        Host.Step();
+    }
+
+    protected static int[] LastLogicEvent()
+    {
+        int[] ev = new int[5];
+        StubGetLastLogicReptEvent(ev);
+        return ev;
+    }
+}
+
+public class CharacterSettingTests : RepresentTest
+{
+    [Fact]
+    public void Settings_LoadActionsBeforeNpcResources_AndEveryLookupAnswersFromTheTables()
+    {
+        StartGame(false);
+        NpcResTemplate res = RepresentSetting.GetNpcRes(2);
+        Assert.Equal(0.1f, res.GetCrossFade(1));
+        Assert.Equal(0.25f, res.GetCrossFade(2));
+        Assert.Equal(0.35f, res.GetCrossFade(2, true));
+        Assert.Equal(0.45f, res.GetCrossFade(1, true, 1));
+        Assert.Equal(1, res.GetBQHideWeapon(1));
+        Assert.Equal(2.4f, res.m_fRideHeight);
+        Assert.Equal("Model/Npc/Guard.prefab", RepresentSetting.GetNpcRes(1).m_szResFile);
+        Assert.Equal("Effect/Skill/Hit_Low.prefab", RepresentSetting.GetEffectRes(10, true));
+        Assert.Equal("Effect/Common/TargetPosition.prefab", RepresentSetting.GetEffectRes(1, true));
+        Assert.Null(RepresentSetting.GetEffectRes(99));
+        Assert.Equal("Model/Weapon/Blade201_L.prefab", RepresentSetting.GetPartRes(1, 201).m_ResFile2);
+        Assert.Equal("Effect/Weapon/Glow211.prefab", RepresentSetting.GetPartRes(1, 211, 1).m_ResFile);
+        Assert.Null(RepresentSetting.GetPartRes(1, 211, 2));
+        Assert.Equal("Saddle", RepresentSetting.GetSlotName(152));
+        Assert.Equal(new Color(1, 0, 0, 1), RepresentSetting.GetColorSet(2));
+        Assert.Equal(Color.white, RepresentSetting.GetColorSet(77));
+        Assert.Equal(new Color(1, 0, 0, 1), RepresentSetting.GetCampColor(1));
+        Assert.Equal("Series_Metal", RepresentSetting.GetSeriesSprite(1));
+        Assert.True(RepresentSetting.GetActionInfo(3).m_bHideWeapon);
+        Assert.Equal("hrun", RepresentSetting.GetActionInfo(2).m_strRide);
+        Assert.Equal("wave", RepresentSetting.GetActionBQInfo(1).m_strName);
+        Assert.Equal(2, RepresentSetting.GetTalkList(10, 500).Count);
+        Assert.Equal(7, RepresentSetting.GetTalkList(10, 500)[1].nActID);
+        Assert.Equal(6, RepresentSetting.GetTalkDistance(10, 500));
+        Assert.InRange(RepresentSetting.GetTalkInterval(10, 500), 5, 9);
+        Assert.Null(RepresentSetting.GetTalkList(11, 500));
+        Assert.Equal(2020, RepresentSetting.GetRenderQueueTag("Geometry+20"));
+        Assert.Equal(2995, RepresentSetting.GetRenderQueueTag("Transparent-5"));
+        Assert.Equal(2000, RepresentSetting.GetRenderQueueTag("Unknown"));
+        Assert.Equal(new Vector3(1.2f, 1.2f, 1.2f), RepresentSetting.GetNpcResAttrib(1).m_SizeScale);
+        Assert.Equal("Animation/Player/Body101_run.anim",
+            RepresentSetting.GetNpcAniResByPrefab("Model/Player/Body101.prefab").GetAniClipPath("run"));
+        Assert.Contains("st", RepresentSetting.GetPreLoadNpcAni((int)enumPreLoadNpcAniType.def_load_player));
+        Assert.Equal(720f, RepresentSetting.m_NpcRepSet.m_fFightRoateSpeed);
+        Assert.Equal("Effect/Shadow/PlayerShadow.prefab", RepresentSetting.m_NpcRepSet.m_strShadowImage);
+    }
+
+    [Fact]
+    public void Settings_MissingTablesAreLoggedNotThrown_LookupsAnswerEmpty_ABlankTalkDurationIsThree()
+    {
+        Host.StreamingAssetsPath = m_szTempDir;
+        Host.PersistentDataPath = Path.Combine(m_szTempDir, "none");
+        ResourceLoader.szPersistentDataPath = null;
+        Directory.CreateDirectory(Path.Combine(m_szTempDir, "Res/Setting/Npc"));
+        File.WriteAllText(Path.Combine(m_szTempDir, "Res/Setting/Npc/NpcTalk.tab"),
+            "TemplateID\tMapID\tContent\tDuration\n500\t10\tHello\t\n");
+
+        RepresentSetting.Init();
+
+        Assert.Contains(Host.Errors, e => e == "load text file Setting/Npc/Res/NpcRes.tab fail !!");
+        Assert.Contains(Host.Errors, e => e == "load text file Setting/Npc/Res/PartSlot.tab fail !!");
+        Assert.Null(RepresentSetting.GetNpcRes(1));
+        Assert.Null(RepresentSetting.GetSlotName(1));
+        Assert.Null(RepresentSetting.GetPartRes(0, 101));
+        Assert.Null(RepresentSetting.GetActionInfo(1));
+        Assert.Equal(Color.white, RepresentSetting.GetColorSet(2));
+        Assert.Equal(3, RepresentSetting.GetTalkList(10, 500)[0].nDuration);
+    }
+}
+
+public class CharacterEventTests : RepresentTest
+{
+    [Fact]
+    public void NativeEvents_ReachTheirHandlers_AndLogicEventsGoBackToTheCore()
+    {
+        Directory.CreateDirectory(Path.Combine(m_szTempDir, "Res/Setting"));
+        File.WriteAllText(Path.Combine(m_szTempDir, "Res/Setting/Sound.tab"), "SoundID\tBank\tSound\n5\tCommon\tPlay_Bell\n");
+        StartGame();
+        NpcRepresent npc = Create(7, 1000, 2000, 2);
+
+        Assert.Equal(1, StubRaiseRepresentEvent(15, 7, 2500, 0, 0, 0));           // NpcRepresent
+        Assert.Equal(0.25f, npc.m_fCurCrossFade);
+        Assert.Equal(1, StubRaiseRepresentStrEvent(0, 7, "Guard", ""));
+        Assert.Equal("Npc:Guard_Id:7", npc.gameObject.name);
+        Assert.Equal(1, StubRaiseRepresentEvent(20, 7, 1, 30, 0, 0));             // RepresentMgr
+        Assert.Equal(30, RepresentMgr.m_nCloseGrayFrame);
+        Assert.Equal(1, StubRaiseRepresentEvent(46, 7, 0, 0, 0, 0));              // CameraMgr
+        Assert.Same(npc, CameraMgr.s_TargetObj);
+        Assert.Equal(1, StubRaiseRepresentEvent(27, 12, 0, 0, 0, 0));             // SceneMgr
+        Assert.Equal(12, SceneMgr.s_nEnvironmentID);
+        Assert.Equal(1, StubRaiseRepresentEvent(28, 5, 0, 0, 0, 0));              // SoundManager
+        Assert.Equal(1, StubRaiseRepresentEvent(2, 9, 500, 500, 7, 0));           // MissileRepresent
+        Assert.Equal(1, StubRaiseRepresentEvent(25, 9, 5, 0, 0, 0));
+        StepUntil(() => AkSoundEngine.IsPlaying("Play_Bell", SoundManager.m_SceneSound)
+            && AkSoundEngine.IsPlaying("Play_Bell", SoundManager.m_OtherSound));
+
+        Assert.Equal(0, StubRaiseRepresentEvent(15, 8, 2500, 0, 0, 0));           // no such NPC
+        Assert.Equal(0, StubRaiseRepresentEvent(59, 7, 0, 0, 0, 0));
+        Assert.Equal(0, StubRaiseRepresentEvent(-1, 7, 0, 0, 0, 0));
+        Assert.Equal(0, StubRaiseRepresentStrEvent(9, 7, "", ""));
+
+        int nCount = StubGetLastLogicReptEvent(null);
+        Assert.Equal(1, RepresentMgr.OnLogicReptEvent(3, 7, 4, 5, 6));
+        Assert.Equal(nCount + 1, StubGetLastLogicReptEvent(null));
+        Assert.Equal(new[] { 3, 7, 4, 5, 6 }, LastLogicEvent());
+    }
+}
