@@ -900,7 +900,7 @@ public class NpcRepresent : MonoBehaviour
                 OtherActionInfo bqInfo = RepresentSetting.GetActionBQInfo(m_RepData.m_byActId);
                 if (bqInfo != null)
                 {
-                    fCrossFade = m_NpcResTemplate.GetCrossFade(m_byActId, false, m_RepData.m_byActResType);
+                    fCrossFade = m_NpcResTemplate.GetCrossFade(m_RepData.m_byActId, false, m_RepData.m_byActResType);
                     stAni = bqInfo.m_strName;
                     bHideWeapon = bqInfo.m_bHideWeapon;
                     int nActHas = m_NpcResTemplate.GetBQHideWeapon(m_RepData.m_byActId);
@@ -916,7 +916,7 @@ public class NpcRepresent : MonoBehaviour
                 ActionInfo actInfo = RepresentSetting.GetActionInfo(m_RepData.m_byActId);
                 if (actInfo != null)
                 {
-                    fCrossFade = m_NpcResTemplate.GetCrossFade(m_byActId, bRide);
+                    fCrossFade = m_NpcResTemplate.GetCrossFade(m_RepData.m_byActId, bRide);
                     stAni = actInfo.m_strName;
                     bHideWeapon = actInfo.m_bHideWeapon;
                     if (bRide)
@@ -1997,7 +1997,6 @@ public class NpcRepresent : MonoBehaviour
             }
 
             CurObj.transform.localPosition = new Vector3();
-            CurObj.transform.localRotation = new Quaternion();
             Vector3 tempScale = CurObj.transform.localScale;
             tempScale.x = tempScale.x * effPlayInfo.m_vecScale.x;
             tempScale.y = tempScale.y * effPlayInfo.m_vecScale.y;
@@ -3124,18 +3123,23 @@ public class NpcRepresent : MonoBehaviour
         Transform parent = m_Transform;
         if (PlayEffectInfo.m_EffectPlay != null)
         {
-            parent = PlayEffectInfo.m_EffectPlay.gameObject.transform;
+            parent = PlayEffectInfo.m_EffectPlay.gameObject.transform.parent;
         }
         else if (PlayEffectInfo.m_EffectPlay2 != null)
         {
-            parent = PlayEffectInfo.m_EffectPlay2.gameObject.transform;
+            parent = PlayEffectInfo.m_EffectPlay2.gameObject.transform.parent;
         }
         else if (PlayEffectInfo.m_bLockRotate && m_FollowRoot != null)
         {
             parent = m_FollowRoot.transform;
         }
-        // The point is taken relative to the effect's own transform, not its parent's.
-        wordPos = parent.InverseTransformPoint(SceneMgr.LogicPos2MapPos(fX, fY, false));
+        // The point is taken relative to the transform the effect hangs on (an unbound effect has
+        // none, so its local position is the world point).
+        wordPos = SceneMgr.LogicPos2MapPos(fX, fY, false);
+        if (parent != null)
+        {
+            wordPos = parent.InverseTransformPoint(wordPos);
+        }
         return SetEffectPosition(nEffectResId, wordPos.x, 0, wordPos.z);
     }
     ////获取配置的特效位置

@@ -453,8 +453,8 @@ public class RepresentMgr
 
     public static void PreLoadEffectRes()
     {
-        // Both markers load asynchronously; they stay null until the callback runs, so code that
-        // uses them before the load finishes will fail.
+        // Both markers load asynchronously; they stay null until the callback runs, and the code
+        // that uses them skips them until then.
         int nTargetPosEffectID = (int)EToEffect.TargetPosition;
         int nTargetPeopleEffectID = (int)EToEffect.TargetPeopleCircleGreen;
 
@@ -496,6 +496,10 @@ public class RepresentMgr
     // 设置目标点标记
     public static void SetTargetPositionEffect(bool bShow, int nX = 0, int nY = 0)
     {
+        if (m_targetPositionArrow == null)
+        {
+            return;
+        }
         if(bShow)
         {
             float fX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
@@ -729,7 +733,7 @@ public class RepresentMgr
 
         // Detaches the selection circle before the NPC is destroyed, because a child object would
         // be destroyed together with its parent.
-        if (m_targetPeopleCircleGreen.transform.parent == NpcRep.gameObject.transform)
+        if (m_targetPeopleCircleGreen != null && m_targetPeopleCircleGreen.transform.parent == NpcRep.gameObject.transform)
         {
             m_targetPeopleCircleGreen.transform.parent = null;
             m_targetPeopleCircleGreen.SetActive(false);
@@ -767,7 +771,7 @@ public class RepresentMgr
 
         // The selected NPC is taken from the selection circle's parent; 0 means nothing is
         // selected or the parent is not an NPC.
-        if (m_targetPeopleCircleGreen.transform.parent != null)
+        if (m_targetPeopleCircleGreen != null && m_targetPeopleCircleGreen.transform.parent != null)
         {
             ParentTran = m_targetPeopleCircleGreen.transform.parent;
         }

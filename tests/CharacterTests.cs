@@ -96,7 +96,10 @@ public abstract class RepresentTest : EngineTest
     protected static NpcRepresent Create(int nId, int nX, int nY, int nRes, bool bPlayer = false)
     {
         Assert.Equal(1, StubRaiseRepresentEvent(13, nId, nX, nY, nRes, bPlayer ? 1 : 0));
-        return RepresentMgr.GetNpcRepresent(nId);
+        NpcRepresent npc = RepresentMgr.GetNpcRepresent(nId);
+        // The core fills the block it was handed with the NPC's state.
+        Marshal.StructureToPtr(new NpcRepresentData { m_nX = nX, m_nY = nY, m_nMaxHP = 1 }, npc.m_RepDataPtr, false);
+        return npc;
     }
 
     /// Writes the NPC's data block the way the core does.
@@ -228,5 +231,136 @@ public class CharacterEventTests : RepresentTest
         Assert.Equal(1, RepresentMgr.OnLogicReptEvent(3, 7, 4, 5, 6));
         Assert.Equal(nCount + 1, StubGetLastLogicReptEvent(null));
         Assert.Equal(new[] { 3, 7, 4, 5, 6 }, LastLogicEvent());
+    }
+}
+
+public class CharacterRegistryTests : RepresentTest
+{
+    [Fact]
+    public void CreateEvent_MakesTheNpcWithItsDataBlock_TheBodyLoads_RemoveFreesBlockAndObject()
+    {
+        StartGame();
+        Prefab("Model/Npc/Guard.prefab", "Spine");
+        NpcRepresent npc = Create(7, 1000, 2000, 1);
+        Assert.Equal(new Vector3(110, 3, 220), npc.transform.position);
+        int nId;
+        IntPtr pData;
+        StubGetLastRepFinish(0, out nId, out pData);
+        Assert.Equal(7, nId);
+        Assert.Equal(npc.m_RepDataPtr, pData);
+        Assert.Equal(1.8f, npc.GetComponent<CapsuleCollider>().height);
+
+        Assert.Equal(1, StubRaiseRepresentEvent(48, 7, 1, 0, 0, 0));
+        StepUntil(() => npc.m_NpcFeature.GetBodyGameObj() != null);
+        Assert.Equal("Guard(Clone)", npc.m_NpcFeature.GetBodyGameObj().name);
+        Assert.Same(npc.transform, npc.m_NpcFeature.GetBodyGameObj().transform.parent);
+        Assert.Equal(new[] { (int)LogicRepEventDef.logic_rep_feature_finish, 7, 0, 0, 0 }, LastLogicEvent());
+
+        Assert.Equal(1, StubRaiseRepresentEvent(0, 7, 0, 0, 0, 0));
+        Assert.Null(RepresentMgr.GetNpcRepresent(7));
+        Assert.Equal(IntPtr.Zero, npc.m_RepDataPtr);
+        Host.Step();
+        Assert.True(npc == null);
+    }
+
+    [Fact]
+    public void Registry_RemoveBeforeTheMarkersLoad_SameIdReplaces_PlayerCleared_SelectionCircleSurvives()
+    {
+        StartGame(false);
+        Create(3, 0, 0, 2);
+        Assert.Equal(1, StubRaiseRepresentEvent(0, 3, 0, 0, 0, 0));
+        Assert.Equal(1, StubRaiseRepresentEvent(16, 0, 0, 0, 0, 0));
+        Assert.Equal(0, RepresentMgr.GetTargetSelectNpcId());
+        StepUntil(() => RepresentMgr.m_targetPeopleCircleGreen != null && RepresentMgr.m_targetPositionArrow != null);
+
+        NpcRepresent first = Create(4, 0, 0, 2, true);
+        Assert.Same(first, RepresentMgr.m_Player);
+        Assert.NotNull(first.GetComponent<Rigidbody>());
+        NpcRepresent second = Create(4, 100, 0, 2);
+        Assert.Same(second, RepresentMgr.GetNpcRepresent(4));
+        Assert.Null(RepresentMgr.m_Player);
+        Host.Step();
+        Assert.True(first == null);
+
+        second.SetSelectedEffect(true);
+        Assert.Equal(4, RepresentMgr.GetTargetSelectNpcId());
+        RepresentMgr.RemoveNpc(4);
+        Host.Step();
+        Assert.True(RepresentMgr.m_targetPeopleCircleGreen != null);
+        Assert.Null(RepresentMgr.m_targetPeopleCircleGreen.transform.parent);
+        Assert.False(RepresentMgr.m_targetPeopleCircleGreen.activeSelf);
+    }
+}
+
+public class CharacterActivityTests : RepresentTest
+{
+    static NpcRepresent Other(int nId, int nX)
+    {
+        NpcRepresent npc = Create(nId, nX, 0, 2);
+        StubRaiseRepresentEvent(54, nId, (int)enumKIND.KIND_PLAYER, 0, 0, 0);
+        return npc;
+    }
+
+    [Fact]
+    public void Activity_ShowsOnlyTheNearestPlayers_HalvingTheLimitAtLowFrameRate()
+    {
+        StartGame();
+        Create(1, 0, 0, 2, true);
+        NpcRepresent far = Other(13, 300), near = Other(11, 100), mid = Other(12, 200);
+        Tick();
+        RepresentMgr.SetMaxShowNpcCount(2);
+        Tick();
+        Assert.True(near.m_bNpcRepresent && mid.m_bNpcRepresent);
+        Assert.False(far.m_bNpcRepresent);
+        Assert.False(far.m_EffectRoot.gameObject.activeSelf);
+        try
+        {
+            Main.m_nRenderFPS = 10;
+            GameWorld.m_nLogicFrame = GameWorld.m_nGameFPS * 30 - 1;
+            Tick();
+            Assert.True(near.m_bNpcRepresent);
+            Assert.False(mid.m_bNpcRepresent);
+        }
+        finally
+        {
+            Main.m_nRenderFPS = 30;
+        }
+        GameWorld.m_nLogicFrame = GameWorld.m_nGameFPS * 60 - 1;
+        Tick();
+        Assert.True(mid.m_bNpcRepresent);
+        Assert.Equal(new[] { (int)LogicRepEventDef.logic_rep_npc_restore_res, 12, 0, 0, 0 }, LastLogicEvent());
+    }
+
+    [Fact]
+    public void DataBlock_IsReadEachLogicTick_AndPositionDirectionSizeAndClipTimeAreSmoothedEachFrame()
+    {
+        Prefab("Model/Npc/Guard.prefab").AddComponent<Animation>().AddClip(Clip(2f), "st");
+        StartGame();
+        NpcRepresent npc = Create(7, 0, 0, 1);
+        StubRaiseRepresentEvent(48, 7, 1, 0, 0, 0);
+        StepUntil(() => npc.m_NpcFeature.GetBodyGameObj() != null);
+        Write(npc, d => { d.m_nX = 0; d.m_byActId = 1; d.m_nActFrame = 1; d.m_nTotalFrame = 10; d.m_nDir = 42; return d; });
+        Tick();
+        double t1 = FrameInterpolation.m_slfFrameTickCount;
+        StubRaiseRepresentEvent(14, 7, 16, 1, 0, 0);                            // turn slowly
+        StubRaiseRepresentEvent(22, 7, 150, 10, 0, 0);                          // grow to 1.5
+        Write(npc, d => { d.m_nX = 1000; d.m_nActFrame = 5; d.m_nDir = 16; return d; });
+        Tick();
+        double t2 = FrameInterpolation.m_slfFrameTickCount;
+        Assert.InRange(npc.transform.eulerAngles.y, 91f, 235f);
+        Assert.InRange(npc.transform.localScale.x, 1.01f, 1.49f);
+
+        GameWorld.m_nLogicTickTime = (long)t1 + 80 + (long)((t2 - t1) / 2);
+        Host.Step();
+        float f = (float)((GameWorld.m_nLogicTickTime - 80 - t1) / (t2 - t1));
+        Assert.Equal(100 + 10 * f, npc.transform.position.x, 2);
+        Assert.Equal(0.2f + 0.8f * f, npc.m_NpcFeature.GetBodyPart().m_AnimationState.time, 2);
+
+        GameWorld.m_nLogicTickTime = (long)t2 + 200;
+        Host.Step(12);
+        Assert.Equal(110f, npc.transform.position.x, 3);
+        Assert.Equal(1f, npc.m_NpcFeature.GetBodyPart().m_AnimationState.time, 3);
+        Assert.Equal(90f, npc.transform.eulerAngles.y, 2);
+        Assert.Equal(1.5f, npc.transform.localScale.x, 3);
     }
 }
