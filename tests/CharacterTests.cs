@@ -7,6 +7,15 @@ using CoreInterface;
 using UnityEngine;
 using Xunit;
 
+/// Main's per-frame deferred tasks (cached loads finish through them); the logic frames run in Tick.
+public class AsyncFrame : MonoBehaviour
+{
+    void Update()
+    {
+        AsyncBaseNP.AsyncBase.Activate();
+    }
+}
+
 /// Starts the managers as Main does and drives the core stand-in as the native logic would.
 public abstract class RepresentTest : EngineTest
 {
@@ -52,10 +61,19 @@ public abstract class RepresentTest : EngineTest
         AvatarHeadMgr.Init();
         AvatarHeadInfoMgr.Init();
         FrameInterpolation.Init(GameWorld.m_nGameFPS);
+        new GameObject("Frame").AddComponent<AsyncFrame>();
         if (bMarkers)
         {
-            StepUntil(() => RepresentMgr.m_targetPeopleCircleGreen != null && RepresentMgr.m_targetPositionArrow != null);
+            // Loads finish in the order asked, so this one comes after the markers and the heads.
+            bool bLoaded = false;
+            ResourceLoader.LoadResourceAsync("Sentinel.prefab", (o, p) => bLoaded = true, null);
+            StepUntil(() => bLoaded);
         }
+    }
+
+    protected static T Add<T>(GameObject root, string szPath) where T : Component
+    {
+        return root.transform.Find(szPath).gameObject.AddComponent<T>();
     }
 
     static IEnumerator Wrap(IEnumerator inner, Action done)
@@ -362,5 +380,141 @@ public class CharacterActivityTests : RepresentTest
         Assert.Equal(1f, npc.m_NpcFeature.GetBodyPart().m_AnimationState.time, 3);
         Assert.Equal(90f, npc.transform.eulerAngles.y, 2);
         Assert.Equal(1.5f, npc.transform.localScale.x, 3);
+    }
+}
+
+public class CharacterTests : RepresentTest
+{
+    static void CharacterPrefabs()
+    {
+        GameObject body = Prefab("Model/Player/Body101.prefab", "Spine/RightHand", "Spine/LeftHand", "Spine/Back", "Spine/Head", "Mesh");
+        Animation anim = body.AddComponent<Animation>();
+        anim.AddClip(Clip(2f), "st");
+        anim.AddClip(Clip(1f), "hrun");
+        Add<MeshRenderer>(body, "Mesh").sharedMaterial = new Material(Shader.Find("Game/Character"));
+        Prefab("Model/Horse/Horse401.prefab", "Saddle").AddComponent<Animation>().AddClip(Clip(1f), "hrun");
+        Prefab("Model/Weapon/Blade201.prefab", "Edge");
+        Prefab("Model/Weapon/Blade201_L.prefab", "Edge");
+        Prefab("Model/Wing/Wing301.prefab");
+        Prefab("Effect/Skill/Hit.prefab").AddComponent<ParticleSystem>();
+        Host.PutResource("Animation/Player/Body101_run.anim", Clip(1f));
+    }
+
+    static NpcRepresent Dressed(int nId, bool bPlayer, params int[] parts)
+    {
+        NpcRepresent npc = Create(nId, 1000, 2000, 2, bPlayer);
+        Assert.Equal(1, StubRaiseRepresentEvent(48, nId, 2, 101, 0, 0));
+        for (int i = 0; i < parts.Length; i += 2)
+        {
+            Assert.Equal(1, StubRaiseRepresentEvent(49, nId, parts[i], parts[i + 1], 0, 0));
+        }
+        StepUntil(() => npc.m_NpcFeature.m_nLoadPartCount == 0);
+        return npc;
+    }
+
+    [Fact]
+    public void Body_HorseAndParts_LoadAndBindToTheirSlots_ThenFeatureFinishGoesToTheCore()
+    {
+        CharacterPrefabs();
+        StartGame();
+        int nEvents = StubGetLastLogicReptEvent(null);
+        NpcFeature f = Dressed(1, true, 1, 201, 2, 301, 3, 401).m_NpcFeature;
+        Assert.Equal("Saddle", f.GetBodyGameObj().transform.parent.name);
+        Assert.Same(RepresentMgr.GetNpcRepresent(1).transform, f.GetHorseGameObj().transform.parent);
+        NpcPart barb = f.GetLayerPart(1);
+        Assert.Equal("RightHand", barb.m_GameObject.transform.parent.name);
+        Assert.Equal("Blade201_L(Clone)", barb.m_GameObject.name);
+        Assert.Equal("LeftHand", barb.m_GameObjectExt.transform.parent.name);
+        Assert.Equal("Back", f.GetLayerPart(2).m_GameObject.transform.parent.name);
+        Assert.Equal(nEvents + 1, StubGetLastLogicReptEvent(null));
+        Assert.Equal(new[] { (int)LogicRepEventDef.logic_rep_feature_finish, 1, 0, 0, 0 }, LastLogicEvent());
+    }
+
+    [Fact]
+    public void DefRepresentInfo_MasksThePlayersRenderers_InTheColourOfTheSettings()
+    {
+        CharacterPrefabs();
+        StartGame();
+        Material[] mine = Dressed(1, true).m_NpcFeature.GetBodyGameObj().GetComponentInChildren<MeshRenderer>().sharedMaterials;
+        Material[] other = Dressed(8, false).m_NpcFeature.GetBodyGameObj().GetComponentInChildren<MeshRenderer>().sharedMaterials;
+        Assert.Equal(2, mine.Length);
+        Assert.Equal("DraleZo/CharacterMask", mine[0].shader.name);
+        Assert.Equal(new Color(0, 128 / 255f, 1, 1), mine[0].GetColor("_MaskColor"));
+        Assert.Equal("Game/Character", mine[1].shader.name);
+        Assert.Single(other);
+    }
+
+    [Fact]
+    public void Actions_PlayWithTheNewActionsCrossFade_MissingClipsLoadOnDemand_BQAndRideTables()
+    {
+        CharacterPrefabs();
+        StartGame();
+        NpcRepresent npc = Dressed(1, true, 1, 201);
+        NpcFeature f = npc.m_NpcFeature;
+        Write(npc, d => { d.m_byActId = 1; d.m_nActFrame = 1; d.m_nTotalFrame = 10; return d; });
+        Tick();
+        Assert.Equal("st", f.m_strCurAni);
+        Assert.Equal(0.1f, f.m_fCurCrossFade);
+
+        Write(npc, d => { d.m_byActId = 2; return d; });
+        Tick();
+        Assert.Equal("run", f.m_strCurAni);
+        Assert.Equal(0.25f, f.m_fCurCrossFade);
+        StepUntil(() => f.GetBodyPart().m_Animation.GetClip("run") != null);
+        Tick();
+        Assert.Equal("run", f.GetBodyPart().m_AnimationState.name);
+        Assert.Equal(0.25f, f.m_fCurCrossFade);
+
+        Write(npc, d => { d.m_byActResType = 1; d.m_byActId = 1; return d; });
+        Tick();
+        Assert.Equal("wave", f.m_strCurAni);
+        Assert.Equal(0.45f, f.m_fCurCrossFade);
+        Assert.False(f.GetLayerPart(1).m_bVisible);
+
+        StubRaiseRepresentEvent(49, 1, 3, 401, 0, 0);
+        StepUntil(() => f.IsRide());
+        Write(npc, d => { d.m_byActResType = 0; d.m_byActId = 2; return d; });
+        Tick();
+        Assert.Equal("hrun", f.m_strCurAni);
+        Assert.Equal(0.35f, f.m_fCurCrossFade);
+        Assert.True(f.GetLayerPart(1).m_bVisible);
+    }
+
+    [Fact]
+    public void Effects_BindToSlots_Unbind_Clear_LockedRotationOnBothCopies_WorldPositionRepeatable()
+    {
+        CharacterPrefabs();
+        StartGame();
+        NpcRepresent npc = Dressed(1, true, 1, 201);
+        Assert.Equal(1, StubRaiseRepresentEvent(6, 1, 10, 0, 1, 10));
+        NpcEffectInfo info = npc.GetNpcEffectInfo(10);
+        StepUntil(() => info.m_EffectPlay != null);
+        GameObject effect = info.m_EffectPlay.gameObject;
+        Assert.Equal("Head", effect.transform.parent.name);
+        Assert.Equal(1, StubRaiseRepresentEvent(8, 1, 10, 0, 0, 0));
+        Assert.Null(effect.transform.parent);
+        Assert.True(effect.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentEvent(7, 1, 10, 0, 0, 0));
+        Assert.Null(npc.GetNpcEffectInfo(10));
+        Host.Step();
+        Assert.True(effect == null);
+
+        StubRaiseRepresentEvent(6, 1, 10, 0, 1, 101);                           // slot on both barb objects
+        Assert.True(npc.SetEffectRotate(10, 0, 90, 0));
+        info = npc.GetNpcEffectInfo(10);
+        StepUntil(() => info.m_EffectPlay2 != null);
+        Assert.Equal("FollowRoot", info.m_EffectPlay2.transform.parent.name);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), info.m_EffectPlay.transform.localRotation) < 0.01f);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), info.m_EffectPlay2.transform.localRotation) < 0.01f);
+
+        StubRaiseRepresentEvent(6, 1, 10, 0, 1, 0);
+        info = npc.GetNpcEffectInfo(10);
+        StepUntil(() => info.m_EffectPlay != null);
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.True(npc.SetEffectWorldPosition(10, 1300, 2400));
+            Assert.Equal(113f, info.m_EffectPlay.transform.position.x, 3);
+            Assert.Equal(224f, info.m_EffectPlay.transform.position.z, 3);
+        }
     }
 }
