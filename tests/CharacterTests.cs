@@ -49,7 +49,7 @@ public abstract class RepresentTest : EngineTest
         CoreDll.CoreInit(LuaManager.m_Lua.L, GameWorld.m_szUserPath, false, "");
         bool bDone = false;
         CoroutineManager.FTStartCoroutine(Wrap(ResourceLoader.Init(), () => bDone = true));
-        StepUntil(() => bDone);
+        StepUntil(() => bDone, 3000);                                            // WWW reads on a worker thread
         GameWorld.Init(uiRoot);
         // UiManager.Init (another issue) stops at its missing UI tables; the head panel it makes is set here.
         UiManager.m_UiRoot = uiRoot;
@@ -117,6 +117,14 @@ public abstract class RepresentTest : EngineTest
         NpcRepresent npc = RepresentMgr.GetNpcRepresent(nId);
         // The core fills the block it was handed with the NPC's state.
         Marshal.StructureToPtr(new NpcRepresentData { m_nX = nX, m_nY = nY, m_nMaxHP = 1 }, npc.m_RepDataPtr, false);
+        return npc;
+    }
+
+    /// Another player's character (kind set by the core's info event).
+    protected static NpcRepresent Other(int nId, int nX)
+    {
+        NpcRepresent npc = Create(nId, nX, 0, 2);
+        StubRaiseRepresentEvent(54, nId, (int)enumKIND.KIND_PLAYER, 0, 0, 0);
         return npc;
     }
 
@@ -312,13 +320,6 @@ public class CharacterRegistryTests : RepresentTest
 
 public class CharacterActivityTests : RepresentTest
 {
-    static NpcRepresent Other(int nId, int nX)
-    {
-        NpcRepresent npc = Create(nId, nX, 0, 2);
-        StubRaiseRepresentEvent(54, nId, (int)enumKIND.KIND_PLAYER, 0, 0, 0);
-        return npc;
-    }
-
     [Fact]
     public void Activity_ShowsOnlyTheNearestPlayers_HalvingTheLimitAtLowFrameRate()
     {
@@ -516,5 +517,180 @@ public class CharacterTests : RepresentTest
             Assert.Equal(113f, info.m_EffectPlay.transform.position.x, 3);
             Assert.Equal(224f, info.m_EffectPlay.transform.position.z, 3);
         }
+    }
+
+    static AvatarHead HeadPrefab()
+    {
+        GameObject root = Prefab("UI/Prefabs/PlayerHead.prefab", "Name", "Kin", "Honor", "Special", "Talk", "TalkBg", "Series",
+            "NormalBlood/Foreground", "MonsterBlood/Foreground", "BossBlood/Foreground", "NpcTitle/Label", "NpcTitle/Sprite");
+        root.AddComponent<UIFollowTarget>();
+        AvatarHead h = root.AddComponent<AvatarHead>();
+        h.PlayerName = Add<UILabel>(root, "Name");
+        h.KinTitle = Add<UILabel>(root, "Kin");
+        h.HonorTitle = Add<UISprite>(root, "Honor");
+        h.NpcSpecialWorld = Add<UILabel>(root, "Special");
+        h.NpcTalkContent = Add<UILabel>(root, "Talk");
+        h.NpcTalkMix = Add<UIMixLabel>(root, "Talk");
+        h.NpcTalkBg = Add<UISprite>(root, "TalkBg");
+        h.NpcSeries = Add<UISprite>(root, "Series");
+        h.NormalBlood = Add<UISprite>(root, "NormalBlood");
+        h.MonsterBlood = Add<UISprite>(root, "MonsterBlood");
+        h.BossBlood = Add<UISprite>(root, "BossBlood");
+        foreach (string s in new[] { "NormalBlood", "MonsterBlood", "BossBlood" }) Add<UISprite>(root, s + "/Foreground");
+        h.MainNpcTitle = root.transform.Find("NpcTitle").gameObject;
+        h.NpcLabelTitle = Add<UILabel>(root, "NpcTitle/Label");
+        h.NpcSpriteTitle = Add<UISprite>(root, "NpcTitle/Sprite");
+        // The UI name tables belong to UiLoadSetting (another issue); empty ones give the plain style.
+        UiLoadSetting.m_NameColorSetting = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, string>>();
+        UiLoadSetting.m_NameColorSetting[0] = new System.Collections.Generic.Dictionary<int, string>();
+        UiLoadSetting.m_NameStyle = new System.Collections.Generic.Dictionary<string, NameStyleSetting>();
+        return h;
+    }
+
+    [Fact]
+    public void HeadUi_ShowsNameTitleHealthAndTalk_DamageNumbersFlyStaggered()
+    {
+        HeadPrefab();
+        StartGame();
+        NpcRepresent npc = Create(7, 1000, 2000, 2);
+        AvatarHead head = UiManager.m_HeadUiPanel.GetComponentInChildren<AvatarHead>(true);
+        Assert.True(head.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentStrEvent(0, 7, "Guard", ""));
+        Assert.Equal("Guard", head.PlayerName.text);
+        Assert.Equal(1, StubRaiseRepresentStrEvent(4, 7, "Captain", "2,0,0,0"));
+        Assert.Equal("Captain", head.NpcLabelTitle.text);
+        Assert.Equal(new Color(1, 0, 0, 1), head.NpcLabelTitle.color);
+        Assert.True(head.MainNpcTitle.activeSelf);
+        Write(npc, d => { d.m_nCurHP = 30; d.m_nMaxHP = 120; return d; });
+        Tick();
+        Assert.Equal(0.25f, head.NormalBlood.transform.Find("Foreground").GetComponent<UISprite>().fillAmount);
+        Assert.Equal(1, StubRaiseRepresentStrEvent(7, 7, "Hello", "0"));
+        Assert.True(head.NpcTalkContent.gameObject.activeSelf && head.NpcTalkBg.gameObject.activeSelf);
+        Tick();
+        Assert.False(head.NpcTalkContent.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentEvent(43, 7, 0, 0, 0, 0));
+        Assert.False(head.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentEvent(43, 7, 1, 0, 0, 0));
+        Assert.True(head.gameObject.activeSelf);
+
+        HUDText hud = null;
+        StepUntil(() => (hud = UiManager.m_HeadUiPanel.GetComponentInChildren<HUDText>(true)) != null);
+        Assert.Equal(1, StubRaiseRepresentEvent(1, 7, 3, 40, 0, 0));
+        System.Threading.Thread.Sleep(250);                                     // past the 0.2 s interval
+        Assert.Equal(1, StubRaiseRepresentEvent(1, 7, 2, 350, 0, 0));
+        Assert.Equal(1, StubRaiseRepresentEvent(1, 7, 2, 120, 0, 0));
+        Assert.Equal(new[] { 40, 350, 120 }, hud.entries.ConvertAll(e => e.value).ToArray());
+        Assert.Equal(0f, hud.entries[1].time - hud.entries[0].time, 3);
+        Assert.Equal(0.1f, hud.entries[2].time - hud.entries[1].time, 3);
+    }
+
+    [Fact]
+    public void ResourceBudget_PerFactionBucket_PathsSharedByAll_ShownAndForcedOnesPass_OthersHidden()
+    {
+        StartGame();
+        NpcRepresent a = Other(11, 100), b = Other(12, 200), c = Other(13, 300), d = Other(14, 400), e = Other(15, 500);
+        StubRaiseRepresentEvent(57, 11, 2, 102, 1, 0);
+        StubRaiseRepresentEvent(57, 12, 2, 103, 5, 0);                          // 5 % 4: faction 1's bucket
+        StubRaiseRepresentEvent(57, 13, 2, 101, 1, 0);
+        Assert.True(a.m_bValidFeatureRes && b.m_bValidFeatureRes);
+        Assert.False(c.m_bValidFeatureRes);
+        Assert.False(c.m_bNpcRepresent);
+        StubRaiseRepresentEvent(48, 13, 2, 101, 0, 0);
+        Assert.True(c.m_bHaveLoadFeature);
+        Assert.Equal(0, c.m_NpcFeature.GetBodyPart().m_Res.m_nID);
+
+        StubRaiseRepresentEvent(57, 14, 2, 102, 2, 0);                          // allowed for faction 1 already
+        Assert.True(d.m_bValidFeatureRes);
+        StubRaiseRepresentEvent(57, 15, 2, 101, 1, 1);                          // forced
+        Assert.True(e.m_bValidFeatureRes);
+        RepresentMgr.SetCanLoadResPath(4, 0);
+        RepresentMgr.ClearCanLoadResPath();
+        RepresentMgr.AddShowRepNpc(13);
+        StubRaiseRepresentEvent(57, 13, 2, 101, 1, 0);
+        Assert.True(c.m_bValidFeatureRes);
+    }
+
+    [Fact]
+    public void Markers_ArrowAndCircleFollowTheirTarget_DirectionRingWhileCharging_WorldEffectsPlaced()
+    {
+        Prefab("Effect/Skill/Hit.prefab").AddComponent<ParticleSystem>();
+        Prefab("Effect/Skill/Hit_Low.prefab").AddComponent<ParticleSystem>();
+        StartGame();
+        NpcRepresent player = Create(1, 520, 600, 2, true);
+        GameObject arrow = RepresentMgr.m_targetPositionArrow;
+        RepresentMgr.SetTargetPositionEffect(true, 500, 600);
+        Assert.True(arrow.activeSelf);
+        Assert.True(Vector3.Distance(new Vector3(105, 3.2f, 206), arrow.transform.position) < 0.001f);
+        Assert.True(Vector2.Distance(new Vector2(500, 600), RepresentMgr.GetTargetEffectPos()) < 0.1f);
+        Tick();
+        Tick();                                                                 // the player is within 1 unit
+        Assert.False(arrow.activeSelf);
+        Assert.Equal(new Vector2(-1, -1), RepresentMgr.GetTargetEffectPos());
+        RepresentMgr.SetTargetPositionEffect(true, 5000, 600);
+        Assert.Equal(1, StubRaiseRepresentEvent(16, 0, 0, 0, 0, 0));
+        Assert.False(arrow.activeSelf);
+
+        NpcRepresent npc = Create(7, 1000, 2000, 2);
+        npc.SetSelectedEffect(true);
+        Assert.Same(npc.transform, RepresentMgr.m_targetPeopleCircleGreen.transform.parent);
+        Assert.True(RepresentMgr.m_targetPeopleCircleGreen.activeSelf);
+        Assert.Equal(7, RepresentMgr.GetTargetSelectNpcId());
+        RepresentMgr.ClearTargetPeopleFlag();
+        Assert.Equal(0, RepresentMgr.GetTargetSelectNpcId());
+
+        Assert.Equal(1, StubRaiseRepresentEvent(46, 1, 0, 0, 0, 0));
+        StepUntil(() => player.m_directionEffect != null);
+        Assert.Same(player.transform, player.m_directionEffect.transform.parent);
+        Write(player, d => { d.m_byActId = 1; d.m_byDoing = (byte)enumNPC_DOING.do_charge; return d; });
+        Tick();
+        Assert.True(player.m_directionEffect.activeSelf);
+
+        RepresentMgr.PlayEffect(10, 300, 400, 0);
+        GameObject hit = null;
+        StepUntil(() => (hit = GameObject.Find("Hit(Clone)")) != null);
+        Assert.Equal(new Vector3(103, 3, 204), hit.transform.position);
+        Assert.NotNull(hit.GetComponent<EffectPlay>());
+        RepresentMgr.SetUseLowRes(true);
+        Assert.Equal(1, StubRaiseRepresentEvent(4, 10, 0, 300, 400, 7));       // launched by another NPC
+        StepUntil(() => GameObject.Find("Hit_Low(Clone)") != null);
+    }
+
+    [Fact]
+    public void SceneObjectAnimations_PlayAndFinish_QualityAndGraphicsSettingsApply()
+    {
+        StartGame(false);
+        LuaManager.m_Lua.DoString("Ui = Ui or {} function Ui:OnSceneAniFinish(obj, ani) FINISHED = obj .. '/' .. ani end");
+        GameObject map = new GameObject("scene");
+        GameObject door = new GameObject("Door"), lamp = new GameObject("Lamp");
+        door.transform.parent = map.transform;
+        door.AddComponent<Animation>().AddClip(Clip(1f), "open");
+        lamp.AddComponent<Animation>().AddClip(Clip(3f), "glow");
+        SceneMgr.MapObject = map;
+        SceneMgr.UpdateMapAnimationInfo();
+
+        RepresentMgr.PlaySceneAnimation("Door", "open", 2f, true, true);
+        Assert.True(door.GetComponent<Animation>().IsPlaying("open"));
+        Host.Step(14);
+        Assert.True(door.activeSelf);
+        Host.Step(3);
+        Assert.False(door.activeSelf);
+        Assert.Equal("Door/open", LuaManager.m_Lua["FINISHED"]);
+        Assert.Equal(3f, RepresentMgr.PlayActivedSceneAnimation("Lamp", "glow"));
+        Assert.Equal(0f, RepresentMgr.PlayActivedSceneAnimation("Nothing", "glow"));
+        RepresentMgr.SetSceneObjActive("Door", true);
+        Assert.True(door.activeSelf);
+
+        RepresentMgr.ApplyQualityLevel(RepresentMgr.GetQualityIndex("Good"));
+        Assert.Equal(3, RepresentMgr.GetQualityLevel());
+        Assert.Equal(0, RepresentMgr.GetQualityIndex("Unknown"));
+        RepresentMgr.SetVSyncFPS(45);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Equal(45, Application.targetFrameRate);
+        Screen.SetResolution(1281, 721, true);
+        RepresentMgr.SetResolution(0.5);
+        Assert.Equal(640, Screen.width);
+        Assert.Equal(360, Screen.height);
+        RepresentMgr.ShowFog(false);
+        Assert.False(RenderSettings.fog);
     }
 }
