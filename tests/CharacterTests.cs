@@ -27,7 +27,7 @@ public abstract class RepresentTest : EngineTest
 
     protected static readonly Vector3 s_vMap = new Vector3(100, 3, 200);
 
-    /// Main's start-up from Lua to the managers (no splash, no updater); bEffects: the marker prefabs load.
+    /// Main's start-up from Lua to the managers (no splash, no updater); bMarkers: waits for the marker and head prefabs.
     protected void StartGame(bool bMarkers = true)
     {
         Host.PersistentDataPath = m_szTempDir;
@@ -557,6 +557,10 @@ public class CharacterTests : RepresentTest
         Assert.True(head.gameObject.activeSelf);
         Assert.Equal(1, StubRaiseRepresentStrEvent(0, 7, "Guard", ""));
         Assert.Equal("Guard", head.PlayerName.text);
+        Assert.False(head.KinTitle.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentStrEvent(1, 7, "Clan", ""));
+        Assert.True(head.KinTitle.gameObject.activeSelf);
+        Assert.Equal("Clan", head.KinTitle.text);
         Assert.Equal(1, StubRaiseRepresentStrEvent(4, 7, "Captain", "2,0,0,0"));
         Assert.Equal("Captain", head.NpcLabelTitle.text);
         Assert.Equal(new Color(1, 0, 0, 1), head.NpcLabelTitle.color);
