@@ -97,8 +97,9 @@ namespace UnityEngine
         public void SetTexture(string propertyName, Texture texture) { Props[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 
-        // The stand-in's shaders carry no tags, so the default is given back.
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue) { return defaultValue; }
+        // The stand-in's shaders carry no tags: a tag set on the material (SetOverrideTag), else the default.
+        public string GetTag(string tag, bool searchFallbacks, string defaultValue) { return Get("tag:" + tag, defaultValue); }
+        public void SetOverrideTag(string tag, string val) { Props["tag:" + tag] = val; }
 
         T Get<T>(string propertyName, T fallback)
         {
