@@ -164,7 +164,7 @@ public class EffectPlay : MonoBehaviour
 			int nCnt = m_EffectAni.Length;
 			for (int i = 0; i < nCnt; ++i)
 			{
-				m_EffectAni[i].Play(0);
+				m_EffectAni[i].Play(0, -1, 0f);
 				m_EffectAni[i].speed = fSpeed;
 			}
 		}

@@ -40,7 +40,7 @@ public class EffectRenderQueue : MonoBehaviour {
     // Update is called once per frame
     void Update()
     {
-        if (ParentWidget != null && ParentWidget.drawCall!=null && nRenderQueue != ParentWidget.drawCall.renderQueue)
+        if (ParentWidget != null && ParentWidget.drawCall!=null && nRenderQueue != ParentWidget.drawCall.renderQueue + nAddQueue)
         {
             // For example, a draw call queue of 3000 with nAddQueue 2 gives 3002.
             nRenderQueue = ParentWidget.drawCall.renderQueue + nAddQueue;

@@ -21,9 +21,9 @@ class MoveEffect : MonoBehaviour
 	void Update()
 	{
 		float fTime = Time.time - fBeginTime;
-		// The last frame stops at the last interpolated point rather than setting m_VTo exactly.
 		if (fTime >= m_fMoveTime)
 		{
+			transform.localPosition = m_VTo;
 			enabled = false;
 		}
 		else

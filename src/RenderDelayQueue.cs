@@ -69,13 +69,7 @@ public class RenderDelayQueue : MonoBehaviour
         for (int i = 0; i < iMatCount; ++i)
         {
             string renderQueue = GetComponent<Renderer>().materials[i].GetTag("Queue", true, "Geometry");
-            int rq = -1;
-            // A tag that is missing from the table leaves rq at -1, so that material keeps its
-            // current queue.
-            if (RepresentSetting.m_RenderQueueValue.ContainsKey(renderQueue))
-            {
-                rq = RepresentSetting.m_RenderQueueValue[renderQueue];
-            }
+            int rq = RepresentSetting.GetRenderQueueTag(renderQueue);
             // With a base of 3000 and an offset of 2 the queue becomes 3002; an offset of 0 uses
             // the base alone.
             if (m_nRenderQueue[i] != 0 && rq > 0)

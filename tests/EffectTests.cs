@@ -1,38 +1,25 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
-public class MissileTests : EngineTest
+/// The resources as Main starts them, over a temp persistent folder.
+public abstract class FxTest : EngineTest
 {
-    [DllImport("ClientScene")] static extern int StubRaiseRepresentEvent(int nType, int p1, int p2, int p3, int p4, int p5);
-    [DllImport("ClientScene")] static extern int StubGetLastRepFinish(int bMissile, out int nId, out IntPtr pRepData);
+    protected static readonly Type s_SceneMgr = typeof(GameWorld).Assembly.GetType("SceneMgr");
 
-    static readonly Type s_SceneMgr = typeof(GameWorld).Assembly.GetType("SceneMgr");
-    const string ArrowPath = "Effect/Missile/Arrow.prefab";
-
-    public MissileTests()
+    protected void StartResources()
     {
-        // The managers as Main starts them; the sound table is the test's own.
         Host.PersistentDataPath = m_szTempDir;
         ResourceLoader.szPersistentDataPath = null;
         Directory.CreateDirectory(Path.Combine(m_szTempDir, "Res/Setting"));
-        File.WriteAllText(Path.Combine(m_szTempDir, "Res/Setting/Sound.tab"), "SoundID\tBank\tSound\n31\tFight\tPlay_Arrow\n");
-        new GameObject("WwiseGlobal").AddComponent<AkAudioListener>();
         LuaManager.Init();
         bool bDone = false;
         CoroutineManager.FTStartCoroutine(Then(ResourceLoader.Init(), () => bDone = true));
         StepUntil(() => bDone);
-        GameWorld.Init(null);
-        s_SceneMgr.GetMethod("Init").Invoke(null, null);
-        RepresentMgr.Init();
-        PreloadResource.Init();
-        FrameInterpolation.Init(GameWorld.m_nGameFPS);
-        s_SceneMgr.GetField("s_vCurMapInfo").SetValue(null, new Vector3(10f, 1f, 20f));   // the map's origin and ground
-        s_SceneMgr.GetField("s_bOnLoadingScene").SetValue(null, false);
-        RepresentMgr.m_bShowAllObj = true;
     }
 
     public override void Dispose()
@@ -45,6 +32,51 @@ public class MissileTests : EngineTest
     {
         yield return CoroutineManager.FTStartCoroutine(inner);
         done();
+    }
+
+    protected static GameObject Child(GameObject parent, string szName)
+    {
+        GameObject obj = new GameObject(szName);
+        obj.transform.parent = parent.transform;
+        return obj;
+    }
+
+    protected static Material[] Mats(params string[] tags)
+    {
+        Material[] mats = new Material[tags.Length];
+        for (int i = 0; i < tags.Length; i++)
+        {
+            mats[i] = new Material(Shader.Find("Fx/Shader" + i));
+            if (tags[i] != null)
+            {
+                mats[i].SetOverrideTag("Queue", tags[i]);
+            }
+        }
+        return mats;
+    }
+}
+
+public class MissileTests : FxTest
+{
+    [DllImport("ClientScene")] static extern int StubRaiseRepresentEvent(int nType, int p1, int p2, int p3, int p4, int p5);
+    [DllImport("ClientScene")] static extern int StubGetLastRepFinish(int bMissile, out int nId, out IntPtr pRepData);
+
+    const string ArrowPath = "Effect/Missile/Arrow.prefab";
+
+    public MissileTests()
+    {
+        // The managers as Main starts them; the sound table is the test's own.
+        StartResources();
+        File.WriteAllText(Path.Combine(m_szTempDir, "Res/Setting/Sound.tab"), "SoundID\tBank\tSound\n31\tFight\tPlay_Arrow\n");
+        new GameObject("WwiseGlobal").AddComponent<AkAudioListener>();
+        GameWorld.Init(null);
+        s_SceneMgr.GetMethod("Init").Invoke(null, null);
+        RepresentMgr.Init();
+        PreloadResource.Init();
+        FrameInterpolation.Init(GameWorld.m_nGameFPS);
+        s_SceneMgr.GetField("s_vCurMapInfo").SetValue(null, new Vector3(10f, 1f, 20f));   // the map's origin and ground
+        s_SceneMgr.GetField("s_bOnLoadingScene").SetValue(null, false);
+        RepresentMgr.m_bShowAllObj = true;
     }
 
     // One logic frame as the core runs it: the core writes the block, then calls Activity; two render frames follow.
@@ -155,5 +187,273 @@ public class MissileTests : EngineTest
         Assert.False(AkSoundEngine.IsPlaying("Play_Arrow", other));
         RepresentMgr.ShowAllRepresentObj(true);
         Assert.True(rep.gameObject.activeSelf);
+    }
+}
+
+public class EffectPlayTests : FxTest
+{
+    // An effect as its prefab holds it: a 1 s animator, a 0.5 s particle system and a part revealed after 0.3 s.
+    static EffectPlay BuildEffect(out Animator anim, out ParticleSystem ps, out Delay delay)
+    {
+        GameObject fx = new GameObject("Fx");
+        AnimationClip clip = new AnimationClip();
+        clip.SetCurve("", typeof(Transform), "localPosition.x", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+        RuntimeAnimatorController ctrl = new RuntimeAnimatorController();
+        ctrl.animationClips = new AnimationClip[] { clip };
+        anim = Child(fx, "Anim").AddComponent<Animator>();
+        anim.runtimeAnimatorController = ctrl;
+        ps = Child(fx, "Sparks").AddComponent<ParticleSystem>();
+        ps.loop = false;
+        ps.duration = 0.5f;
+        delay = Child(fx, "Late").AddComponent<Delay>();
+        delay.delayTime = 0.3f;
+        return fx.AddComponent<EffectPlay>();
+    }
+
+    [Fact]
+    public void PlayAnimation_PlaysEveryPart_FindsTheEnd_CallsBackOnceWithItsParam()
+    {
+        Animator anim;
+        ParticleSystem ps;
+        Delay delay;
+        EffectPlay play = BuildEffect(out anim, out ps, out delay);
+        Host.Step(40);                                  // the prefab's own parts have run out
+        List<object> ends = new List<object>();
+        float fStart = Time.time;
+        // As NpcRepresent starts an effect; the callback stops it as every caller does.
+        play.InitInfo();
+        play.PlayAnimation(1f);
+        play.RegisterEndCallback((e, p) => { ends.Add(p); e.gameObject.SetActive(false); }, "param");
+        Assert.True(ps.isPlaying);
+        Assert.False(delay.gameObject.activeSelf);
+        Assert.InRange(anim.GetCurrentAnimatorStateInfo(0).normalizedTime, 0f, 0.01f);
+
+        StepUntil(() => ends.Count > 0, 60);
+        Assert.InRange(Time.time - fStart, 1f, 1.15f);  // the animator is the longest part
+        Assert.True(delay.gameObject.activeSelf);
+        Host.Step(10);
+        Assert.Equal(new List<object> { "param" }, ends);
+    }
+
+    [Fact]
+    public void Replay_RestartsEveryPart_ClearStopsTheCallback_ScaleIsRelative_CollisionEndsWhenHidden()
+    {
+        Animator anim;
+        ParticleSystem ps;
+        Delay delay;
+        EffectPlay play = BuildEffect(out anim, out ps, out delay);
+        List<float> ends = new List<float>();
+        // A looping effect replays itself from its end callback, as RepresentMgr and NpcRepresent do.
+        play.PlayAnimation(2f);
+        play.RegisterEndCallback((e, p) => { ends.Add(Time.time); e.PlayAnimation(e.m_fCurSpeed); }, null);
+        StepUntil(() => ends.Count == 2, 60);
+        Assert.InRange(ends[1] - ends[0], 0.5f, 0.6f);  // the whole animator again, at speed 2
+        Assert.True(ps.isPlaying);
+
+        // Clearing (as the pool does) drops the callback and resets speed and scale.
+        play.transform.localScale = new Vector3(2f, 2f, 2f);
+        play.ClearEffectPlay(true);
+        Assert.Equal(1f, play.m_fCurSpeed);
+        Assert.Equal(Vector3.one, play.transform.localScale);
+        Host.Step(45);
+        Assert.Equal(2, ends.Count);
+
+        // Particle sizes follow the last scale given.
+        play.ResetParticleScaleSize(2f);
+        ps.startSize = 4f;
+        play.ResetParticleScaleSize(3f);
+        Assert.Equal(6f, ps.startSize, 3);
+
+        // A collision effect ends at once while objects are hidden.
+        bool bShowAll = RepresentMgr.m_bShowAllObj;
+        try
+        {
+            RepresentMgr.m_bShowAllObj = false;
+            play.PlayAnimation(1f);
+            play.m_bCollEffect = true;
+            play.RegisterEndCallback((e, p) => { ends.Add(-1f); e.gameObject.SetActive(false); }, null);
+            Host.Step();
+            Assert.Equal(-1f, ends[2]);
+        }
+        finally
+        {
+            RepresentMgr.m_bShowAllObj = bShowAll;
+        }
+    }
+
+    [Fact]
+    public void DelayDelete_RemovesItsObjectAfterItsTime_AndTurnsOffEndTracking()
+    {
+        GameObject fx = new GameObject("Burst");
+        fx.AddComponent<ParticleSystem>();
+        fx.AddComponent<EffectDelayDelete>().m_fDeadTime = 0.5f;
+        EffectPlay play = fx.AddComponent<EffectPlay>();
+        Assert.False(play.enabled);
+        play.PlayAnimation(1f);                         // nothing tracked, nothing to play
+        Host.Step(14);
+        Assert.True(fx != null);
+        Host.Step(2);
+        Assert.True(fx == null);
+    }
+}
+
+public class EffectHelperTests : FxTest
+{
+    static GameObject BuildRenderers(string szName)
+    {
+        GameObject fx = new GameObject(szName);
+        fx.AddComponent<MeshRenderer>().sharedMaterials = Mats(null, null);
+        Child(fx, "Trail").AddComponent<TrailRenderer>().sharedMaterials = Mats((string)null);
+        return fx;
+    }
+
+    static int[] Queues(GameObject fx)
+    {
+        Material[] a = fx.GetComponent<Renderer>().materials;
+        Material[] b = fx.transform.Find("Trail").GetComponent<Renderer>().materials;
+        return new int[] { a[0].renderQueue, a[1].renderQueue, b[0].renderQueue };
+    }
+
+    [Fact]
+    public void WindowEffect_TakesItsWidgetsDrawCallQueue_AndFollowsItWhenPanelsReorder()
+    {
+        StartResources();
+        RepresentMgr.Init();
+        Host.PutResource("Effect/Ui/Glow.prefab", BuildRenderers("Glow"));
+        GameObject wnd = new GameObject("Bag");
+        UIPanel panel = wnd.AddComponent<UIPanel>();
+        GameObject slot = Child(wnd, "Slot");
+        slot.AddComponent<UISprite>();
+        WndCom com = slot.AddComponent<WndCom>();
+
+        com.ShowEffect("Main", 1002, 1);
+        StepUntil(() => slot.transform.Find("Effect1002") != null, 20);
+        GameObject fx = slot.transform.Find("Effect1002").gameObject;
+        Host.Step();
+        int nQueue = panel.drawCall.renderQueue;
+        Assert.Equal(new int[] { nQueue, nQueue, nQueue }, Queues(fx));
+
+        UIPanel lower = new GameObject("Lower").AddComponent<UIPanel>();
+        lower.depth = -1;
+        Host.Step();
+        Assert.Equal(nQueue + 1, panel.drawCall.renderQueue);
+        Assert.Equal(new int[] { nQueue + 1, nQueue + 1, nQueue + 1 }, Queues(fx));
+    }
+
+    [Fact]
+    public void EffectRenderQueue_AddsItsOffset_AndRewritesOnlyWhenTheDrawCallChanges()
+    {
+        GameObject wnd = new GameObject("Wnd");
+        UIPanel panel = wnd.AddComponent<UIPanel>();
+        UISprite widget = Child(wnd, "Slot").AddComponent<UISprite>();
+        GameObject fx = BuildRenderers("Fx");
+        fx.transform.parent = widget.transform;
+        EffectRenderQueue rq = fx.AddComponent<EffectRenderQueue>();
+        rq.ParentWidget = widget;
+        rq.nAddQueue = 2;
+        Host.Step();
+        int nQueue = panel.drawCall.renderQueue;
+        Assert.Equal(new int[] { nQueue + 2, nQueue + 2, nQueue + 2 }, Queues(fx));
+
+        fx.GetComponent<Renderer>().materials[0].renderQueue = 5;    // left alone while the draw call stays
+        Host.Step(2);
+        Assert.Equal(5, Queues(fx)[0]);
+        panel.startingRenderQueue = 3100;
+        Host.Step(2);
+        Assert.Equal(new int[] { 3102, 3102, 3102 }, Queues(fx));
+    }
+
+    [Fact]
+    public void RenderQueue_AddsOffsetsAtStart_DelayQueue_SetsTagQueuesOnTheSixthFrame()
+    {
+        GameObject obj = new GameObject("Cloth");
+        obj.AddComponent<MeshRenderer>().sharedMaterials = Mats(null, null);
+        obj.AddComponent<RenderQueue>().m_nRenderQueue = new int[] { 5, 0 };
+        GameObject odd = new GameObject("Odd");
+        odd.AddComponent<MeshRenderer>().sharedMaterials = Mats(null, null);
+        odd.AddComponent<RenderQueue>().m_nRenderQueue = new int[] { 5 };      // not one per material: untouched
+
+        GameObject fx = new GameObject("Glow");
+        fx.AddComponent<MeshRenderer>().sharedMaterials = Mats("Transparent+1", "Geometry-10", null);
+        fx.AddComponent<RenderDelayQueue>().m_nRenderQueue = new int[] { 2, 0, 0 };
+        Host.Step(5);
+        Material[] mats = obj.GetComponent<Renderer>().materials;
+        Assert.Equal(2005, mats[0].renderQueue);
+        Assert.Equal(2000, mats[1].renderQueue);
+        Assert.Equal(2000, odd.GetComponent<Renderer>().materials[0].renderQueue);
+        Material[] glow = fx.GetComponent<Renderer>().materials;
+        Assert.Equal(new int[] { 0, 0, 0 }, Array.ConvertAll(glow, m => m.renderQueue));
+        Host.Step();
+        Assert.Equal(new int[] { 3003, 1990, 2000 }, Array.ConvertAll(glow, m => m.renderQueue));
+    }
+
+    [Fact]
+    public void EffectSize_ScalesToTheUiRoot_MoveEffect_EndsOnItsTarget_WeaponEffects_Toggle()
+    {
+        GameObject root = new GameObject("UIRoot");
+        root.AddComponent<UIRoot>();
+        GameObject fx = Child(root, "Spark");
+        ParticleSystem ps = fx.AddComponent<ParticleSystem>();
+        ps.startSize = 1f;
+        ps.startSpeed = 2f;
+        ps.startRotation = 3f;
+        fx.AddComponent<EffectSize>();
+
+        GameObject bolt = new GameObject("Bolt");
+        Type tMove = typeof(GameWorld).Assembly.GetType("MoveEffect");
+        MonoBehaviour move = (MonoBehaviour)bolt.AddComponent(tMove);        // as NpcViewMgr sets it up
+        tMove.GetField("m_fMoveTime").SetValue(move, 0.5f);
+        tMove.GetField("m_VTo").SetValue(move, new Vector3(3f, 0f, 6f));
+        Host.Step(8);
+        float fRatio = root.transform.localScale.x / 0.0031657484f;
+        Assert.Equal(fRatio, ps.startSize, 4);
+        Assert.Equal(2f * fRatio, ps.startSpeed, 4);
+        Assert.Equal(3f * fRatio, ps.startRotation, 4);
+        Assert.InRange(bolt.transform.localPosition.x, 1.3f, 1.7f);
+        Host.Step(10);
+        Assert.Equal(new Vector3(3f, 0f, 6f), bolt.transform.localPosition);
+        Assert.False(move.enabled);
+
+        GameObject npc = new GameObject("Npc");
+        GameObject glow = Child(Child(npc, "Weapon"), "Glow");
+        glow.AddComponent<WeaponEffect>();
+        RepresentMgr.ChangeWeaponState(npc, 0);
+        Assert.False(glow.activeSelf);
+        RepresentMgr.ChangeWeaponState(npc, 2);
+        Assert.True(glow.activeSelf);
+    }
+
+    [Fact]
+    public void RandomParticles_ReplayAfterEachEnd_Cross3_QueuesItsClips()
+    {
+        GameObject obj = new GameObject("Fountain");
+        GameObject sparks = Child(obj, "Sparks");
+        ParticleSystem ps = sparks.AddComponent<ParticleSystem>();
+        ps.loop = false;
+        ps.duration = 0.2f;
+        RandomParticlesPlay random = obj.AddComponent<RandomParticlesPlay>();
+        random.m_goParticles = sparks;
+        random.m_nRandomMaximumTime = 1;               // waits of 0 s
+        Host.Step();
+        Assert.True(ps.isPlaying);
+        StepUntil(() => !sparks.activeSelf, 30);
+        StepUntil(() => sparks.activeSelf && ps.isPlaying, 3);
+
+        GameObject dancer = new GameObject("Dancer");
+        Animation anim = dancer.AddComponent<Animation>();
+        anim.AddClip(new AnimationClip(), "Bow");
+        anim.AddClip(new AnimationClip(), "Spin");
+        PlayAnimationCross3 cross = dancer.AddComponent<PlayAnimationCross3>();
+        cross.clipname1 = "Bow";
+        cross.mspeed1 = 1.5f;
+        cross.clipname2 = "Spin";
+        cross.loop2 = 2;
+        cross.mspeed2 = 0.5f;
+        cross.clipname3 = "Missing";
+        Host.Step();
+        Assert.True(anim.IsPlaying("Bow"));
+        Assert.Equal(1.5f, anim["Bow"].speed);
+        Assert.True(anim.IsPlaying("Spin"));
+        Assert.Equal(0.5f, anim["Spin"].speed);
     }
 }
