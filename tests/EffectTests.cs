@@ -6,6 +6,12 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
 
+/// Forwards each frame to the deferred tasks as Main does.
+public class MainFrames : MonoBehaviour
+{
+    void Update() { AsyncBaseNP.AsyncBase.Activate(); }
+}
+
 /// The resources as Main starts them, over a temp persistent folder.
 public abstract class FxTest : EngineTest
 {
@@ -17,6 +23,7 @@ public abstract class FxTest : EngineTest
         ResourceLoader.szPersistentDataPath = null;
         Directory.CreateDirectory(Path.Combine(m_szTempDir, "Res/Setting"));
         LuaManager.Init();
+        new GameObject("MainObj").AddComponent<MainFrames>();
         bool bDone = false;
         CoroutineManager.FTStartCoroutine(Then(ResourceLoader.Init(), () => bDone = true));
         StepUntil(() => bDone);
@@ -92,7 +99,7 @@ public class MissileTests : FxTest
     }
 
     [Fact]
-    public void Missile_CreatedByTheCore_FollowsItsBlock_TurnsToItsTarget_ChangesRes_AndIsRemoved()
+    public void Missile_CreatedByTheCore_FollowsItsBlock_TurnsToItsTarget_ChangesRes_EndsWithItsEffect()
     {
         GameWorld.m_nLogicTickTime = 100000;
         int nId;
@@ -145,6 +152,43 @@ public class MissileTests : FxTest
         Assert.True(root == null);
         Assert.True(visual == null);
         Assert.Equal(0, StubRaiseRepresentEvent(53, 7, 1001, 0, 0, 0));
+
+        // Its end effect plays where it ended, then goes back to the pool once played out.
+        Assert.Equal(1, StubRaiseRepresentEvent(4, 1001, 0, 950, 400, 0));
+        StepUntil(() => UnityEngine.Object.FindObjectOfType<EffectPlay>() != null, 10);
+        EffectPlay end = UnityEngine.Object.FindObjectOfType<EffectPlay>();
+        Assert.True(end.transform.position == new Vector3(19.5f, 1f, 24f));
+        StepUntil(() => end == null, 10);
+    }
+
+    static void Ground(string szName, float fX, float fWidth, float fTop)
+    {
+        GameObject obj = new GameObject(szName);
+        obj.layer = LayerMask.NameToLayer("Map");
+        obj.transform.position = new Vector3(fX, fTop - 0.5f, 24f);
+        obj.AddComponent<BoxCollider>().size = new Vector3(fWidth, 1f, 4f);
+    }
+
+    [Fact]
+    public void Missile_FollowsTheGround_ButIgnoresJumpsOfHalfAUnitOrMore()
+    {
+        Ground("Floor", 20f, 20f, 1.3f);                // the map's base height is 1
+        Ground("Spike", 15f, 0.4f, 1.9f);
+        Ground("Step", 17f, 2f, 1.6f);
+        GameWorld.m_nLogicTickTime = 300000;
+        StubRaiseRepresentEvent(2, 9, 400, 400, 0, 0);
+        MissileRepresent rep = RepresentMgr.GetMissileRepresent(9);
+        float[] heights = new float[3];
+        int[] xs = { 400, 500, 700 };                   // world x 14 (floor), 15 (spike), 17 (step)
+        for (int i = 0; i < xs.Length; i++)
+        {
+            for (int n = 0; n < 3; n++)
+            {
+                Tick(rep.m_RepDataPtr, xs[i], 400, 50, 2000, 400, 0, 0);
+            }
+            heights[i] = rep.transform.position.y;
+        }
+        Assert.Equal(new float[] { 1.8f, 1.8f, 2.1f }, Array.ConvertAll(heights, f => (float)Math.Round(f, 3)));
     }
 
     [Fact]
