@@ -153,5 +153,6 @@ public class DebugSettingsTests : EngineTest
         FtDebug.bShowDebugInfo = false;
         FtDebug.szScriptPath = string.Empty;
         FtDebug.szUpdateUrl = string.Empty;
+        FtDebug.bNormalVar = false;                     // later tests load UI resources loose
     }
 }
