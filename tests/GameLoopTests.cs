@@ -156,5 +156,6 @@ public class DebugSettingsTests : EngineTest
         ResCache.CacheAssetBundle.nMaxLoadingCount = nMaxLoading;
         FtDebug.szScriptPath = string.Empty;
         FtDebug.szUpdateUrl = string.Empty;
+        FtDebug.bNormalVar = false;                     // later tests load UI resources loose
     }
 }
