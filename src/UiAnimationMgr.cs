@@ -24,9 +24,8 @@ public class AniCtrl {
         for (int i = 2; i <= nLen; i++)
         {
             string szAniType    = TbFile.GetCell(i, "Type");
-            // A Type name missing from mAnimationType makes the indexer throw rather than reach
-            // the default branch.
-            int nAniType        = (int)UiAnimationMgr.mAnimationType[szAniType];
+            WndAniBase.XE_ANIMATION_TYPE eAniType;
+            int nAniType        = UiAnimationMgr.mAnimationType.TryGetValue(szAniType, out eAniType) ? (int)eAniType : -1;
             WndAniBase pNewAni  = null;
             switch (nAniType)
             {

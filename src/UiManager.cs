@@ -185,9 +185,8 @@ public class UiManager {
     }
 
     public static GameObject GetUiGameObject(string szUiName) {
-        // The indexer throws KeyNotFoundException for unknown names. The null check only catches
-        // entries whose object was destroyed.
-        GameObject uiPanel = ms_UiList[szUiName];
+        GameObject uiPanel;
+        ms_UiList.TryGetValue(szUiName, out uiPanel);
         if (uiPanel == null) {
             Debug.LogError("game object is not found!! " + szUiName);
             return null;
@@ -253,11 +252,12 @@ public class UiManager {
         newUi.SetActive(false);
 
         ms_UiList[szUiName] = newUi;
-        m_HideUiList.AddLast(mainPanel);
+        if (!loadData.bIsStay)
+            m_HideUiList.AddLast(mainPanel);
 
         mainPanel.m_fCreateTime = Time.realtimeSinceStartup;
-        // A newly created panel starts hidden and on the hide list, so it can be freed before it
-        // is ever shown.
+        // A newly created panel starts hidden and, unless marked to stay, on the hide list, so it
+        // can be freed before it is ever shown.
         mainPanel.Init(szUiName, null, string.Empty);
     }
 
@@ -267,6 +267,8 @@ public class UiManager {
         GameObject uiGameObject = ms_UiList[szUiName];
         MainPanel mainPanel = uiGameObject.GetComponent<MainPanel>();
         if (mainPanel) {
+            if (uiGameObject.activeSelf)
+                HideUi(szUiName);
             if (m_HideUiList.Contains(mainPanel))
                 m_HideUiList.Remove(mainPanel);
             LuaManager.Call("Ui:OnDestroyUi", mainPanel.name);
@@ -304,11 +306,6 @@ public class UiManager {
         MainPanel mainPanel = uiGameObject.GetComponent<MainPanel>();
         mainPanel.nShowTimes++;
 
-        // A shown panel must leave the hide list so that the survival check cannot destroy it
-        // while it is visible.
-        if (m_HideUiList.Contains(mainPanel))
-            m_HideUiList.Remove(mainPanel);
-
         // If a close animation is still running, the panel is hidden at once and its pending
         // entries are dropped, so the animation's end cannot hide the panel that is now being
         // shown again.
@@ -317,6 +314,11 @@ public class UiManager {
             ms_WaitingHide.Remove(ms_HidingUi[szUiName]);
             ms_HidingUi.Remove(szUiName);
         }
+
+        // A shown panel must leave the hide list so that the survival check cannot destroy it
+        // while it is visible.
+        if (m_HideUiList.Contains(mainPanel))
+            m_HideUiList.Remove(mainPanel);
 
         uiGameObject.SetActive(true);
         m_aLayer[mainPanel.m_nLayer].Enter(mainPanel);
@@ -329,7 +331,7 @@ public class UiManager {
             TopPanel = mainPanel;
         }
 
-        if (mainPanel.m_nLayer == (int)Ui_Layer.LAYER_NORMAL && mainPanel.m_bBlackBg) {
+        if (mainPanel.m_nLayer == (int)Ui_Layer.LAYER_NORMAL && mainPanel.m_bBlackBg && !m_BlackBgUiList.Contains(mainPanel)) {
             m_BlackBgUiList.AddLast(mainPanel);
             UpdateBlackBg();
         }
@@ -623,9 +625,7 @@ public class UiManager {
         }
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Content-Type", "text/json");
-        // The length counts UTF-16 characters, so for non-ASCII text it differs from the UTF-8
-        // byte count that is sent.
-        headers.Add("Content-Length", paramData.Length.ToString());
+        headers.Add("Content-Length", Encoding.UTF8.GetByteCount(paramData).ToString());
         CoroutineManager.FTStartCoroutine(PostWWW(Updater.s_szReportDataUrl, Encoding.UTF8.GetBytes(paramData), headers));
     }
 

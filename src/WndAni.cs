@@ -45,6 +45,7 @@ public class UiMoveAnchorAni : UiMoveAni
 
         float fLocalCurrentTime = fTime - fBeginTime;// 当前距离fBeginTime的时间片
         float fTotalTime = fEndTime - fBeginTime;//		总共的时间片
+        if (fTotalTime == 0f) fLocalCurrentTime = fTotalTime = 1f;  // a zero-length row lands on its end value
         
         // Example: Begin x 0, End x 100 and a window from 1 to 3 give x 50 at time 2.
         mAnchor.pixelOffset = new Vector2(Begin.x + (End.x - Begin.x) * fLocalCurrentTime / fTotalTime,
@@ -135,6 +136,7 @@ public class UiMoveAni : WndAniBase
 
         float fLocalCurrentTime = fTime - fBeginTime;// 当前距离fBeginTime的时间片
         float fTotalTime = fEndTime - fBeginTime;//		总共的时间片
+        if (fTotalTime == 0f) fLocalCurrentTime = fTotalTime = 1f;  // a zero-length row lands on its end value
 
         // At the clamped end time the fraction is 1, so the object lands exactly on End.
         go.transform.localPosition = new Vector3(
@@ -221,6 +223,7 @@ public class UiScalcAni : UiMoveAni
 
         float fLocalCurrentTime = fTime - fBeginTime;// 当前距离fBeginTime的时间片
         float fTotalTime = fEndTime - fBeginTime;//		总共的时间片
+        if (fTotalTime == 0f) fLocalCurrentTime = fTotalTime = 1f;  // a zero-length row lands on its end value
 
         go.transform.localScale = new Vector3(Begin.x + (End.x - Begin.x) * fLocalCurrentTime / fTotalTime,
             Begin.y + (End.y - Begin.y) * fLocalCurrentTime / fTotalTime,
@@ -252,6 +255,7 @@ public class UiRotationAni : UiMoveAni
 
         float fLocalCurrentTime = fTime - fBeginTime;// 当前距离fBeginTime的时间片
         float fTotalTime = fEndTime - fBeginTime;//		总共的时间片
+        if (fTotalTime == 0f) fLocalCurrentTime = fTotalTime = 1f;  // a zero-length row lands on its end value
 
         // Euler angles are interpolated one component at a time, so going from 350 to 10 turns
         // back through 180 rather than across 0.
@@ -365,6 +369,7 @@ public class UiAlpha : WndAniBase
         }
         float fLocalCurrentTime = fTime - fBeginTime;// 当前距离fBeginTime的时间片
         float fTotalTime = fEndTime - fBeginTime;//		总共的时间片
+        if (fTotalTime == 0f) fLocalCurrentTime = fTotalTime = 1f;  // a zero-length row lands on its end value
         if (mPanel)
         {
             mPanel.alpha = fBeginAlpha + (fEndAlpha - fBeginAlpha) * fLocalCurrentTime / fTotalTime;

@@ -2261,11 +2261,11 @@ public class WndCom : MonoBehaviour
             mTween = item.gameObject.AddComponent<TweenScale>();
 
         }
-        // The scale tween sets z to 0 in both ends, and unlike Wnd_Scale it does not reset to the
-        // beginning.
+        // The scale tween sets z to 0 in both ends.
         mTween.from = new Vector3(fStartX, fStartY, 0);
         mTween.to = new Vector3(fEndX, fEndY, 0);
         mTween.duration = fDuration;
+        mTween.ResetToBeginning();
         mTween.enabled = true;
         mTween.style = UITweener.Style.Once;
     }
@@ -2331,7 +2331,7 @@ public class WndCom : MonoBehaviour
             item.gameObject.AddComponent<TweenRotation>();
             mTween = item.GetComponent<TweenRotation>();
         }
-        Vector3 info = item.rotation.eulerAngles;
+        Vector3 info = item.localRotation.eulerAngles;
 
         mTween.from = info;
         mTween.to = info;
@@ -2459,9 +2459,8 @@ public class WndCom : MonoBehaviour
             item.gameObject.AddComponent<TweenRotation>();
             mTween = item.GetComponent<TweenRotation>();
         }
-        mTween.from = item.rotation.eulerAngles;
-        // The target quaternion is converted to Euler angles, while the start is the world
-        // rotation of the object, not its local one.
+        mTween.from = item.localRotation.eulerAngles;
+        // The target quaternion is converted to Euler angles.
         mTween.to = new Quaternion(x, y, z, w).eulerAngles;
 
         mTween.duration = fDuration;
@@ -2484,7 +2483,7 @@ public class WndCom : MonoBehaviour
             item.gameObject.AddComponent<TweenRotation>();
             mTween = item.GetComponent<TweenRotation>();
         }
-        mTween.from = item.rotation.eulerAngles;
+        mTween.from = item.localRotation.eulerAngles;
         mTween.to = new Vector3(0, 0, z);
 
         mTween.duration = fDuration;
@@ -3332,6 +3331,7 @@ public class WndCom : MonoBehaviour
             pRQ.ParentWidget = pWidget;
         }
         go.transform.parent = tfPanel;
+        go.transform.SetAsFirstSibling();
         go.transform.name = "Effect" + nEffectID;
 
         pPlay.RegisterEndCallback(EffectEnd, bLoop);

@@ -1,0 +1,260 @@
+// Windows: the UI tables, UiManager, WndCom/MainPanel and the table-driven window animations, run as
+// Main starts them (host start scene, Lua, UiManager.Init, frames through GameWorld.Update).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class UiTests : EngineTest
+{
+    // The window scripts' side: every call is written to Log as one line of its arguments.
+    const string LuaUi = @"
+Log = {}
+local function add(...) local t = {} for i = 1, select('#', ...) do t[i] = tostring((select(i, ...))) end Log[#Log + 1] = table.concat(t, ' ') end
+Ui = {}
+function Ui:InitGame() add('InitGame') end
+function Ui:CreateComLua(com, root, name) add('Create', name, root and root.name or 'nil') return { com = com, name = name } end
+function Ui:RegisterEvent(com, t) add('Register', t.name) if t.name == 'Dialog' then com:RegisterEvent(0, 'BtnOk') end end
+function Ui:OnWndEvent(e, t, name, ...) add('Event', e, t.name, name, ...) end
+function Ui:OnDestroyUi(name) add('Destroy', name) end
+function Ui:OnAniEnd(t, name) add('AniEnd', t.name, name) end
+function Ui:OnAniCommander(t, cmd) add('Cmd', t.name, cmd) end
+function Ui:OnScreenClick(t, name) add('ScreenClick', t.name, name) end
+function Ui:RegisterRedPoint(id, name) add('RedPoint', id, name) RedPointId = id end
+function Ui:UnRegisterRedPoint(name) end
+";
+
+    protected GameObject m_UiRoot;
+
+    public override void Dispose()
+    {
+        ResourceLoader.szPersistentDataPath = null;
+        base.Dispose();
+    }
+
+    protected static string LuaLog()
+    {
+        return (string)LuaManager.m_Lua.DoString("return table.concat(Log, '|')")[0];
+    }
+
+    // One frame as Main.Update runs it once started.
+    protected static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            Host.Step();
+            GameWorld.Update();
+            AsyncBaseNP.AsyncBase.Activate();
+        }
+    }
+
+    protected static GameObject Child(GameObject parent, string szName)
+    {
+        GameObject go = new GameObject(szName);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    // The Dialog window as the editor's prefab would hold it: panel, MainPanel, a button with a label,
+    // a title label and an icon sprite.
+    protected static GameObject PutDialogPrefab(string szPath = "UI/Prefabs/Dialog.prefab")
+    {
+        GameObject root = new GameObject("Dialog");
+        root.AddComponent<UIPanel>();
+        root.AddComponent<MainPanel>();
+        GameObject btn = Child(root, "BtnOk");
+        btn.AddComponent<UISprite>();
+        btn.AddComponent<BoxCollider>();
+        btn.AddComponent<UIButton>().m_Label = Child(btn, "BtnLabel").AddComponent<UILabel>();
+        Child(root, "Title").AddComponent<UILabel>();
+        Child(root, "Icon").AddComponent<UISprite>();
+        Host.PutResource(szPath, root);
+        return root;
+    }
+
+    // Main's start-up up to UiManager.Init, on the host's start scene, with the UI statics of earlier
+    // tests cleared (the program starts them once).
+    protected void StartUi()
+    {
+        ResetStatics();
+        Main.m_bQuit = false;
+        FtDebug.bNormalVar = false;     // resources come from the engine's Resources (PutResource)
+        LuaManager.Init();
+        LuaManager.m_Lua.DoString(LuaUi);
+        UnityEngine.Object.DestroyImmediate(Program.BuildStartScene());
+        m_UiRoot = Program.s_MainObj.GetComponent<Main>().m_UiRoot;
+        GameWorld.Init(m_UiRoot);
+        UiManager.Init(m_UiRoot);
+    }
+
+    static void ResetStatics()
+    {
+        foreach (FieldInfo f in typeof(UiManager).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            object v = f.GetValue(null);
+            MethodInfo clear = v == null || v is Array ? null : f.FieldType.GetMethod("Clear", Type.EmptyTypes);
+            if (clear != null) clear.Invoke(v, null);
+            else if (f.FieldType == typeof(MainPanel) || f.FieldType == typeof(UIPanel)) f.SetValue(null, null);
+            else if (f.FieldType == typeof(int) && !f.IsLiteral && f.Name == "m_nCurMaxLayer") f.SetValue(null, 0);
+            else if (f.FieldType == typeof(float)) f.SetValue(null, 0f);
+        }
+        UiManager.m_nMaxUiCount = 20;
+        UiAnimationMgr.mRuningAni.Clear();
+        UiAnimationMgr.mAnimationList.Clear();
+        ResCache.CacheResource.s_dicCacheResource.Clear();
+        ResourceLoader.s_RuningTask.Clear();
+        ResourceLoader.s_lstLoadResAsync.Clear();
+    }
+
+    // Writes a table under <persistent>/Res/, which ResourceLoader.LoadText reads before StreamingAssets.
+    protected void PutTable(string szPath, string szText)
+    {
+        ResourceLoader.szPersistentDataPath = m_szTempDir + "/Res/";
+        string szFull = Path.Combine(m_szTempDir, "Res", szPath);
+        Directory.CreateDirectory(Path.GetDirectoryName(szFull));
+        File.WriteAllText(szFull, szText);
+    }
+
+    protected GameObject OpenDialog()
+    {
+        PutDialogPrefab();
+        Assert.True(UiManager.MountUi("Dialog"));
+        StepUntil(() => UiManager.ms_UiList.ContainsKey("Dialog"));
+        return UiManager.ms_UiList["Dialog"];
+    }
+
+    [Fact]
+    public void UiTables_InitLoadsWindowColourNameAndFlyCharTables()
+    {
+        StartUi();
+        UiSetting dialog = UiLoadSetting.m_DicLoadInfo["Dialog"];
+        Assert.Equal("UI/Prefabs/Dialog.prefab", dialog.szPath);
+        Assert.Equal((int)UiManager.Ui_Layer.LAYER_NORMAL, dialog.nLayer);
+        Assert.True(dialog.bBlackBg && dialog.bCloseByGoBackBtn && !dialog.bIsStay);
+        Assert.Equal("WndOpen", dialog.szOpenAni);
+        Assert.Equal("WndClose", dialog.szCloseAni);
+        UiSetting mainUi = UiLoadSetting.m_DicLoadInfo["MainUi"];
+        Assert.Equal((int)UiManager.Ui_Layer.LAYER_HOME, mainUi.nLayer);
+        Assert.True(mainUi.bIsStay && mainUi.bAutoHideInFight && !mainUi.bBlackBg);
+
+        Assert.Equal(new Color(1f, 230f / 255f, 120f / 255f), UiLoadSetting.m_ColorDefine["GoldTop"]);
+        Assert.Equal("Outline", UiLoadSetting.m_NameStyle["Normal"].szEffect);
+        Assert.Equal(20, UiLoadSetting.m_NameStyle["Normal"].nFontSize);
+        Assert.Equal("Normal", UiLoadSetting.m_NameColorSetting[1][0]);
+        Assert.Equal(1.5f, UiLoadSetting.m_flyCharList[0]["Scale"].Evaluate(0.5f), 3);
+        Assert.Equal(new Vector2(0, 90), UiLoadSetting.m_flyCharAngleList[0][0]);
+    }
+
+    [Fact]
+    public void UiTables_UnknownLayerFallsBackToNormal_RepeatedNameKeepsFirst()
+    {
+        PutTable("Setting/Ui/Load.tab", "Name\tPath\tLayer\nOdd\tUI/Prefabs/Dialog.prefab\tLAYER_NOWHERE\n"
+            + "Pop\tUI/Prefabs/Pop.prefab\tLAYER_POPUP\nPop\tUI/Prefabs/Other.prefab\tLAYER_BG\n");
+        StartUi();
+        Assert.Equal(0, UiLoadSetting.m_DicLoadInfo["Odd"].nLayer);
+        Assert.Equal("UI/Prefabs/Pop.prefab", UiLoadSetting.m_DicLoadInfo["Pop"].szPath);
+        Assert.Equal((int)UiManager.Ui_Layer.LAYER_POPUP, UiLoadSetting.m_DicLoadInfo["Pop"].nLayer);
+
+        PutDialogPrefab();
+        UiManager.MountUi("Odd");
+        StepUntil(() => UiManager.ms_UiList.ContainsKey("Odd"));
+        Assert.Equal((int)UiManager.Ui_Layer.LAYER_NORMAL, UiManager.ms_UiList["Odd"].GetComponent<MainPanel>().m_nLayer);
+        Assert.Contains("Odd Layer is invailable!!!", Host.Errors);
+        Assert.False(UiManager.MountUi("Nothing"));
+    }
+    [Fact]
+    public void WindowManager_InitOpenShowInBandWithDimmer_HideAfterCloseAnimation()
+    {
+        StartUi();
+        Assert.StartsWith("InitGame", LuaLog());
+        Transform root = m_UiRoot.transform;
+        Assert.False(root.FindChild("DragSprite").gameObject.activeSelf);
+        Assert.False(root.FindChild("BlackBg").gameObject.activeSelf);
+        Assert.Equal(69999, root.FindChild("GuideBlackBg").GetComponent<UIPanel>().depth);
+        Assert.NotNull(root.FindChild("UiView/HeadUiPanel").GetComponent<UIPanel>());
+
+        GameObject dialog = OpenDialog();
+        Assert.False(dialog.activeSelf);
+        Assert.Equal("UiView", dialog.transform.parent.name);
+        Assert.Contains("Create Dialog nil|Register Dialog", LuaLog());
+
+        UiManager.ShowUi("Dialog", -1, -1, true);
+        Assert.True(dialog.activeSelf);
+        Assert.Equal(3 * UiManager.LAYER_OFFSET, dialog.GetComponent<UIPanel>().depth);
+        UIPanel blackBg = root.FindChild("UiView/BlackBg").GetComponent<UIPanel>();
+        Assert.True(blackBg.gameObject.activeSelf);
+        Assert.Equal(3 * UiManager.LAYER_OFFSET - 1, blackBg.depth);
+        Assert.Equal("Dialog", UiManager.GetTopPanelName());
+        Frames(2);
+        Assert.InRange(dialog.transform.localScale.x, 0.8f, 0.9f);
+        Frames(8);
+        Assert.Equal(1f, dialog.transform.localScale.x, 3);
+        Assert.Contains("AniEnd Dialog WndOpen", LuaLog());
+
+        UiManager.HideUi("Dialog", true);
+        Frames(3);
+        Assert.True(dialog.activeSelf);
+        Assert.InRange(dialog.GetComponent<UIPanel>().alpha, 0.01f, 0.99f);
+        Frames(6);
+        Assert.False(dialog.activeSelf);
+        Assert.Contains("AniEnd Dialog WndClose", LuaLog());
+        Assert.False(blackBg.gameObject.activeSelf);
+        Assert.Equal("", UiManager.GetTopPanelName());
+    }
+
+    [Fact]
+    public void WindowManager_FreesHiddenWindows_NeverVisibleOrStay_ShownDuringCloseAnimationStays()
+    {
+        StartUi();
+        PutDialogPrefab("UI/Prefabs/MainUi.prefab");
+        GameObject dialog = OpenDialog();
+        UiManager.MountUi("MainUi");
+        StepUntil(() => UiManager.ms_UiList.ContainsKey("MainUi"));
+        UiManager.ShowUi("Dialog", -1, -1);
+        UiManager.HideUi("Dialog", true);
+        UiManager.ShowUi("Dialog", -1, -1);      // again while its close animation runs
+
+        UiManager.m_nMaxUiCount = 0;
+        Frames(1);
+        Assert.True(dialog != null && dialog.activeSelf);
+        Assert.NotNull(UiManager.ms_UiList["MainUi"]);
+        Assert.DoesNotContain("Destroy", LuaLog());
+
+        UiManager.HideUi("Dialog");
+        System.Threading.Thread.Sleep(1000);
+        Frames(1);
+        Assert.False(UiManager.ms_UiList.ContainsKey("Dialog"));
+        Assert.Contains("Destroy Dialog", LuaLog());
+        Assert.DoesNotContain("Destroy MainUi", LuaLog());
+        Assert.Null(UiManager.GetUiGameObject("Dialog"));
+        Assert.Null(UiManager.GetWidgetByName("Dialog"));
+        Host.Step();
+        Assert.True(dialog == null);
+    }
+
+    [Fact]
+    public void WindowManager_DestroyVisibleOrReshownDimmed_ReleasesDimmerTopAndBackPress()
+    {
+        StartUi();
+        LuaManager.m_Lua.DoString("Operation = {} function Operation:OnTouchReturn(a, b) Log[#Log + 1] = 'Return ' .. tostring(a) .. ' ' .. tostring(b) end");
+        GameObject dialog = OpenDialog();
+        UiManager.ShowUi("Dialog", 10, 20);
+        UiManager.ShowUi("Dialog", -1, -1);      // shown twice, hidden once: the dimmer goes
+        Assert.Equal(new Vector3(10, 20, 0), dialog.transform.localPosition);
+        UiManager.OnEscape();
+        UiManager.HideUi("Dialog");
+        Transform bg = m_UiRoot.transform.FindChild("UiView/BlackBg");
+        Assert.False(bg.gameObject.activeSelf);
+
+        UiManager.ShowUi("Dialog", -1, -1);
+        Assert.True(bg.gameObject.activeSelf);
+        Assert.True(UiManager.DestroyUi("Dialog"));
+        Assert.False(bg.gameObject.activeSelf);
+        Assert.Equal("", UiManager.GetTopPanelName());
+        UiManager.OnEscape();
+        Assert.EndsWith("Return Dialog true|Destroy Dialog|Return nil nil", LuaLog());
+        Assert.False(UiManager.DestroyUi("Dialog"));
+    }
+}
