@@ -99,6 +99,7 @@ function Ui:UnRegisterRedPoint(name) end
             else if (f.FieldType == typeof(MainPanel) || f.FieldType == typeof(UIPanel)) f.SetValue(null, null);
             else if (f.FieldType == typeof(int) && !f.IsLiteral && f.Name == "m_nCurMaxLayer") f.SetValue(null, 0);
             else if (f.FieldType == typeof(float)) f.SetValue(null, 0f);
+            else if (f.FieldType == typeof(bool)) f.SetValue(null, false);
         }
         UiManager.m_nMaxUiCount = 20;
         UiAnimationMgr.mRuningAni.Clear();
@@ -256,5 +257,137 @@ function Ui:UnRegisterRedPoint(name) end
         UiManager.OnEscape();
         Assert.EndsWith("Return Dialog true|Destroy Dialog|Return nil nil", LuaLog());
         Assert.False(UiManager.DestroyUi("Dialog"));
+    }
+    protected static UIAtlas PutAtlas(string szPath)
+    {
+        GameObject go = new GameObject(Path.GetFileNameWithoutExtension(szPath));
+        UIAtlas atlas = go.AddComponent<UIAtlas>();
+        Host.PutResource(szPath, go);
+        return atlas;
+    }
+
+    [Fact]
+    public void WindowManager_InputLockGuideFocusDragIconAndScreenClickNotice()
+    {
+        StartUi();
+        MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+        Transform root = m_UiRoot.transform;
+
+        UiManager.SetForbiddenOperation(true);
+        Assert.True(UiManager.m_bForbidenOperation);
+        Assert.True(root.FindChild("ForbiddenOperation").gameObject.activeSelf);
+        Assert.Equal(99999, root.FindChild("ForbiddenOperation").GetComponent<UIPanel>().depth);
+        UiManager.SetForbiddenOperation(false);
+        Assert.False(root.FindChild("ForbiddenOperation").gameObject.activeSelf);
+
+        Assert.False(UiManager.LockWndToGuideLayer(dialog, "Nope", true, true));
+        Assert.True(UiManager.LockWndToGuideLayer(dialog, "BtnOk", true, false));
+        Transform btn = dialog.FindChildTransform("BtnOk");
+        Assert.Equal(7 * UiManager.LAYER_OFFSET, btn.GetComponent<UIPanel>().depth);
+        Assert.True(root.FindChild("GuideBlackBg").gameObject.activeSelf && UiManager.m_bForbidScrollView);
+        Assert.False(UiManager.LockWndToGuideLayer(dialog, "Main", false, false));   // has its own panel
+        Assert.True(UiManager.LockWndToGuideLayer(dialog, "Icon", false, false));     // releases BtnOk
+        Host.Step();
+        Assert.Null(btn.GetComponent<UIPanel>());
+        Assert.False(root.FindChild("GuideBlackBg").gameObject.activeSelf);
+        UiManager.ReleaseWndFromGuideLayer();
+        Assert.False(UiManager.m_bForbidScrollView);
+
+        UIAtlas atlas = PutAtlas("UI/Atlas/Items.prefab");
+        Frames(1);
+        dialog.StartDrag("UI/Atlas/Items.prefab", "sword");
+        UISprite drag = root.FindChild("DragSprite").GetComponent<UISprite>();
+        Assert.True(drag.gameObject.activeSelf);
+        StepUntil(() => drag.spriteName == "sword");
+        Assert.Equal(atlas, drag.atlas);
+        dialog.OnWndDragEnd(dialog.gameObject);
+        Assert.False(drag.gameObject.activeSelf);
+        Assert.EndsWith("Event 3 Dialog Main", LuaLog());
+
+        Input.mousePosition = new Vector3(-100, -100, 0);   // off the screen: no hit
+        Assert.False(UiManager.IsTouchOverUI(true));
+        dialog.m_bScreenClickNotify = true;
+        Assert.True(UiManager.IsTouchOverUI(true));
+        Assert.False(UiManager.IsTouchOverUI(false));
+        Assert.EndsWith("ScreenClick Dialog ", LuaLog());
+    }
+    [Fact]
+    public void Services_NotificationsThroughJava_DeviceInfo_RedDots()
+    {
+        StartUi();
+        AndroidJavaObject.Responder = call => call.Member == "GetEquipId" ? "EQ-1" : call.Member == "getNumberOfCPUCores" ? (object)8 : null;
+        Assert.Equal("EQ-1", UiManager.GetEquipId());
+        Assert.Equal(8, UiManager.GetCPUCores());
+
+        DateTime at = DateTime.Now.AddHours(1);
+        UiManager.NotificationMessage("Hi", at.Hour, at.Minute, true, 7);
+        UiManager.CleanNotification(7);
+        AndroidJavaCall set = AndroidJavaObject.Calls.Find(c => c.Member == "SetRepeatingNotification");
+        Assert.Equal(new object[] { 7, "", "Hi", "Hi", 86400000L, "", "app_icon" },
+            new object[] { set.Args[0], set.Args[2], set.Args[3], set.Args[4], set.Args[5], set.Args[9], set.Args[10] });
+        Assert.InRange((long)set.Args[1], 3540000L, 3600000L);
+        Assert.Equal(new object[] { 7 }, AndroidJavaObject.Calls.Find(c => c.Member == "CancelNotification").Args);
+
+        MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
+        dialog.RegisterRedPoint("Icon", "Bag");
+        int nId = (int)(double)LuaManager.m_Lua["RedPointId"];
+        Assert.EndsWith("RedPoint " + nId + " Bag", LuaLog());
+        GameObject icon = dialog.FindChildTransform("Icon").gameObject;
+        UiManager.SetRedPointActive(nId, false);
+        Assert.False(icon.activeSelf);
+        UiManager.SetRedPointActive(nId, true);
+        Assert.True(icon.activeSelf);
+    }
+    [Fact]
+    public void Services_HttpReportToLocalServer_WebImageDownloadedThenFromCache()
+    {
+        StartUi();
+        Host.PersistentDataPath = m_szTempDir;
+        Texture2D img = new Texture2D(2, 1);
+        img.SetPixel(1, 0, Color.red);
+        byte[] png = img.EncodeToPNG();
+        System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int nPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        string szBase = "http://127.0.0.1:" + nPort + "/";
+        List<string> posts = new List<string>();
+        System.Net.HttpListener server = new System.Net.HttpListener();
+        server.Prefixes.Add(szBase);
+        server.Start();
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            while (server.IsListening)
+            {
+                System.Net.HttpListenerContext ctx;
+                try { ctx = server.GetContext(); } catch (Exception) { return; }
+                if (ctx.Request.HttpMethod == "POST")
+                    lock (posts) posts.Add(ctx.Request.ContentType + " " + new StreamReader(ctx.Request.InputStream).ReadToEnd());
+                else
+                    ctx.Response.OutputStream.Write(png, 0, png.Length);
+                ctx.Response.Close();
+            }
+        });
+        try
+        {
+            FtDebug.szReportDataUrl = szBase + "report";   // as debug.ini's ReportDataUrl sets it
+            UiManager.PostWebRequest("{\"msg\":\"é✓\"}");
+            UITexture tex = new GameObject("Tex").AddComponent<UITexture>();
+            UiManager.LoadWebTexture(szBase + "a.png", tex, false);
+            StepUntil(() => { lock (posts) return posts.Count == 1 && tex.mainTexture != null; });
+            Assert.Equal("text/json {\"msg\":\"é✓\"}", posts[0]);
+            Assert.Equal(Color.red, ((Texture2D)tex.mainTexture).GetPixel(1, 0));
+        }
+        finally
+        {
+            server.Close();
+            FtDebug.szReportDataUrl = string.Empty;
+        }
+        Assert.Single(Directory.GetFiles(Path.Combine(m_szTempDir, "ImgCache")));
+        UITexture cached = new GameObject("Tex2").AddComponent<UITexture>();
+        UiManager.LoadWebTexture(szBase + "a.png", cached, false);
+        StepUntil(() => cached.mainTexture != null);
+        Assert.Equal(Color.red, ((Texture2D)cached.mainTexture).GetPixel(1, 0));
     }
 }
