@@ -59,7 +59,7 @@ function Ui:UnRegisterRedPoint(name) end
 
     // The Dialog window as the editor's prefab would hold it: panel, MainPanel, a button with a label,
     // a title label and an icon sprite.
-    protected static GameObject PutDialogPrefab(string szPath = "UI/Prefabs/Dialog.prefab")
+    protected static GameObject PutDialogPrefab(string szPath = "UI/Prefabs/Dialog.prefab", Action<GameObject> extra = null)
     {
         GameObject root = new GameObject("Dialog");
         root.AddComponent<UIPanel>();
@@ -70,6 +70,7 @@ function Ui:UnRegisterRedPoint(name) end
         btn.AddComponent<UIButton>().m_Label = Child(btn, "BtnLabel").AddComponent<UILabel>();
         Child(root, "Title").AddComponent<UILabel>();
         Child(root, "Icon").AddComponent<UISprite>();
+        if (extra != null) extra(root);
         Host.PutResource(szPath, root);
         return root;
     }
@@ -118,9 +119,9 @@ function Ui:UnRegisterRedPoint(name) end
         File.WriteAllText(szFull, szText);
     }
 
-    protected GameObject OpenDialog()
+    protected GameObject OpenDialog(Action<GameObject> extra = null)
     {
-        PutDialogPrefab();
+        PutDialogPrefab(extra: extra);
         Assert.True(UiManager.MountUi("Dialog"));
         StepUntil(() => UiManager.ms_UiList.ContainsKey("Dialog"));
         return UiManager.ms_UiList["Dialog"];
@@ -389,5 +390,92 @@ function Ui:UnRegisterRedPoint(name) end
         UiManager.LoadWebTexture(szBase + "a.png", cached, false);
         StepUntil(() => cached.mainTexture != null);
         Assert.Equal(Color.red, ((Texture2D)cached.mainTexture).GetPixel(1, 0));
+    }
+    [Fact]
+    public void WndCom_RegistersChildrenByName_NestedComOwnsItsChildren_EventsToLua()
+    {
+        StartUi();
+        MainPanel dialog = OpenDialog(prefab =>
+        {
+            GameObject sub = Child(prefab, "Sub");
+            sub.AddComponent<WndCom>();
+            Child(sub, "SubLabel").AddComponent<UILabel>();
+            Child(prefab, "Other").AddComponent<VersionCtrl>();      // not for this version: hidden, unregistered
+        }).GetComponent<MainPanel>();
+
+        Assert.Contains("Create Dialog nil|Create Sub Dialog|Register Sub|Register Dialog", LuaLog());
+        Assert.NotNull(dialog.FindChildTransform("BtnLabel"));
+        Assert.Equal(dialog.transform, dialog.FindChildTransform("Main"));
+        Assert.NotNull(dialog.FindChildTransform("Sub"));
+        Assert.Null(dialog.FindChildTransform("SubLabel"));
+        Assert.NotNull(dialog.transform.FindChild("Sub").GetComponent<WndCom>().FindChildTransform("SubLabel"));
+        Assert.Null(dialog.FindChildTransform("Other"));
+        Assert.False(dialog.transform.FindChild("Other").gameObject.activeSelf);
+
+        UiManager.ShowUi("Dialog", -1, -1);
+        dialog.RegisterEvent((int)UI_EVENT.emON_PRESS, "Title");
+        dialog.RegisterEvent((int)UI_EVENT.emON_CLICK, "Nope");
+        UICamera.Notify(dialog.FindChildTransform("BtnOk").gameObject, "OnClick", null);
+        UICamera.Notify(dialog.FindChildTransform("Title").gameObject, "OnPress", true);
+        Assert.Contains("|Event 0 Dialog BtnOk 0 0|Event 6 Dialog Title true ", LuaLog());
+        Assert.Contains(Host.Errors, e => e.StartsWith("RegisterEvent Failed!") && e.EndsWith("Nope"));
+    }
+
+    [Fact]
+    public void WndCom_LuaFacingMethods_LabelsButtonsSpritesTweensPreviewScrollList_UnknownNameLogged()
+    {
+        StartUi();
+        GameObject cell = new GameObject("Cell");
+        cell.AddComponent<UIWidget>().height = 60;
+        Host.PutResource("UI/Prefabs/Cell.prefab", cell);
+        MainPanel dialog = OpenDialog(prefab =>
+        {
+            Child(prefab, "Preview").AddComponent<UITexture>();
+            GameObject list = Child(prefab, "List");
+            list.AddComponent<UIPanel>().baseClipRegion = new Vector4(0, 0, 200, 150);
+            list.AddComponent<CustomScrollView>();
+            list.AddComponent<WndCom>();
+            GameObject grid = Child(list, "Grid");
+            grid.AddComponent<WndCom>();
+            grid.AddComponent<CustomGrid>().WndContPrefab = cell.AddComponent<WndCom>();
+        }).GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+        CoreInterface.CoreDll.LogOpenExt(m_szTempDir, false);
+
+        dialog.Label_SetText("Title", "Hello");
+        Assert.Equal("Hello", dialog.Label_GetText("Title"));
+        dialog.Label_SetGradientColor("Title", "Gold");
+        Assert.Equal(UiLoadSetting.m_ColorDefine["GoldBottom"], dialog.FindChildTransform("Title").GetComponent<UILabel>().gradientBottom);
+        dialog.Button_SetText("BtnOk", "OK");
+        Assert.Equal("OK", dialog.Label_GetText("BtnLabel"));
+        dialog.Label_SetText("Nope", "x");
+        Assert.Contains("Label_SetText ERR ?? ChildWnd is null !! Nope", File.ReadAllText(Directory.GetFiles(Path.Combine(m_szTempDir, "Log"))[0]));
+
+        // Sprites: the newest atlas request wins even when an older one finishes later.
+        UIAtlas atlasA = PutAtlas("UI/Atlas/A.prefab"), atlasB = PutAtlas("UI/Atlas/B.prefab");
+        UISprite icon = dialog.FindChildTransform("Icon").GetComponent<UISprite>();
+        dialog.Sprite_SetSprite("Icon", "b0", "UI/Atlas/B.prefab");
+        StepUntil(() => icon.atlas == atlasB);
+        dialog.Sprite_SetSprite("Icon", "a1", "UI/Atlas/A.prefab");
+        dialog.Sprite_SetSprite("Icon", "b1", "UI/Atlas/B.prefab");     // cached: done before A
+        Frames(10);
+        Assert.Equal(atlasB, icon.atlas);
+        Assert.Equal("b1", icon.spriteName);
+        dialog.Sprite_SetSpriteGray("Icon", "b1");
+        Assert.True(icon.atlas.isGray);
+
+        dialog.Tween_Run("Icon", 100, 50, 0.2f);
+        Frames(10);
+        Assert.Equal(new Vector3(100, 50, 0), dialog.GetPosition("Icon"));
+
+        dialog.NpcViewSetTextureToCamera("Preview");
+        Assert.Equal(NpcViewMgr.m_RT, dialog.FindChildTransform("Preview").GetComponent<UITexture>().mainTexture);
+
+        WndCom listCom = dialog.FindChildTransform("List").GetComponent<WndCom>();
+        LuaManager.m_Lua.DoString("Rows = {} function Ui:OnList(t) t.fnSetItem = function(item, i) Rows[#Rows + 1] = item.name .. '=' .. i end end");
+        LuaManager.Call("Ui:OnList", listCom.GetScript());
+        dialog.InitScrollView("List");
+        listCom.UpdateScrollView(2);
+        Assert.Equal("Item0=1,Item1=2", (string)LuaManager.m_Lua.DoString("return table.concat(Rows, ',')")[0]);
     }
 }
