@@ -3331,7 +3331,6 @@ public class WndCom : MonoBehaviour
             pRQ.ParentWidget = pWidget;
         }
         go.transform.parent = tfPanel;
-        go.transform.SetAsFirstSibling();
         go.transform.name = "Effect" + nEffectID;
 
         pPlay.RegisterEndCallback(EffectEnd, bLoop);

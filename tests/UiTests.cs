@@ -478,4 +478,96 @@ function Ui:UnRegisterRedPoint(name) end
         listCom.UpdateScrollView(2);
         Assert.Equal("Item0=1,Item1=2", (string)LuaManager.m_Lua.DoString("return table.concat(Rows, ',')")[0]);
     }
+    [Fact]
+    public void WndCom_TweensReplayFromStart_RotationFromLocal_SameEffectShownAgain()
+    {
+        StartUi();
+        PutTable("Setting/EffectRes.tab", "ResID\tResFilePath\tLowResFilePath\n5\tEffect/Prefabs/Hit.prefab\t\n");
+        RepresentSetting.LoadEffectRes();
+        MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+
+        dialog.Tween_RunScale("Icon", 0, 0, 2, 2, 0.2f);
+        Frames(10);
+        Assert.Equal(2f, dialog.GetScale("Icon").x, 3);
+        dialog.Tween_RunScale("Icon", 0, 0, 2, 2, 0.2f);
+        Frames(2);
+        Assert.InRange(dialog.GetScale("Icon").x, 0.1f, 1.9f);
+
+        dialog.ChangeRotate("Main", 90f);
+        dialog.Tween_Rotate("Icon", 45f, 0.3f);
+        Assert.Equal(0f, dialog.GetRotate("Icon").eulerAngles.z, 2);
+        Frames(12);
+        Assert.Equal(45f, dialog.GetRotate("Icon").eulerAngles.z, 2);
+
+        Transform icon = dialog.FindChildTransform("Icon");
+        dialog.ShowEffect("Icon", 5, 1);
+        StepUntil(() => icon.childCount == 1 && icon.GetChild(0).name == "Effect5");
+        GameObject effect = icon.GetChild(0).gameObject;
+        Frames(10);     // a looping effect replays when it ends
+        Assert.True(effect != null && effect.activeSelf);
+        dialog.HideEffect("Icon");
+        Assert.False(effect.activeSelf);
+        dialog.ShowEffect("Icon", 5, 1);
+        Assert.True(effect.activeSelf);
+        Assert.Equal(1, icon.childCount);
+    }
+
+    [Fact]
+    public void WindowAnimation_RowsInterpolateOverTheirFrames_ParamsFromCaller_CommanderEndAndStop()
+    {
+        StartUi();
+        PutTable("Setting/Ui/Animation/Test.tab", "Type\tStartFrame\tEndFrame\tTarget\tValue1\tValue2\n"
+            + "Move\t0\t45\t@1\t{0,0,0}\t@2\nScalc\t0\t45\tIcon\tnull\t{3,3,1}\nRotation\t0\t45\tIcon\t{0,0,0}\t{0,0,90}\n"
+            + "Fill\t0\t45\tIcon\t{0,0,0}\t{1,0,0}\nAlpha\t0\t45\tTitle\t1\t0\nAnchorMove\t0\t45\tTitle\t{0,0,0}\t{10,20,0}\n"
+            + "Commander\t45\t45\tMain\tdone\t\n");
+        MainPanel dialog = OpenDialog(prefab => prefab.transform.FindChild("Title").gameObject.AddComponent<UIAnchor>()).GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+        Transform icon = dialog.FindChildTransform("Icon"), title = dialog.FindChildTransform("Title");
+
+        string szId = dialog.PlayUiAnimation("Test", false, false, "Icon", "{90,0,0}");
+        Assert.Equal("Test_Dialog_Icon_{90,0,0}", szId);
+        Assert.Null(dialog.PlayUiAnimation("Test", false, false, "Icon", "{90,0,0}"));
+        Frames(15);     // 0.5 s of 1 s (45 frames at 45 a second)
+        Assert.Equal(45f, icon.localPosition.x, 1);
+        Assert.Equal(2f, icon.localScale.x, 1);
+        Assert.Equal(45f, icon.localRotation.eulerAngles.z, 1);
+        Assert.Equal(0.5f, icon.GetComponent<UISprite>().fillAmount, 1);
+        Assert.Equal(0.5f, title.GetComponent<UILabel>().alpha, 1);
+        Assert.Equal(10f, title.GetComponent<UIAnchor>().pixelOffset.y, 1);
+        Assert.DoesNotContain("Cmd", LuaLog());
+        Frames(16);
+        Assert.Equal(new Vector3(90, 0, 0), icon.localPosition);
+        Assert.Equal(0f, title.GetComponent<UILabel>().alpha);
+        Assert.EndsWith("Cmd Dialog done|AniEnd Dialog Test", LuaLog());
+        Assert.False(UiAnimationMgr.IsAnimationPlaying(szId));
+
+        szId = dialog.PlayUiAnimation("Test", false, true, "Icon", "{0,0,0}");
+        Frames(40);
+        Assert.True(UiAnimationMgr.IsAnimationPlaying(szId));    // looping
+        dialog.StopUiAnimation(szId);
+        Frames(5);
+        Assert.False(UiAnimationMgr.IsAnimationPlaying(szId));
+        Assert.EndsWith("AniEnd Dialog Test|Cmd Dialog done", LuaLog());   // the loop's command once, no end
+    }
+
+    [Fact]
+    public void WindowAnimation_ZeroLengthRowLandsOnEnd_UnknownTypeLoggedAndSkipped_MissingTableNull()
+    {
+        StartUi();
+        CoreInterface.CoreDll.LogOpenExt(m_szTempDir, false);
+        PutTable("Setting/Ui/Animation/Edge.tab", "Type\tStartFrame\tEndFrame\tTarget\tValue1\tValue2\n"
+            + "Move\t0\t0\tIcon\tnull\t{5,6,0}\nWobble\t0\t9\tIcon\t1\t2\nAlpha\t9\t9\tTitle\t1\t0.25\nMove\t0\t9\t@3\t{0,0,0}\t{1,1,1}\n");
+        MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+
+        Assert.NotNull(dialog.PlayUiAnimation("Edge", false, false));
+        Assert.Equal(new Vector3(5, 6, 0), dialog.GetPosition("Icon"));
+        Frames(8);
+        Assert.Equal(0.25f, dialog.FindChildTransform("Title").GetComponent<UILabel>().alpha);
+        string szLog = File.ReadAllText(Directory.GetFiles(Path.Combine(m_szTempDir, "Log"))[0]);
+        Assert.Contains("Undefine Ui Animation Type!!! Wobble", szLog);
+        Assert.Null(dialog.PlayUiAnimation("Missing", false, false));
+        Assert.Contains("Missing Animation Load Failed!!", File.ReadAllText(Directory.GetFiles(Path.Combine(m_szTempDir, "Log"))[0]));
+    }
 }
