@@ -376,7 +376,7 @@ function Ui:UnRegisterRedPoint(name) end
             UiManager.PostWebRequest("{\"msg\":\"é✓\"}");
             UITexture tex = new GameObject("Tex").AddComponent<UITexture>();
             UiManager.LoadWebTexture(szBase + "a.png", tex, false);
-            StepUntil(() => { lock (posts) return posts.Count == 1 && tex.mainTexture != null; });
+            StepUntil(() => { lock (posts) return posts.Count == 1 && tex.mainTexture != null; }, 3000);   // first connection can be slow
             Assert.Equal("text/json {\"msg\":\"é✓\"}", posts[0]);
             Assert.Equal(Color.red, ((Texture2D)tex.mainTexture).GetPixel(1, 0));
         }
