@@ -623,7 +623,7 @@ public class AvatarHead : MonoBehaviour
                 szSpirName = SpriteInfo.m_szSpritePrefix + "1";
             }
             ResourceLoader.OnFinishEventHandler onFinishHandler = new ResourceLoader.OnFinishEventHandler(WndCom.OnFinishLoadAtlas);
-            ResourceLoader.LoadResourceAsync(SpriteInfo.m_szAltas, onFinishHandler, new object[] { NpcSpriteTitle, szSpirName, false, false, NpcSpriteTitle.nVersion });
+            ResourceLoader.LoadResourceAsync(SpriteInfo.m_szAltas, onFinishHandler, new object[] { NpcSpriteTitle, szSpirName, false, false, ++NpcSpriteTitle.nVersion });
                                 
         }
         if (SpriteInfo.m_szSpritePrefix != string.Empty)

@@ -224,6 +224,7 @@ public class NpcRepresent : MonoBehaviour
         m_bRetsetPos = false;
 
         m_szHonorTitle = string.Empty;
+        m_strKinTitle = string.Empty;
 
         m_veLastAnglePos = new Vector3();
 

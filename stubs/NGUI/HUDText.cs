@@ -1,9 +1,13 @@
 // Stand-in for the HUD Text add-on of the NGUI UI library: HUDText (floating numbers, with the
 // game's Add(int type, int value, float delay)) and UIFollowTarget (keeps a UI object over a scene
 // object, with the game's UpdatePos). Each HUDText entry is a child UILabel that appears after its
-// delay, rises and then fades out, and is recycled when done.
+// delay, rises and then fades out, and is recycled when done. As in the game's HUDText, a type with
+// a row in the game's Setting/Ui/FlyChar.tab (UiLoadSetting.m_flyCharList, row n for type n) takes
+// that row's "Scale", "Alpha" and "Offset" curves over the entry's time instead.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 public class HUDText : MonoBehaviour
@@ -16,6 +20,36 @@ public class HUDText : MonoBehaviour
         /// <summary>Time (unscaled) at which it appears.</summary>
         public float time;
         public UILabel label;
+        /// <summary>The type's FlyChar.tab curves, or null.</summary>
+        public Dictionary<string, AnimationCurve> style;
+    }
+
+    static FieldInfo s_StyleTable;
+
+    static Dictionary<string, AnimationCurve> StyleOf(int type)
+    {
+        if (s_StyleTable == null)
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType("UiLoadSetting");
+                if (t != null) { s_StyleTable = t.GetField("m_flyCharList"); break; }
+            }
+        IList rows = s_StyleTable != null ? s_StyleTable.GetValue(null) as IList : null;
+        return rows != null && type >= 0 && type < rows.Count ? rows[type] as Dictionary<string, AnimationCurve> : null;
+    }
+
+    static float Curve(Entry e, string key, float t, float otherwise)
+    {
+        AnimationCurve c;
+        return e.style.TryGetValue(key, out c) && c.length > 0 ? c.Evaluate(t) : otherwise;
+    }
+
+    static float Life(Entry e)
+    {
+        float end = 0f;
+        foreach (AnimationCurve c in e.style.Values)
+            if (c.length > 0) end = Mathf.Max(end, c[c.length - 1].time);
+        return end;
     }
 
     public int fontSize = 20;
@@ -58,6 +92,7 @@ public class HUDText : MonoBehaviour
         e.type = type;
         e.value = value;
         e.time = Time.unscaledTime + delay;
+        e.style = StyleOf(type);
         e.label.gameObject.SetActive(true);
         e.label.fontSize = fontSize;
         e.label.text = value.ToString();
@@ -65,23 +100,31 @@ public class HUDText : MonoBehaviour
         c.a = 0f;
         e.label.color = c;
         e.label.transform.localPosition = Vector3.zero;
+        e.label.transform.localScale = Vector3.one;
         mList.Add(e);
     }
 
     void Update()
     {
         float now = Time.unscaledTime;
-        float life = stayTime + fadeTime;
         for (int i = mList.Count - 1; i >= 0; --i)
         {
             Entry e = mList[i];
             float t = now - e.time;
+            float life = e.style != null ? Life(e) : stayTime + fadeTime;
             if (e.label == null) { mList.RemoveAt(i); continue; }
             if (t < 0f) { e.label.alpha = 0f; continue; }
             if (t >= life)
             {
                 Recycle(e);
                 mList.RemoveAt(i);
+                continue;
+            }
+            if (e.style != null)
+            {
+                e.label.alpha = Curve(e, "Alpha", t, 1f);
+                e.label.transform.localScale = Vector3.one * Curve(e, "Scale", t, 1f);
+                e.label.transform.localPosition = new Vector3(0f, Curve(e, "Offset", t, 0f), 0f);
                 continue;
             }
             e.label.alpha = t < stayTime ? 1f : 1f - (t - stayTime) / Mathf.Max(fadeTime, 0.0001f);
