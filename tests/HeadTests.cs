@@ -216,4 +216,107 @@ public class HeadTests : HeadsTest
         Assert.True(m_Head.MainNpcTitle.activeSelf && title.gameObject.activeSelf);
         Assert.False(m_Head.NpcLabelTitle.gameObject.activeSelf);
     }
+
+    /// The portrait prefab: AvatarHeadInfo with its three labels and icon, following a target.
+    static void RoleDataPrefab()
+    {
+        GameObject go = new GameObject("RoleData");
+        AvatarHeadInfo info = go.AddComponent<AvatarHeadInfo>();
+        go.AddComponent<UIFollowTarget>();
+        info.Name = Kid(go, "Name").AddComponent<UILabel>();
+        info.Level = Kid(go, "Level").AddComponent<UILabel>();
+        info.Faction = Kid(go, "Faction").AddComponent<UILabel>();
+        info.Icon = Kid(go, "Icon").AddComponent<UISprite>();
+        Host.PutResource("UI/Prefabs/Login/RoleData.prefab", go);
+    }
+
+    static string Texts(AvatarHeadInfo info)
+    {
+        return info.Name.text + " " + info.Faction.text + " " + info.Level.text + " " + info.Icon.spriteName;
+    }
+
+    [Fact]
+    public void Portrait_AModelNpcGetsALabelThatFollowsItsHead_SettersWriteLabelsAndIcon()
+    {
+        RoleDataPrefab();
+        StartWithNpc();
+        AvatarHeadInfoMgr.Init();
+        Settle();
+        RepresentMgr.CreateModelNpcRepresent(8, 0, 0, 1);
+        AvatarHeadInfo info = UiManager.GetUiView().GetComponentInChildren<AvatarHeadInfo>(true);
+        NpcRepresent npc = RepresentMgr.GetNpcRepresent(8);
+        Assert.Same(npc.transform.Find("HeadUiPoint"), info.GetComponent<UIFollowTarget>().target);
+        npc.SetHeadUiInfo("Mira", "Blade", "12", "Icon_Mira");
+        Assert.Equal("Mira Blade 12 Icon_Mira", Texts(info));
+        npc.SetHeadInfoUiVisible(true);
+        Assert.True(info.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentEvent(0, 8, 0, 0, 0, 0));
+        Host.Step();
+        Assert.True(info == null);
+    }
+
+    [Fact]
+    public void SceneLabels_FollowTheObjectsHeadUiPoint_SetShowDestroyFindThemByPath_OrDoNothing()
+    {
+        RoleDataPrefab();
+        Start();
+        AvatarHeadInfoMgr.Init();
+        Settle();
+        GameObject scene = new GameObject("scene");
+        Transform point = Kid(Kid(scene, "Gate"), "HeadUiPoint").transform;
+        SceneMgr.MapObject = scene;
+        AvatarHeadInfoMgr.AddHeadUiToGameObj("Gate");
+        Transform view = UiManager.GetUiView().transform, label = view.Find("HeadUi_Gate");
+        Assert.False(label.gameObject.activeSelf);
+        Assert.Same(point, label.GetComponent<UIFollowTarget>().target);
+        Assert.Same(CameraMgr.GetUiCamera(), label.GetComponent<UIFollowTarget>().uiCamera);
+        AvatarHeadInfoMgr.SetAvatarHeadInfo("Gate", "Keeper", "Guard", "30");
+        Assert.Equal("Keeper Guard 30 ", Texts(label.GetComponent<AvatarHeadInfo>()));
+        AvatarHeadInfoMgr.SetAvatarHeadInfoVisible("Gate", true);
+        Assert.True(label.gameObject.activeSelf);
+        AvatarHeadInfoMgr.AddHeadUiToGameObj("Gate");
+        Assert.False(label.gameObject.activeSelf);
+        Assert.Single(view.GetComponentsInChildren<AvatarHeadInfo>(true));
+
+        AvatarHeadInfoMgr.DestroyAvatarHeadInfo("Gate");
+        Host.Step();
+        Assert.Null(view.Find("HeadUi_Gate"));
+        AvatarHeadInfoMgr.AddHeadUiToGameObj("Nowhere");
+        AvatarHeadInfoMgr.SetAvatarHeadInfo("Gate", "Keeper", "Guard", "31");
+        AvatarHeadInfoMgr.SetAvatarHeadInfoVisible("Gate", true);
+        AvatarHeadInfoMgr.DestroyAvatarHeadInfo("Gate");
+        Assert.Contains("AddHeadUiToGameObj not obj Nowhere", Host.Log);
+        Assert.Contains("SetAvatarHeadInfo not obj Gate", Host.Log);
+        Assert.Empty(view.GetComponentsInChildren<AvatarHeadInfo>(true));
+    }
+
+    [Fact]
+    public void FlyChar_EachNpcGetsAPooledPanel_NumbersFloatInTheFlyCharStyle_Staggered()
+    {
+        StartWithNpc();
+        Settle();
+        HUDText hud = UiManager.m_HeadUiPanel.GetComponentInChildren<HUDText>(true);
+        Assert.Same(RepresentMgr.GetNpcRepresent(5).transform.Find("HeadUiPoint"), hud.GetComponent<UIFollowTarget>().target);
+        Assert.True(hud.gameObject.activeSelf);
+        int nCreated = AvatarFlyCharMgr.nCount;
+        Assert.Equal(1, StubRaiseRepresentEvent(1, 5, 0, 123, 0, 0));
+        Assert.Equal(1, StubRaiseRepresentEvent(1, 5, 0, 45, 0, 0));
+        Assert.Equal("123 45", hud.entries[0].label.text + " " + hud.entries[1].label.text);
+        Assert.Equal(0.1f, hud.entries[1].time - hud.entries[0].time, 3);
+        UILabel first = hud.entries[0].label;
+        float fShown = hud.entries[0].time;
+        StepUntil(() => Time.unscaledTime > fShown + 0.199f);
+        Assert.Equal(1.2f, first.transform.localScale.x, 2);
+        Assert.Equal(UiLoadSetting.m_flyCharList[0]["Offset"].Evaluate(0.2f), first.transform.localPosition.y, 1);
+        Assert.True(first.alpha > 0.9f);
+        StepUntil(() => hud.entries.Count == 0, 60);
+        Assert.False(first.gameObject.activeSelf);
+
+        Assert.Equal(1, StubRaiseRepresentEvent(0, 5, 0, 0, 0, 0));
+        Assert.False(hud.gameObject.activeSelf);
+        Assert.Equal(1, StubRaiseRepresentEvent(13, 6, 100, 100, 1, 0));
+        Assert.Same(RepresentMgr.GetNpcRepresent(6).transform.Find("HeadUiPoint"), hud.GetComponent<UIFollowTarget>().target);
+        Assert.Single(UiManager.m_HeadUiPanel.GetComponentsInChildren<HUDText>(true));
+        Assert.Equal(nCreated, AvatarFlyCharMgr.nCount);
+    }
 }

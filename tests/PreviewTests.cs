@@ -1,12 +1,12 @@
+// Model preview in windows and the multi-part model; HeadsTest is the start these jobs and the
+// overhead displays (HeadTests) share.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using AsyncBaseNP;
-using LuaInterface;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// The start as Main makes it for these jobs: the host's start scene, Lua, the UI manager, the
 /// representation manager; the settings tables are written in the test (other issues ship them).
@@ -36,7 +36,7 @@ public abstract class HeadsTest : EngineTest
                 if (fi != null) fi.SetValue(null, System.Activator.CreateInstance(fi.FieldType));
             }
         UiManager.ms_UiList.Clear();
-        new GameObject("MainObj").AddComponent<Forward>();
+        new GameObject("Forward").AddComponent<Forward>();
         Program.BuildStartScene();
         m_UiRoot = Program.s_MainObj.GetComponent<Main>().m_UiRoot;
         Table("Setting/Ui/Load.tab", "Name\tPath\n");
@@ -125,7 +125,7 @@ public class PreviewTests : HeadsTest
     {
         Table("Setting/Npc/Res/PartBody.tab", PartTab + "7\tNpc/Body7.prefab\t\t0\t0\n");
         Table("Setting/Npc/Res/PartSlot.tab", "SlotId\tSlotName\n152\tSeat\n");
-        Model("Npc/Body7.prefab", "st:1 atk:0.8", "Bip");
+        Model("Npc/Body7.prefab", "st:1 atk:0.8");
         RoleWindow("Model");
         Start();
         Camera cam = m_UiRoot.transform.Find("UiModelCamera").GetComponent<Camera>();
@@ -165,6 +165,7 @@ public class PreviewTests : HeadsTest
     [Fact]
     public void ModelPreview_OnlyTheLatestBodyIsKept_SameBodyReplaysIdle_ZeroRemoves_DestroyedNodeDropsLoads()
     {
+        Table("Setting/Npc/Res/NpcRes.tab", "NpcResId\tNpcResFile\n8\tNpc/Body7.prefab\n");
         Table("Setting/Npc/Res/PartBody.tab", PartTab + "7\tNpc/Body7.prefab\t\t0\t0\n8\tNpc/Body8.prefab\t\t0\t0\n");
         Table("Setting/Npc/Res/PartSlot.tab", "SlotId\tSlotName\n152\tSeat\n");
         Model("Npc/Body7.prefab", "st:1");
@@ -189,10 +190,15 @@ public class PreviewTests : HeadsTest
         Host.Step();
         Assert.Empty(Children(go));
 
-        NpcViewMgr.ChangePartBody(id, 7);
+        NpcViewMgr.ChangePartBody(id, 8);
+        NpcViewMgr.ChangePartBody(id, 8, true);
+        Settle();
+        Assert.Equal(new[] { "Body7(Clone)" }, Children(go));
+
+        NpcViewMgr.ChangePartBody(id, 8);
         NpcViewMgr.DestroyUiViewFeature(id);
         Settle();
-        Assert.Null(GameObject.Find("Body7(Clone)"));
+        Assert.Null(GameObject.Find("Body8(Clone)"));
         Assert.True(go == null);
     }
 
@@ -259,7 +265,7 @@ public class PreviewTests : HeadsTest
     }
 
     [Fact]
-    public void ModelPreview_OpenViewsStack_OnlyTheTopShows_CameraOffWhenNoneIsOpen()
+    public void ModelPreview_OpenViewsStack_OnlyTheTopShows_CameraOffWhenNoneIsOpen_TurnAndCameraPose()
     {
         RoleWindow("A", "B");
         Start();
@@ -278,6 +284,13 @@ public class PreviewTests : HeadsTest
         Assert.Equal(new[] { false, true, true }, new[] { a.activeSelf, b.activeSelf, cam.activeSelf });
         wnd.NpcView_Close("B");
         Assert.Equal(new[] { false, false, false }, new[] { a.activeSelf, b.activeSelf, cam.activeSelf });
+        wnd.NpcView_ChangeDir("A", 30, false);
+        wnd.NpcView_ChangeDir("A", 15, true);
+        Assert.Equal(45f, a.transform.localEulerAngles.y, 3);
+        float[] old = NpcViewMgr.SetCameraWorldPos(1, 2, 3, 10, 20, 0, 0);
+        Assert.Equal(36.6f, cam.GetComponent<Camera>().fieldOfView);
+        Assert.Equal(new[] { 1f, 2f, 3f, 10f, 20f, 0f }, System.Array.ConvertAll(NpcViewMgr.SetCameraWorldPos(old[0], old[1], old[2], old[3], old[4], old[5], 30), f => (float)System.Math.Round(f, 3)));
+        Assert.Equal(30f, cam.GetComponent<Camera>().fieldOfView);
         UiManager.DestroyUi("Role");
         Host.Step();
         Assert.True(a == null && b == null);
