@@ -366,6 +366,7 @@ public class CharacterActivityTests : RepresentTest
         Write(npc, d => { d.m_nX = 1000; d.m_nActFrame = 5; d.m_nDir = 16; return d; });
         Tick();
         double t2 = FrameInterpolation.m_slfFrameTickCount;
+        Host.Step();
         Assert.InRange(npc.transform.eulerAngles.y, 91f, 235f);
         Assert.InRange(npc.transform.localScale.x, 1.01f, 1.49f);
 
@@ -579,6 +580,7 @@ public class CharacterTests : RepresentTest
 
         HUDText hud = null;
         StepUntil(() => (hud = UiManager.m_HeadUiPanel.GetComponentInChildren<HUDText>(true)) != null);
+        System.Threading.Thread.Sleep(250);                                     // past the 0.2 s interval
         Assert.Equal(1, StubRaiseRepresentEvent(1, 7, 3, 40, 0, 0));
         System.Threading.Thread.Sleep(250);                                     // past the 0.2 s interval
         Assert.Equal(1, StubRaiseRepresentEvent(1, 7, 2, 350, 0, 0));

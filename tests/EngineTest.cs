@@ -16,8 +16,24 @@ public abstract class EngineTest : IDisposable
         System.Threading.ThreadPool.SetMinThreads(8, 8);
         Host.Reset();
         Host.WriteToConsole = false;
+        ClearLoads();
         m_szTempDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(m_szTempDir);
+    }
+
+    /// Loads an earlier test's reset cut short would otherwise stay queued in the loader's statics.
+    private static void ClearLoads()
+    {
+        ResourceLoader.s_RuningTask.Clear();
+        ResourceLoader.s_lstLoadResAsync.Clear();
+        ResourceLoader.s_lstCacheLoadAsyncCmd.Clear();
+        ResCache.CacheAssetBundle.dicABLoading.Clear();
+        ResCache.CacheAssetBundle.dicWaitingList.Clear();
+        ResCache.CacheResource.s_dicCacheResource.Clear();
+        ResCache.CacheResource.m_bCollect = false;
+        AsyncBaseNP.AsyncBase.s_lstNormalTask.Clear();
+        FtDebug.bNormalVar = false;
+        Main.m_bQuit = false;
     }
 
     /// Steps frames until the condition holds; fails after nMaxFrames (each frame may sleep a little

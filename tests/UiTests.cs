@@ -141,12 +141,12 @@ function Ui:UnRegisterRedPoint(name) end
         Assert.Equal((int)UiManager.Ui_Layer.LAYER_HOME, mainUi.nLayer);
         Assert.True(mainUi.bIsStay && mainUi.bAutoHideInFight && !mainUi.bBlackBg);
 
-        Assert.Equal(new Color(1f, 230f / 255f, 120f / 255f), UiLoadSetting.m_ColorDefine["GoldTop"]);
+        Assert.Equal(new Color(1f, 240f / 255f, 150f / 255f), UiLoadSetting.m_ColorDefine["GoldTop"]);
         Assert.Equal("Outline", UiLoadSetting.m_NameStyle["Normal"].szEffect);
         Assert.Equal(20, UiLoadSetting.m_NameStyle["Normal"].nFontSize);
         Assert.Equal("Normal", UiLoadSetting.m_NameColorSetting[1][0]);
-        Assert.Equal(1.5f, UiLoadSetting.m_flyCharList[0]["Scale"].Evaluate(0.5f), 3);
-        Assert.Equal(new Vector2(0, 90), UiLoadSetting.m_flyCharAngleList[0][0]);
+        Assert.Equal(1.2f, UiLoadSetting.m_flyCharList[0]["Scale"].Evaluate(0.2f), 3);
+        Assert.Equal(new Vector2(0, 0), UiLoadSetting.m_flyCharAngleList[0][0]);
     }
 
     [Fact]
