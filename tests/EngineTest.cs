@@ -1,6 +1,8 @@
 // Tests share the engine stand-in's static state, so they run one at a time, each on a fresh engine.
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -16,24 +18,42 @@ public abstract class EngineTest : IDisposable
         System.Threading.ThreadPool.SetMinThreads(8, 8);
         Host.Reset();
         Host.WriteToConsole = false;
-        ClearLoads();
+        ResetGameStatics();
         m_szTempDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(m_szTempDir);
     }
 
-    /// Loads an earlier test's reset cut short would otherwise stay queued in the loader's statics.
-    private static void ClearLoads()
+    /// The game's statics as a fresh process has them: the core stand-in stops calling back into
+    /// objects of an earlier test, every static field of the game's code goes back to its default and
+    /// its initializer runs again (loads, caches, NPC maps, show limits, updater state, frame counters).
+    private static void ResetGameStatics()
     {
-        ResourceLoader.s_RuningTask.Clear();
-        ResourceLoader.s_lstLoadResAsync.Clear();
-        ResourceLoader.s_lstCacheLoadAsyncCmd.Clear();
-        ResCache.CacheAssetBundle.dicABLoading.Clear();
-        ResCache.CacheAssetBundle.dicWaitingList.Clear();
-        ResCache.CacheResource.s_dicCacheResource.Clear();
-        ResCache.CacheResource.m_bCollect = false;
-        AsyncBaseNP.AsyncBase.s_lstNormalTask.Clear();
-        FtDebug.bNormalVar = false;
-        Main.m_bQuit = false;
+        CoreInterface.CoreDll.CoreExit();
+        foreach (Type t in typeof(Main).Assembly.GetTypes())
+        {
+            if (t.IsGenericTypeDefinition || t.IsEnum || t.IsInterface)
+            {
+                continue;
+            }
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsLiteral && !f.IsInitOnly)
+                {
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                }
+            }
+            if (t.TypeInitializer != null)
+            {
+                // Reflection's Invoke skips an initializer that has run once, so it is called directly.
+                DynamicMethod cctor = new DynamicMethod("cctor", null, Type.EmptyTypes, typeof(EngineTest).Module, true);
+                ILGenerator il = cctor.GetILGenerator();
+                il.Emit(OpCodes.Ldc_I8, (long)t.TypeInitializer.MethodHandle.GetFunctionPointer());
+                il.Emit(OpCodes.Conv_I);
+                il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, typeof(void), Type.EmptyTypes, null);
+                il.Emit(OpCodes.Ret);
+                ((Action)cctor.CreateDelegate(typeof(Action)))();
+            }
+        }
     }
 
     /// Steps frames until the condition holds; fails after nMaxFrames (each frame may sleep a little
