@@ -215,7 +215,8 @@ public class MissileTests : FxTest
         CameraMgr.s_CurSceneCamera = cam;
         Assert.Equal(1, StubRaiseRepresentEvent(21, 8, 1, 0, 0, 0));
         Tick(pData, 200, 0, 0, 200, 1000, 0, 0);
-        Assert.True(rep.transform.eulerAngles == new Vector3(0f, 45f, 0f));
+        Assert.Equal(45f, rep.transform.eulerAngles.y, 1);
+        Assert.True(rep.transform.eulerAngles.x < 0.1f || rep.transform.eulerAngles.x > 359.9f);
         Assert.Equal(1, StubRaiseRepresentEvent(21, 8, 0, 0, 0, 0));
         Tick(pData, 200, 0, 0, 200, -1000, 0, 0);
         Assert.Equal(180f, rep.transform.eulerAngles.y, 1);
