@@ -32,10 +32,7 @@ public abstract class RepresentTest : EngineTest
     {
         Host.PersistentDataPath = m_szTempDir;
         ResourceLoader.szPersistentDataPath = null;
-        // Loads, caches and pools of earlier tests hold objects the engine reset destroyed.
-        ResCache.CacheResource.s_dicCacheResource.Clear();
-        ResourceLoader.s_RuningTask.Clear();
-        ResourceLoader.s_lstLoadResAsync.Clear();
+        // Pools of earlier tests hold objects the engine reset destroyed.
         foreach (Type t in new[] { typeof(AvatarHeadMgr), typeof(AvatarFlyCharMgr) })
         {
             ((IList)t.GetField("m_Unused", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();

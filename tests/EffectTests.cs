@@ -22,9 +22,6 @@ public abstract class FxTest : EngineTest
         Host.PersistentDataPath = m_szTempDir;
         ResourceLoader.szPersistentDataPath = null;
         Directory.CreateDirectory(Path.Combine(m_szTempDir, "Res/Setting"));
-        ResCache.CacheResource.s_dicCacheResource.Clear();          // loads cut short by earlier tests
-        ResourceLoader.s_RuningTask.Clear();
-        ResourceLoader.s_lstLoadResAsync.Clear();
         LuaManager.Init();
         new GameObject("MainObj").AddComponent<MainFrames>();
         bool bDone = false;

@@ -23,13 +23,8 @@ public abstract class SceneTest : EngineTest
 
     protected SceneTest()
     {
-        Main.m_bQuit = false;
         Host.PersistentDataPath = m_szTempDir;
         ResourceLoader.szPersistentDataPath = m_szTempDir + "/Res/";
-        ResourceLoader.s_lstLoadResAsync.Clear();
-        ResourceLoader.s_RuningTask.Clear();
-        ResCache.CacheResource.s_dicCacheResource.Clear();
-        AsyncBase.s_lstNormalTask.Clear();
         GameObject main = new GameObject("MainObj");
         Object.DontDestroyOnLoad(main);
         main.AddComponent<Forward>();

@@ -105,9 +105,6 @@ function Ui:UnRegisterRedPoint(name) end
         UiManager.m_nMaxUiCount = 20;
         UiAnimationMgr.mRuningAni.Clear();
         UiAnimationMgr.mAnimationList.Clear();
-        ResCache.CacheResource.s_dicCacheResource.Clear();
-        ResourceLoader.s_RuningTask.Clear();
-        ResourceLoader.s_lstLoadResAsync.Clear();
     }
 
     // Writes a table under <persistent>/Res/, which ResourceLoader.LoadText reads before StreamingAssets.
