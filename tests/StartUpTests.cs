@@ -78,6 +78,16 @@ public class StartUpTests : EngineTest
         Input.SetKey(KeyCode.F12, false);
         Assert.Equal("Commander", LuaManager.m_Lua["switched"]);
 
+        // Focus tries the pad (which the game's Lua turns on); a loaded level reaches the scene manager.
+        TouchMgr.InitGamesirStick();
+        Gamesir.GamesirInput.Instance().padInRange = true;
+        Assert.NotEqual(3, Gamesir.GamesirInput.Instance().GetGameSirState());
+        Host.Focus(true);
+        Assert.Equal(3, Gamesir.GamesirInput.Instance().GetGameSirState());
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
+        Host.Step(2);
+        Assert.Contains("[SceneMgr] OnLevelWasLoaded: Town", Host.Log);
+
         // A paused application runs no logic frames (the game's Lua starts the voice plug-in first).
         UiManager.InitKGSpeach("app", "Setting/NoKeyWords.tab", false, 1);
         Host.Pause(true);
