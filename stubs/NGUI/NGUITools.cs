@@ -25,12 +25,7 @@ public static class NGUITools
         GameObject go = new GameObject();
         if (parent != null)
         {
-            Transform t = go.transform;
-            t.parent = parent.transform;
-            t.localPosition = Vector3.zero;
-            t.localRotation = Quaternion.identity;
-            t.localScale = Vector3.one;
-            go.layer = parent.layer;
+            PlaceUnder(go, parent);
         }
         return go;
     }
@@ -41,14 +36,20 @@ public static class NGUITools
         GameObject go = (GameObject)Object.Instantiate(prefab);
         if (go != null && parent != null)
         {
-            Transform t = go.transform;
-            t.parent = parent.transform;
-            t.localPosition = Vector3.zero;
-            t.localRotation = Quaternion.identity;
-            t.localScale = Vector3.one;
-            go.layer = parent.layer;
+            PlaceUnder(go, parent);
         }
         return go;
+    }
+
+    // At the parent's origin, unrotated, unscaled, on the parent's layer.
+    static void PlaceUnder(GameObject go, GameObject parent)
+    {
+        Transform t = go.transform;
+        t.parent = parent.transform;
+        t.localPosition = Vector3.zero;
+        t.localRotation = Quaternion.identity;
+        t.localScale = Vector3.one;
+        go.layer = parent.layer;
     }
 
     /// <summary>A new child object named after T, carrying a new T.</summary>
