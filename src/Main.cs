@@ -40,6 +40,7 @@ public class Main : MonoBehaviour
     {
         GameWorld.s_MainGameObj = gameObject;
         DontDestroyOnLoad(gameObject);
+        DontDestroyOnLoad(m_UiRoot);
         gameObject.AddComponent<MSDKMessage>();
     }
 

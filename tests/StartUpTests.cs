@@ -6,6 +6,8 @@ using Xunit;
 
 public class StartUpTests : EngineTest
 {
+    [System.Runtime.InteropServices.DllImport("ClientScene")] static extern int StubRaiseSubWorld(int nType, string sz1, string sz2, string sz3, int nParam);
+
     private static string UpdateServerFiles()
     {
         DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
@@ -84,9 +86,14 @@ public class StartUpTests : EngineTest
         Assert.NotEqual(3, Gamesir.GamesirInput.Instance().GetGameSirState());
         Host.Focus(true);
         Assert.Equal(3, Gamesir.GamesirInput.Instance().GetGameSirState());
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
-        Host.Step(2);
+        // The core loads a map: the UI root (windows, heads, drag icon) and Wwise's object outlive it.
+        GameObject uiRoot = Program.s_MainObj.GetComponent<global::Main>().m_UiRoot;
+        Assert.Equal(1, StubRaiseSubWorld(1, "Town", "SceneCamera", "Town", 5));
+        StepUntil(() => !SceneMgr.s_bOnLoadingScene);
         Assert.Contains("[SceneMgr] OnLevelWasLoaded: Town", Host.Log);
+        Assert.True(uiRoot != null && UiManager.m_HeadUiPanel != null && CameraMgr.s_TmpCamera != null);
+        SoundManager.PlayUISound(1);
+        StepUntil(() => AkSoundEngine.IsPlaying("Play_UI_Click", SoundManager.m_WwiseUI), 10);
 
         // A paused application runs no logic frames (the game's Lua starts the voice plug-in first).
         UiManager.InitKGSpeach("app", "Setting/NoKeyWords.tab", false, 1);

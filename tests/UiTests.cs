@@ -310,6 +310,44 @@ function Ui:UnRegisterRedPoint(name) end
         Assert.False(UiManager.IsTouchOverUI(false));
         Assert.EndsWith("ScreenClick Dialog ", LuaLog());
     }
+    // A real press, drag and release through the start scene's UI camera (1280 x 720, 720 UI units high).
+    [Fact]
+    public void UiCamera_ClickAndDragOnAButton_ReachLuaInUiPoints_IconUnderTheFinger()
+    {
+        StartUi();
+        MainPanel dialog = OpenDialog(root =>
+        {
+            Transform btn = root.transform.Find("BtnOk");
+            btn.gameObject.layer = LayerMask.NameToLayer("UI");
+            btn.localPosition = new Vector3(110, 70, 0);
+            btn.GetComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+        }).GetComponent<MainPanel>();
+        UiManager.ShowUi("Dialog", -1, -1);
+        dialog.GetComponent<WndCom>().RegisterEvent((int)UI_EVENT.emON_DRAG, "BtnOk");
+        PutAtlas("UI/Atlas/Items.prefab");
+        dialog.StartDrag("UI/Atlas/Items.prefab", "sword");
+
+        Input.mousePosition = new Vector3(750.5f, 430.5f, 0);     // a touch inside UI point (110, 70)
+        Assert.True(UiManager.IsTouchOverUI(false));
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        Input.SetMouseButton(0, false);
+        Frames(1);
+        Assert.EndsWith("Event 0 Dialog BtnOk 110 70", LuaLog());
+
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        Input.mousePosition = new Vector3(960, 540, 0);
+        Frames(1);
+        Transform drag = m_UiRoot.transform.FindChild("DragSprite");
+        Vector3 vScreen = CameraMgr.GetUiCamera().WorldToScreenPoint(drag.position);
+        Assert.Equal(960f, vScreen.x, 2);
+        Assert.Equal(540f, vScreen.y, 2);
+        Input.SetMouseButton(0, false);
+        Frames(1);
+        Assert.False(UiManager.IsTouchOverUI(false));
+    }
+
     [Fact]
     public void Services_NotificationsThroughJava_DeviceInfo_RedDots()
     {

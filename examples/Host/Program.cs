@@ -1,8 +1,9 @@
 /*
  * Does the engine's part of the start and no more: sets the stand-in's screen, creates what the start
- * scene holds (the splash, the inactive MainObj with Main, the UI root with the children UiManager
- * looks up, the Loading screen's widgets, Wwise's global object), then steps frames until Application.Quit or the frame count
- * given on the command line (default 300), with the log printed as it goes.
+ * scene holds (the splash, the inactive MainObj with Main and its __TmpCamera, the UI root on the UI
+ * layer with its orthographic camera and the children UiManager looks up, the Loading screen's
+ * widgets, Wwise's global object), then steps frames until Application.Quit or the frame count given
+ * on the command line (default 300), with the log printed as it goes.
  */
 using UnityEngine;
 
@@ -44,9 +45,15 @@ public static class Program
     public static GameObject BuildStartScene()
     {
         GameObject uiRoot = new GameObject("UIRoot");
+        uiRoot.layer = LayerMask.NameToLayer("UI");
         uiRoot.AddComponent<UIRoot>();
         GameObject uiCamera = Child(uiRoot, "Camera");
-        uiCamera.AddComponent<Camera>();
+        Camera camera = uiCamera.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 1f;
+        camera.nearClipPlane = -10f;
+        camera.farClipPlane = 10f;
+        camera.cullingMask = 1 << uiRoot.layer;
         uiCamera.AddComponent<UICamera>();
         GameObject blackBg = Child(uiRoot, "BlackBg");
         blackBg.AddComponent<UIPanel>();
@@ -72,10 +79,14 @@ public static class Program
         loading.m_BtnCanel = Child(loading.m_MsgBox.gameObject, "BtnCancel").transform;
         loading.m_BtnCanelInfo = Child(loading.m_BtnCanel.gameObject, "Label").AddComponent<UILabel>();
 
-        new GameObject("WwiseGlobal").AddComponent<AkAudioListener>();
+        // Wwise's initializer keeps its global object across scene loads.
+        GameObject wwiseGlobal = new GameObject("WwiseGlobal");
+        wwiseGlobal.AddComponent<AkAudioListener>();
+        Object.DontDestroyOnLoad(wwiseGlobal);
 
         GameObject mainObj = new GameObject("MainObj");
         mainObj.SetActive(false);
+        Child(mainObj, "__TmpCamera").AddComponent<Camera>();
         global::Main main = mainObj.AddComponent<global::Main>();
         main.m_UiRoot = uiRoot;
         main.m_Loading = loading;
@@ -94,7 +105,8 @@ public static class Program
     private static GameObject Child(GameObject parent, string szName)
     {
         GameObject obj = new GameObject(szName);
-        obj.transform.parent = parent.transform;
+        obj.layer = parent.layer;
+        obj.transform.SetParent(parent.transform, false);
         return obj;
     }
 }
