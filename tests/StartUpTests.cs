@@ -53,7 +53,6 @@ public class StartUpTests : EngineTest
         Assert.Equal("v1.1.2", loading.version.text);
         Assert.Same(Program.s_MainObj, GameWorld.s_MainGameObj);
         Assert.Equal((VERSION)CoreDll.GetLanguageVersion(), CoreDll.g_Version);
-        Assert.Empty(Host.Log.FindAll(l => l.Contains("Exception")));
         object[] info = FtDebug.GetDebugInfo();
         Assert.StartsWith(RepresentMgr.m_NpcRepMap.Count + ",CPU:", (string)info[0]);
         Assert.Equal("100002 / " + Updater.s_nServerVersion, info[6]);
@@ -68,6 +67,7 @@ public class StartUpTests : EngineTest
             System.Threading.Thread.Sleep(5);
         }
         Assert.InRange(GameWorld.m_nLogicFrame - nFrame, 13, 17);
+        Assert.Empty(Host.Log.FindAll(l => l.Contains("Exception")));
 
         // Shift+F12 opens the Commander window through Lua.
         LuaManager.m_Lua.DoString("Ui = Ui or {} function Ui:SwitchWindow(name) switched = name end");
