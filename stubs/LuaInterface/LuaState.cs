@@ -2,7 +2,8 @@
 // package NLua (class NLua.Lua, with KeraLua underneath). Globals are read and written by dotted path
 // ("Ui.OnWndEvent"); a path through a missing or non-table value reads as null instead of raising a
 // Lua error. Values coming back from Lua are converted by LuaConvert (numbers as double, tables and
-// functions as the LuaInterface types).
+// functions as the LuaInterface types); NLua's type check is patched once (LuaTypeCheck) so that tables
+// and functions that Lua hands to C# arrive as the LuaInterface types too.
 using System;
 using KeraLua;
 
@@ -11,6 +12,11 @@ namespace LuaInterface
     public class LuaState : IDisposable
     {
         NLua.Lua m_Lua;
+
+        static LuaState()
+        {
+            LuaTypeCheck.Patch();
+        }
 
         public LuaState()
         {

@@ -1,9 +1,12 @@
 // Stand-in for the Lua binding's LuaTable and LuaFunction (LuaInterface-style API), as thin
 // subclasses of NLua's own types, so that they go back into Lua as the same table or function.
 // Results are converted by LuaConvert: Lua numbers come back as double (as the callers cast
-// (int)(double)), nested tables and functions as these types.
+// (int)(double)), nested tables and functions as these types. A table or function that Lua hands to a
+// C# parameter, field or property typed as these arrives as these too (LuaTypeCheck).
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using HarmonyLib;
 using KeraLua;
 
 namespace LuaInterface
@@ -92,6 +95,42 @@ namespace LuaInterface
             for (int i = 0; i < values.Length; i++)
                 values[i] = FromLua(lua, values[i]);
             return values;
+        }
+    }
+
+    /// <summary>
+    /// NLua hands a Lua table, function or nil to a C# parameter, field or property only when its type
+    /// is exactly NLua's LuaTable or LuaFunction (its internal CheckType.CheckLuaType), so one typed as
+    /// ours would not match. A Harmony postfix on that check matches ours to the same values.
+    /// </summary>
+    internal static class LuaTypeCheck
+    {
+        static readonly Type s_ExtractValue = AccessTools.TypeByName("NLua.Method.ExtractValue");
+
+        internal static void Patch()
+        {
+            new Harmony("LuaInterface").Patch(AccessTools.Method("NLua.CheckType:CheckLuaType"),
+                postfix: new HarmonyMethod(AccessTools.Method(typeof(LuaTypeCheck), "Postfix")));
+        }
+
+        static void Postfix(KeraLua.Lua luaState, int stackPos, Type paramType, NLua.ObjectTranslator ____translator, ref Delegate __result)
+        {
+            if (paramType.IsByRef)
+                paramType = paramType.GetElementType();
+            LuaType type = luaState.Type(stackPos);
+            bool bTable = paramType == typeof(LuaTable) && (type == LuaType.Table || type == LuaType.Nil);
+            if (!bTable && !(paramType == typeof(LuaFunction) && (type == LuaType.Function || type == LuaType.Nil)))
+                return;
+            NLua.Lua lua = ____translator.Interpreter;
+            Func<KeraLua.Lua, int, object> extract = (state, pos) =>
+            {
+                if (state.IsNil(pos))
+                    return null;
+                state.PushCopy(pos);
+                int reference = state.Ref(LuaRegistry.Index);
+                return bTable ? new LuaTable(reference, lua) : (object)new LuaFunction(reference, lua);
+            };
+            __result = Delegate.CreateDelegate(s_ExtractValue, extract.Target, extract.Method);
         }
     }
 }
