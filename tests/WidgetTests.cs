@@ -261,6 +261,23 @@ public class WidgetTests : EngineTest
         Assert.True(list.ScrollViewIsBottom());
     }
 
+    [Fact]
+    public void WndCom_TakesTableAndFunctionFromLua_RowHeightsAndClickHandler()
+    {
+        WndCom wnd;
+        CustomScrollView scroll = MakeList(out wnd);
+        WndCom list = scroll.GetComponent<WndCom>();
+        wnd.InitScrollView("ScrollView");
+        LuaManager.m_Lua["com"] = list;
+        LuaManager.m_Lua.DoString(@"com:UpdateItemHeight({80, 30, 30, 120})
+            com.OnTouchEvent = function(tb) table.insert(log, 'click ' .. tb.name) end");
+        list.UpdateScrollView(4);
+        Assert.Equal(new[] { "Row 1 y-40", "Row 2 y-95", "Row 3 y-125", "Row 4 y-200" }, Shown(scroll).Values);
+
+        UICamera.Notify(list.gameObject, "OnClick", null);
+        Assert.Equal("click ScrollView", LuaLog()[4]);
+    }
+
     // ---------------------------------------------------------------- rolling number
 
     // "Score" with three digit places 20 high (ones on the right).
