@@ -172,23 +172,24 @@ public class MissileTests : FxTest
     [Fact]
     public void Missile_FollowsTheGround_ButIgnoresJumpsOfHalfAUnitOrMore()
     {
-        Ground("Floor", 20f, 20f, 1.3f);                // the map's base height is 1
-        Ground("Spike", 15f, 0.4f, 1.9f);
-        Ground("Step", 17f, 2f, 1.6f);
+        Ground("Floor", 20f, 20f, 4f);                  // the map's base height is 1
+        Ground("Spike", 15f, 0.4f, 4.6f);
+        Ground("Step", 17f, 2f, 4.3f);
         GameWorld.m_nLogicTickTime = 300000;
-        StubRaiseRepresentEvent(2, 9, 400, 400, 0, 0);
+        StubRaiseRepresentEvent(2, 9, 250, 400, 0, 0);  // the core fills the block: its first sample is on the floor
         MissileRepresent rep = RepresentMgr.GetMissileRepresent(9);
+        Assert.Equal(new[] { 250, 400, 0 }, new[] { rep.m_RepData.m_nX, rep.m_RepData.m_nY, rep.m_RepData.m_nHeight });
         float[] heights = new float[3];
         int[] xs = { 400, 500, 700 };                   // world x 14 (floor), 15 (spike), 17 (step)
         for (int i = 0; i < xs.Length; i++)
         {
             for (int n = 0; n < 3; n++)
             {
-                Tick(rep.m_RepDataPtr, xs[i], 400, 50, 2000, 400, 0, 0);
+                Tick(rep.m_RepDataPtr, xs[i], 400, 150, 2000, 400, 0, 0);
             }
             heights[i] = rep.transform.position.y;
         }
-        Assert.Equal(new float[] { 1.8f, 1.8f, 2.1f }, Array.ConvertAll(heights, f => (float)Math.Round(f, 3)));
+        Assert.Equal(new float[] { 5.5f, 5.5f, 5.8f }, Array.ConvertAll(heights, f => (float)Math.Round(f, 3)));
     }
 
     [Fact]

@@ -1,8 +1,10 @@
 /* Stand-in for the game's native core library "ClientScene": start-up, the logic-frame clock
  * and the callbacks the managed side registers. The real core runs the game logic (and its Lua
  * scripts); this one keeps every registered callback, calls the Activity callback once per
- * logic frame (15 a second, by the registered tick count), and exports a few Stub* functions
- * through which a host or a test makes the core raise what the real logic would raise. */
+ * logic frame (15 a second, by the registered tick count), fills each NPC's and missile's
+ * representation block it is handed with the position from the event that created it (the rest
+ * zero), and exports a few Stub* functions through which a host or a test makes the core raise
+ * what the real logic would raise. */
 #include <stdlib.h>
 #include <string.h>
 #include "clientscene.h"
@@ -10,6 +12,25 @@
 #define LOGIC_FPS 15
 #define MAX_CATCH_UP_FRAMES 15 /* frames run by one CoreRun at most; later ones are dropped */
 #define SUBWORLD_TYPES 16
+#define REPT_CREATE_MISSILE 2 /* representation events that create a missile or an NPC: */
+#define REPT_CREATE_NPC 13    /* (id, x, y, ...) */
+
+/* The blocks handed over on creation, laid out as the managed NpcRepresentData and
+ * MissileRepresentData (sequential, natural alignment). */
+typedef struct
+{
+    uint8_t byActId;
+    int32_t nActFrame, nTotalFrame;
+    uint8_t byActResType;
+    int32_t nX, nY, nHeight, nDir;
+    uint8_t byDoing, byIgnoreObstacleJump, byBloodType;
+    int32_t nCurHP, nMaxHP;
+} NpcRepData;
+
+typedef struct
+{
+    int32_t nX, nY, nHeight, nDstX, nDstY, nDir, nMissileState;
+} MissileRepData;
 
 /* Registered callbacks. */
 static ActivityFn          s_fnActivity;
@@ -43,6 +64,7 @@ static int     s_nLastNpcRepId, s_nNpcRepCount;
 static void   *s_pLastNpcRepData;
 static int     s_nLastMissileRepId, s_nMissileRepCount;
 static void   *s_pLastMissileRepData;
+static int     s_CreatedNpc[3], s_CreatedMissile[3]; /* id, x, y of the last create event */
 
 static char *dup_or_null(const char *sz)
 {
@@ -156,6 +178,13 @@ CS_EXPORT void OnApplicationPause(int bPause)
 
 CS_EXPORT int OnCreateNpcRepFinish(int nNpcId, void *pRepData)
 {
+    NpcRepData *pData = pRepData;
+    memset(pData, 0, sizeof(*pData));
+    if (nNpcId == s_CreatedNpc[0])
+    {
+        pData->nX = s_CreatedNpc[1];
+        pData->nY = s_CreatedNpc[2];
+    }
     s_nLastNpcRepId = nNpcId;
     s_pLastNpcRepData = pRepData;
     s_nNpcRepCount++;
@@ -164,6 +193,13 @@ CS_EXPORT int OnCreateNpcRepFinish(int nNpcId, void *pRepData)
 
 CS_EXPORT int OnCreateMissileRepFinish(int nMissileId, void *pRepData)
 {
+    MissileRepData *pData = pRepData;
+    memset(pData, 0, sizeof(*pData));
+    if (nMissileId == s_CreatedMissile[0])
+    {
+        pData->nX = s_CreatedMissile[1];
+        pData->nY = s_CreatedMissile[2];
+    }
     s_nLastMissileRepId = nMissileId;
     s_pLastMissileRepData = pRepData;
     s_nMissileRepCount++;
@@ -205,6 +241,13 @@ CS_EXPORT int StubRaiseRepresentEvent(int nType, int nParam1, int nParam2, int n
 {
     if (!s_fnRepresentEvent)
         return -1;
+    if (nType == REPT_CREATE_NPC || nType == REPT_CREATE_MISSILE)
+    {
+        int *pCreated = nType == REPT_CREATE_NPC ? s_CreatedNpc : s_CreatedMissile;
+        pCreated[0] = nParam1;
+        pCreated[1] = nParam2;
+        pCreated[2] = nParam3;
+    }
     return s_fnRepresentEvent(nType, nParam1, nParam2, nParam3, nParam4, nParam5);
 }
 
