@@ -111,10 +111,7 @@ public abstract class RepresentTest : EngineTest
     protected static NpcRepresent Create(int nId, int nX, int nY, int nRes, bool bPlayer = false)
     {
         Assert.Equal(1, StubRaiseRepresentEvent(13, nId, nX, nY, nRes, bPlayer ? 1 : 0));
-        NpcRepresent npc = RepresentMgr.GetNpcRepresent(nId);
-        // The core fills the block it was handed with the NPC's state.
-        Marshal.StructureToPtr(new NpcRepresentData { m_nX = nX, m_nY = nY, m_nMaxHP = 1 }, npc.m_RepDataPtr, false);
-        return npc;
+        return RepresentMgr.GetNpcRepresent(nId);
     }
 
     /// Another player's character (kind set by the core's info event).
