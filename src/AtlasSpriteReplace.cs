@@ -54,8 +54,8 @@ public class AtlasSpriteReplace
 
 	/// <summary>
 	/// Recursively collects prefab files as Resources.Load paths into prefabList. For example,
-	/// ...\Assets\Resources\UI\Prefabs\Login\RoleData.prefab is cut from the last "UI\" and loses
-	/// its extension, giving UI/Prefabs/Login/RoleData.
+	/// ...\Assets\Resources\UI\Prefabs\Login\RoleData.prefab is cut after the first "\Resources\" and
+	/// loses its extension, giving UI/Prefabs/Login/RoleData.
 	/// </summary>
 	public static ArrayList GetAllFilePath(DirectoryInfo dir, List<string> prefabList)
 	{
@@ -67,7 +67,7 @@ public class AtlasSpriteReplace
 		{
 			if( fi.Extension == ".prefab" )
 			{
-				string fileName	= fi.FullName.Substring( fi.FullName.LastIndexOf("UI\\"));
+				string fileName	= fi.FullName.Substring( fi.FullName.IndexOf("\\Resources\\UI\\") + "\\Resources\\".Length );
 
 				fileName = fileName.Substring(0, fileName.LastIndexOf("."));
 				fileName = fileName.Replace("\\", "/");

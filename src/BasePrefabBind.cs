@@ -28,7 +28,7 @@ public class BasePrefabBind : MonoBehaviour
 public class RebulidBasePrefab
 {
     /// <summary>
-    /// Recursively collects every .prefab below dir as a path from its "UI\" folder, with no
+    /// Recursively collects every .prefab below dir as a path from its "Resources\UI\" folder, with no
     /// extension and with forward slashes, for example "...\Resources\UI\Prefabs\Bag.prefab"
     /// becomes "UI/Prefabs/Bag". The returned ArrayList is always empty; the results go into
     /// prefabList.
@@ -43,7 +43,7 @@ public class RebulidBasePrefab
             if (fi.Extension == ".prefab")
             {
                 string path = fi.FullName;
-                path = path.Substring(path.LastIndexOf("UI\\"));
+                path = path.Substring(path.IndexOf("\\Resources\\UI\\") + "\\Resources\\".Length);
                 path = path.Substring(0, path.LastIndexOf("."));
                 path = path.Replace("\\", "/");
                 prefabList.Add(path);

@@ -1,5 +1,6 @@
 // Editor prefab tools, run as the editor runs them: from the project root, over the prefab files
-// under .\Assets\Resources\UI\Prefabs (a Windows path: here one folder of that literal name).
+// under .\Assets\Resources\UI\Prefabs (a Windows path: here one folder of that literal name, as is
+// the nested MainUI\Login below it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,10 +15,10 @@ public class PrefabToolTests : EngineTest
     public PrefabToolTests()
     {
         string szPrefabs = Path.Combine(m_szTempDir, ".\\Assets\\Resources\\UI\\Prefabs");
-        Directory.CreateDirectory(Path.Combine(szPrefabs, "Login"));
+        Directory.CreateDirectory(Path.Combine(szPrefabs, "MainUI\\Login"));
         File.WriteAllText(Path.Combine(szPrefabs, "Bag.prefab"), "");
         File.WriteAllText(Path.Combine(szPrefabs, "Bag.prefab.meta"), "");
-        File.WriteAllText(Path.Combine(szPrefabs, "Login", "Role.prefab"), "");
+        File.WriteAllText(Path.Combine(szPrefabs, "MainUI\\Login", "Role.prefab"), "");
         Environment.CurrentDirectory = m_szTempDir;
     }
 
@@ -56,7 +57,7 @@ public class PrefabToolTests : EngineTest
         btn.AddComponent<UIWidget>().depth = 5;
         btn.AddComponent<BasePrefabBind>().PrefabName = "Button";
         Host.PutResource("UI/Prefabs/Bag", bag);
-        Host.PutResource("UI/Prefabs/Login/Role", new GameObject("Role"));
+        Host.PutResource("UI/Prefabs/MainUI/Login/Role", new GameObject("Role"));
 
         List<string> saved = new List<string>();
         RebulidBasePrefab.Run((go, prefab) =>
@@ -83,8 +84,8 @@ public class PrefabToolTests : EngineTest
         Sprite(bag, "Mark", other, "bag");
         Host.PutResource("UI/Prefabs/Bag", bag);
         GameObject role = new GameObject("Role");
-        Sprite(role, "Head", other, "head");
-        Host.PutResource("UI/Prefabs/Login/Role", role);
+        Sprite(role, "Head", org, "head");
+        Host.PutResource("UI/Prefabs/MainUI/Login/Role", role);
 
         List<string> saved = new List<string>();
         AtlasSpriteReplace.fnReplacePrefab save = (go, prefab) =>
@@ -100,12 +101,13 @@ public class PrefabToolTests : EngineTest
         AtlasSpriteReplace.Run(org, tar, "", "", save);
         Assert.Equal(new List<string> {
             "UI/Prefabs/Bag Icon:Common2/bag_new Bg:Common/bg Mark:Other/bag",
-            "UI/Prefabs/Bag Icon:Common2/bag Bg:Common2/bg Mark:Other/bag" }, saved);
+            "UI/Prefabs/Bag Icon:Common2/bag Bg:Common2/bg Mark:Other/bag",
+            "UI/Prefabs/MainUI/Login/Role Head:Common2/head" }, saved);
         Assert.Equal(org, bag.transform.Find("Icon").GetComponent<UISprite>().atlas);
 
         AtlasSpriteReplace.Run(org, tar, "bag", "", save);
         AtlasSpriteReplace.Run(null, tar, "", "", save);
-        Assert.Equal(2, saved.Count);
+        Assert.Equal(3, saved.Count);
         Assert.Contains("Sprites must be null or not null together", Host.Errors);
         Assert.Contains("Origin Atlas can not null", Host.Errors);
     }
