@@ -1,9 +1,10 @@
 /*
  * Manages floating head labels built from the RoleData prefab, which Init loads asynchronously.
  * Labels are parented under the UI root's "UiView" node. A label for a character is handed to the
- * NPC, which owns it. A scene object's label is named "HeadUi_" plus the object path and follows
- * that object's HeadUiPoint child. The set, show and destroy methods find a scene label again by
- * that name and do nothing if it is missing.
+ * NPC, which owns it. A scene object's label is named "HeadUi_" plus the object path, with '\' for
+ * each '/' (which Find would read as a step), and follows that object's HeadUiPoint child. The
+ * set, show and destroy methods find a scene label again by that name and do nothing if it is
+ * missing.
  */
 using UnityEngine;
 
@@ -61,7 +62,7 @@ public class AvatarHeadInfoMgr
 
         Transform parentTransform = UiManager.m_UiRoot.transform.FindChild("UiView");
 
-        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj);
+        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj.Replace('/', '\\'));
         GameObject obj;
         if (headUiTransform != null)
             obj = headUiTransform.gameObject;
@@ -75,7 +76,7 @@ public class AvatarHeadInfoMgr
                 return;
             }
 
-            obj.name = "HeadUi_" + szGameObj;
+            obj.name = "HeadUi_" + szGameObj.Replace('/', '\\');
             Transform tempTransform = obj.transform;
             tempTransform.parent = parentTransform;
             tempTransform.localPosition = Vector3.zero;
@@ -99,7 +100,7 @@ public class AvatarHeadInfoMgr
     {
         //找到node
         Transform parentTransform = UiManager.m_UiRoot.transform.FindChild("UiView");
-        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj);
+        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj.Replace('/', '\\'));
         if (headUiTransform == null)
         {
 			// A label must first exist from AddHeadUiToGameObj.
@@ -123,7 +124,7 @@ public class AvatarHeadInfoMgr
     {
         //找到node
         Transform parentTransform = UiManager.m_UiRoot.transform.FindChild("UiView");
-        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj);
+        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj.Replace('/', '\\'));
         if (headUiTransform == null)
         {
             return;
@@ -136,7 +137,7 @@ public class AvatarHeadInfoMgr
     {
         //找到node
         Transform parentTransform = UiManager.m_UiRoot.transform.FindChild("UiView");
-        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj);
+        Transform headUiTransform = parentTransform.Find("HeadUi_" + szGameObj.Replace('/', '\\'));
         if (headUiTransform == null)
         {
             return;

@@ -288,6 +288,12 @@ public class HeadTests : HeadsTest
         Assert.Contains("AddHeadUiToGameObj not obj Nowhere", Host.Log);
         Assert.Contains("SetAvatarHeadInfo not obj Gate", Host.Log);
         Assert.Empty(view.GetComponentsInChildren<AvatarHeadInfo>(true));
+        Kid(Kid(Kid(scene, "Town"), "Gate"), "HeadUiPoint");
+        AvatarHeadInfoMgr.AddHeadUiToGameObj("Town/Gate");
+        AvatarHeadInfoMgr.AddHeadUiToGameObj("Town/Gate");
+        AvatarHeadInfoMgr.SetAvatarHeadInfoVisible("Town/Gate", true);
+        Assert.True(view.GetComponentInChildren<AvatarHeadInfo>(true).gameObject.activeSelf);
+        Assert.Single(view.GetComponentsInChildren<AvatarHeadInfo>(true));
     }
 
     [Fact]
