@@ -10,8 +10,8 @@ public class CDControl : MonoBehaviour {
 	private float m_fTotalTime = 0f;
 	
 	/// <summary>
-	/// Passing a left time of 0 or less, a total of 0 or less, or no sprite hides the overlay and
-	/// resets its state. A null Sprite on that path throws before anything else is hidden.
+	/// Passing a left time of 0 or less, a total of 0 or less, or no sprite hides the overlay (the
+	/// given sprite, if any, and the label) and resets its state.
 	/// </summary>
 	public void SetCDControl(UISprite Sprite, float nLeftTime, float fTotalTime)
 	{
@@ -30,7 +30,8 @@ public class CDControl : MonoBehaviour {
         }
         else
         {
-            NGUITools.SetActive(m_Sprite.gameObject, false);
+            if (m_Sprite != null)
+                NGUITools.SetActive(m_Sprite.gameObject, false);
             if (m_Label)
                 NGUITools.SetActive(m_Label.gameObject, false);
             m_Sprite = null;
