@@ -35,9 +35,9 @@ public class CustomDragScrollView : MonoBehaviour
         // Try to find the scroll view
         CustomScrollView sv = NGUITools.FindInParents<CustomScrollView>(mTrans);
 
-        // mAutoFind marks that the scroll view comes from the nearest parent, so it can be looked
-        // up again later.
-        if (scrollView == null)
+        // mAutoFind marks that the scroll view comes from the nearest parent, so it is looked up
+        // again here, for example after the item was moved under another scroll view.
+        if (scrollView == null || (mAutoFind && scrollView != sv))
         {
             scrollView = sv;
             mAutoFind = true;
