@@ -108,6 +108,16 @@ public class CustomGrid : UIWidgetContainer {
         }
 
         UpdateBounds();
+
+        // Once the count is set, the views are recounted for the smallest row and the rows are
+        // placed again at their new sizes.
+        if (m_totalCount > 0) {
+            UpdateMaxLine();
+            for (int i = m_cellList.Count; i < Mathf.Min(m_totalCount, m_maxLine); ++i) {
+                CreateItem();
+            }
+            Validate();
+        }
     }
 
     private void UpdateMaxLine() {
@@ -151,7 +161,7 @@ public class CustomGrid : UIWidgetContainer {
         UpdateMaxLine();
 
         int nNewSize = (nCount > m_maxLine) ? m_maxLine : nCount;
-        // Views are only ever added here, never removed, so shrinking the count leaves spare views
+        // Views are only ever added, never removed, so shrinking the count leaves spare views
         // that Validate parks.
         for (int i = m_cellList.Count; i < nNewSize; ++i) {
             CreateItem();
