@@ -161,13 +161,13 @@ public class NumberAniBase : MonoBehaviour
 
         m_nSign = bIsAdd ? 1 : -1;
 
-        // The roll is capped at a multiple of ten cells, so it still lands on the correct digit.
-        // Example: MaxSpeed 1.8 and fTime 1 give a cap of 10. A change of 23 adds 3 to the current
-        // digit now and rolls 10 cells.
-        if (nChange > (int)(MaxSpeed * fTime) * 10)
+        // The roll is capped at a multiple of ten cells, at least ten, so it still lands on the
+        // correct digit. Example: MaxSpeed 1.8 and fTime 1 give a cap of 10. A change of 23 adds 3
+        // to the current digit now and rolls 10 cells.
+        if (nChange > Mathf.Max(1, (int)(MaxSpeed * fTime)) * 10)
         {
             m_nCurNum += (nChange % 10 * m_nSign);
-            nChange = (int)(MaxSpeed * fTime) * 10;
+            nChange = Mathf.Max(1, (int)(MaxSpeed * fTime)) * 10;
         }
         m_nChange = nChange;
         // The speed is in pixels per second, so the distance covered equals nChange cells in
