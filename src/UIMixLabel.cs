@@ -551,13 +551,15 @@ public class UIMixLabel : MonoBehaviour
             GameObject go = NGUITools.AddChild(this.m_containerNode.gameObject, (GameObject)s_emotionPrefab);
             go.transform.localPosition = new Vector3(vPos.x, vPos.y, 0);
             // The picture lives on the child named TextureEmotion. Its atlas comes from the
-            // emoticon's atlas index, and its sprite name is the ID.
+            // emoticon's atlas index once that atlas has loaded, and its sprite name is the ID.
             Transform tmp = go.transform.FindChild("TextureEmotion");
 
             UISprite sprite = tmp.GetComponent<UISprite>();
             if (sprite != null)
             {
-                sprite.atlas = s_emotionAtlas[m_emotionInfo[nEmotionID].nAtlasIdx];
+                UIAtlas pAtlas;
+                if (s_emotionAtlas.TryGetValue(m_emotionInfo[nEmotionID].nAtlasIdx, out pAtlas))
+                    sprite.atlas = pAtlas;
                 sprite.spriteName = nEmotionID.ToString();
             }
 
