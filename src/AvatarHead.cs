@@ -374,7 +374,7 @@ public class AvatarHead : MonoBehaviour
         bHasSeries = false;
 
         // Only generic, partner and call kinds can show an element icon; a null or empty sprite
-        // name leaves it hidden.
+        // name leaves it hidden, and it shows only beside a shown health bar.
         if (eKind == NpcKind.npc_kind_generic || eKind == NpcKind.npc_kind_partner || eKind == NpcKind.npc_kind_call)
         {
             string szSprite = RepresentSetting.GetSeriesSprite(nSeries);
@@ -384,7 +384,7 @@ public class AvatarHead : MonoBehaviour
                 NpcSeries.spriteName = szSprite;
             }
         }
-        NpcSeries.gameObject.SetActive(bShowBlood && bHasSeries);
+        NpcSeries.gameObject.SetActive(BloodBar != null && bShowBlood && bHasSeries);
     }
 
 
