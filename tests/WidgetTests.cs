@@ -134,6 +134,12 @@ public class WidgetTests : EngineTest
         label.GetComponent<UIMixLabel>().SetEmotionText("a #9 <b>");
         Assert.Equal("a #9 <b>", label.text);
         Assert.Empty(label.transform.Find("UIWidget"));
+
+        // Text set before the emoticon's atlas has loaded still places the emoticon.
+        ((Dictionary<int, UIAtlas>)typeof(UIMixLabel).GetField("s_emotionAtlas", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        UILabel early = MakeChatLabel(400);
+        early.GetComponent<UIMixLabel>().SetEmotionText("#1 x");
+        Assert.Single(early.transform.Find("UIWidget"));
     }
 
     // ---------------------------------------------------------------- recycling list
@@ -221,6 +227,13 @@ public class WidgetTests : EngineTest
         Assert.Equal(new List<string> { "Item5=6", "Item0=7", "Item1=8" }, LuaLog().GetRange(5, 3));
         Assert.Equal("Row 7 y-390", Shown(scroll)["Item0"]);
         Assert.Equal(6, scroll.transform.Find("Grid").childCount);
+
+        // A row moved under another scroll view while disabled drags that one once enabled again.
+        CustomScrollView other = new GameObject("Other").AddComponent<CustomScrollView>();
+        item0.SetActive(false);
+        item0.transform.parent = other.transform;
+        item0.SetActive(true);
+        Assert.Same(other, item0.GetComponent<CustomDragScrollView>().scrollView);
     }
 
     [Fact]
@@ -251,6 +264,8 @@ public class WidgetTests : EngineTest
         // Row 1 becomes 30 high: 11 views are needed; a shorter list then parks the spare views.
         LuaManager.m_Lua.DoString("heights = { [1] = 30 }");
         list.UpdateItemHeight(LuaManager.m_Lua.GetTable("heights"));
+        Assert.Equal(11, scroll.transform.Find("Grid").childCount);
+        Assert.Contains("Row 2 y-60", Shown(scroll).Values);
         list.UpdateScrollView(20);
         Assert.Equal(11, scroll.transform.Find("Grid").childCount);
         list.UpdateScrollView(3);
@@ -334,6 +349,14 @@ public class WidgetTests : EngineTest
             Assert.Equal(0, d.transform.childCount);
             Assert.Equal(0f, d.transform.localPosition.y);
         }
+
+        // A short roll (half a second) still rolls the ones place its 2 cells.
+        digits[0].transform.parent.GetComponent<NumberAni>().AnimationTime = 0.5f;
+        wnd.NumberAni_SetNumber("Score", 125, true);
+        Assert.Equal(-40f, ones.localPosition.y);
+        Host.Step(30);
+        Assert.Equal("125", Digits(digits));
+        Assert.Equal(0, ones.childCount);
     }
 
     [Fact]
@@ -410,6 +433,8 @@ public class WidgetTests : EngineTest
         wnd.Sprite_SetCDControl("Skill", 4f, 10f);
         Host.Step(30);
         Assert.Equal(0.7f, sprite.fillAmount, 3);
+        cd.SetCDControl(null, 1f, 10f);
+        Assert.False(cd.m_Label.gameObject.activeSelf);
         wnd.Sprite_SetCDControl("Skill", 0f, 10f);
         Assert.False(skill.activeSelf);
     }
