@@ -330,9 +330,9 @@ public class ResourceTests : EngineTest
     public void BundleCache_StartsAtMostMaxLoadingCount_QueuesTheRest_KeepsABundleWhileAnotherResNeedsIt()
     {
         FtDebug.bNormalVar = true;
-        Write(m_szRes + "depend.txt", "UI/Prefabs/Bag/Bag.prefab\n\tuibag.ab\n\tuicommon.ab\n\tuiicon.ab\n\tuifont.ab\n"
-            + "UI/Prefabs/Shop/Shop.prefab\n\tuishop.ab\n\tuicommon.ab\n");
-        foreach (string szAB in new[] { "uibag.ab", "uicommon.ab", "uiicon.ab", "uifont.ab", "uishop.ab" })
+        Write(m_szRes + "depend.txt", "UI/Prefabs/Bag/Bag.prefab\n\tuibag.ab\n\tsub/uicommon.ab\n\tuiicon.ab\n\tsub/uifont.ab\n"
+            + "UI/Prefabs/Shop/Shop.prefab\n\tuishop.ab\n\tsub/uicommon.ab\n");
+        foreach (string szAB in new[] { "uibag.ab", "sub/uicommon.ab", "uiicon.ab", "sub/uifont.ab", "uishop.ab" })
         {
             Write(m_szRes + szAB, "UI/Prefabs/Bag/Bag.prefab\nUI/Prefabs/Shop/Shop.prefab\n");
         }
@@ -341,7 +341,7 @@ public class ResourceTests : EngineTest
         bool bCommonKeptForShop = false;
         ResourceLoader.LoadResourceAsync("UI/Prefabs/Bag/Bag.prefab", (o, p) =>
         {
-            bCommonKeptForShop = CacheAssetBundle.HasAssetBundle("uicommon.ab") && !CacheAssetBundle.HasAssetBundle("uibag.ab");
+            bCommonKeptForShop = CacheAssetBundle.HasAssetBundle("sub/uicommon.ab") && !CacheAssetBundle.HasAssetBundle("uibag.ab");
             m_lstDone.Add(new object[] { o, p });
         }, "bag");
         Load("UI/Prefabs/Shop/Shop.prefab", "shop");
@@ -389,8 +389,8 @@ public class ResourceTests : EngineTest
     {
         RunInit();
         LuaManager.Init();
-        LuaManager.m_Lua.DoString("Ui = {} bTake = true calls = '' function Ui:OnCallFromUnity(op, a) "
-            + "calls = calls .. op .. '(' .. tostring(a) .. ')' "
+        LuaManager.m_Lua.DoString("Ui = {} bTake = true bByName = false calls = '' function Ui:OnCallFromUnity(op, a) "
+            + "calls = calls .. op .. '(' .. tostring(a) .. ')' if op == 'CacheAssetBundle_LoadAssetBundleByRes' and bByName then return end "
             + "if op == 'CacheResource_GetCacheResource' then return 'lua:' .. a end return bTake end");
         try
         {
@@ -411,6 +411,9 @@ public class ResourceTests : EngineTest
             Assert.Equal("lua:Effect/Fire.prefab", CacheResource.GetCacheResource("Effect/Fire.prefab"));
             Assert.EndsWith("CacheResource_DoCacheResource(Effect/Fire.prefab)CacheResource_GetCacheResource(Effect/Fire.prefab)",
                 (string)LuaManager.m_Lua["calls"]);
+            LuaManager.m_Lua.DoString("bByName = true");
+            Assert.False(CacheAssetBundle.LoadAssetBundle(new List<string> { "uibag.ab" }, "UI/Prefabs/Bag/Bag.prefab"));
+            Assert.EndsWith("CacheAssetBundle_LoadAssetBundleByName(uibag.ab)", (string)LuaManager.m_Lua["calls"]);
         }
         finally
         {

@@ -141,9 +141,9 @@ namespace ResCache
             }
             //没有缓存队列时加载
             dicABLoading[szABName] = true;
-            // The coroutine keys the cache by the file name of the resolved path. This is the same
-            // lower-cased name used in dicABLoading here.
-            CoroutineManager.FTStartCoroutine(LoadABRes(szOutPath, Path.GetFileName(szOutPath)));
+            // The coroutine keys the cache by the same lower-cased name used in dicABLoading here,
+            // subfolders included.
+            CoroutineManager.FTStartCoroutine(LoadABRes(szOutPath, szABName));
             return true;
         }
 
@@ -375,7 +375,8 @@ namespace ResCache
                 // Each finished load starts at most one queued bundle. The queue therefore drains
                 // one entry per completion.
                 string szNextABPath = qCachePath.Dequeue();
-                CoroutineManager.FTStartCoroutine(LoadABRes(szNextABPath, Path.GetFileName(szNextABPath)));
+                string szRoot = szNextABPath.StartsWith(s_szPersistentDataPath) ? s_szPersistentDataPath : s_szStreamingPath;
+                CoroutineManager.FTStartCoroutine(LoadABRes(szNextABPath, szNextABPath.Substring(szRoot.Length)));
             }
         }
 
