@@ -169,6 +169,7 @@ public static class ResourceLoader
         WWW www = new WWW(s_szSceneResPath + szLeveName + ".unity3d");
         yield return www;
         s_curSceneAB = www.assetBundle;
+        www.Dispose();
         AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { "Scenes/Maps/" + szLeveName + ".unity", bUnloadRes }, true);
     }
 
@@ -376,6 +377,7 @@ public static class ResourceLoader
             {   
                 Debug.Log(">>>>>>>>>>>>>>" + www.error);
             }
+            www.Dispose();
         }
         else
         {

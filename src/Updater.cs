@@ -280,6 +280,7 @@ public static class Updater
         if (dw.error != null)
         {
             Debug.LogError("Read Server Version Fail !! Err is :" + dw.error);
+            dw.Close();
             yield break;
         }
         Debug.Log("Server Version File Info: " + dw.text);
@@ -288,6 +289,7 @@ public static class Updater
         if (!long.TryParse(dw.text, out nServerVersion))
         {
             Debug.LogError("Server Version File ERR !! text is :" + dw.text );
+            dw.Close();
             yield break;
         }
         s_nServerVersion = nServerVersion;
@@ -309,6 +311,7 @@ public static class Updater
         if (dw.error != null)
         {
             Debug.Log("read notice info fail " + dw.error);
+            dw.Close();
             yield break;
         }
 
@@ -528,6 +531,7 @@ public static class Updater
                 Tips.GetTips( 4 ),
                 StartDownloadFile, QuitGame);
             SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "1", "2", dw.error, s_nCurDownloadSize, s_nLastDownUrl, s_nTotalSize);
+            dw.Close();
             yield break;
         }
 
@@ -738,6 +742,7 @@ public static class Updater
                     yield return dw.StartDownload();
                     if (dw.error != null)
                     {
+                        dw.Close();
                         s_Loading.ShowMsg(
                             Tips.GetTips( 21 ),
                             Tips.GetTips( 3 ),
@@ -1049,6 +1054,7 @@ public static class Updater
         if (www.error != null)
         {
             Debug.LogError("ReadFileWWW Fail !! " + szPath + "\n" + www.error);
+            www.Dispose();
             yield break;
         }
 
