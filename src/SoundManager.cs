@@ -270,7 +270,7 @@ public class SoundManager
 
     /// <summary>
     /// The bank name arrives as the cookie. On failure the bank entry is dropped so the next play
-    /// retries the load; queued plays on its objects are not posted.
+    /// retries the load; queued plays on its objects are dropped, not posted.
     /// </summary>
     static void BankCallback(uint in_bankID, IntPtr in_InMemoryBankPtr, AKRESULT in_eLoadResult, uint in_memPoolId, object in_Cookie)
     {
@@ -284,6 +284,10 @@ public class SoundManager
 
         if (in_eLoadResult != AKRESULT.AK_Success)
         {
+            foreach (KeyValuePair<int, SoundObj> kv in AsyncInfo.m_LoadSoundObj)
+            {
+                kv.Value.m_SoundEvent.Remove(kv.Key);
+            }
             AsyncInfo.m_eState = SoundDataState.none;
             RemoveASynBankInfo(szBank);
             return;
@@ -533,6 +537,7 @@ public class SoundManager
         else
         {
             Debug.LogError("Not WwiseGlobal");
+            return;
         }
 
         if (m_WwiseUI == null)
