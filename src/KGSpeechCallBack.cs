@@ -71,9 +71,9 @@ public class KGSpeechCallBack : MonoBehaviour
 
     public static string GetVoiceFilePath(uint uFileIdHigh, uint uFileIdLow)
     {
-        // The two ids are joined in decimal with nothing between them. For example, 12 and 345
-        // give voice/12345.voice.
-        return ToolFunction.LibarayPath + "/voice/" + uFileIdHigh + uFileIdLow + ".voice";
+        // The two ids are joined in decimal with an underscore between them. For example, 12 and
+        // 345 give voice/12_345.voice.
+        return ToolFunction.LibarayPath + "/voice/" + uFileIdHigh + "_" + uFileIdLow + ".voice";
     }
 
     public static void ClearVoiceFiles()
@@ -186,6 +186,8 @@ public class KGSpeechCallBack : MonoBehaviour
                         {
                             Debug.Log("voice file exception");
                             Debug.LogError(e.Message);
+                            if (fs != null)
+                                fs.Close();
                         }
                     }
                     else

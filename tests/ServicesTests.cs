@@ -212,7 +212,7 @@ public class ServicesTests : EngineTest
         UiManager.StartListen(12, 345);
         Host.Step(2);
         UiManager.StopListen();
-        string path = m_szTempDir + "/voice/12345.voice";
+        string path = m_szTempDir + "/voice/12_345.voice";
         StepUntil(() => File.Exists(path));
         Assert.Equal(audio, File.ReadAllBytes(path));
         Assert.Empty(Got());
@@ -229,7 +229,7 @@ public class ServicesTests : EngineTest
         UiManager.StartListen(1, 2);
         Plugin("MODULE_XF_GET_TEXT", "hi");
         UiManager.StartListen(3, 4);
-        Assert.Equal(new List<string> { "OnVoice2TxtResult|hi|1|2|" + m_szTempDir + "/voice/12.voice|0" }, Got());
+        Assert.Equal(new List<string> { "OnVoice2TxtResult|hi|1|2|" + m_szTempDir + "/voice/1_2.voice|0" }, Got());
 
         StubSetEncodeData(null, 0);
         Plugin("MODULE_RECORD_AUDIO_END", "800");
@@ -247,7 +247,7 @@ public class ServicesTests : EngineTest
         Assert.Equal(2, Got().Count);
         GameWorld.m_nLogicTickTime = 14001;
         Host.Step(2);
-        Assert.Equal(new List<string> { "OnVoice2TxtResult||5|6|" + m_szTempDir + "/voice/56.voice|300" }, Got().GetRange(2, Got().Count - 2));
+        Assert.Equal(new List<string> { "OnVoice2TxtResult||5|6|" + m_szTempDir + "/voice/5_6.voice|300" }, Got().GetRange(2, Got().Count - 2));
     }
 
     [Fact]

@@ -52,17 +52,18 @@ namespace ValnoBex
         /// <summary>
         /// Builds the userword JSON for Init. For example, ["a","b"] gives {"userword":[{
         /// "name":"default", "words": ["a","b"]}]}, and an empty array gives an empty words list.
-        /// Words are placed between quotes as they are.
+        /// Words are placed between quotes, with backslashes and quotes escaped.
         /// </summary>
         private static string GetXFUserwordJsonString(string[] userword)
         {
             System.Text.StringBuilder sbSetUserWord = new System.Text.StringBuilder("{\"userword\":[{ \"name\":\"default\", \"words\": [");
             for (int i = 0; i < userword.Length; i++)
             {
+                string szWord = userword[i].Replace("\\", "\\\\").Replace("\"", "\\\"");
                 if (i == 0)
-                    sbSetUserWord.AppendFormat("\"{0}\"", userword[i]);
+                    sbSetUserWord.AppendFormat("\"{0}\"", szWord);
                 else
-                    sbSetUserWord.AppendFormat(",\"{0}\"", userword[i]);
+                    sbSetUserWord.AppendFormat(",\"{0}\"", szWord);
             }
             sbSetUserWord.Append("]}]}");
             return sbSetUserWord.ToString();
