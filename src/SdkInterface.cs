@@ -135,6 +135,7 @@ public class SdkInterface : MonoBehaviour
         // The JPG bytes are always cached; only the listed share types also write them to
         // GetScreenShotPath, overwriting any earlier shot.
         cacheScreenShotData = screenShotTexture.EncodeToJPG();
+        Destroy(screenShotTexture);
         if (szType == "QZone" || szType == "QQ" || szType == "XG")
         {
             string szPath = GetScreenShotPath();
