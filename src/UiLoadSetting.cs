@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class UiLoadSetting
 {
@@ -198,7 +199,7 @@ public class UiLoadSetting
             if (item == string.Empty)
                 continue;
             string[] param = item.Split(',');
-            ans.AddKey(float.Parse(param[0]), float.Parse(param[1]));
+            ans.AddKey(float.Parse(param[0], CultureInfo.InvariantCulture), float.Parse(param[1], CultureInfo.InvariantCulture));
         }
         return ans;
     }
@@ -215,7 +216,7 @@ public class UiLoadSetting
             if (item == string.Empty)
                 continue;
             string[] param = item.Split(',');
-            Vector2 v = new Vector2(float.Parse(param[0]), float.Parse(param[1]));
+            Vector2 v = new Vector2(float.Parse(param[0], CultureInfo.InvariantCulture), float.Parse(param[1], CultureInfo.InvariantCulture));
             ans.Add(v);
         }
         return ans;

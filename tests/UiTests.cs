@@ -127,7 +127,9 @@ function Ui:UnRegisterRedPoint(name) end
     [Fact]
     public void UiTables_InitLoadsWindowColourNameAndFlyCharTables()
     {
-        StartUi();
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma-decimal device
+        try { StartUi(); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         UiSetting dialog = UiLoadSetting.m_DicLoadInfo["Dialog"];
         Assert.Equal("UI/Prefabs/Dialog.prefab", dialog.szPath);
         Assert.Equal((int)UiManager.Ui_Layer.LAYER_NORMAL, dialog.nLayer);
@@ -144,6 +146,7 @@ function Ui:UnRegisterRedPoint(name) end
         Assert.Equal("Normal", UiLoadSetting.m_NameColorSetting[1][0]);
         Assert.Equal(1.2f, UiLoadSetting.m_flyCharList[0]["Scale"].Evaluate(0.2f), 3);
         Assert.Equal(new Vector2(0, 0), UiLoadSetting.m_flyCharAngleList[0][0]);
+        Assert.Equal(new Vector2(1.2f, 60), UiLoadSetting.m_flyCharOffsetList[0][1]);
     }
 
     [Fact]
