@@ -680,14 +680,13 @@ public class UiManager {
                        
         }
         // The target is today at hour:nMinate local time. For a one-off reminder whose time has
-        // already passed, Duration() makes the difference positive, so the delay is measured
-        // backwards as if the time were still ahead.
+        // already passed, the delay is negative.
         TimeSpan diff = new TimeSpan(dt.Ticks);
         TimeSpan nowTime = new TimeSpan(System.DateTime.Now.Ticks);
-        var diffMscesConvert = diff.Subtract(nowTime).Duration();
+        var diffMscesConvert = diff.Subtract(nowTime);
         long millis = (long)diffMscesConvert.TotalMilliseconds;
-        // Reminders due within five seconds are dropped. A daily reminder set within five seconds
-        // of now is skipped completely, not moved on by a day.
+        // Reminders already past or due within five seconds are dropped. A daily reminder set
+        // within five seconds of now is skipped completely, not moved on by a day.
         if (millis <= 5000)
         {
             return;
@@ -875,9 +874,13 @@ public class UiManager {
         yield return www;
         string szPath = GetImgFilePath(szImgUrl);
         Texture2D img = www.texture as Texture2D;
-        // Downloads are always saved as PNG, whatever format they came in.
-        byte[] imgData = img.EncodeToPNG();
-        File.WriteAllBytes(szPath, imgData);
+        // Downloads are always saved as PNG, whatever format they came in. A failed download
+        // gives the error placeholder, which is not cached.
+        if (string.IsNullOrEmpty(www.error))
+        {
+            byte[] imgData = img.EncodeToPNG();
+            File.WriteAllBytes(szPath, imgData);
+        }
         texture.mainTexture = img;
     }
 #endregion

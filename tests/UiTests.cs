@@ -367,6 +367,8 @@ function Ui:UnRegisterRedPoint(name) end
             new object[] { set.Args[0], set.Args[2], set.Args[3], set.Args[4], set.Args[5], set.Args[9], set.Args[10] });
         Assert.InRange((long)set.Args[1], 3540000L, 3600000L);
         Assert.Equal(new object[] { 7 }, AndroidJavaObject.Calls.Find(c => c.Member == "CancelNotification").Args);
+        UiManager.NotificationMessage("Gone", 0, 0, false, 8);     // a one-off whose time passed today
+        Assert.DoesNotContain(AndroidJavaObject.Calls, c => c.Member == "SetNotification");
 
         MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
         dialog.RegisterRedPoint("Icon", "Bag");
@@ -423,6 +425,9 @@ function Ui:UnRegisterRedPoint(name) end
             server.Close();
             FtDebug.szReportDataUrl = string.Empty;
         }
+        UITexture failed = new GameObject("Tex3").AddComponent<UITexture>();
+        UiManager.LoadWebTexture(szBase + "b.png", failed, false);    // the server is gone: nothing cached
+        StepUntil(() => failed.mainTexture != null);
         Assert.Single(Directory.GetFiles(Path.Combine(m_szTempDir, "ImgCache")));
         UITexture cached = new GameObject("Tex2").AddComponent<UITexture>();
         UiManager.LoadWebTexture(szBase + "a.png", cached, false);
