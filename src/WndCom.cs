@@ -2141,9 +2141,8 @@ public class WndCom : MonoBehaviour
         spriteFillTween.duration = duration;
         if (callback != null)
         {
-            // Each call with a callback adds another finish listener to the reused tween, so
-            // earlier callbacks fire too.
-            spriteFillTween.AddOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
+            // The callback replaces the one of an earlier call on the reused tween.
+            spriteFillTween.SetOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
         }
         spriteFillTween.ResetToBeginning();
         spriteFillTween.PlayForward();
@@ -2170,7 +2169,7 @@ public class WndCom : MonoBehaviour
         spriteFillTween.duration = duration;
         if (callback != null)
         {
-            spriteFillTween.AddOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
+            spriteFillTween.SetOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
         }
         spriteFillTween.ResetToBeginning();
         spriteFillTween.PlayForward();
@@ -3245,7 +3244,7 @@ public class WndCom : MonoBehaviour
         }
 
         // The effect is kept as the first child. When it has the same id, it is just reactivated;
-        // otherwise that first child is destroyed and the new effect is loaded.
+        // otherwise that first child, if an effect, is destroyed and the new effect is loaded.
         if (tfSelf.childCount > 0)
         {
             Transform childTf = tfSelf.GetChild(0);
@@ -3256,7 +3255,7 @@ public class WndCom : MonoBehaviour
                     childTf.gameObject.SetActive(true);
                     return;
                 }
-                else
+                else if (childTf.name.StartsWith("Effect"))
                 {
                     UnityEngine.Object.Destroy(childTf.gameObject);
                 }
@@ -3281,7 +3280,7 @@ public class WndCom : MonoBehaviour
             return;
         }
         Transform childTf = tfSelf.GetChild(0);
-        if (childTf)
+        if (childTf && childTf.name.StartsWith("Effect"))
         {
             childTf.gameObject.SetActive(false);
         }
@@ -3296,7 +3295,7 @@ public class WndCom : MonoBehaviour
         }
 
         // The param layout is { parent, loop flag, effectId }. When the parent has no UIWidget,
-        // the instance is left unparented and unregistered.
+        // the instance is destroyed.
         System.Object[] achParam = param as System.Object[];
         Transform tfPanel = (Transform)achParam[0];
         int bLoop = (int)achParam[1];
@@ -3325,12 +3324,14 @@ public class WndCom : MonoBehaviour
             if (!pWidget)
             {
                 LogConsole("WndCom.ShowEffect ERR ?? widget is null !! " + tfPanel.name);
+                GameObject.Destroy(go);
                 return;
             }
 
             pRQ.ParentWidget = pWidget;
         }
         go.transform.parent = tfPanel;
+        go.transform.SetAsFirstSibling();
         go.transform.name = "Effect" + nEffectID;
 
         pPlay.RegisterEndCallback(EffectEnd, bLoop);

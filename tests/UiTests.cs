@@ -554,6 +554,16 @@ function Ui:UnRegisterRedPoint(name) end
         dialog.ShowEffect("Icon", 5, 1);
         Assert.True(effect.activeSelf);
         Assert.Equal(1, icon.childCount);
+
+        LuaManager.m_Lua.DoString("Ends = 0 function OnEnd() Ends = Ends + 1 end");
+        dialog.FindChildTransform("Title").gameObject.AddComponent<TweenProgressBar>();
+        for (int i = 0; i < 2; i++)
+        {
+            dialog.Tween_FillAmountPlayWhithCallback("Icon", 0, 1, 0.1f, LuaManager.m_Lua.GetFunction("OnEnd"));
+            dialog.Tween_ProgressBarWhithCallback("Title", 0, 1, 0.1f, LuaManager.m_Lua.GetFunction("OnEnd"));
+            Frames(6);
+        }
+        Assert.Equal(4.0, (double)LuaManager.m_Lua["Ends"]);     // each end calls its own callback once
     }
 
     [Fact]
