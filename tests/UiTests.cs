@@ -127,7 +127,9 @@ function Ui:UnRegisterRedPoint(name) end
     [Fact]
     public void UiTables_InitLoadsWindowColourNameAndFlyCharTables()
     {
-        StartUi();
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma-decimal device
+        try { StartUi(); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         UiSetting dialog = UiLoadSetting.m_DicLoadInfo["Dialog"];
         Assert.Equal("UI/Prefabs/Dialog.prefab", dialog.szPath);
         Assert.Equal((int)UiManager.Ui_Layer.LAYER_NORMAL, dialog.nLayer);
@@ -144,6 +146,7 @@ function Ui:UnRegisterRedPoint(name) end
         Assert.Equal("Normal", UiLoadSetting.m_NameColorSetting[1][0]);
         Assert.Equal(1.2f, UiLoadSetting.m_flyCharList[0]["Scale"].Evaluate(0.2f), 3);
         Assert.Equal(new Vector2(0, 0), UiLoadSetting.m_flyCharAngleList[0][0]);
+        Assert.Equal(new Vector2(1.2f, 60), UiLoadSetting.m_flyCharOffsetList[0][1]);
     }
 
     [Fact]
@@ -364,6 +367,8 @@ function Ui:UnRegisterRedPoint(name) end
             new object[] { set.Args[0], set.Args[2], set.Args[3], set.Args[4], set.Args[5], set.Args[9], set.Args[10] });
         Assert.InRange((long)set.Args[1], 3540000L, 3600000L);
         Assert.Equal(new object[] { 7 }, AndroidJavaObject.Calls.Find(c => c.Member == "CancelNotification").Args);
+        UiManager.NotificationMessage("Gone", 0, 0, false, 8);     // a one-off whose time passed today
+        Assert.DoesNotContain(AndroidJavaObject.Calls, c => c.Member == "SetNotification");
 
         MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
         dialog.RegisterRedPoint("Icon", "Bag");
@@ -420,6 +425,9 @@ function Ui:UnRegisterRedPoint(name) end
             server.Close();
             FtDebug.szReportDataUrl = string.Empty;
         }
+        UITexture failed = new GameObject("Tex3").AddComponent<UITexture>();
+        UiManager.LoadWebTexture(szBase + "b.png", failed, false);    // the server is gone: nothing cached
+        StepUntil(() => failed.mainTexture != null);
         Assert.Single(Directory.GetFiles(Path.Combine(m_szTempDir, "ImgCache")));
         UITexture cached = new GameObject("Tex2").AddComponent<UITexture>();
         UiManager.LoadWebTexture(szBase + "a.png", cached, false);
@@ -546,6 +554,16 @@ function Ui:UnRegisterRedPoint(name) end
         dialog.ShowEffect("Icon", 5, 1);
         Assert.True(effect.activeSelf);
         Assert.Equal(1, icon.childCount);
+
+        LuaManager.m_Lua.DoString("Ends = 0 function OnEnd() Ends = Ends + 1 end");
+        dialog.FindChildTransform("Title").gameObject.AddComponent<TweenProgressBar>();
+        for (int i = 0; i < 2; i++)
+        {
+            dialog.Tween_FillAmountPlayWhithCallback("Icon", 0, 1, 0.1f, LuaManager.m_Lua.GetFunction("OnEnd"));
+            dialog.Tween_ProgressBarWhithCallback("Title", 0, 1, 0.1f, LuaManager.m_Lua.GetFunction("OnEnd"));
+            Frames(6);
+        }
+        Assert.Equal(4.0, (double)LuaManager.m_Lua["Ends"]);     // each end calls its own callback once
     }
 
     [Fact]
