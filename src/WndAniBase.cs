@@ -5,6 +5,7 @@
  * '@n' is taken from the nth entry of the caller's parameter array.
  */
 using System;
+using System.Globalization;
 using UnityEngine;
 
 // 动画编辑器库
@@ -106,7 +107,7 @@ public class WndAniBase
         }
         else
         {
-            float.TryParse(szValue, out fValue);
+            float.TryParse(szValue, NumberStyles.Float, CultureInfo.InvariantCulture, out fValue);
         }
         return fValue;
     }
@@ -136,9 +137,9 @@ public class WndAniBase
             }
 
             float x, y, z;
-            if (false == float.TryParse(strArray[0], out x)
-                || false == float.TryParse(strArray[1], out y)
-                || false == float.TryParse(strArray[2], out z))
+            if (false == float.TryParse(strArray[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                || false == float.TryParse(strArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                || false == float.TryParse(strArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
             {
                 return false;
             }

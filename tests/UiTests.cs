@@ -614,7 +614,9 @@ function Ui:UnRegisterRedPoint(name) end
         MainPanel dialog = OpenDialog().GetComponent<MainPanel>();
         UiManager.ShowUi("Dialog", -1, -1);
 
-        Assert.NotNull(dialog.PlayUiAnimation("Edge", false, false));
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma-decimal device
+        try { Assert.NotNull(dialog.PlayUiAnimation("Edge", false, false)); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         Assert.Equal(new Vector3(5, 6, 0), dialog.GetPosition("Icon"));
         Frames(8);
         Assert.Equal(0.25f, dialog.FindChildTransform("Title").GetComponent<UILabel>().alpha);
