@@ -68,7 +68,7 @@ public class SceneProperty : MonoBehaviour
 
     protected bool IsPositionInMap(Vector3 pos)
     {
-        return true;
+        return IsGridInMap((int)Mathf.Floor(pos.x / GRID_SIZE), (int)Mathf.Floor(pos.z / GRID_SIZE));
     }
 
     protected bool IsGridInMap(int nGridX, int nGridY)
@@ -244,7 +244,7 @@ public class SceneProperty : MonoBehaviour
 
     public void BrushMap(Vector3 position, byte brushType)
     {
-        if (IsPositionInMap(position))
+        if (IsPositionInMap(new Vector3(m_fBrushPosX, 0.0f, m_fBrushPosY)))
         {
             Point[] brushGrids = GetBrushGrids(m_fBrushPosX, m_fBrushPosY);
             foreach (Point p in brushGrids)
@@ -292,11 +292,11 @@ public class SceneProperty : MonoBehaviour
     }
 
     /// <summary>
-    /// Strict half-width test; with m_nBrushSize 1 the offset is 0, so no point matches.
+    /// Strict half-width test over the m_nBrushSize cells' width centred on the brush.
     /// </summary>
     public bool IsInBrush(float fX,float fY)
     {
-        float fOffSetX = (m_nBrushSize - 1) / 2.0f * GRID_SIZE;
+        float fOffSetX = m_nBrushSize / 2.0f * GRID_SIZE;
         return Mathf.Abs(m_fBrushPosX - fX) < fOffSetX
                 && Mathf.Abs(m_fBrushPosY - fY) < fOffSetX;
     }

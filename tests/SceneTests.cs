@@ -366,6 +366,8 @@ public class SceneTests : SceneTest
         sp.m_nBrushSize = 3;
         Paint(sp, 3, 3, 1);   // cells off the grid fall back on the centre
         Assert.Equal(4, System.Array.FindAll(sp.m_gridProperty.m_propertyArray, b => b == 1).Length);
+        Paint(sp, 4, 1, 1);   // a brush centred off the grid paints nothing, not cell (0,2)
+        Assert.Equal(0, sp.m_gridProperty.m_propertyArray[2 * 4]);
 
         sp.m_gridProperty.m_NpcClassPointList.Add(new GridProperty.NpcPointClass("Guard"));
         sp.SetBrushPos(new Vector3(0.5f, 0, 0.7f));
