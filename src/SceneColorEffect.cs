@@ -73,7 +73,8 @@ public class SceneColorEffect : MonoBehaviour
 		{
 			return;
 		}
-		if (this.m_Material != null)
+		// Only the material Init built is destroyed; one set in the inspector is a shared asset.
+		if (this.m_Material != null && this.m_Material.hideFlags == HideFlags.HideAndDontSave)
 		{
 			Object.DestroyImmediate(this.m_Material);
 		}
