@@ -51,8 +51,8 @@ public static class ItemObjMgr
     static Dictionary<int, BuffInfo> m_dicBuff = new Dictionary<int, BuffInfo>();
     
     /// <summary>
-    /// Buff objects keyed by the core's object id. Only OnLoadObjFinish adds entries and only
-    /// DeleteObj removes them.
+    /// Buff objects keyed by the core's object id. AddObj records a null entry while the load is
+    /// in flight, OnLoadObjFinish fills it in, DeleteObj removes it.
     /// </summary>
     private static Dictionary<int, GameObject> m_ObjList = new Dictionary<int, GameObject>();
     /// <summary>
@@ -171,7 +171,8 @@ public static class ItemObjMgr
   
 
     /// <summary>
-    /// Only forgets the tracked buff objects. The GameObjects themselves are not destroyed here.
+    /// Only forgets the tracked buff objects. The GameObjects themselves are not destroyed here;
+    /// loads still in flight then show nothing.
     /// </summary>
     public static void OnChangeMap()
     {
@@ -183,7 +184,7 @@ public static class ItemObjMgr
     public static void AddObj(int nId, int nType, int nTemplateId, int nPosX, int nPosY)
     {
         // Stays -1 when the template id is not listed in m_dicBuff. The prefab path is then looked
-        // up under -1.
+        // up under -1, and the request is dropped with an error if that has no path either.
         int nObjID = -1;
         if (nType == (int)OBJ_TYPE.OBJ_TYPE_BUFF)
         {
@@ -205,22 +206,32 @@ public static class ItemObjMgr
         // on a map whose x is 100 gives 112.5.
         TempObj.fPosX = nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x;
         TempObj.fPosY = nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        if (m_dicResPath.ContainsKey(nObjID) == false)
+        {
+            Debug.LogError("[ItemObjMgr] AddObj ERR ?? m_dicResPath[nObjID] is null !! nObjID = " + nObjID);
+            return;
+        }
+        m_ObjList[nId] = null;
         ResourceLoader.LoadResourceAsync(m_dicResPath[TempObj.nObjID], OnLoadObjFinish, TempObj);
     }
 
     [MonoPInvokeCallback(typeof(CoreInterface.CoreDll.DeleteObjCallback))]
     public static void DeleteObj(int nId)
     {
-        // Ids that are unknown or whose load has not finished yet are ignored. SetActive(false)
-        // hides the object at once, because Destroy only takes effect at the end of the frame.
+        // Unknown ids are ignored. An id whose load has not finished yet is only forgotten, so the
+        // load drops its object. SetActive(false) hides the object at once, because Destroy only
+        // takes effect at the end of the frame.
         GameObject pObj = null;
         if (m_ObjList.TryGetValue(nId, out pObj) == false)
         {
             return;
         }
         m_ObjList.Remove(nId);
-        pObj.SetActive(false);
-        GameObject.Destroy(pObj);
+        if (pObj != null)
+        {
+            pObj.SetActive(false);
+            GameObject.Destroy(pObj);
+        }
     }
 
     
@@ -261,14 +272,20 @@ public static class ItemObjMgr
     }
 
     /// <summary>
-    /// Takes world coordinates. An ObjID with no prefab path becomes -1. nObjID, szName and color
-    /// keep their defaults, so a failed load logs ObjID 0.
+    /// Takes world coordinates. An ObjID with no prefab path becomes -1, and with no path under -1
+    /// either nothing is shown. nObjID, szName and color keep their defaults, so a failed load
+    /// logs ObjID 0.
     /// </summary>
     public static void CreateFllowObj(float fPosX, float fPosY, int nObjId = (int)-1)
     {
         if (m_dicResPath.ContainsKey(nObjId) == false)
         {
             nObjId = -1;
+        }
+        if (m_dicResPath.ContainsKey(nObjId) == false)
+        {
+            Debug.LogError("[ItemObjMgr] CreateFllowObj ERR ?? m_dicResPath[nObjId] is null !! nObjId = " + nObjId);
+            return;
         }
         ObjParam TempObj = new ObjParam();
         TempObj.bIsFllowObj = true;
@@ -313,6 +330,13 @@ public static class ItemObjMgr
             Debug.LogError("[ItemObjMgr] OnLoadObjFinish ERR ?? obj is null !! nObjID = " + (param as ObjParam).nObjID);
             return;
         }
+        // Deleted (or forgotten by a map change) while loading, or already filled by another load:
+        // the object is not shown.
+        GameObject pLoaded = null;
+        if (m_ObjList.TryGetValue((param as ObjParam).nId, out pLoaded) == false || pLoaded != null)
+        {
+            return;
+        }
         GameObject pGameObj = GameObject.Instantiate((GameObject)obj) as GameObject;
         ObjParam TempParam = (ObjParam)param;
         float fPosX = TempParam.fPosX;
@@ -326,7 +350,8 @@ public static class ItemObjMgr
         // Buff objects get m_fLeaveTime set to 99999, while item objects keep the component's own
         // value.
         pItemObjBehaviour.m_fLeaveTime = 99999;
-        // Registered so DeleteObj can remove it. A repeated nId replaces the stored reference.
+        // Registered so DeleteObj can remove it. A repeated AddObj for an nId forgets the stored
+        // reference.
         m_ObjList[TempParam.nId] = pGameObj;
     }
 }

@@ -291,6 +291,14 @@ public class InputTests : EngineTest
         StubDeleteObj(8);
         Host.Step();
         Assert.True(buff == null);
+        StubAddObj(9, 1, 1, 100, 100);
+        StubDeleteObj(9);                           // deleted while its load is in flight
+        AsyncBaseNP.AsyncBase.Activate();           // the cached prefab's load finishes
+        Assert.Single(Items());
+        ((System.Collections.Generic.Dictionary<int, string>)typeof(ItemObjMgr).GetField("m_dicResPath",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Remove(-1);
+        ItemObjMgr.AddObj(10, 1, 999, 100, 100);    // no prefab row for it: refused
+        Assert.Contains(Host.Errors, e => e.Contains("AddObj ERR"));
 
         typeof(GameWorld).Assembly.GetType("SceneMgr").GetMethod("Init").Invoke(null, null);
         Assert.Equal(1, StubRaiseSubWorld(1, "Map2", "Camera", "Map2", 0));   // the core changes map
