@@ -85,7 +85,7 @@ public class MissileRepresent : MonoBehaviour
 		GameObject objClone = (GameObject)Object.Instantiate((GameObject)obj);
 		objClone.transform.parent = rep.transform;
 		objClone.transform.localPosition = new Vector3(0.0f,0.0f,0.0f);
-		objClone.transform.localRotation = new Quaternion(0.0f,0.0f,0.0f,0.0f);
+		objClone.transform.localRotation = Quaternion.identity;
 		rep.m_RepObj = objClone;
 		rep.m_RepObj.SetActive(bAct);
 		NpcRepresent OwnerRepresent = RepresentMgr.GetNpcRepresent(rep.m_nLaunchNpcID);

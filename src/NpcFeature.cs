@@ -114,7 +114,7 @@ public class NpcFeature
 			// not destroyed together with the horse.
 			BodyGameObj.transform.parent	 = GameObj.transform;
 			BodyGameObj.transform.localPosition = new Vector3();
-			BodyGameObj.transform.localRotation = new Quaternion();
+			BodyGameObj.transform.localRotation = Quaternion.identity;
 		}
 	}
     public void ResetBindPartFromHorse()

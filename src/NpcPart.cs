@@ -142,12 +142,12 @@ public class NpcPart
             return;
         }
 
-        // Each call multiplies the current scale by the attribute's factor, so applying the same
-        // ID twice compounds it. For example, with a factor of 1.2, one call gives 1.2 and a
-        // second gives 1.44. Pass bClear to skip the scaling and reset the shader values.
+        // Each call multiplies the size saved at Init by the attribute's factor, so applying the
+        // same ID twice does not compound it. For example, with a factor of 1.2, one call gives
+        // 1.2 and so does a second. Pass bClear to skip the scaling and reset the shader values.
         if (bClear == false)
         {
-            Vector3 veOldScale = m_GameObject.transform.localScale;
+            Vector3 veOldScale = m_veOrgSize;
             Vector3 veNewScale = new Vector3();
             veNewScale.x = veOldScale.x * CurResAttrib.m_SizeScale.x;
             veNewScale.y = veOldScale.y * CurResAttrib.m_SizeScale.y;
@@ -173,7 +173,7 @@ public class NpcPart
 
         if (bClear == false)
         {
-            Vector3 veOldScale = m_GameObjectExt.transform.localScale;
+            Vector3 veOldScale = m_veOrgSizeExt;
             Vector3 veNewScale = new Vector3();
             veNewScale.x = veOldScale.x * CurResAttrib.m_SizeScale.x;
             veNewScale.y = veOldScale.y * CurResAttrib.m_SizeScale.y;

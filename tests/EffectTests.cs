@@ -139,6 +139,7 @@ public class MissileTests : FxTest
         Assert.Equal(1, StubRaiseRepresentEvent(53, 7, 1001, 0, 0, 0));
         StepUntil(() => rep.m_RepObj != null && rep.m_RepObj.name.StartsWith("Arrow"));
         Assert.Equal(rep.transform, rep.m_RepObj.transform.parent);
+        Assert.True(rep.m_RepObj.transform.localRotation == Quaternion.identity);
         Assert.True(rep.m_RepObj.activeSelf);
         Assert.Equal(rep.transform.position + rep.transform.forward, rep.m_RepObj.transform.Find("Tip").position);
 

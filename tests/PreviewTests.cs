@@ -339,6 +339,7 @@ public class PreviewTests : HeadsTest
 
         NpcViewMgr.ChangeNpcHorse(id, 0);
         Assert.Same(NpcViewMgr.GetFeatureNode(id).m_GameObject.transform, feature.GetBodyGameObj().transform.parent);
+        Assert.True(feature.GetBodyGameObj().transform.localRotation == Quaternion.identity);
         Assert.True(feature.GetBodyPart().m_Animation.IsPlaying("st"));
         Assert.False(feature.IsRide());
     }
@@ -381,6 +382,15 @@ public class PreviewTests : HeadsTest
         Assert.Equal(0.1f, m.GetFloat("_AlphaValue"), 3);
         NpcViewMgr.ScaleModel(id, 1.5f);
         Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), NpcViewMgr.GetFeatureNode(id).m_GameObject.transform.localScale);
+        GameObject ext = new GameObject("Ext");
+        body.SetGameObjExt(ext);
+        for (int i = 0; i < 2; i++)
+        {
+            body.ChangeResAttrib(4);
+            body.ChangeResAttribExt(4);
+        }
+        Assert.Equal(new Vector3(2, 2, 2), body.m_GameObject.transform.localScale);   // applied again, not compounded
+        Assert.Equal(new Vector3(2, 2, 2), ext.transform.localScale);
     }
 
     /// Parent and own name below the model root, e.g. "Body7(Clone)/HandR".
