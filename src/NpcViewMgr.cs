@@ -665,9 +665,9 @@ public class NpcViewMgr
         GameObject go = (GameObject)GameObject.Instantiate((GameObject)obj);
         string stSlot = string.Empty;
         NpcPart rBodyPart = node.m_NpcFeature.GetBodyPart();
-        // Part 2 binds to slot name 3; for part 1 the first file goes to slot name 1 and the
-        // second to slot name 2, and nSlot is rewritten to keep that pairing. Other parts use an
-        // empty slot name.
+        // Part 2 binds to slot name 3; for part 1 the index flips, as in NpcRepresent: the first
+        // file binds to slot name 2 and is stored as the extra object, the second binds to slot
+        // name 1 and becomes the main object. Other parts use an empty slot name.
         if (nPart == 2)
         {
             stSlot = RepresentSetting.GetSlotName(3);
