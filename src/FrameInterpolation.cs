@@ -164,6 +164,7 @@ public class XPositionFrameBuffer
 			 m_fX = 0;
 			 m_fY = 0;
 			 m_fZ = 0;
+			 m_fW = 0;
 			return;
 		}
 

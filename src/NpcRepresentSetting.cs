@@ -203,8 +203,9 @@ public class NpcResAttrib
                 }
                 float[] fArry = AnalysisFloatArry(szColor);
                 // Colour cells hold 0 to 255 channel values split by '|'. For example,
-                // "255|128|0|255" gives (1, about 0.502, 0, 1).
-                Color CurCastColor = new Color(fArry[0] / 255.0f, fArry[1] / 255.0f, fArry[2] / 255.0f, fArry[3] / 255.0f);
+                // "255|128|0|255" gives (1, about 0.502, 0, 1); a cell without alpha is opaque.
+                float fAlpha = szColor.Split('|').Length > 3 ? fArry[3] / 255.0f : 1.0f;
+                Color CurCastColor = new Color(fArry[0] / 255.0f, fArry[1] / 255.0f, fArry[2] / 255.0f, fAlpha);
                 arryCurColor[j - 1].m_Color = CurCastColor;
             }
             // A repeated slot name in the same row replaces the earlier entry.

@@ -20,12 +20,16 @@ public class PlayAnimationCross3 : MonoBehaviour
     public float mspeed4 = 1;
     void Start()
     {
-        // A loop count of zero or less queues none of that clip.
-        for (int i = 0; i < loop1; i++)
+        // A loop count of zero or less queues none of that clip, and a clip the animation lacks
+        // is skipped.
+        if (GetComponent<Animation>()[clipname1] != null)
         {
-            // Only the first clip waits for the other clips to complete, and it is queued without
-            // checking that the clip exists; the later clips use the default queue mode.
-            GetComponent<Animation>().CrossFadeQueued(clipname1, 0, QueueMode.CompleteOthers).speed = mspeed1;
+            for (int i = 0; i < loop1; i++)
+            {
+                // Only the first clip waits for the other clips to complete; the later clips use
+                // the default queue mode.
+                GetComponent<Animation>().CrossFadeQueued(clipname1, 0, QueueMode.CompleteOthers).speed = mspeed1;
+            }
         }
 
         if (GetComponent<Animation>()[clipname2] != null)
