@@ -11,12 +11,12 @@ public class UiCommanderAni : WndAniBase {
 
     public override bool Load(TabFile TbFile, int nLine, WndCom pWnd, object[] objParam)
     {
-        float fStartTime               = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
+        float fStartFrame              = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
         // Frame numbers in the table are divided by 45, so frames become seconds. For example,
         // StartFrame 90 gives 2.0 s.
-        fBeginTime  = fStartTime / 45.0f;
-        float fEndTime                 = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
-        this.fEndTime                = fEndTime / 45.0f;
+        fBeginTime  = fStartFrame / 45.0f;
+        float fEndFrame                = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
+        fEndTime                     = fEndFrame / 45.0f;
         go                      = pWnd.gameObject;
         mWnd                    = pWnd;
         szCommander = GetStringFromSetting(TbFile, nLine, "Value1", objParam);

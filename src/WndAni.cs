@@ -77,21 +77,21 @@ public class UiMoveAni : WndAniBase
     {
         // Table frames are divided by 45 to give the times that CheckFrame compares against, so
         // StartFrame 90 gives 2.
-        float fTemp = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
-        fBeginTime = fTemp / 45.0f;
-        fTemp = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
-        fEndTime = fTemp / 45.0f;
+        float fFrame = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
+        fBeginTime = fFrame / 45.0f;
+        fFrame = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
+        fEndTime = fFrame / 45.0f;
 
         // 对象
         string szTarget = GetStringFromSetting(TbFile, nLine, "Target", objParam);
         // The Target cell names a child of the window, and a missing child fails the load.
-        Transform targetObj = pWnd.FindChildTransform(szTarget);
-        if (targetObj == null)
+        Transform trTarget = pWnd.FindChildTransform(szTarget);
+        if (trTarget == null)
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "Loading Value2 is not a Vector!");
             return false;
         }
-        go = targetObj.gameObject;
+        go = trTarget.gameObject;
 
         // 起始点
         string szBegin = GetStringFromSetting(TbFile, nLine, "Value1", objParam);
@@ -108,9 +108,9 @@ public class UiMoveAni : WndAniBase
         }
 
         // 终点
-        string szPos = GetStringFromSetting(TbFile, nLine, "Value2", objParam);
+        string szEnd = GetStringFromSetting(TbFile, nLine, "Value2", objParam);
         // The end must always be a '{x,y,z}' vector.
-        if (!GetVectorFormString(szPos, out End))
+        if (!GetVectorFormString(szEnd, out End))
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "Loading Value2 is not a Vector!");
             return false;
@@ -158,21 +158,21 @@ public class UiMoveAbsoluteAni : UiMoveAni
     /// </summary>
     public override bool Load(TabFile TbFile, int nLine, WndCom pWnd, object[] objParam)
     {
-        float fTemp;
-        fTemp = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
-        fBeginTime = fTemp / 45.0f;
-        fTemp = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
-        fEndTime = fTemp / 45.0f;
+        float fFrame;
+        fFrame = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
+        fBeginTime = fFrame / 45.0f;
+        fFrame = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
+        fEndTime = fFrame / 45.0f;
 
         // 对象
         string szTarget = GetStringFromSetting(TbFile, nLine, "Target", objParam);
-        Transform targetObj = pWnd.FindChildTransform(szTarget);
-        if (targetObj == null)
+        Transform trTarget = pWnd.FindChildTransform(szTarget);
+        if (trTarget == null)
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "Loading Value2 is not a Vector!");
             return false;
         }
-        go = targetObj.gameObject;
+        go = trTarget.gameObject;
 
         // 起始点
         string szBegin = GetStringFromSetting(TbFile, nLine, "Value1", objParam);
@@ -187,8 +187,8 @@ public class UiMoveAbsoluteAni : UiMoveAni
         }
 
         // 终点
-        string szPos = GetStringFromSetting(TbFile, nLine, "Value2", objParam);
-        if (!GetVectorFormString(szPos, out End))
+        string szEnd = GetStringFromSetting(TbFile, nLine, "Value2", objParam);
+        if (!GetVectorFormString(szEnd, out End))
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "Loading Value2 is not a Vector!");
             return false;
@@ -259,11 +259,11 @@ public class UiRotationAni : UiMoveAni
 
         // Euler angles are interpolated one component at a time, so going from 350 to 10 turns
         // back through 180 rather than across 0.
-        Quaternion rota = new Quaternion();
-        rota.eulerAngles = new Vector3(Begin.x + (End.x - Begin.x) * fLocalCurrentTime / fTotalTime,
+        Quaternion qRotation = new Quaternion();
+        qRotation.eulerAngles = new Vector3(Begin.x + (End.x - Begin.x) * fLocalCurrentTime / fTotalTime,
             Begin.y + (End.y - Begin.y) * fLocalCurrentTime / fTotalTime,
             Begin.z + (End.z - Begin.z) * fLocalCurrentTime / fTotalTime);
-        go.transform.localRotation = rota;
+        go.transform.localRotation = qRotation;
         return true;
     }
 }
@@ -329,21 +329,21 @@ public class UiAlpha : WndAniBase
 
     public override bool Load(TabFile TbFile, int nLine, WndCom pWnd, object[] objParam)
     {
-        float fTemp;
-        fTemp = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
-        fBeginTime = fTemp / 45.0f;
-        fTemp = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
-        fEndTime = fTemp / 45.0f;
+        float fFrame;
+        fFrame = GetFloatFromSetting(TbFile, nLine, "StartFrame", objParam);
+        fBeginTime = fFrame / 45.0f;
+        fFrame = GetFloatFromSetting(TbFile, nLine, "EndFrame", objParam);
+        fEndTime = fFrame / 45.0f;
 
         // 对象
         string szTarget = GetStringFromSetting(TbFile, nLine, "Target", objParam);
-        Transform targetObj = pWnd.FindChildTransform(szTarget);
-        if (targetObj == null)
+        Transform trTarget = pWnd.FindChildTransform(szTarget);
+        if (trTarget == null)
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "Loading Value2 is not a Vector!");
             return false;
         }
-        go = targetObj.gameObject;
+        go = trTarget.gameObject;
         mPanel = go.GetComponent<UIPanel>();
         mWidget = go.GetComponent<UIWidget>();
         if (mPanel == null && mWidget == null)
