@@ -8,7 +8,7 @@ public class UiLoadSetting
     /// <summary>
     /// Each row describes one interface window, keyed by its Name column.
     /// </summary>
-    private static string path = "Setting/Ui/Load.tab";
+    private static string s_szLoadTabPath = "Setting/Ui/Load.tab";
     public static Dictionary<string, UiSetting> m_DicLoadInfo;
     public static List<Dictionary<string, AnimationCurve>> m_flyCharList;
     public static List<List <Vector2>> m_flyCharAngleList;
@@ -41,13 +41,13 @@ public class UiLoadSetting
             setting.szColorName = tab.GetCell(i, "ColorName");
             setting.szEffect = tab.GetCell(i, "Effect");
             setting.szEffectColor = tab.GetCell(i, "EffectColor");
-            int bGradient = 0;
+            int nGradient = 0;
             int nFontSize = 0;
-            tab.GetInteger(i, "IsGradient", out bGradient);
+            tab.GetInteger(i, "IsGradient", out nGradient);
             tab.GetInteger(i, "FontSize", out nFontSize);
             // Only the value 1 enables the gradient. Any other value, or a blank cell, leaves it
             // off.
-            setting.bGradient = bGradient==1;
+            setting.bGradient = nGradient==1;
             setting.nFontSize = nFontSize;
             // Add throws on a repeated Key, which aborts the rest of the loading.
             m_NameStyle.Add(szKey, setting);
@@ -67,11 +67,11 @@ public class UiLoadSetting
             if (!bRet)
                 continue;
 
-            Dictionary<int, string> dic;
-            if (!m_NameColorSetting.TryGetValue(nId, out dic))
+            Dictionary<int, string> dicColors;
+            if (!m_NameColorSetting.TryGetValue(nId, out dicColors))
             {
-                dic = new Dictionary<int, string>();
-                m_NameColorSetting[nId] = dic;
+                dicColors = new Dictionary<int, string>();
+                m_NameColorSetting[nId] = dicColors;
             }
             // Columns named "0" to "10" hold per-index entries. Blank cells are skipped, so the
             // inner map can be sparse.
@@ -80,7 +80,7 @@ public class UiLoadSetting
                 string szId = tab.GetCell(i, nCol.ToString());
                 if (string.IsNullOrEmpty(szId))
                     continue;
-                dic[nCol] = szId;
+                dicColors[nCol] = szId;
             }
         }
 
@@ -118,7 +118,7 @@ public class UiLoadSetting
     public static void LoadUiLoadSetting()
     {
         TabFile tabFile = new TabFile();
-        if (!tabFile.LoadFile(path))
+        if (!tabFile.LoadFile(s_szLoadTabPath))
             return;
         m_DicLoadInfo = new Dictionary<string, UiSetting>();
         int count = tabFile.nRowCount;
@@ -126,20 +126,20 @@ public class UiLoadSetting
         {
             UiSetting setting;
             setting = new UiSetting();
-            int temp = 0;
+            int nFlag = 0;
             setting.nIsPreLoad = 0;
-            setting.nLayer = 3;
+            setting.nLayer = (int)UiManager.Ui_Layer.LAYER_NORMAL;
             // Depth is the row number, so later rows get greater depth.
             setting.nDepth = i;
             tabFile.GetInteger(i, "IsPreLoad", out setting.nIsPreLoad);
-            tabFile.GetInteger(i, "BlackBg", out temp);
-            setting.bBlackBg = temp == 1;
-            tabFile.GetInteger(i, "AutoHideInFightMode", out temp);
-            setting.bAutoHideInFight = temp == 1;
-            tabFile.GetInteger(i, "IsStay", out temp);
-            setting.bIsStay = temp == 1;
-            tabFile.GetInteger(i, "BackBtnClose", out temp);
-            setting.bCloseByGoBackBtn = temp == 1;
+            tabFile.GetInteger(i, "BlackBg", out nFlag);
+            setting.bBlackBg = nFlag == 1;
+            tabFile.GetInteger(i, "AutoHideInFightMode", out nFlag);
+            setting.bAutoHideInFight = nFlag == 1;
+            tabFile.GetInteger(i, "IsStay", out nFlag);
+            setting.bIsStay = nFlag == 1;
+            tabFile.GetInteger(i, "BackBtnClose", out nFlag);
+            setting.bCloseByGoBackBtn = nFlag == 1;
             tabFile.GetInteger(i, "OpenSound", out setting.nOpenSoundID);
             tabFile.GetInteger(i, "CloseSound", out setting.nCloseSoundID);
             setting.szPath = tabFile.GetCell(i, "Path");
@@ -170,19 +170,19 @@ public class UiLoadSetting
         int count = tabFile.nRowCount;
         for (int i = 2; i <= count; ++i)
         {
-            string Scale = tabFile.GetCell(i,"Scale");
-            string Alpha = tabFile.GetCell(i,"Alpha");
-            string Offset = tabFile.GetCell(i,"Offset");
-            string Angle = tabFile.GetCell(i,"Angle");
-            Dictionary<string, AnimationCurve> temp = new Dictionary<string, AnimationCurve>();
+            string szScale = tabFile.GetCell(i,"Scale");
+            string szAlpha = tabFile.GetCell(i,"Alpha");
+            string szOffset = tabFile.GetCell(i,"Offset");
+            string szAngle = tabFile.GetCell(i,"Angle");
+            Dictionary<string, AnimationCurve> dicCurves = new Dictionary<string, AnimationCurve>();
             // Offset is stored both as a curve here and as a list of vectors below.
-            temp.Add("Scale", TransFlyCharParam(Scale));
-            temp.Add("Alpha", TransFlyCharParam(Alpha));
-            temp.Add("Offset", TransFlyCharParam(Offset));
+            dicCurves.Add("Scale", TransFlyCharParam(szScale));
+            dicCurves.Add("Alpha", TransFlyCharParam(szAlpha));
+            dicCurves.Add("Offset", TransFlyCharParam(szOffset));
             // The three lists are appended in step, so index n in each refers to row n + 2.
-            m_flyCharAngleList.Add(TransFlyCharVector(Angle));
-            m_flyCharOffsetList.Add(TransFlyCharVector(Offset));
-            m_flyCharList.Add(temp);
+            m_flyCharAngleList.Add(TransFlyCharVector(szAngle));
+            m_flyCharOffsetList.Add(TransFlyCharVector(szOffset));
+            m_flyCharList.Add(dicCurves);
         }
     }
 
@@ -192,16 +192,16 @@ public class UiLoadSetting
     /// </summary>
     private static AnimationCurve TransFlyCharParam(string szParams)
     {
-        AnimationCurve ans = new AnimationCurve();
-        string[] fly = szParams.Split(' ');
-        foreach (var item in fly)
+        AnimationCurve curve = new AnimationCurve();
+        string[] aszPairs = szParams.Split(' ');
+        foreach (string szPair in aszPairs)
         {
-            if (item == string.Empty)
+            if (szPair == string.Empty)
                 continue;
-            string[] param = item.Split(',');
-            ans.AddKey(float.Parse(param[0], CultureInfo.InvariantCulture), float.Parse(param[1], CultureInfo.InvariantCulture));
+            string[] aszValues = szPair.Split(',');
+            curve.AddKey(float.Parse(aszValues[0], CultureInfo.InvariantCulture), float.Parse(aszValues[1], CultureInfo.InvariantCulture));
         }
-        return ans;
+        return curve;
     }
 
     /// <summary>
@@ -209,16 +209,15 @@ public class UiLoadSetting
     /// </summary>
     private static List<Vector2> TransFlyCharVector(string szParams)
     {
-        List<Vector2> ans = new List<Vector2>();
-        string[] fly = szParams.Split(' ');
-        foreach (var item in fly)
+        List<Vector2> vecList = new List<Vector2>();
+        string[] aszPairs = szParams.Split(' ');
+        foreach (string szPair in aszPairs)
         {
-            if (item == string.Empty)
+            if (szPair == string.Empty)
                 continue;
-            string[] param = item.Split(',');
-            Vector2 v = new Vector2(float.Parse(param[0], CultureInfo.InvariantCulture), float.Parse(param[1], CultureInfo.InvariantCulture));
-            ans.Add(v);
+            string[] aszValues = szPair.Split(',');
+            vecList.Add(new Vector2(float.Parse(aszValues[0], CultureInfo.InvariantCulture), float.Parse(aszValues[1], CultureInfo.InvariantCulture)));
         }
-        return ans;
+        return vecList;
     }
 }
