@@ -68,14 +68,14 @@ public class UiManager {
         m_UiRoot = UiRoot;
 
         // drag sprite
-        GameObject gObj = new GameObject();
-        UIPanel panel = gObj.AddComponent<UIPanel>();
-        panel.gameObject.layer = m_UiRoot.layer;
+        GameObject goDragSprite = new GameObject();
+        UIPanel dragPanel = goDragSprite.AddComponent<UIPanel>();
+        dragPanel.gameObject.layer = m_UiRoot.layer;
         // Depth 110000 is above every layer band, since each layer gets LAYER_OFFSET times its
         // index, up to 100000 for DEBUG. This keeps the dragged image on top.
-        panel.depth = LAYER_OFFSET * 11;
-        panel.name = "DragSprite";
-        m_DragSprite = gObj.AddComponent<UISprite>();
+        dragPanel.depth = LAYER_OFFSET * (int)Ui_Layer.LAYER_COUNT;
+        dragPanel.name = "DragSprite";
+        m_DragSprite = goDragSprite.AddComponent<UISprite>();
         m_DragSprite.transform.parent = UiRoot.transform;
         m_DragSprite.transform.localScale = Vector3.one;
         m_DragSprite.transform.localRotation = Quaternion.identity;
@@ -91,11 +91,11 @@ public class UiManager {
         m_GuideBlackBg.gameObject.SetActive(false);
         // One below the GUIDE band at 70000, so the guide dimmer sits under a window lifted to
         // depth 70000 but over every lower layer.
-        m_GuideBlackBg.depth = LAYER_OFFSET * 7 - 1;
+        m_GuideBlackBg.depth = LAYER_OFFSET * (int)Ui_Layer.LAYER_GUIDE - 1;
 
         // 操作锁屏遮罩
-        Transform T_ForbiddenOperation = UiRoot.transform.FindChild("ForbiddenOperation");
-        m_ForbiddenOperation = T_ForbiddenOperation.GetComponent<UIPanel>();
+        Transform trForbiddenOperation = UiRoot.transform.FindChild("ForbiddenOperation");
+        m_ForbiddenOperation = trForbiddenOperation.GetComponent<UIPanel>();
         m_ForbiddenOperation.gameObject.SetActive(false);
 
         m_AutoHideUiView = m_UiRoot.transform.FindChild("AutoHideUiView");
@@ -179,9 +179,7 @@ public class UiManager {
         GameObject uiPanel = GetUiGameObject(szUiName);
         if (uiPanel == null)
             return null;
-        Transform parent = uiPanel.transform;
-        UIWidget widget = parent.GetComponent<UIWidget>();
-        return widget;
+        return uiPanel.transform.GetComponent<UIWidget>();
     }
 
     public static GameObject GetUiGameObject(string szUiName) {
@@ -238,12 +236,12 @@ public class UiManager {
             parent = m_UiRoot.transform.FindChild("AutoHideUiView");
         else
             parent = m_UiRoot.transform.FindChild("UiView");
-        Transform trans1 = newUi.transform;
+        Transform trNewUi = newUi.transform;
 
-        trans1.parent = parent;
+        trNewUi.parent = parent;
 
-        trans1.localScale = Vector3.one;
-        trans1.localRotation = Quaternion.identity;
+        trNewUi.localScale = Vector3.one;
+        trNewUi.localRotation = Quaternion.identity;
         newUi.layer = m_UiRoot.layer;
         newUi.name = szUiName;
 
@@ -537,7 +535,7 @@ public class UiManager {
 
     public static void UpdateDragImagePos() {
         //get the ui camera to calculate the correct position
-        Camera cam = CameraMgr.GetUiCamera();
+        CameraMgr.GetUiCamera();
         Vector3 pos = new Vector3(UICamera.currentTouch.pos.x, UICamera.currentTouch.pos.y, 0);
         Vector3 worldPos = UICamera.currentCamera.ScreenToWorldPoint(pos);
         m_DragSprite.transform.position = worldPos;
@@ -582,7 +580,7 @@ public class UiManager {
             return false;
         }
         newPanel = newTransform.gameObject.AddComponent<UIPanel>();
-        newPanel.depth = LAYER_OFFSET * 7;
+        newPanel.depth = LAYER_OFFSET * (int)Ui_Layer.LAYER_GUIDE;
         mLockGuideWnd = newPanel;
         if (bDisableClick) {
             m_GuideBlackBg.gameObject.SetActive(true);
@@ -636,9 +634,9 @@ public class UiManager {
         }, null);
     }
 
-    static IEnumerator PostWWW(string szUrl, byte[] by, Dictionary<string, string> hb)
+    static IEnumerator PostWWW(string szUrl, byte[] byData, Dictionary<string, string> dicHeaders)
     {
-        WWW request = new WWW(szUrl, by, hb);
+        WWW request = new WWW(szUrl, byData, dicHeaders);
         yield return request;
     }
 #endregion
@@ -651,17 +649,17 @@ public class UiManager {
             jo.CallStatic("CancelNotification", id);
     }
 
-    public static void NotificationMessage(string message, int hour, int nMinate, bool isRepeatDay,int id)
+    public static void NotificationMessage(string message, int hour, int nMinute, bool isRepeatDay,int id)
     {
-        NotificationMessageWithName(message, hour, nMinate, isRepeatDay, id, "app_icon", string.Empty);
+        NotificationMessageWithName(message, hour, nMinute, isRepeatDay, id, "app_icon", string.Empty);
     }
 
-    public static void NotificationMessageWithName(string message, int hour, int nMinate, bool isRepeatDay, int id, string iconSmallName, string iconLargeName)
+    public static void NotificationMessageWithName(string message, int hour, int nMinute, bool isRepeatDay, int id, string iconSmallName, string iconLargeName)
     {
         int year = System.DateTime.Now.Year;
         int month = System.DateTime.Now.Month;
         int day = System.DateTime.Now.Day;
-        DateTime dt = new System.DateTime(year, month, day, hour, nMinate, 0);
+        DateTime dt = new System.DateTime(year, month, day, hour, nMinute, 0);
 
         // A daily reminder whose time today has passed is moved to tomorrow. On the last day of a
         // month, day+1 would throw, so it uses the 1st and adds a month; AddMonths(1) also carries
@@ -671,20 +669,20 @@ public class UiManager {
             int nDayNum = DateTime.DaysInMonth(year, month);
             if (day == nDayNum)
             {
-                dt = new System.DateTime(year, month, 1, hour, nMinate, 0).AddMonths(1);
+                dt = new System.DateTime(year, month, 1, hour, nMinute, 0).AddMonths(1);
             }
             else
             {
-                dt = new System.DateTime(year, month, day+1, hour, nMinate, 0);
+                dt = new System.DateTime(year, month, day+1, hour, nMinute, 0);
             }
                        
         }
-        // The target is today at hour:nMinate local time. For a one-off reminder whose time has
+        // The target is today at hour:nMinute local time. For a one-off reminder whose time has
         // already passed, the delay is negative.
         TimeSpan diff = new TimeSpan(dt.Ticks);
         TimeSpan nowTime = new TimeSpan(System.DateTime.Now.Ticks);
-        var diffMscesConvert = diff.Subtract(nowTime);
-        long millis = (long)diffMscesConvert.TotalMilliseconds;
+        TimeSpan delay = diff.Subtract(nowTime);
+        long millis = (long)delay.TotalMilliseconds;
         // Reminders already past or due within five seconds are dropped. A daily reminder set
         // within five seconds of now is skipped completely, not moved on by a day.
         if (millis <= 5000)
@@ -697,16 +695,16 @@ public class UiManager {
             int sound = 1;
             int vibrate = 1;
             int lights = 1;
-            string str_ticker = System.String.Empty;
+            string szTicker = System.String.Empty;
             if (isRepeatDay)
             {
                 // 86400000L is one day in milliseconds, the repeat interval. The message is passed
                 // as both the title and the text, with an empty ticker.
-                jo.CallStatic("SetRepeatingNotification", id, millis, str_ticker, message, message, 86400000L, sound, vibrate, lights,iconLargeName,iconSmallName);
+                jo.CallStatic("SetRepeatingNotification", id, millis, szTicker, message, message, 86400000L, sound, vibrate, lights,iconLargeName,iconSmallName);
             }
             else
             {
-                jo.CallStatic("SetNotification", id, millis, str_ticker, message, message, sound, vibrate, lights,iconLargeName,iconSmallName);
+                jo.CallStatic("SetNotification", id, millis, szTicker, message, message, sound, vibrate, lights,iconLargeName,iconSmallName);
             }
         }
     }
@@ -784,54 +782,44 @@ public class UiManager {
     {
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        string equip = playerActivityContext.Call<string>("GetEquipId");
-        return equip;
+        return playerActivityContext.Call<string>("GetEquipId");
     }
     public static string GetMacAddress()
     {
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        string equip = playerActivityContext.Call<string>("GetLocalMacAddress");
-        return equip;
+        return playerActivityContext.Call<string>("GetLocalMacAddress");
     }
     public static string GetICCID()
     {
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        string iccid = playerActivityContext.Call<string>("GetICCID");
-        return iccid;
+        return playerActivityContext.Call<string>("GetICCID");
     }
     public static float GetBatteryLevel()
     {
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        float level = playerActivityContext.Call<float>("GetBatteryLevel");
-        return level;
+        return playerActivityContext.Call<float>("GetBatteryLevel");
     }
 
     public static int GetCPUCores()
     {
-        int cpuCores = 0;
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        cpuCores = playerActivityContext.Call<int>("getNumberOfCPUCores");
-        return cpuCores;
+        return playerActivityContext.Call<int>("getNumberOfCPUCores");
     }
 
     public static int GetCPUMaxFreqKHz()
     {
-        int maxFreqKHz = 0;
         AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-        maxFreqKHz = playerActivityContext.Call<int>("getCPUMaxFreqKHz");
-        return maxFreqKHz;
+        return playerActivityContext.Call<int>("getCPUMaxFreqKHz");
     }
 
     public static string GetDeviceModel()
     {
-        string szModel = string.Empty;
-        szModel = ToolFunction.GetPhoneModel();
-        return szModel;
+        return ToolFunction.GetPhoneModel();
     }
 #endregion
 #region LoadWWWImage
