@@ -27,11 +27,11 @@ public class Layer_Info
         }
         return null;
     }
-    public void Leave(MainPanel UiPanel)
+    public void Leave(MainPanel mainPanel)
     {
-        if (m_UiList.Contains(UiPanel))
+        if (m_UiList.Contains(mainPanel))
         {
-            m_UiList.Remove(UiPanel);
+            m_UiList.Remove(mainPanel);
             if (m_UiList.Last != null)
             {
                 // After a removal the top depth follows the new last panel's max depth, so the
@@ -45,13 +45,13 @@ public class Layer_Info
         }
     }
 
-    public void Enter(MainPanel UiPanel)
+    public void Enter(MainPanel mainPanel)
     {
         // Re-entering an open panel is ignored, keeping each panel once and its depth unchanged.
-        if (!m_UiList.Contains(UiPanel))
+        if (!m_UiList.Contains(mainPanel))
         {
-            m_UiList.AddLast(UiPanel);
-            nMaxLayer = UiPanel.UpdateUiDepth(nMaxLayer);
+            m_UiList.AddLast(mainPanel);
+            nMaxLayer = mainPanel.UpdateUiDepth(nMaxLayer);
         }
     }
     #endregion

@@ -16,12 +16,12 @@ public class AniCtrl {
 
     public bool Init(WndCom pWnd, TabFile TbFile, object[] objParam)
     {
-        int nLen                = TbFile.nRowCount;
+        int nRowCount           = TbFile.nRowCount;
         mWndCom                 = pWnd;
         
         // Row 1 is skipped and data starts at row 2. The loop bound is inclusive, so the rows are
         // taken as 1-based.
-        for (int i = 2; i <= nLen; i++)
+        for (int i = 2; i <= nRowCount; i++)
         {
             string szAniType    = TbFile.GetCell(i, "Type");
             WndAniBase.XE_ANIMATION_TYPE eAniType;
@@ -208,10 +208,10 @@ public class UiAnimationMgr {
             // Finished keys are collected first and removed after the loop, because the dictionary
             // cannot change while it is being enumerated.
             ToRemoveAni.Clear();
-            foreach (KeyValuePair<string, AniCtrl> data in mRuningAni)
+            foreach (KeyValuePair<string, AniCtrl> pair in mRuningAni)
             {
-                if (!data.Value.OnPlay())
-                    ToRemoveAni.AddLast(data.Key);
+                if (!pair.Value.OnPlay())
+                    ToRemoveAni.AddLast(pair.Key);
             }
 
             foreach (string key in ToRemoveAni)
