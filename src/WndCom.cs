@@ -82,9 +82,9 @@ public class WndCom : MonoBehaviour
     /// Adds nDepth to every widget below transform. Recursion stops at a child with no UIWidget, so
     /// widgets under a non-widget node are left unchanged.
     /// </summary>
-    public static void UpdateChildPanelDepth(Transform transform, int nDepth)
+    public static void UpdateChildPanelDepth(Transform tfParent, int nDepth)
     {
-        foreach (Transform child in transform)
+        foreach (Transform child in tfParent)
         {
             UIWidget childWidget = child.GetComponent<UIWidget>();
             if (childWidget)
@@ -551,12 +551,12 @@ public class WndCom : MonoBehaviour
         }
 
         // A UIMixLabel takes priority over a plain UILabel on the same object.
-        UIMixLabel mixilabel = item.GetComponent<UIMixLabel>();
+        UIMixLabel mixLabel = item.GetComponent<UIMixLabel>();
         UILabel label = item.GetComponent<UILabel>();
         szText = szText.ToString();
-        if (mixilabel)
+        if (mixLabel)
         {
-            mixilabel.SetEmotionText(szText);
+            mixLabel.SetEmotionText(szText);
         }
         else if (label)
         {
@@ -646,7 +646,7 @@ public class WndCom : MonoBehaviour
         }
     }
 
-    public void Label_SetAlpha(string szWndName, float nAlpha)
+    public void Label_SetAlpha(string szWndName, float fAlpha)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -658,11 +658,11 @@ public class WndCom : MonoBehaviour
         UILabel label = item.GetComponent<UILabel>();
         if (label)
         {
-            label.alpha = nAlpha;
+            label.alpha = fAlpha;
         }
     }
 
-    public void Texture_SetAlpha(string szWndName, float nAlpha)
+    public void Texture_SetAlpha(string szWndName, float fAlpha)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -674,11 +674,11 @@ public class WndCom : MonoBehaviour
         UITexture texture = item.GetComponent<UITexture>();
         if (texture)
         {
-            texture.alpha = nAlpha;
+            texture.alpha = fAlpha;
         }
     }
 
-    public void UIRect_SetAlpha(string szWndName, float nAlpha)
+    public void UIRect_SetAlpha(string szWndName, float fAlpha)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -690,7 +690,7 @@ public class WndCom : MonoBehaviour
         UIRect uirect = item.GetComponent<UIRect>();
         if (uirect)
         {
-            uirect.alpha = nAlpha;
+            uirect.alpha = fAlpha;
         }
     }
 
@@ -918,7 +918,7 @@ public class WndCom : MonoBehaviour
     }
 
     //按钮换图
-    public void Button_SetSprite(string szWndName, string szSpriteName, int eState = 0)
+    public void Button_SetSprite(string szWndName, string szSpriteName, int nState = 0)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -932,7 +932,7 @@ public class WndCom : MonoBehaviour
         {
             // States 1 to 4 set normal, hover, pressed or disabled. Any other value, including the
             // default 0, sets normal, hover and pressed together but leaves disabled unchanged.
-            switch (eState)
+            switch (nState)
             {
                 case 1:
                     button.normalSprite = szSpriteName;
@@ -1018,7 +1018,7 @@ public class WndCom : MonoBehaviour
         }
     }
 
-    public void Sprite_SetFillPercent(string szWndName, float nPercent)
+    public void Sprite_SetFillPercent(string szWndName, float fPercent)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -1038,7 +1038,7 @@ public class WndCom : MonoBehaviour
         UISprite sprite = item.GetComponent<UISprite>();
         if (sprite)
         {
-            sprite.fillAmount = nPercent;
+            sprite.fillAmount = fPercent;
         }
     }
 
@@ -1111,8 +1111,7 @@ public class WndCom : MonoBehaviour
             ++sprite.nVersion;
             if (szAtlas != null)
             {
-                ResourceLoader.OnFinishEventHandler OnloadFinish = new ResourceLoader.OnFinishEventHandler(OnFinishLoadAtlas);
-                ResourceLoader.LoadResourceAsync(szAtlas, OnloadFinish, new object[] { sprite, szSpriteName, false, bIsGray, sprite.nVersion });
+                ResourceLoader.LoadResourceAsync(szAtlas, OnFinishLoadAtlas, new object[] { sprite, szSpriteName, false, bIsGray, sprite.nVersion });
 
                 // The sprite name is set right away, against the current atlas, before the new
                 // atlas arrives; OnFinishLoadAtlas sets it again once the atlas swap happens.
@@ -1129,7 +1128,7 @@ public class WndCom : MonoBehaviour
     }
 
     //播放动画
-    public void Sprite_Animation(string szWndName, string szNamePrefix, string szAtlas = null, int nFramrate = 0)
+    public void Sprite_Animation(string szWndName, string szNamePrefix, string szAtlas = null, int nFrameRate = 0)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -1154,14 +1153,13 @@ public class WndCom : MonoBehaviour
                 // shows it again only if the atlas component is found, so a failed load leaves it
                 // hidden.
                 item.gameObject.SetActive(false);
-                ResourceLoader.OnFinishEventHandler OnloadFinish = new ResourceLoader.OnFinishEventHandler(OnFinishLoadAnimationAtlas);
-                ResourceLoader.LoadResourceAsync(szAtlas, OnloadFinish, new object[] { sprite, szNamePrefix,false, spriAni, nFramrate });
+                ResourceLoader.LoadResourceAsync(szAtlas, OnFinishLoadAnimationAtlas, new object[] { sprite, szNamePrefix,false, spriAni, nFrameRate });
             }
             else
             {
                 // A frame rate of zero means keep the animation's current framesPerSecond.
-                if (nFramrate != 0)
-                    spriAni.framesPerSecond = nFramrate;
+                if (nFrameRate != 0)
+                    spriAni.framesPerSecond = nFrameRate;
                 spriAni.namePrefix = szNamePrefix;
 
             }
@@ -1205,39 +1203,39 @@ public class WndCom : MonoBehaviour
     {
         //释设置，其中atlas会被替换
 
-        object[] allPram = param as object[];
+        object[] allParam = param as object[];
         // The param layout is { sprite, spriteName, makePixelPerfect, isGray, version }, as packed
         // in SetSprite; the casts throw if the order or types change.
-        UISprite sprite = (UISprite)allPram[0];
-        string szSpriteName = (string)allPram[1];
-        bool bMakePixelPerfect = (bool)allPram[2];
-        bool bIsGray = (bool)allPram[3];
-        int nVersion = (int)allPram[4];
+        UISprite sprite = (UISprite)allParam[0];
+        string szSpriteName = (string)allParam[1];
+        bool bMakePixelPerfect = (bool)allParam[2];
+        bool bIsGray = (bool)allParam[3];
+        int nVersion = (int)allParam[4];
 
-        GameObject gameObject = obj as GameObject;
+        GameObject goAtlas = obj as GameObject;
         // The version check runs before the null-object check, so a superseded request is dropped
         // silently even when its load failed.
         if (sprite.nVersion != nVersion)
         {
             return;
         }
-        if (gameObject == null)
+        if (goAtlas == null)
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogDebug, "Load Atlas Failed! Sprite Name " + szSpriteName);
             return;
         }
 
-        UIAtlas atlas = gameObject.GetComponent<UIAtlas>();
+        UIAtlas atlas = goAtlas.GetComponent<UIAtlas>();
         // For gray, the loaded atlas is replaced by its gray variant; otherwise any UIAtlas
         // component on the sprite's own object is disabled before the swap.
         if (bIsGray)
             atlas = atlas.GetGrayAtlas(sprite.gameObject, true);
         else
         {
-            UIAtlas pAtlas = sprite.gameObject.GetComponent<UIAtlas>();
-            if (pAtlas != null)
+            UIAtlas ownAtlas = sprite.gameObject.GetComponent<UIAtlas>();
+            if (ownAtlas != null)
             {
-                pAtlas.enabled = false;
+                ownAtlas.enabled = false;
             }
         }
 
@@ -1256,14 +1254,14 @@ public class WndCom : MonoBehaviour
     public static void OnFinishLoadAnimationAtlas(object obj, object param)
     {
         //释设置，其中atlas会被替换
-        object[] allPram = param as object[];
+        object[] allParam = param as object[];
         // The param layout is { sprite, namePrefix, makePixelPerfect, animation, frameRate }, as
         // packed in Sprite_Animation.
-        UISprite sprite = (UISprite)allPram[0];
-        string szNamePrefix = (string)allPram[1];
-        bool bMakePixelPerfect = (bool)allPram[2];
-        UISpriteAnimation spriteAni = (UISpriteAnimation)allPram[3];
-        int nFramrate = (int)allPram[4];
+        UISprite sprite = (UISprite)allParam[0];
+        string szNamePrefix = (string)allParam[1];
+        bool bMakePixelPerfect = (bool)allParam[2];
+        UISpriteAnimation spriteAni = (UISpriteAnimation)allParam[3];
+        int nFrameRate = (int)allParam[4];
         // A sprite disabled after the request, for example through Sprite_SetEnable(false),
         // cancels the pending animation switch.
         if (sprite.enabled == false)
@@ -1271,19 +1269,19 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        GameObject gameObject = obj as GameObject;
+        GameObject goAtlas = obj as GameObject;
 
-        if (gameObject == null)
+        if (goAtlas == null)
         {
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogDebug, "Load Atlas Failed! Sprite Name " + szNamePrefix);
             return;
         }
 
-        UIAtlas atlas = gameObject.GetComponent<UIAtlas>();
+        UIAtlas atlas = goAtlas.GetComponent<UIAtlas>();
         if (atlas)
         {
-            if (nFramrate != 0)
-                spriteAni.framesPerSecond = nFramrate;
+            if (nFrameRate != 0)
+                spriteAni.framesPerSecond = nFrameRate;
 
             sprite.atlas = atlas;
             spriteAni.namePrefix = szNamePrefix;
@@ -1403,7 +1401,7 @@ public class WndCom : MonoBehaviour
         }
     }
 
-    public void ProgressBar_SetValue(string szWndName, float nValue)
+    public void ProgressBar_SetValue(string szWndName, float fValue)
     {
         Transform item = FindChildTransform(szWndName);
         if (!item)
@@ -1415,7 +1413,7 @@ public class WndCom : MonoBehaviour
         UIProgressBar pProgressbar = item.GetComponent<UIProgressBar>();
         if (pProgressbar)
         {
-            pProgressbar.value = nValue;
+            pProgressbar.value = fValue;
         }
     }
 
@@ -1546,10 +1544,10 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        BoxCollider bc = item.GetComponent<BoxCollider>();
-        if (bc)
+        BoxCollider boxCollider = item.GetComponent<BoxCollider>();
+        if (boxCollider)
         {
-            bc.enabled = bEnable;
+            boxCollider.enabled = bEnable;
         }
     }
 
@@ -1676,8 +1674,8 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITexture Texture = Item.GetComponent<UITexture>();
-        if (Texture == null)
+        UITexture texture = Item.GetComponent<UITexture>();
+        if (texture == null)
         {
             LogConsole("WndCom.Texture_SetTexture ERR ?? texture is null !! " + szWndName);
             return;
@@ -1697,13 +1695,13 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITexture Texture = Item.GetComponent<UITexture>();
-        if (Texture == null)
+        UITexture texture = Item.GetComponent<UITexture>();
+        if (texture == null)
         {
             LogConsole("WndCom.Texture_SetUrlTexture ERR ?? texture is null !! " + szWndName);
             return;
         }
-        UiManager.LoadWebTexture(szImgUrl, Texture, bRemote);
+        UiManager.LoadWebTexture(szImgUrl, texture, bRemote);
     }
 
     public void Wnd_Scale(string szWndName, float fx, float fy, float fTime = 0)
@@ -1748,14 +1746,14 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITexture Texture = Item.GetComponent<UITexture>();
-        if (Texture == null)
+        UITexture texture = Item.GetComponent<UITexture>();
+        if (texture == null)
         {
             LogConsole("WndCom.Texture_SetTexture ERR ?? ChildWnd is null !! " + szWndName);
             return;
         }
 
-        Texture.mainTexture = obj as Texture;
+        texture.mainTexture = obj as Texture;
     }
 
     /***************** scroll view ********************/				
@@ -1991,10 +1989,10 @@ public class WndCom : MonoBehaviour
 
         vecCenter.z = tfSelf.localPosition.z;
 
-        Bounds b = new Bounds(vecCenter, Vector3.one); 
-        b.Encapsulate(tfSelf.localPosition);
+        Bounds bounds = new Bounds(vecCenter, Vector3.one); 
+        bounds.Encapsulate(tfSelf.localPosition);
 
-        pScrollView.bounds = b;
+        pScrollView.bounds = bounds;
         pScrollView.UpdateScrollbars(true);
         pScrollView.RestrictWithinBounds(true);
 
@@ -2018,11 +2016,11 @@ public class WndCom : MonoBehaviour
 
         // Folds the clip offset into the panel position and then offsets it by the clip softness,
         // leaving the view at the top including the soft edge.
-        float py = pPanel.transform.localPosition.y + pPanel.clipOffset.y;
-        float px = pPanel.transform.localPosition.x;
+        float fPosY = pPanel.transform.localPosition.y + pPanel.clipOffset.y;
+        float fPosX = pPanel.transform.localPosition.x;
 
         float fClipSoftnessY = pPanel.clipSoftness.y;
-        pPanel.transform.localPosition = new Vector3(px, py + fClipSoftnessY, 0);
+        pPanel.transform.localPosition = new Vector3(fPosX, fPosY + fClipSoftnessY, 0);
         pPanel.clipOffset = new Vector2(0, -fClipSoftnessY);
     }
 
@@ -2036,23 +2034,23 @@ public class WndCom : MonoBehaviour
         CustomScrollView pScrollView = tfSelf.GetComponent<CustomScrollView>();
         if (!pScrollView)
         { return; }
-        Bounds b;
+        Bounds bounds;
 
         // The bounds are built only along the movement axis, and the restriction is applied only
         // on that axis.
         bool isHorizontal = pScrollView.movement == CustomScrollView.Movement.Horizontal;
         if (isHorizontal)
         {
-            b = new Bounds(new Vector3(fMin, 0), Vector3.one);
-            b.Encapsulate(new Vector3(fMax, 0));
+            bounds = new Bounds(new Vector3(fMin, 0), Vector3.one);
+            bounds.Encapsulate(new Vector3(fMax, 0));
         }
         else
         {
-            b = new Bounds(new Vector3(0, fMin), Vector3.one);
-            b.Encapsulate(new Vector3(0, fMax));
+            bounds = new Bounds(new Vector3(0, fMin), Vector3.one);
+            bounds.Encapsulate(new Vector3(0, fMax));
         }
 
-        pScrollView.bounds = b;
+        pScrollView.bounds = bounds;
         pScrollView.UpdateScrollbars(true);
         pScrollView.RestrictWithinBounds(true, isHorizontal, !isHorizontal);
     }
@@ -2067,10 +2065,10 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        SpringPanel color = item.GetComponent<SpringPanel>();
-        if (color)
+        SpringPanel springPanel = item.GetComponent<SpringPanel>();
+        if (springPanel)
         {
-            color.enabled = bEnabled;
+            springPanel.enabled = bEnabled;
         }
     }
 
@@ -2157,22 +2155,22 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        TweenProgressBar spriteFillTween = item.GetComponent<TweenProgressBar>();
+        TweenProgressBar progressTween = item.GetComponent<TweenProgressBar>();
 
-        if (!spriteFillTween )
+        if (!progressTween )
         {
             LogConsole("WndCom.Tween_ProgressBarWhithCallback ERR ?? TweenFillAmount is null !! " + szWndName);
             return;
         }
-        spriteFillTween.from = from;
-        spriteFillTween.to = to;
-        spriteFillTween.duration = duration;
+        progressTween.from = from;
+        progressTween.to = to;
+        progressTween.duration = duration;
         if (callback != null)
         {
-            spriteFillTween.SetOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
+            progressTween.SetOnFinished(new EventDelegate.Callback(() => { callback.Call(); }));
         }
-        spriteFillTween.ResetToBeginning();
-        spriteFillTween.PlayForward();
+        progressTween.ResetToBeginning();
+        progressTween.PlayForward();
     }
 
     public void PlayProgressBarAni(string szWndName,int nBegin,int nEnd,float fBeginPer,float fEndPer)
@@ -2183,13 +2181,13 @@ public class WndCom : MonoBehaviour
             LogConsole("WndCom.PlayProgressBarAni ?? ChildWnd is null !! " + szWndName);
             return;
         }
-        ProgressBarAni spriteFillTween = item.GetComponent<ProgressBarAni>();
-        if (!spriteFillTween)
+        ProgressBarAni progressAni = item.GetComponent<ProgressBarAni>();
+        if (!progressAni)
         {
             LogConsole("WndCom.PlayProgressBarAni ERR ?? ProgressBarAni is null !! " + szWndName);
             return;
         }
-        spriteFillTween.PlayAni(nBegin, nEnd, fBeginPer, fEndPer);
+        progressAni.PlayAni(nBegin, nEnd, fBeginPer, fEndPer);
     }
     /// <summary>
     /// Only tweens in the chosen group restart; all others on the object are disabled.
@@ -2203,17 +2201,17 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITweener[] objComponents = item.GetComponents<UITweener>();
-        foreach (UITweener child in objComponents)
+        UITweener[] tweeners = item.GetComponents<UITweener>();
+        foreach (UITweener tween in tweeners)
         {
-            if (child.tweenGroup == nGroupId)
+            if (tween.tweenGroup == nGroupId)
             {
-                child.ResetToBeginning();
-                child.enabled = true;
+                tween.ResetToBeginning();
+                tween.enabled = true;
             }
             else
             {
-                child.enabled = false;
+                tween.enabled = false;
             }
         }
     }
@@ -2330,10 +2328,10 @@ public class WndCom : MonoBehaviour
             item.gameObject.AddComponent<TweenRotation>();
             mTween = item.GetComponent<TweenRotation>();
         }
-        Vector3 info = item.localRotation.eulerAngles;
+        Vector3 vecEuler = item.localRotation.eulerAngles;
 
-        mTween.from = info;
-        mTween.to = info;
+        mTween.from = vecEuler;
+        mTween.to = vecEuler;
     }
 
     public void Tween_Run(string szWndName, float fToX, float fToY, float fDuration)
@@ -2368,16 +2366,16 @@ public class WndCom : MonoBehaviour
 
     public void Tween_RunFromTo(string szWndName, float fFromX, float fFromY, float fToX, float fToY, float fDuration)
     {
-        Transform item = FindChildTransform(szWndName); ;
+        Transform item = FindChildTransform(szWndName);
         if (item == null)
         {
             return;
         }
 
         //开始坐标为target，转化为本地坐标系坐标
-        Vector3 transformed = gameObject.transform.InverseTransformPoint(new Vector3(fFromX, fFromY,0));
-        if (Mathf.Abs(transformed.x - fToX) < 0.5f
-            && Mathf.Abs(transformed.y - fToY) < 0.5f)
+        Vector3 vecFrom = gameObject.transform.InverseTransformPoint(new Vector3(fFromX, fFromY,0));
+        if (Mathf.Abs(vecFrom.x - fToX) < 0.5f
+            && Mathf.Abs(vecFrom.y - fToY) < 0.5f)
         {
             return;
         }
@@ -2389,7 +2387,7 @@ public class WndCom : MonoBehaviour
             mTween = item.GetComponent<TweenPosition>();
         }
 
-        mTween.from = transformed;
+        mTween.from = vecFrom;
         mTween.to = new Vector3(fToX, fToY, 0);
         mTween.duration = fDuration;
         mTween.style = UITweener.Style.Once;
@@ -2410,17 +2408,17 @@ public class WndCom : MonoBehaviour
     //提供实时关闭功能
     public void Tween_Disable(string szWndName)
     {
-        Transform item = FindChildTransform(szWndName);    ;
+        Transform item = FindChildTransform(szWndName);
         if (item == null)
         {
             LogConsole("WndCom.Tween_Disable ERR ?? ChildWnd is null !! " + szWndName);
             return;
         }
 
-        UITweener[] objComponents = item.gameObject.GetComponents<UITweener>();
-        for (int i = 0; i < objComponents.Length; ++i)
+        UITweener[] tweeners = item.gameObject.GetComponents<UITweener>();
+        for (int i = 0; i < tweeners.Length; ++i)
         {
-            objComponents[i].enabled = false;
+            tweeners[i].enabled = false;
         }
     }
 
@@ -2433,12 +2431,12 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITweener[] objComponents = item.GetComponents<UITweener>();
-        foreach (UITweener child in objComponents)
+        UITweener[] tweeners = item.GetComponents<UITweener>();
+        foreach (UITweener tween in tweeners)
         {
-            if (child.tweenGroup == nGroupId)
+            if (tween.tweenGroup == nGroupId)
             {
-                child.ResetToBeginning();
+                tween.ResetToBeginning();
             }
         }
     }
@@ -2582,10 +2580,10 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UIPanel comPonent = item.GetComponent<UIPanel>();
-        if (comPonent != null)
+        UIPanel panel = item.GetComponent<UIPanel>();
+        if (panel != null)
         {
-            comPonent.clipOffset = new Vector2(x, y);
+            panel.clipOffset = new Vector2(x, y);
         }
     }
 
@@ -2635,8 +2633,7 @@ public class WndCom : MonoBehaviour
             LogConsole("WndCom.GetRelativePosition ERR ?? ChildWnd is null !! " + szWndName);
             return Vector3.zero;
         }
-        Vector3 vecWorldPos = tf.transform.InverseTransformPoint(new Vector3(x, y, z));
-        return vecWorldPos;
+        return tf.transform.InverseTransformPoint(new Vector3(x, y, z));
     }
 
     public void ChangeWnd2SamePosition(string szWndName, WndCom pPanel, string szWndName2)
@@ -2743,22 +2740,22 @@ public class WndCom : MonoBehaviour
     //改变物体的深度
     public void Widget_ChangeDepth(string szWndName, int nDepth )
     {
-        Transform transform = FindChildTransform(szWndName);
-        if (!transform)
+        Transform tf = FindChildTransform(szWndName);
+        if (!tf)
         {
             return;
         }
-        WidgetChangeDepth(transform, nDepth);
+        WidgetChangeDepth(tf, nDepth);
     }
 
     public int GetDepth(string szWndName)
     {
-        Transform transform = FindChildTransform(szWndName);
-        if (!transform)
+        Transform tf = FindChildTransform(szWndName);
+        if (!tf)
         {
             return 0;
         }
-        UIPanel panel = transform.GetComponent<UIPanel>();
+        UIPanel panel = tf.GetComponent<UIPanel>();
    
         if (!panel)
         {
@@ -2985,17 +2982,17 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        UITexture Texture = Item.GetComponent<UITexture>();
-        if (Texture == null)
+        UITexture texture = Item.GetComponent<UITexture>();
+        if (texture == null)
         {
             LogConsole("NpcViewSetTextureToCamera ERR ?? texture is null !! " + szWndName);
             return;
         }
 
-        Texture.mainTexture = NpcViewMgr.m_RT;
+        texture.mainTexture = NpcViewMgr.m_RT;
     }
 	
-    public void FlyCom_Init(string szWndName ,LuaFunction m_fnCallBack ,LuaFunction fnCheckStart, double fMaxVoiceTick)
+    public void FlyCom_Init(string szWndName ,LuaFunction fnCallBack ,LuaFunction fnCheckStart, double fMaxVoiceTick)
     {
         Transform Item = FindChildTransform(szWndName);
         if (Item == null)
@@ -3006,7 +3003,7 @@ public class WndCom : MonoBehaviour
         IFlyCom pCom = Item.GetComponent<IFlyCom>();
         if (pCom)
         {
-            pCom.m_fnCallBack = m_fnCallBack;
+            pCom.m_fnCallBack = fnCallBack;
             pCom.m_fnCheckStart = fnCheckStart;
             pCom.m_fMaxVoiceTick = fMaxVoiceTick;
         }
@@ -3053,8 +3050,7 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        ResourceLoader.OnFinishEventHandler OnloadFinish = new ResourceLoader.OnFinishEventHandler(OnFinishLoadPrefab);
-        ResourceLoader.LoadResourceAsync(szPrefabPath, OnloadFinish, new object[] { this, item, szPrefabName });
+        ResourceLoader.LoadResourceAsync(szPrefabPath, OnFinishLoadPrefab, new object[] { this, item, szPrefabName });
     }
 
     public void PlayParticleSystem(string szWndName)
@@ -3062,10 +3058,10 @@ public class WndCom : MonoBehaviour
         Transform tfSelf = FindChildTransform(szWndName);
         if (tfSelf)
         {
-            ParticleSystem mp = tfSelf.GetComponent<ParticleSystem>();
-            if (mp)
+            ParticleSystem particle = tfSelf.GetComponent<ParticleSystem>();
+            if (particle)
             {
-                mp.Play();
+                particle.Play();
             }
         }
     }
@@ -3076,8 +3072,8 @@ public class WndCom : MonoBehaviour
         WndCom wndCom = (WndCom)allParam[0];
         Transform parent = (Transform)allParam[1];
         string szPrefabName = (string)allParam[2];
-        GameObject gameObject = obj as GameObject;
-        if (gameObject == null)
+        GameObject goPrefab = obj as GameObject;
+        if (goPrefab == null)
         {
         	LogConsole("Load Prefab Failed! Prefab Name " + szPrefabName);
             return;
@@ -3085,8 +3081,8 @@ public class WndCom : MonoBehaviour
 
         // The instance is placed under the parent with identity local transform and this window's
         // layer, then registered by name, replacing any entry that appeared during the load.
-        GameObject instantiateObject = GameObject.Instantiate(gameObject) as GameObject;
-        Transform tf = instantiateObject.transform;
+        GameObject goInstance = GameObject.Instantiate(goPrefab) as GameObject;
+        Transform tf = goInstance.transform;
         tf.parent = parent;
         tf.localScale = Vector3.one;
         tf.localRotation = Quaternion.identity;
@@ -3170,10 +3166,10 @@ public class WndCom : MonoBehaviour
             return;
         }
 
-        TypewriterEffect te = Item.GetComponent<TypewriterEffect>();
-        if (te)
+        TypewriterEffect typewriter = Item.GetComponent<TypewriterEffect>();
+        if (typewriter)
         {
-            te.ResetToBeginning();
+            typewriter.ResetToBeginning();
         }
     }
 
@@ -3227,7 +3223,7 @@ public class WndCom : MonoBehaviour
         }
     }
 
-    public void ShowEffect(string szWndName, int nEffectID, int bLoop)
+    public void ShowEffect(string szWndName, int nEffectID, int nLoop)
     {
         Transform tfSelf = FindChildTransform(szWndName);
         if (tfSelf == null)
@@ -3262,8 +3258,7 @@ public class WndCom : MonoBehaviour
             }
         }
 
-        ResourceLoader.OnFinishEventHandler OnloadFinish = new ResourceLoader.OnFinishEventHandler(LoadEffectFinish);
-        ResourceLoader.LoadResourceAsync(szPath, OnloadFinish, new object[] { tfSelf, bLoop, nEffectID });
+        ResourceLoader.LoadResourceAsync(szPath, LoadEffectFinish, new object[] { tfSelf, nLoop, nEffectID });
     }
 
     public void HideEffect(string szWndName)
@@ -3296,10 +3291,10 @@ public class WndCom : MonoBehaviour
 
         // The param layout is { parent, loop flag, effectId }. When the parent has no UIWidget,
         // the instance is destroyed.
-        System.Object[] achParam = param as System.Object[];
-        Transform tfPanel = (Transform)achParam[0];
-        int bLoop = (int)achParam[1];
-        int nEffectID = (int)achParam[2];
+        System.Object[] allParam = param as System.Object[];
+        Transform tfPanel = (Transform)allParam[0];
+        int nLoop = (int)allParam[1];
+        int nEffectID = (int)allParam[2];
 
         if (obj == null || !(obj is GameObject))
         {
@@ -3334,7 +3329,7 @@ public class WndCom : MonoBehaviour
         go.transform.SetAsFirstSibling();
         go.transform.name = "Effect" + nEffectID;
 
-        pPlay.RegisterEndCallback(EffectEnd, bLoop);
+        pPlay.RegisterEndCallback(EffectEnd, nLoop);
 
         go.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
         go.transform.localEulerAngles = new Vector3(0.0f, 0.0f, 0.0f);
@@ -3347,8 +3342,8 @@ public class WndCom : MonoBehaviour
     /// </summary>
     static private void EffectEnd(EffectPlay EffPlay, System.Object Param)
     {
-        int nCount = (int)Param;
-        if (nCount == 1)
+        int nLoop = (int)Param;
+        if (nLoop == 1)
         {
             EffPlay.PlayAnimation(1.0f);
         }
