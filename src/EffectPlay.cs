@@ -198,11 +198,10 @@ public class EffectPlay : MonoBehaviour
 	{
 		if (m_Delay != null)
 		{
-			int nNum = m_Delay.Length;
 			for (int i = 0; i < m_Delay.Length; ++i)
 			{
-				Delay oDel = m_Delay[i];
-				if (oDel.enabled)
+				Delay delay = m_Delay[i];
+				if (delay.enabled)
 				{
 					return false;
 				}
@@ -210,7 +209,6 @@ public class EffectPlay : MonoBehaviour
 		}
 		if (m_EffectAni != null)
 		{
-			int nNum = m_EffectAni.Length;
 			for (int i = 0; i < m_EffectAni.Length; ++i)
 			{
 				AnimatorStateInfo info = m_EffectAni[i].GetCurrentAnimatorStateInfo(0);

@@ -13,11 +13,11 @@ public class EffectSize : MonoBehaviour
         if (m_Particle == null)
         {
             m_Particle = GetComponent<ParticleSystem>();
-            // Ratio is 1 at the fixed reference scale, so those values stay unchanged there.
-            float Ratio = UIRoot.GetScale(gameObject).x / 0.0031657484f;
-            m_Particle.startSize *= Ratio;
-            m_Particle.startSpeed *= Ratio;
-            m_Particle.startRotation *= Ratio;
+            // fRatio is 1 at the fixed reference scale, so those values stay unchanged there.
+            float fRatio = UIRoot.GetScale(gameObject).x / 0.0031657484f;
+            m_Particle.startSize *= fRatio;
+            m_Particle.startSpeed *= fRatio;
+            m_Particle.startRotation *= fRatio;
         }
 	}
 	

@@ -5,7 +5,7 @@ class MoveEffect : MonoBehaviour
 	public Vector3 m_VFrom;
 	public Vector3 m_VTo;
 	public float m_fMoveTime;
-	private float fBeginTime;
+	private float m_fBeginTime;
 	
 	public void Start()
 	{
@@ -15,12 +15,12 @@ class MoveEffect : MonoBehaviour
 			enabled = false;
 			return;	
 		}
-		fBeginTime = Time.time;
+		m_fBeginTime = Time.time;
 	}
 	
 	void Update()
 	{
-		float fTime = Time.time - fBeginTime;
+		float fTime = Time.time - m_fBeginTime;
 		if (fTime >= m_fMoveTime)
 		{
 			transform.localPosition = m_VTo;

@@ -12,7 +12,7 @@ public class RandomParticlesPlay : MonoBehaviour
     public int m_nRandomMaximumTime;    //随机时间的最大值
     float m_fRandomTime;                //间隔时间
     bool m_bPlay;
-    EffectPlay m_scEffectPlaye;
+    EffectPlay m_scEffectPlay;
 
     void Start()
     {
@@ -27,9 +27,9 @@ public class RandomParticlesPlay : MonoBehaviour
         // Integer Random.Range excludes its maximum, so the wait is a whole number of seconds from
         // 0 to m_nRandomMaximumTime - 1.
         m_fRandomTime = Time.realtimeSinceStartup + nRandTime;
-        m_scEffectPlaye = m_goParticles.AddComponent<EffectPlay>();
-        m_scEffectPlaye.PlayAnimation(1.0f);
-        m_scEffectPlaye.RegisterEndCallback(EffectEnd, this);
+        m_scEffectPlay = m_goParticles.AddComponent<EffectPlay>();
+        m_scEffectPlay.PlayAnimation(1.0f);
+        m_scEffectPlay.RegisterEndCallback(EffectEnd, this);
         m_bPlay = true;
     }
 
@@ -38,7 +38,7 @@ public class RandomParticlesPlay : MonoBehaviour
         if (Time.realtimeSinceStartup > m_fRandomTime && !m_bPlay)
         {
             m_goParticles.SetActive(true);
-            m_scEffectPlaye.PlayAnimation(1.0f);
+            m_scEffectPlay.PlayAnimation(1.0f);
             m_bPlay = true;
             int nRandTime = UnityEngine.Random.Range(0, m_nRandomMaximumTime);
             m_fRandomTime = Time.realtimeSinceStartup + nRandTime;

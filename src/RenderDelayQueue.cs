@@ -68,17 +68,17 @@ public class RenderDelayQueue : MonoBehaviour
         }
         for (int i = 0; i < iMatCount; ++i)
         {
-            string renderQueue = GetComponent<Renderer>().materials[i].GetTag("Queue", true, "Geometry");
-            int rq = RepresentSetting.GetRenderQueueTag(renderQueue);
+            string szQueueTag = GetComponent<Renderer>().materials[i].GetTag("Queue", true, "Geometry");
+            int nBaseQueue = RepresentSetting.GetRenderQueueTag(szQueueTag);
             // With a base of 3000 and an offset of 2 the queue becomes 3002; an offset of 0 uses
             // the base alone.
-            if (m_nRenderQueue[i] != 0 && rq > 0)
+            if (m_nRenderQueue[i] != 0 && nBaseQueue > 0)
             {
-                GetComponent<Renderer>().materials[i].renderQueue = rq + m_nRenderQueue[i];
+                GetComponent<Renderer>().materials[i].renderQueue = nBaseQueue + m_nRenderQueue[i];
             }
-            else if (m_nRenderQueue[i] == 0 && rq > 0)
+            else if (m_nRenderQueue[i] == 0 && nBaseQueue > 0)
             {
-                GetComponent<Renderer>().materials[i].renderQueue = rq;
+                GetComponent<Renderer>().materials[i].renderQueue = nBaseQueue;
             }
         }
     }
