@@ -19,7 +19,7 @@ public class ItemObjBehaviour :MonoBehaviour
 
     private float m_fAfterSpeed = 3;
     private float m_fAcceleration = 5;
-    private float m_fFloatHight = 1;
+    private float m_fFloatHeight = 1;
 
     public bool m_bIsFllow;
     private bool m_bDelete;
@@ -49,8 +49,8 @@ public class ItemObjBehaviour :MonoBehaviour
         // async load finishes.
         if (m_Font == null)
         {
-            ResourceLoader.OnFinishEventHandler e = new ResourceLoader.OnFinishEventHandler(LoadFinishFont);
-            ResourceLoader.LoadResourceAsync("UI/Fonts/lthj.TTF", e, 1);
+            ResourceLoader.OnFinishEventHandler onFinish = new ResourceLoader.OnFinishEventHandler(LoadFinishFont);
+            ResourceLoader.LoadResourceAsync("UI/Fonts/lthj.TTF", onFinish, 1);
         }
     }
 
@@ -63,7 +63,7 @@ public class ItemObjBehaviour :MonoBehaviour
     {
         if (m_bIsFllow)
         {
-            FllowObjUpdate();
+            FollowObjUpdate();
         }
         else
         {
@@ -136,30 +136,30 @@ public class ItemObjBehaviour :MonoBehaviour
         }
     }
 
-    private void FllowObjUpdate()
+    private void FollowObjUpdate()
     {
         if (!m_bDelete && CameraMgr.s_TargetObj != null)
         {
 
             Vector3 TargetPos = CameraMgr.s_TargetObj.transform.position;
             Vector3 CurPos = gameObject.transform.position;
-            float RadiusX = TargetPos.x - CurPos.x;
-            // Aims m_fFloatHight above the target. Within 0.5 the item is removed on the next
+            float fDeltaX = TargetPos.x - CurPos.x;
+            // Aims m_fFloatHeight above the target. Within 0.5 the item is removed on the next
             // frame.
-            float RadiusY = TargetPos.y - CurPos.y + m_fFloatHight;
-            float RadiusZ = TargetPos.z - CurPos.z;
-            float Radius = Mathf.Sqrt(RadiusX * RadiusX + RadiusY * RadiusY + RadiusZ * RadiusZ);
-            if (Radius < 0.5)
+            float fDeltaY = TargetPos.y - CurPos.y + m_fFloatHeight;
+            float fDeltaZ = TargetPos.z - CurPos.z;
+            float fDistance = Mathf.Sqrt(fDeltaX * fDeltaX + fDeltaY * fDeltaY + fDeltaZ * fDeltaZ);
+            if (fDistance < 0.5)
             {
                 m_bDelete = true;
             }
             else
             {
                 // Moves along the unit direction at m_fAfterSpeed, which grows by 5 per second.
-                // Radius is at least 0.5 here, so the division is never by zero.
-                m_CurPosition.x = CurPos.x + RadiusX * Time.deltaTime * m_fAfterSpeed / Radius;
-                m_CurPosition.y = CurPos.y + RadiusY * Time.deltaTime * m_fAfterSpeed / Radius;
-                m_CurPosition.z = CurPos.z + RadiusZ * Time.deltaTime * m_fAfterSpeed / Radius;
+                // fDistance is at least 0.5 here, so the division is never by zero.
+                m_CurPosition.x = CurPos.x + fDeltaX * Time.deltaTime * m_fAfterSpeed / fDistance;
+                m_CurPosition.y = CurPos.y + fDeltaY * Time.deltaTime * m_fAfterSpeed / fDistance;
+                m_CurPosition.z = CurPos.z + fDeltaZ * Time.deltaTime * m_fAfterSpeed / fDistance;
 
                 m_fAfterSpeed = m_fAfterSpeed + Time.deltaTime * m_fAcceleration;
             }

@@ -78,10 +78,10 @@ public static class ItemObjMgr
                 return;
             }
             m_dicResPath.Clear();
-            int nHeigth = pFile.nRowCount;
+            int nRowCount = pFile.nRowCount;
             // Rows are 1-based and data starts at row 2. A row with no integer ObjID or an empty
             // path is skipped, and for a repeated ObjID the later row wins.
-            for (int j = 2; j <= nHeigth; j++)
+            for (int j = 2; j <= nRowCount; j++)
             {
                 int nID = -1;
                 bool bOK = pFile.GetInteger(j, "ObjID", out nID);
@@ -99,15 +99,15 @@ public static class ItemObjMgr
         }
         #endregion
 
-        #region ddFun
+        #region DropBuffList
         {
             if (pFile.LoadFile("Setting/Item/DropBuffList.tab") == false)
             {
                 return;
             }
             m_dicBuff.Clear();
-            int nHeigth = pFile.nRowCount;
-            for (int j = 2; j <= nHeigth; j++)
+            int nRowCount = pFile.nRowCount;
+            for (int j = 2; j <= nRowCount; j++)
             {
                 int nBuffId = -1;
                 if (pFile.GetInteger(j, "nBuffId", out nBuffId)==false)
@@ -156,11 +156,11 @@ public static class ItemObjMgr
    
     /// <summary>
     /// Carries one request through the asynchronous load to its completion callback. When
-    /// bIsFllowObj is true, fPosX and fPosY are already world coordinates.
+    /// bIsFollowObj is true, fPosX and fPosY are already world coordinates.
     /// </summary>
     class ObjParam
     {
-        public bool bIsFllowObj;
+        public bool bIsFollowObj;
         public int   nId;
         public float fPosX;
         public float fPosY;
@@ -260,9 +260,9 @@ public static class ItemObjMgr
             return;
         }
         ObjParam TempObj = new ObjParam();
-        TempObj.bIsFllowObj = false;
+        TempObj.bIsFollowObj = false;
         // Raw core values are stored here and converted in OnLoadItemObjFinish, because
-        // bIsFllowObj is false.
+        // bIsFollowObj is false.
         TempObj.fPosX = nPosX;
         TempObj.fPosY = nPosY;
         TempObj.nObjID = nObjID;
@@ -276,7 +276,7 @@ public static class ItemObjMgr
     /// either nothing is shown. nObjID, szName and color keep their defaults, so a failed load
     /// logs ObjID 0.
     /// </summary>
-    public static void CreateFllowObj(float fPosX, float fPosY, int nObjId = (int)-1)
+    public static void CreateFllowObj(float fPosX, float fPosY, int nObjId = -1)
     {
         if (m_dicResPath.ContainsKey(nObjId) == false)
         {
@@ -288,7 +288,7 @@ public static class ItemObjMgr
             return;
         }
         ObjParam TempObj = new ObjParam();
-        TempObj.bIsFllowObj = true;
+        TempObj.bIsFollowObj = true;
         TempObj.fPosX = fPosX;
         TempObj.fPosY = fPosY;
         ResourceLoader.LoadResourceAsync(m_dicResPath[nObjId], OnLoadItemObjFinish, TempObj);
@@ -306,7 +306,7 @@ public static class ItemObjMgr
         ObjParam TempParam = (ObjParam)param;
         float fPosX = TempParam.fPosX;
         float fPosY = TempParam.fPosY;
-        if (TempParam.bIsFllowObj == false)
+        if (TempParam.bIsFollowObj == false)
         {
             fPosX = TempParam.fPosX * 0.01f + SceneMgr.s_vCurMapInfo.x;
             fPosY = TempParam.fPosY * 0.01f + SceneMgr.s_vCurMapInfo.z;
@@ -319,7 +319,7 @@ public static class ItemObjMgr
         pGameObj.AddComponent<ItemObjBehaviour>();
         ItemObjBehaviour pItemObjBehaviour = pGameObj.GetComponent<ItemObjBehaviour>();
         pItemObjBehaviour.szTitle = TempParam.szName;
-        pItemObjBehaviour.m_bIsFllow = TempParam.bIsFllowObj;
+        pItemObjBehaviour.m_bIsFllow = TempParam.bIsFollowObj;
         pItemObjBehaviour.color = TempParam.color;        
     }
 
