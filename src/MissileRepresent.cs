@@ -20,10 +20,10 @@ public class MissileRepresent : MonoBehaviour
 	
 	float m_fLastHeight = 0;
 	
-	#region roate
+	#region rotate
 	public float m_fDirRotaSpeed;
-	Quaternion m_quatRoate;
-	Quaternion m_quatDstRoate;
+	Quaternion m_quatRotate;
+	Quaternion m_quatDstRotate;
 	int m_nDstX;
 	int m_nDstY;
 	#endregion
@@ -42,8 +42,8 @@ public class MissileRepresent : MonoBehaviour
 		m_fDirRotaSpeed = 0;
 		m_nDstX = 0;
 		m_nDstY = 0;
-		m_quatRoate = new Quaternion();
-		m_quatDstRoate = new Quaternion();
+		m_quatRotate = new Quaternion();
+		m_quatDstRotate = new Quaternion();
 	}
 	
 	
@@ -118,7 +118,7 @@ public class MissileRepresent : MonoBehaviour
 		float fYVal = GetHeight(fXVal,fZVal);
 		// A ground height of zero or less is treated as unset. A jump of 0.5 or more is ignored
 		// and the last height kept, which smooths spikes in the terrain lookup.
-		if( m_fLastHeight <= 0d )
+		if( m_fLastHeight <= 0 )
 		{
 			m_fLastHeight = fYVal;
 		}
@@ -144,45 +144,45 @@ public class MissileRepresent : MonoBehaviour
 	}
 
 		
-	public void ChangeDir( int nDstX , int nDstY , float fRoateSpeed )
+	public void ChangeDir( int nDstX , int nDstY , float fRotateSpeed )
 	{
 		if (m_RepData.m_nX == m_RepData.m_nDstX && m_RepData.m_nY == m_RepData.m_nDstY)
 		{
 			// When the missile is already at its destination it faces its stored direction, where
 			// 64 steps make a full turn; a value of 16 gives 90 degrees.
-			m_quatDstRoate = Quaternion.Euler(new Vector3(0, m_RepData.m_nDir / 64.0f * 360.0f, 0));
+			m_quatDstRotate = Quaternion.Euler(new Vector3(0, m_RepData.m_nDir / 64.0f * 360.0f, 0));
 		}
 		else
 		{
 			Vector3 vSrc = new Vector3(m_RepData.m_nX, m_RepData.m_nHeight, m_RepData.m_nY);
 			Vector3 vDest = new Vector3(nDstX, 0.0f, nDstY);
-			m_quatDstRoate = Quaternion.LookRotation(vDest - vSrc);
+			m_quatDstRotate = Quaternion.LookRotation(vDest - vSrc);
 		}
 		
 		// The turn is wrapped into the range -180 to 180, and turns of 150 degrees or more, or a
 		// first turn from a zero target, snap at once instead of easing.
-		float fLastArgle = m_quatDstRoate.eulerAngles.y - m_quatRoate.eulerAngles.y;
-		if (fLastArgle >= 180)
+		float fTurnAngle = m_quatDstRotate.eulerAngles.y - m_quatRotate.eulerAngles.y;
+		if (fTurnAngle >= 180)
 		{
-			fLastArgle -= 360;
+			fTurnAngle -= 360;
 		}
-		if (fLastArgle <= -180)
+		if (fTurnAngle <= -180)
 		{
-			fLastArgle += 360;
+			fTurnAngle += 360;
 		}
-		fLastArgle %=181;
-		fLastArgle = Mathf.Abs(fLastArgle);
-		if(fLastArgle >= 150 || (m_nDstX==0&&m_nDstY==0))
+		fTurnAngle %=181;
+		fTurnAngle = Mathf.Abs(fTurnAngle);
+		if(fTurnAngle >= 150 || (m_nDstX==0&&m_nDstY==0))
 		{
 			m_fDirRotaSpeed = 0.0f;
-			m_quatRoate = m_quatDstRoate;
-			m_Transform.rotation = m_quatRoate;
+			m_quatRotate = m_quatDstRotate;
+			m_Transform.rotation = m_quatRotate;
 		}
 		else
 		{
 			// The rotation speed scales with the angle, so a 90 degree turn at speed 1 gives
 			// 90/360*64 = 16.
-			m_fDirRotaSpeed = fRoateSpeed * Mathf.Abs(fLastArgle) / 360.0f * 64.0f;
+			m_fDirRotaSpeed = fRotateSpeed * Mathf.Abs(fTurnAngle) / 360.0f * 64.0f;
 		}
 		
 		m_nDstX = m_RepData.m_nDstX;
@@ -265,18 +265,18 @@ public class MissileRepresent : MonoBehaviour
 	
 	void UpdateRotate()
     {
-        //roate
+        //rotate
         if (m_fDirRotaSpeed > 0.01f)
         {
-            if (m_quatDstRoate == m_quatRoate)
+            if (m_quatDstRotate == m_quatRotate)
             {
                 m_fDirRotaSpeed = 0;
                 return;
             }
             // The Lerp factor of deltaTime*speed eases toward the target, and the rotation stops
             // once it matches exactly.
-            m_quatRoate = Quaternion.Lerp(m_quatRoate, m_quatDstRoate, Time.deltaTime * m_fDirRotaSpeed);
-            m_Transform.rotation = m_quatRoate;
+            m_quatRotate = Quaternion.Lerp(m_quatRotate, m_quatDstRotate, Time.deltaTime * m_fDirRotaSpeed);
+            m_Transform.rotation = m_quatRotate;
         }
     }
 	
