@@ -58,7 +58,7 @@ public static class ReprentEvent
         m_EventType[33] = SetNpcBrightTime;
         m_EventType[34] = SetShadowActive;
         m_EventType[35] = SetNpcFightMode;
-        m_EventType[36] = RetsetNpcPos;
+        m_EventType[36] = ResetNpcPos;
         m_EventType[37] = SetFixCameraPos;
         m_EventType[38] = HideNpc;
         m_EventType[39] = ChangeNpcAlpha;
@@ -154,17 +154,17 @@ public static class ReprentEvent
         return 1;
     }
 
-    public static int NpcHeadVisable(int nNpcID, int nVisable, int nParam3, int nParam4, int nParam5)
+    public static int NpcHeadVisable(int nNpcID, int nVisible, int nParam3, int nParam4, int nParam5)
     {
         NpcRepresent npc = RepresentMgr.GetNpcRepresent(nNpcID);
         if (npc == null)
         {
             return 0;
         }
-        bool bVisable = false;
-        if (nVisable > 0)
-            bVisable = true;
-        npc.ShowHeadUI(bVisable);
+        bool bVisible = false;
+        if (nVisible > 0)
+            bVisible = true;
+        npc.ShowHeadUI(bVisible);
 
         return 1;
     }
@@ -281,7 +281,7 @@ public static class ReprentEvent
         return 1;
     }
 
-    private static int RetsetNpcPos(int nNpcID, int nParam2, int nParam3, int nParam4, int nParam5)
+    private static int ResetNpcPos(int nNpcID, int nParam2, int nParam3, int nParam4, int nParam5)
     {
         NpcRepresent npc = RepresentMgr.GetNpcRepresent(nNpcID);
         if (npc == null)
@@ -491,24 +491,24 @@ public static class ReprentEvent
         // The colour string must hold at least four comma-separated integers, for example
         // "255,200,0,255" gives r=255 g=200 b=0 a=255. Fewer fields or a non-number throws, and
         // nothing here catches it.
-        string[] list = szColorID.Split(',');
-        int r = int.Parse(list[0]);
-        int g = int.Parse(list[1]);
-        int b = int.Parse(list[2]);
-        int a = int.Parse(list[3]);
+        string[] arrColor = szColorID.Split(',');
+        int r = int.Parse(arrColor[0]);
+        int g = int.Parse(arrColor[1]);
+        int b = int.Parse(arrColor[2]);
+        int a = int.Parse(arrColor[3]);
 
         npc.SetNpcTitleTxt(szTitleName, r, g, b, a);
         return 1;
     }
 
-    private static int SetNpcTitleImg(int nNpcId, string szImgAltlas, string szImgPrefix)
+    private static int SetNpcTitleImg(int nNpcId, string szImgAtlas, string szImgPrefix)
     {
         NpcRepresent npc = RepresentMgr.GetNpcRepresent(nNpcId);
         if (npc == null)
         {
             return 0;
         }
-        npc.SetNpcTitleImg(szImgAltlas, szImgPrefix);
+        npc.SetNpcTitleImg(szImgAtlas, szImgPrefix);
         return 1;
     }
 
@@ -661,23 +661,23 @@ public static class ReprentEvent
 
     public static int MissileStopSound(int nMissileID, int nSoundID, int nParam3, int nParam4, int nParam5)
     {
-        MissileRepresent mble = RepresentMgr.GetMissileRepresent(nMissileID);
-        if (mble == null)
+        MissileRepresent missile = RepresentMgr.GetMissileRepresent(nMissileID);
+        if (missile == null)
         {
             return 0;
         }
-        mble.StopSound(nSoundID);
+        missile.StopSound(nSoundID);
         return 1;
     }
 
     public static int MissilePlaySound(int nMissileID, int nSoundID, int nParam3, int nParam4, int nParam5)
     {
-        MissileRepresent mble = RepresentMgr.GetMissileRepresent(nMissileID);
-        if (mble == null)
+        MissileRepresent missile = RepresentMgr.GetMissileRepresent(nMissileID);
+        if (missile == null)
         {
             return 0;
         }
-        mble.PlaySound(nSoundID);
+        missile.PlaySound(nSoundID);
         return 1;
     }
 
@@ -722,14 +722,14 @@ public static class ReprentEvent
         return 1;
     }
 
-    public static int SetMssileNoChangeDir(int nMssileID, int nNoChangeDir, int nParam3, int nParam4, int nParam5)
+    public static int SetMssileNoChangeDir(int nMissileID, int nNoChangeDir, int nParam3, int nParam4, int nParam5)
     {
-        MissileRepresent mble = RepresentMgr.GetMissileRepresent(nMssileID);
-        if (mble == null)
+        MissileRepresent missile = RepresentMgr.GetMissileRepresent(nMissileID);
+        if (missile == null)
         {
             return 0;
         }
-        mble.SetNoChangeDir(nNoChangeDir > 0);
+        missile.SetNoChangeDir(nNoChangeDir > 0);
         return 1;
     }
 
@@ -796,8 +796,8 @@ public static class ReprentEvent
             {
                 // The NPC gets back the player mask colour from settings, not whatever colour it
                 // had before the gray opened.
-                Color Col = RepresentSetting.GetColorSet(RepresentSetting.m_NpcRepSet.m_nPlayerMaskColorID);
-                npc.SetSceneMaskColor(Col);
+                Color maskColor = RepresentSetting.GetColorSet(RepresentSetting.m_NpcRepSet.m_nPlayerMaskColorID);
+                npc.SetSceneMaskColor(maskColor);
             }
         }
         return 1;
@@ -835,8 +835,8 @@ public static class ReprentEvent
     {
         // The scale is in ten-thousandths, for example 10000 is normal speed and 5000 is half
         // speed. This changes Time.timeScale for the whole game, not just the presentation layer.
-        float fscale = nScale / 10000.0f;
-        Time.timeScale = fscale;
+        float fScale = nScale / 10000.0f;
+        Time.timeScale = fScale;
 
         return 1;
     }
@@ -892,19 +892,19 @@ public static class ReprentEvent
             return 0;
         }
         //正方体既然是前后震动的就是一个直接的缩进差
-        float fBoxLenght = nShake * 0.01f;
+        float fBoxLength = nShake * 0.01f;
         // Distance is in hundredths and speed is scaled from logic to render units. Example:
         // nShake=50, so the length is 0.5. If the speed works out to 2, then with nCount=3 the
         // total time is 4*0.5/2*3 = 3 seconds. A zero speed makes the division produce infinity.
         float fSpeedMove = nSpeed  * 0.01f * RepresentMgr.Logic2RenderPer();
         //总震动时间
-        float fTotalShakeTime = 4 * fBoxLenght / fSpeedMove * nCount;
+        float fTotalShakeTime = 4 * fBoxLength / fSpeedMove * nCount;
         // Any running shake is stopped first so the two new points are not added onto an old
         // queue.
         CameraMgr.StopShake();
         //震动首先从当前点出发
-        Vector3 SubVec3 = new Vector3(0, 0, -fBoxLenght);
-        Vector3 AddVec3 = new Vector3(0, 0, fBoxLenght);
+        Vector3 SubVec3 = new Vector3(0, 0, -fBoxLength);
+        Vector3 AddVec3 = new Vector3(0, 0, fBoxLength);
 
         // The offsets are rotated into camera space, so the shake moves along the camera's forward
         // axis and not the world Z axis.
@@ -925,15 +925,15 @@ public static class ReprentEvent
         {
             return 0;
         }
-        float fBoxLenght = nShake *0.01f;
+        float fBoxLength = nShake *0.01f;
         float fSpeedMove = nSpeed  * 0.01f * RepresentMgr.Logic2RenderPer();
         //总震动时间
-        float fTotalShakeTime = 4 * fBoxLenght / fSpeedMove * nCount;
+        float fTotalShakeTime = 4 * fBoxLength / fSpeedMove * nCount;
         CameraMgr.StopShake();
         //震动首先从当前点出发
 
-        CameraMgr.PushShakePos(0, -fBoxLenght, 0, fSpeedMove);
-        CameraMgr.PushShakePos(0, fBoxLenght, 0, fSpeedMove);
+        CameraMgr.PushShakePos(0, -fBoxLength, 0, fSpeedMove);
+        CameraMgr.PushShakePos(0, fBoxLength, 0, fSpeedMove);
 
         CameraMgr.PlayShake(fTotalShakeTime, 1);
 
@@ -1030,7 +1030,7 @@ public static class ReprentEvent
     }
 
     //播放碰撞心特效
-    public static int PlayCollisionEffect(int nNpcID, int nEffecID, int nTarget,int nLaunchNpcID, int nParam5)
+    public static int PlayCollisionEffect(int nNpcID, int nEffectID, int nTarget,int nLaunchNpcID, int nParam5)
     {
         if (RepresentMgr.m_bShowAllObj == false)
         {
@@ -1055,8 +1055,8 @@ public static class ReprentEvent
         if (RepresentMgr.IsUseLowRes() == true)
         {
             bool bNpcIsSelf = RepresentMgr.IsSelfRepresentNpc(npc);
-            NpcRepresent laucNpc = RepresentMgr.GetNpcRepresent(nLaunchNpcID);
-            bool bLaunchIsSelf = RepresentMgr.IsSelfRepresentNpc(laucNpc);
+            NpcRepresent launchNpc = RepresentMgr.GetNpcRepresent(nLaunchNpcID);
+            bool bLaunchIsSelf = RepresentMgr.IsSelfRepresentNpc(launchNpc);
             if (bLaunchIsSelf == false && bNpcIsSelf == false)
             {
                 return 1;
@@ -1077,15 +1077,15 @@ public static class ReprentEvent
         float fEffectZ = npc.m_RepData.m_nY * 0.01f + vec3Offset.z;
         float fEffectY = npc.m_fNpcBodyHeight * RepresentSetting.m_NpcRepSet.m_fNpcCollEffectPerHeight + vec3Offset.y;
 
-        int nSocerId = nNpcID;
-        // A target of zero or less passes 0 as the source id, so the effect is not tied to the
-        // NPC.
+        int nFollowNpc = nNpcID;
+        // A target of zero or less passes 0 as the NPC to follow, so the effect is not tied to
+        // the NPC.
         if (nTarget <= 0)
         {
-            nSocerId = 0;
+            nFollowNpc = 0;
         }
 
-        RepresentMgr.CreateEffect(nEffecID, 0, fEffectX, fEffectZ, fEffectY, nSocerId, vec3Offset.x, vec3Offset.z, true, bLowRes);
+        RepresentMgr.CreateEffect(nEffectID, 0, fEffectX, fEffectZ, fEffectY, nFollowNpc, vec3Offset.x, vec3Offset.z, true, bLowRes);
         return 1;
     }
 
@@ -1224,8 +1224,7 @@ public static class ReprentEvent
         {
             return 0;
         }
-        int nRet = m_EventType[nType](nParam1, nParam2, nParam3, nParam4, nParam5);
-        return nRet;
+        return m_EventType[nType](nParam1, nParam2, nParam3, nParam4, nParam5);
     }
 
     [MonoPInvokeCallback(typeof(RepresentEventStrDelegate))]
@@ -1241,8 +1240,7 @@ public static class ReprentEvent
         {
             return 0;
         }
-        int nRet = m_EventStrType[nType](nParam1, strParam1, strParam2);
-        return nRet;
+        return m_EventStrType[nType](nParam1, strParam1, strParam2);
     }
 
     public static int OnLogicReptEvent(LogicRepEventDef eType, int nParam1 = 0, int nParam2 = 0, int nParam3 = 0, int nParam4 = 0)
