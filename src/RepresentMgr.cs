@@ -56,8 +56,8 @@ public class RepresentMgr
     {
         // Model NPCs skip the native create handshake, so their logic position is written into the
         // rep data here directly instead of being pulled by UpdateRepData.
-        GameObject MyGameObj = new GameObject(); 
-        NpcRepresent RepNpc = MyGameObj.AddComponent<NpcRepresent>();
+        GameObject goNpc = new GameObject(); 
+        NpcRepresent RepNpc = goNpc.AddComponent<NpcRepresent>();
         RepNpc.Init();
         RepNpc.m_nNpcID = nNpcId;
         RepNpc.SetIsPlayer(bIsPlayer);
@@ -106,8 +106,8 @@ public class RepresentMgr
 
     public static void CreateModelNpcRepresent(int nNpcId, int nX, int nY, int nNpcResID, int nBodyResId = 0, int nWeaponResId = 0)
     {
-        GameObject MyGameObj = new GameObject();
-        NpcRepresent RepNpc = MyGameObj.AddComponent<NpcRepresent>();
+        GameObject goNpc = new GameObject();
+        NpcRepresent RepNpc = goNpc.AddComponent<NpcRepresent>();
         RepNpc.Init();
         RepNpc.m_nNpcID = nNpcId;
         RepNpc.m_bRealShadow = false;
@@ -265,7 +265,7 @@ public class RepresentMgr
 
     static public string GetObjRenderQueue(string strName)
     {
-        string strInstanceID = string.Empty;
+        string strRenderQueues = string.Empty;
         // Returns a comma-prefixed list of render queues, for example ",2000,3000"; an empty
         // string when the object or its renderer is not found.
         GameObject FindGameObj = GameObject.Find(strName);
@@ -275,16 +275,16 @@ public class RepresentMgr
             {
                 for (int i = 0; i < FindGameObj.GetComponent<Renderer>().materials.Length; i++)
                 {
-                    strInstanceID = strInstanceID + "," + FindGameObj.GetComponent<Renderer>().materials[i].renderQueue;
+                    strRenderQueues = strRenderQueues + "," + FindGameObj.GetComponent<Renderer>().materials[i].renderQueue;
                 }
             }
         }
-        return strInstanceID;
+        return strRenderQueues;
     }
 
     public static float Logic2RenderPer()
     {
-        return (float)GameWorld.m_nGameFPS;
+        return GameWorld.m_nGameFPS;
     }
 
     public static void ChangeAllChildLayer(GameObject GameObj, int nLayer)
@@ -461,11 +461,11 @@ public class RepresentMgr
         string strTargetPositionEffect = RepresentSetting.GetEffectRes(nTargetPosEffectID, false);
         string strTargetPeopleEffect = RepresentSetting.GetEffectRes(nTargetPeopleEffectID, false);
 
-        ResourceLoader.OnFinishEventHandler OnFinishePos = new ResourceLoader.OnFinishEventHandler(OnFinishLoadTargetEffectRes);
-        ResourceLoader.LoadResourceAsync(strTargetPositionEffect, OnFinishePos, "TargetPosition");
+        ResourceLoader.OnFinishEventHandler OnFinishPos = new ResourceLoader.OnFinishEventHandler(OnFinishLoadTargetEffectRes);
+        ResourceLoader.LoadResourceAsync(strTargetPositionEffect, OnFinishPos, "TargetPosition");
 
-        ResourceLoader.OnFinishEventHandler OnFinishePeople = new ResourceLoader.OnFinishEventHandler(OnFinishLoadTargetEffectRes);
-        ResourceLoader.LoadResourceAsync(strTargetPeopleEffect, OnFinishePeople, "TargetPeopleCircleGreen");
+        ResourceLoader.OnFinishEventHandler OnFinishPeople = new ResourceLoader.OnFinishEventHandler(OnFinishLoadTargetEffectRes);
+        ResourceLoader.LoadResourceAsync(strTargetPeopleEffect, OnFinishPeople, "TargetPeopleCircleGreen");
     }
 
     private static void OnFinishLoadTargetEffectRes(System.Object obj, System.Object param)
@@ -532,8 +532,8 @@ public class RepresentMgr
     {
         int nTargetPosEffectID = (int)EToEffect.PlayerDirectionEffect;
         string strDirectionEffect = RepresentSetting.GetEffectRes(nTargetPosEffectID, false);
-        ResourceLoader.OnFinishEventHandler OnFinishe = new ResourceLoader.OnFinishEventHandler(OnFinishLoadDirectionEffect);
-        ResourceLoader.LoadResourceAsync(strDirectionEffect, OnFinishe, nPlayerID);
+        ResourceLoader.OnFinishEventHandler OnFinish = new ResourceLoader.OnFinishEventHandler(OnFinishLoadDirectionEffect);
+        ResourceLoader.LoadResourceAsync(strDirectionEffect, OnFinish, nPlayerID);
     }
 
     private static void OnFinishLoadDirectionEffect(System.Object obj, System.Object param)
@@ -575,22 +575,22 @@ public class RepresentMgr
 	//--------------------------Missile---------------------------
     public static void CreateMissile(int nMissileID, int nX, int nY, int nLaunchNpcID)
     {
-        GameObject MyGameObj = new GameObject(); 
-        MissileRepresent RepMissile = MyGameObj.GetComponent<MissileRepresent>();
+        GameObject goMissile = new GameObject(); 
+        MissileRepresent RepMissile = goMissile.GetComponent<MissileRepresent>();
         if (RepMissile == null)
         {
-            RepMissile = MyGameObj.AddComponent<MissileRepresent>();
+            RepMissile = goMissile.AddComponent<MissileRepresent>();
         }
         RepMissile.Init();
 
         GameObject RepObj = new GameObject();
-        RepObj.transform.parent = MyGameObj.transform;
+        RepObj.transform.parent = goMissile.transform;
         RepObj.transform.localPosition = new Vector3();
         RepObj.transform.localRotation = new Quaternion();
         
         // The root carries the missile logic while the child RepObj holds the visuals; only RepObj
         // goes back to the recycle pool on removal.
-        MyGameObj.name = "Missile:" + nMissileID;
+        goMissile.name = "Missile:" + nMissileID;
         RepMissile.m_RepObj = RepObj;
         RepMissile.m_RepObj.SetActive(false);
         RepMissile.m_nMissileID = nMissileID;
@@ -657,9 +657,7 @@ public class RepresentMgr
         }
 
         NpcRepresent RepNpc = GetNpcRepresent(nNpcID);
-        bool bResult = IsUseLowResNpc(RepNpc);
-
-        return bResult;
+        return IsUseLowResNpc(RepNpc);
     }
 
     // 判断是否是与自己相关的Npc(宠物，召唤兽)
@@ -929,9 +927,7 @@ public class RepresentMgr
             return 0;
         }
 
-        int nCount = hashPath.Count;
-
-        return nCount;
+        return hashPath.Count;
     }
 
     public static void AddCanLoadResPath(int nFaction, string szPath)
@@ -1046,10 +1042,10 @@ public class RepresentMgr
             if(SortedDistList != null && m_Player != null && Rep.IsShowActivityKind())
             {
                 float fDist = ToolFunction.GetDistSquare(ref Rep.m_vePos, ref m_Player.m_vePos);
-                float fValue = SortedDistList.Count;
+                float fOrder = SortedDistList.Count;
                 // Adds a tiny amount that grows with insertion order so equal distances still get
                 // distinct keys; the added value stays below 1, so the order by distance is kept.
-                fDist += (fValue / (float)nNpcCount);
+                fDist += (fOrder / nNpcCount);
                 // If a key still collides, that NPC is not ranked and keeps its current
                 // visibility.
                 if (!SortedDistList.ContainsKey(fDist))
@@ -1109,13 +1105,13 @@ public class RepresentMgr
     #endregion
 
     // 目前只用一个材质
-    public static Material GetMaterialByRender(Renderer Rederer)
+    public static Material GetMaterialByRender(Renderer pRenderer)
     {
-        return Rederer.sharedMaterial;
+        return pRenderer.sharedMaterial;
     }
-    public static Material[] GetMaterialsByRender(Renderer Rederer)
+    public static Material[] GetMaterialsByRender(Renderer pRenderer)
     {
-        return Rederer.sharedMaterials;
+        return pRenderer.sharedMaterials;
     }
 
     // 设置是否显示场景雾效
@@ -1156,10 +1152,10 @@ public class RepresentMgr
     //---------------------Effect-------------------------
     private static void EffectEnd(EffectPlay EffPlay, System.Object Param)
     {
-        int nEffectID = (int)Param;
+        int nLoop = (int)Param;
         // The parameter is the loop flag passed at creation: 1 replays the effect, anything else
         // returns it to the pool.
-        if (nEffectID == 1)
+        if (nLoop == 1)
         {
             EffPlay.PlayAnimation(1);
         }
@@ -1181,7 +1177,7 @@ public class RepresentMgr
         object[] ParamArr = param as object[];
         // Order must match the array built in CreateEffect: loop flag, x, y, height, follow NPC,
         // extra x, extra y, collision flag, path.
-        int nEffectID = (int)ParamArr[0];
+        int nLoop = (int)ParamArr[0];
         float fX = (float)ParamArr[1];
         float fY = (float)ParamArr[2];
         float fHeight = (float)ParamArr[3];
@@ -1215,7 +1211,7 @@ public class RepresentMgr
         CreateObj.transform.position = vPos;
         pEffPlay.m_bCollEffect = bCollEffect;
         // 当有回调的时候，是否一直需要自己播放动画的问题，在这里需要处理下
-        pEffPlay.RegisterEndCallback(EffectEnd, nEffectID);
+        pEffPlay.RegisterEndCallback(EffectEnd, nLoop);
         pEffPlay.m_VeExtPos = new Vector3(fExtX , fHeight, fExtY);
         pEffPlay.FollowNpc(nFollowNpc);
     }
@@ -1241,9 +1237,9 @@ public class RepresentMgr
 
         object[] ParamArr = param as object[];
         // Order must match the array built in PlayRenderEffect: loop flag, offset, camera flag.
-        int nEffectID = (int)ParamArr[0];
+        int nLoop = (int)ParamArr[0];
         Vector3 vOffset = (Vector3)ParamArr[1];
-        int bCamer = (int)ParamArr[2];
+        int bCamera = (int)ParamArr[2];
 
         GameObject CreateObj = GameObject.Instantiate(obj as GameObject) as GameObject;
         EffectPlay pEffPlay = CreateObj.GetComponent<EffectPlay>();
@@ -1254,7 +1250,7 @@ public class RepresentMgr
         }
 
         Transform ParentTran = null;
-        if (CameraMgr.s_CurSceneCamera && bCamer == 1)
+        if (CameraMgr.s_CurSceneCamera && bCamera == 1)
         {
             ParentTran = CameraMgr.s_CurSceneCamera.transform;
         }
@@ -1265,11 +1261,11 @@ public class RepresentMgr
         CreateObj.transform.localRotation = new Quaternion();
 
         // 当有回调的时候，是否一直需要自己播放动画的问题，在这里需要处理下
-        pEffPlay.RegisterEndCallback(EffectEnd, nEffectID);
+        pEffPlay.RegisterEndCallback(EffectEnd, nLoop);
     }
 
     // 播放渲染层特效
-    public static void PlayRenderEffect(int nEffectID, int bCamer = 0, int nX = 0, int nY = 0, int nZ = 0, int bLoop = 0)
+    public static void PlayRenderEffect(int nEffectID, int bCamera = 0, int nX = 0, int nY = 0, int nZ = 0, int bLoop = 0)
     {
         // 设置渲染层的特效
         string szEffectRes = RepresentSetting.GetEffectRes(nEffectID, false);
@@ -1285,8 +1281,8 @@ public class RepresentMgr
         float fZ = nZ * 0.01f;
         Vector3 vPos = new Vector3(fX, fY, fZ);
 
-        ResourceLoader.OnFinishEventHandler OnFinishe = new ResourceLoader.OnFinishEventHandler(LoadRenderEffectFinish);
-        ResourceLoader.LoadResourceAsync(szEffectRes, OnFinishe, new object[3] {bLoop, vPos, bCamer});
+        ResourceLoader.OnFinishEventHandler OnFinish = new ResourceLoader.OnFinishEventHandler(LoadRenderEffectFinish);
+        ResourceLoader.LoadResourceAsync(szEffectRes, OnFinish, new object[3] {bLoop, vPos, bCamera});
     }
 
     public static void CreateEffect(int nEffectID, int bLoop, float fX, float fY, 
@@ -1300,8 +1296,8 @@ public class RepresentMgr
             return;
         }
 
-        ResourceLoader.OnFinishEventHandler OnFinishe = new ResourceLoader.OnFinishEventHandler(LoadEffectFinish);
-        ResourceLoader.LoadResourceAsync(szEffectRes, OnFinishe, new object[9] {bLoop, fX, fY, fHeight, 
+        ResourceLoader.OnFinishEventHandler OnFinish = new ResourceLoader.OnFinishEventHandler(LoadEffectFinish);
+        ResourceLoader.LoadResourceAsync(szEffectRes, OnFinish, new object[9] {bLoop, fX, fY, fHeight, 
                                             nFollowNpc, fExtX, fExtY, bCollEffect, szEffectRes});
     }
 
@@ -1454,7 +1450,7 @@ public class RepresentMgr
     }
 
     // 设置场景模型显示
-    public static void SetSceneObjActive(string szSubObjName, bool bActice)
+    public static void SetSceneObjActive(string szSubObjName, bool bActive)
     {
         if(SceneMgr.MapObject == null || szSubObjName == null)
         {
@@ -1465,8 +1461,8 @@ public class RepresentMgr
         Transform SubObj = SceneMgr.MapObject.transform.Find(szSubObjName);
         if(SubObj != null)
         {
-            SubObj.gameObject.SetActive(bActice);
-            if(bActice)
+            SubObj.gameObject.SetActive(bActive);
+            if(bActive)
             {
                 Delay[] arrDelay = SubObj.GetComponentsInChildren<Delay>(true);
                 // Delayed children are restarted each time the object is shown so their delays
@@ -1559,7 +1555,7 @@ public class RepresentMgr
     #endregion
 
     //------------------测试功能-------------------
-    public static void TestSceneRep(int nNpcID, int nEffetc)
+    public static void TestSceneRep(int nNpcID, int nEffect)
     {
         NpcRepresent RepNpc = GetNpcRepresent(nNpcID);
         if(RepNpc)
@@ -1568,7 +1564,7 @@ public class RepresentMgr
             RepNpc.SetSceneMaskColor(new Color(0,0,0,0));
         }
 
-        if(nEffetc > 0)
+        if(nEffect > 0)
         {
             CameraMgr.CreateSceneRepCamera();
         }
@@ -1647,8 +1643,7 @@ public class RepresentMgr
     // 获取画质的设置实际是质量的设置
     public static int GetQualityLevel()
     {
-        int nCurLvl = QualitySettings.GetQualityLevel();
-        return nCurLvl;
+        return QualitySettings.GetQualityLevel();
     }
 
     //设置质量名字对应的值
