@@ -150,7 +150,7 @@ public class MissileRepresent : MonoBehaviour
 		{
 			// When the missile is already at its destination it faces its stored direction, where
 			// 64 steps make a full turn; a value of 16 gives 90 degrees.
-			m_quatDstRotate = Quaternion.Euler(new Vector3(0, m_RepData.m_nDir / 64.0f * 360.0f, 0));
+			m_quatDstRotate = Quaternion.Euler(new Vector3(0, (float)m_RepData.m_nDir / GameDataDef.MAX_DIR * 360.0f, 0));
 		}
 		else
 		{
@@ -182,7 +182,7 @@ public class MissileRepresent : MonoBehaviour
 		{
 			// The rotation speed scales with the angle, so a 90 degree turn at speed 1 gives
 			// 90/360*64 = 16.
-			m_fDirRotaSpeed = fRotateSpeed * Mathf.Abs(fTurnAngle) / 360.0f * 64.0f;
+			m_fDirRotaSpeed = fRotateSpeed * Mathf.Abs(fTurnAngle) / 360.0f * GameDataDef.MAX_DIR;
 		}
 		
 		m_nDstX = m_RepData.m_nDstX;
