@@ -124,7 +124,7 @@ public class RepresentMgr
         RepNpc.m_RepData.m_nY = nY;
 
         RepNpc.m_nBloodStyle = 0;
-        RepNpc.m_nKind = (int)NpcKind.npc_kind_silencer; // 模型怪物
+        RepNpc.m_nKind = 2; // 模型怪物
         RepNpc.SetNpcRes(nNpcResID);
         RepNpc.LoadRes();
         AvatarHeadInfoMgr.AddHeadUi(RepNpc);
