@@ -176,7 +176,7 @@ public static class PreloadResource
         // least 2 or the modulus divides by zero.
         if((GameWorld.m_nLogicFrame  % (GameWorld.m_nGameFPS/2)) == 0)
         {
-            var fastlist = m_ArryRecycleQueue[2];
+            var fastlist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_fast];
             RemoveRecycleQueue(fastlist);
         }
 
@@ -185,13 +185,13 @@ public static class PreloadResource
         // pause these evictions.
         if ((GameWorld.m_nLogicFrame % (GameWorld.m_nGameFPS * 2)) == 0 && Main.m_nRenderFPS >= 10)
         {
-            var normallist = m_ArryRecycleQueue[0];
+            var normallist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_normal];
             RemoveRecycleQueue(normallist);
         }
 
         if ((GameWorld.m_nLogicFrame % (GameWorld.m_nGameFPS * 15)) == 0 && Main.m_nRenderFPS >= 15)
         {
-            var slowlist = m_ArryRecycleQueue[1];
+            var slowlist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_slow];
             RemoveRecycleQueue(slowlist);
         }
     }
@@ -202,7 +202,7 @@ public static class PreloadResource
     /// </summary>
     static void RemoveRecycleQueue(List<RecycleAllResData> ListResData, bool bImmediate = false)
     {
-        RecycleAllResData resdata = null;
+        RecycleAllResData resFirst = null;
         while (true)
         {
             if(ListResData.Count <= 0)
@@ -210,27 +210,27 @@ public static class PreloadResource
                 return;
             }
 
-            resdata = ListResData[0];
-            if(resdata.GetGameObjectCount() <= 0)
+            resFirst = ListResData[0];
+            if(resFirst.GetGameObjectCount() <= 0)
             {
                 ListResData.RemoveAt(0);
-                resdata = null;
+                resFirst = null;
                 continue;
             }
 
             break;
         }
 
-        RecycleAllResData resdata2 = null;
+        RecycleAllResData resSecond = null;
         while (true)
         {
             if(ListResData.Count >= 2)
             {
-                resdata2 = ListResData[1];
-                if (resdata2.GetGameObjectCount() <= 0)
+                resSecond = ListResData[1];
+                if (resSecond.GetGameObjectCount() <= 0)
                 {
                     ListResData.RemoveAt(1);
-                    resdata2 = null;
+                    resSecond = null;
                     continue;
                 }
                 break;
@@ -246,16 +246,16 @@ public static class PreloadResource
         // the second is evicted. Example: pop times 1000 and 3000 evict the first, while 3000 and
         // 1000 evict the second. Either way, the list entry is removed and one object of that path
         // is destroyed.
-        if(resdata2==null || resdata2.m_nLastPopTime > resdata.m_nLastPopTime || 
-            (resdata2.m_nLastRecycleTime > resdata.m_nLastRecycleTime && resdata2.m_nLastPopTime == 0))
+        if(resSecond==null || resSecond.m_nLastPopTime > resFirst.m_nLastPopTime || 
+            (resSecond.m_nLastRecycleTime > resFirst.m_nLastRecycleTime && resSecond.m_nLastPopTime == 0))
         {
             ListResData.RemoveAt(0);
-            DeleteResGameObj(resdata.m_szPath ,bImmediate);
+            DeleteResGameObj(resFirst.m_szPath ,bImmediate);
         }
         else
         {
             ListResData.RemoveAt(1);
-            DeleteResGameObj(resdata2.m_szPath, bImmediate);
+            DeleteResGameObj(resSecond.m_szPath, bImmediate);
         }
     }
 
@@ -265,33 +265,33 @@ public static class PreloadResource
     /// </summary>
     static public void ClearRecycleQueue()
     {
-        var fastlist = m_ArryRecycleQueue[0];
+        var normallist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_normal];
+        for (int j = 0; j < normallist.Count; j++)
+        {
+            DeleteResGameObj(normallist[j].m_szPath, true);
+        }
+        normallist.Clear();
+
+        var fastlist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_fast];
         for (int j = 0; j < fastlist.Count; j++)
         {
             DeleteResGameObj(fastlist[j].m_szPath, true);
         }
         fastlist.Clear();
 
-        var slowlist = m_ArryRecycleQueue[2];
-        for (int j = 0; j < slowlist.Count; j++)
-        {
-            DeleteResGameObj(slowlist[j].m_szPath, true);
-        }
-        slowlist.Clear();
-
-        var normallist = m_ArryRecycleQueue[1];
-        int normalcount = normallist.Count / 5;
+        var slowlist = m_ArryRecycleQueue[(int)RecycleResType.recycle_type_slow];
+        int slowcount = slowlist.Count / 5;
         while (true)
         {
-            int curnormalcount = normallist.Count;
-            RemoveRecycleQueue(normallist);
-            int checkcount = curnormalcount - normallist.Count;
+            int curslowcount = slowlist.Count;
+            RemoveRecycleQueue(slowlist);
+            int checkcount = curslowcount - slowlist.Count;
             // Every pass charges at least one entry against the budget, and dropped empty entries
             // count too, so the loop always ends. Example: 23 entries give a budget of 4; with
             // fewer than 5 entries the budget is 0, yet one eviction still runs before the check.
             checkcount = Mathf.Max(1, checkcount);
-            normalcount -= checkcount;
-            if (normalcount <= 0 || normallist.Count <= 0)
+            slowcount -= checkcount;
+            if (slowcount <= 0 || slowlist.Count <= 0)
             {
                 break;
             }
@@ -477,10 +477,9 @@ public static class PreloadResource
             PreResFinishHandler(GameObj, finish, param);
             return;
         }
-        ResourceLoader.OnFinishEventHandler FinishEvent = LoadPreloadResFinish;
         // The order param, path, finish must match the indexes unpacked in LoadPreloadResFinish.
         object[] arryParam = new object[] { param, szPath, finish};
-        ResourceLoader.LoadResourceAsync(szPath, FinishEvent, arryParam);
+        ResourceLoader.LoadResourceAsync(szPath, LoadPreloadResFinish, arryParam);
     }
 
     /// <summary>
@@ -593,8 +592,7 @@ public static class PreloadResource
 
     static public void AddPreloadRes(int nMapTID,string szPath)
     {
-        ResourceLoader.OnFinishEventHandler Event = LoadResFinish;
-        ResourceLoader.LoadResourceAsync(szPath, Event, new object[] {nMapTID,szPath});
+        ResourceLoader.LoadResourceAsync(szPath, LoadResFinish, new object[] {nMapTID,szPath});
     }
 
     static public void AddPreloadEffectRes(int nMapTID, int nEffectID,bool bUseLowRes=false)
