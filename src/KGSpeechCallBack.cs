@@ -78,13 +78,13 @@ public class KGSpeechCallBack : MonoBehaviour
 
     public static void ClearVoiceFiles()
     {
-        string dir = ToolFunction.LibarayPath + "/voice/";
-        if (Directory.Exists(dir))
+        string szDir = ToolFunction.LibarayPath + "/voice/";
+        if (Directory.Exists(szDir))
         {
             // Removes the whole directory recursively, then recreates it empty.
-            Directory.Delete(dir, true);
+            Directory.Delete(szDir, true);
         }
-        Directory.CreateDirectory(dir);
+        Directory.CreateDirectory(szDir);
     }
 
     public static void StartListen(uint uFileIdHigh, uint uFileIdLow)
@@ -142,17 +142,17 @@ public class KGSpeechCallBack : MonoBehaviour
 
     private void SpeechCallback(string jsonMsg)
     {
-        LitJson.JsonData pJosnData = LitJson.JsonMapper.ToObject(jsonMsg);
+        LitJson.JsonData pJsonData = LitJson.JsonMapper.ToObject(jsonMsg);
         //模块标识，当初约定好的标识
-        string strProto = (string)pJosnData["proto"];
+        string strProto = (string)pJsonData["proto"];
         switch (strProto)
         {
             case "MODULE_ON_LEXICON_UPDATE_RESULT":
-                string szResult = (string)pJosnData["data"];
+                string szResult = (string)pJsonData["data"];
                 Debug.Log(string.Format("MODULE_ON_LEXICON_UPDATE_RESULT:{0}", szResult));
                 break;
             case "MODULE_XF_GET_TEXT":
-                m_strListenResult = (string)pJosnData["data"];
+                m_strListenResult = (string)pJsonData["data"];
                 m_bTranslateEnd = true;
                 OnResultCheck();
                 break;
@@ -163,23 +163,23 @@ public class KGSpeechCallBack : MonoBehaviour
                 break;
             case "MODULE_RECORD_AUDIO_END":
                 {
-                    string szVoiceTime = (string)pJosnData["data"];
+                    string szVoiceTime = (string)pJsonData["data"];
                     // A value that cannot be parsed leaves m_lVoiceTime at 0.
                     long.TryParse(szVoiceTime, out m_lVoiceTime);
                     FileStream fs = null;
                     // GetEncodeData must run first, because it updates the length that
                     // GetEncodeDataLen returns.
-                    IntPtr pIntPtrDate = ValnoBex.instance.GetEncodeData();
+                    IntPtr pEncodeData = ValnoBex.instance.GetEncodeData();
                     int nLen = ValnoBex.instance.GetEncodeDataLen();
-                    if (nLen > 0 && pIntPtrDate != IntPtr.Zero)
+                    if (nLen > 0 && pEncodeData != IntPtr.Zero)
                     {
                         try
                         {
-                            byte[] clipdata = new byte[nLen];
-                            Marshal.Copy(pIntPtrDate, clipdata, 0, nLen);
+                            byte[] btClipData = new byte[nLen];
+                            Marshal.Copy(pEncodeData, btClipData, 0, nLen);
                             // A write failure is only logged, and the ids and path are kept.
                             fs = File.Create(m_strVoiceFilePath);
-                            fs.Write(clipdata, 0, clipdata.Length);
+                            fs.Write(btClipData, 0, btClipData.Length);
                             fs.Close();
                         }
                         catch (Exception e)
@@ -197,10 +197,10 @@ public class KGSpeechCallBack : MonoBehaviour
                         m_uFileIdLow = 0;
                         m_strVoiceFilePath = string.Empty;
                     }
-                    if(pIntPtrDate != IntPtr.Zero)
+                    if(pEncodeData != IntPtr.Zero)
                     {
                         // The unmanaged buffer is freed whether or not the file write succeeded.
-                        ValnoBex.instance.FreeEncodeData(pIntPtrDate);
+                        ValnoBex.instance.FreeEncodeData(pEncodeData);
                     }
                     // The recording half counts as done even when no file was written.
                     m_bVoiceRecordEnd = true;
@@ -216,20 +216,20 @@ public class KGSpeechCallBack : MonoBehaviour
             case "MODULE_ON_RECORD_CHANGED_VOLUME":
                 {
                     //音量变化回调，收音机当前音强（注意：数值已经归一化处理，开发者可直接映射为音柱或者音浪BToast进度条等UI显示效果）音强范围（0~100）
-                    string szVolume = (string)pJosnData["data"];
-                    int nVoume = 0;
+                    string szVolume = (string)pJsonData["data"];
+                    int nVolume = 0;
                     // The volume is 0 to 100. Unparsable text gives 0.
-                    int.TryParse(szVolume, out nVoume);
-                    LuaManager.Call("ChatMgr:OnVoiceRecordChangeVolume", nVoume);
+                    int.TryParse(szVolume, out nVolume);
+                    LuaManager.Call("ChatMgr:OnVoiceRecordChangeVolume", nVolume);
                     break;
                 }
             case "MODULE_ON_PLAY_CHANGED_VOLUME":
                 {
                     //音量变化回调，收音机当前音强（注意：数值已经归一化处理，开发者可直接映射为音柱或者音浪BToast进度条等UI显示效果）音强范围（0~100）
-                    string szVolume = (string)pJosnData["data"];
-                    int nVoume = 0;
-                    int.TryParse(szVolume, out nVoume);
-                    LuaManager.Call("ChatMgr:OnVoicePlayChangeVolume", nVoume);
+                    string szVolume = (string)pJsonData["data"];
+                    int nVolume = 0;
+                    int.TryParse(szVolume, out nVolume);
+                    LuaManager.Call("ChatMgr:OnVoicePlayChangeVolume", nVolume);
                     break;
                 }
             case "MODULE_XF_ON_ERROR":
@@ -240,7 +240,7 @@ public class KGSpeechCallBack : MonoBehaviour
                 break;
             case "MODULE_RECORD_AUDIO_ERROR":
                 {
-                    string szError = (string)pJosnData["data"];
+                    string szError = (string)pJsonData["data"];
                     LuaManager.Call("ChatMgr:OnVoiceError", szError);
                     break;
                 }

@@ -40,8 +40,8 @@ namespace ValnoBex
                 return listKeyWords.ToArray();
             }
 
-            int nHeigth = tabFile.nRowCount;
-            for (int j = 2; j <= nHeigth; j++)
+            int nRowCount = tabFile.nRowCount;
+            for (int j = 2; j <= nRowCount; j++)
             {
                 listKeyWords.Add(tabFile.GetCell(j, strKeyWord));
             }
@@ -202,7 +202,7 @@ namespace ValnoBex
             if (m_nEncodeBufferLen > 0)
             {
                 IntPtr buffer = Marshal.AllocHGlobal(m_nEncodeBufferLen);
-                int nSize = ReadEncodeData(buffer, m_nEncodeBufferLen);
+                ReadEncodeData(buffer, m_nEncodeBufferLen);
                 return buffer;
             }
 
