@@ -28,13 +28,12 @@ public class SdkInterface : MonoBehaviour
     
     public static string GetChannelId()
     {
-        string nCha = string.Empty;
-        nCha = SdkInterface.XgGetChannelId();
-        if (null == nCha) 
+        string szChannelId = SdkInterface.XgGetChannelId();
+        if (null == szChannelId) 
         {
             return string.Empty;
         }
-        return nCha;
+        return szChannelId;
     }
 
     public static void Exit()
@@ -62,11 +61,11 @@ public class SdkInterface : MonoBehaviour
         yield return CoroutineManager.FTStartCoroutine(Updater.ReadFile(szPath, res));
         if (!(res.objResult is byte[]))
             yield break;
-        System.Text.UTF8Encoding uft8 = new System.Text.UTF8Encoding();
-        string result = uft8.GetString(res.objResult as byte[]);	
-        if (null == result)
+        System.Text.UTF8Encoding utf8 = new System.Text.UTF8Encoding();
+        string szText = utf8.GetString(res.objResult as byte[]);	
+        if (null == szText)
             yield break;
-        StringReader reader = new StringReader(result);
+        StringReader reader = new StringReader(szText);
         string szChannel = reader.ReadLine();
         while(szChannel != null)
         {
@@ -81,23 +80,23 @@ public class SdkInterface : MonoBehaviour
 
         // Once MyChannel.txt exists, its contents win over the live channel id, so the channel
         // detected on the first run stays fixed for later runs.
-        string ChannelFilePath = ToolFunction.LibarayPath +"/MyChannel.txt";
-        if( File.Exists( ChannelFilePath ) )
+        string szChannelFilePath = ToolFunction.LibarayPath +"/MyChannel.txt";
+        if( File.Exists( szChannelFilePath ) )
         {
-            FileStream fs = new FileStream(ChannelFilePath, FileMode.Open, FileAccess.Read);
+            FileStream fs = new FileStream(szChannelFilePath, FileMode.Open, FileAccess.Read);
             BinaryReader rd = new BinaryReader(fs);
             if( null == rd)
                 yield break;
             byte[] btChannel = rd.ReadBytes((int)fs.Length);
             // Any trailing newline or whitespace in the stored file becomes part of the id and
             // would then miss the table lookup.
-            szCurChannel = uft8.GetString( btChannel );
+            szCurChannel = utf8.GetString( btChannel );
             rd.Close();
             fs.Close();
         }
         else
         {
-            FileStream file = new FileStream(ChannelFilePath, FileMode.Create, FileAccess.Write);
+            FileStream file = new FileStream(szChannelFilePath, FileMode.Create, FileAccess.Write);
             if( null == file )
                 yield break;
             // Written with the platform default encoding but read back as UTF-8; the two only
