@@ -76,10 +76,10 @@ namespace ResCache
             m_bCollect = true;
             // Cached entries are moved to weak references and the strong dictionary is cleared, so
             // only objects held elsewhere survive the unload and GC.
-            Dictionary<string, System.WeakReference> s = new Dictionary<string, System.WeakReference>();
+            Dictionary<string, System.WeakReference> dicWeakCache = new Dictionary<string, System.WeakReference>();
             foreach (KeyValuePair<string, object> kv in s_dicCacheResource)
             {
-                s.Add(kv.Key, new System.WeakReference(kv.Value));
+                dicWeakCache.Add(kv.Key, new System.WeakReference(kv.Value));
             }
             s_dicCacheResource.Clear();
 
@@ -89,7 +89,7 @@ namespace ResCache
             // Counts entries that are not restored: each entry is counted, and restored ones are
             // taken back off. Example: 10 cached and 7 restored gives 3.
             int nCollectResCount = 0;
-            foreach (KeyValuePair<string, System.WeakReference> kv in s)
+            foreach (KeyValuePair<string, System.WeakReference> kv in dicWeakCache)
             {
                 nCollectResCount++;
 
@@ -115,7 +115,7 @@ namespace ResCache
                 s_dicCacheResource.Add(kv.Key, kv.Value.Target);
                 nCollectResCount--;
             }
-            s.Clear();
+            dicWeakCache.Clear();
             m_bCollect = false;
 
             fnCollectFinish();
