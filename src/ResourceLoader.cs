@@ -66,7 +66,7 @@ public static class ResourceLoader
 
     public static ulong nCharSpace = 0x20;
 
-    private static OnFinishEventHandler _Onfinish = new OnFinishEventHandler(OnFinish);
+    private static OnFinishEventHandler s_fnOnFinish = new OnFinishEventHandler(OnFinish);
 
     static ResourceLoader()
     {
@@ -91,7 +91,6 @@ public static class ResourceLoader
     /// </summary>
     public static string LoadText(string szPath, Encoding encoding = null)
     {
-        string szInfo = null;
         byte[] btData = null;
 
         int nSize = CoreDll.GetResFileSize(szPath);
@@ -106,8 +105,7 @@ public static class ResourceLoader
                 {
                     encoding = Encoding.Default;
                 }
-                szInfo = encoding.GetString(btData);
-                return szInfo;
+                return encoding.GetString(btData);
             }
         }
 
@@ -123,8 +121,7 @@ public static class ResourceLoader
              }
         }
 
-        szInfo = ReadTextFile(szFullPath, encoding);
-        return szInfo;   
+        return ReadTextFile(szFullPath, encoding);
     }
     static string ReadTextFile(string szFullPath, Encoding encoding = null)
     {
@@ -133,8 +130,7 @@ public static class ResourceLoader
             return string.Empty;
         }
 
-        string szInfo = ToolFunction.ReadTxtFile(szFullPath, encoding);        
-        return szInfo;
+        return ToolFunction.ReadTxtFile(szFullPath, encoding);
     }
 	
 	
@@ -143,21 +139,21 @@ public static class ResourceLoader
     /// In scene bundle mode the bare level name is passed on; otherwise the full .unity path is
     /// built.
     /// </summary>
-    public static void LoadSceneAsync(string szLeveName, bool bUnloadRes = false)
+    public static void LoadSceneAsync(string szLevelName, bool bUnloadRes = false)
     {
         SceneMgr.s_StartLoadTime = ToolFunction.GetTickCount();
         if (s_bSceenNormal)
         {
-            string szScenePath = "Scenes/Maps/" + szLeveName + ".unity";
+            string szScenePath = "Scenes/Maps/" + szLevelName + ".unity";
             AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { szScenePath, bUnloadRes }, true);
         }
         else
         {
-            AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { szLeveName, bUnloadRes }, true);
+            AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { szLevelName, bUnloadRes }, true);
         }
     }
 
-    public static System.Collections.IEnumerator LoadSceneAB(string szLeveName, bool bUnloadRes = false)
+    public static System.Collections.IEnumerator LoadSceneAB(string szLevelName, bool bUnloadRes = false)
     {
         // The previous scene bundle is unloaded with false, so objects already loaded from it stay
         // alive.
@@ -166,11 +162,11 @@ public static class ResourceLoader
             s_curSceneAB.Unload(false);
             s_curSceneAB = null;
         }
-        WWW www = new WWW(s_szSceneResPath + szLeveName + ".unity3d");
+        WWW www = new WWW(s_szSceneResPath + szLevelName + ".unity3d");
         yield return www;
         s_curSceneAB = www.assetBundle;
         www.Dispose();
-        AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { "Scenes/Maps/" + szLeveName + ".unity", bUnloadRes }, true);
+        AddLoadResAsyncTask(ELoadResType.eLoadResType_scene, new object[] { "Scenes/Maps/" + szLevelName + ".unity", bUnloadRes }, true);
     }
 
     public delegate void OnFinishEventHandler(object obj, object param);
@@ -924,9 +920,9 @@ public static class ResourceLoader
             {
                 cur += nCharSpace;
             }
-            else if (cur == 92)
+            else if (cur == '\\')
             {
-                cur = 47;
+                cur = '/';
             }
             hash = hash * p + cur;
         }
