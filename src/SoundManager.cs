@@ -225,10 +225,10 @@ public class SoundManager
         if (AsyncInfo.m_eState == SoundDataState.none)
         {
             AkCallbackManager.BankCallback BankCB = new AkCallbackManager.BankCallback(BankCallback);
-            bool bTemp = AkBankManager.LoadBankAsync(SoundTemp.m_szBank, BankCB);
+            bool bLoaded = AkBankManager.LoadBankAsync(SoundTemp.m_szBank, BankCB);
 
             SoundDataState eState = SoundDataState.loading;
-            if (bTemp)
+            if (bLoaded)
             {
                 eState = SoundDataState.finish;
             }

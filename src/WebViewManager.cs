@@ -118,8 +118,7 @@ public static class WebViewManager
         if (null == s_WebViewObj)
             return null;
 
-        UniWebView tWeb = s_WebViewObj.GetComponent<UniWebView>();
-        return tWeb;
+        return s_WebViewObj.GetComponent<UniWebView>();
     }
 
     /// <summary>
@@ -225,7 +224,7 @@ public static class WebViewManager
         return true;
     }
 
-    private static UniWebViewEdgeInsets InsetsForScreenOreitation(UniWebView webView, UniWebViewOrientation orientation)
+    private static UniWebViewEdgeInsets InsetsForScreenOrientation(UniWebView webView, UniWebViewOrientation orientation)
     {
         int topMargin = (int)(UniWebViewHelper.screenHeight * 0.5f);
 
