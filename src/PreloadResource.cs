@@ -551,9 +551,9 @@ public static class PreloadResource
     /// </summary>
     static void LoadResFinish(object obj, object param)
     {
-        object[] arryParm = (object[])param;
-        int nMapTID = (int)arryParm[0];
-        string szPath = (string)arryParm[1];
+        object[] arryParam = (object[])param;
+        int nMapTID = (int)arryParam[0];
+        string szPath = (string)arryParam[1];
         if (obj != null)
         {
             Dictionary<string, object> dicRes = null;

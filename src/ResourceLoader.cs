@@ -816,8 +816,8 @@ public static class ResourceLoader
         string szABExt = ".ab";
         string szStartPath = string.Empty;
         string szPreInfo = string.Empty;
-        ResType nResType = GetResType(szResPath, out szStartPath, out szPreInfo);
-        switch (nResType)
+        ResType eResType = GetResType(szResPath, out szStartPath, out szPreInfo);
+        switch (eResType)
         {
             case ResType.Scene:
                 szABName = Path.GetFileNameWithoutExtension(szResPath) + ".unity3d";
