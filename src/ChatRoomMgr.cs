@@ -30,16 +30,16 @@ internal class ChatRoomMgr
     /// </summary>
     public static bool IsEnable()
     {
-        bool enable = false;
-        object[] objs = LuaManager.Call("ChatMgr:IsApolloEnable");
-        if (objs != null && objs.Length > 0)
+        bool bEnable = false;
+        object[] vecRet = LuaManager.Call("ChatMgr:IsApolloEnable");
+        if (vecRet != null && vecRet.Length > 0)
         {
-            if (objs[0] is bool)
+            if (vecRet[0] is bool)
             {
-                enable = (bool)objs[0];
+                bEnable = (bool)vecRet[0];
             }
         }
-        return enable;
+        return bEnable;
     }
 
 	/// <summary>

@@ -169,8 +169,7 @@ public class SdkInterface : MonoBehaviour
     /// </summary>
     public static double GetReportLastTime()
     {
-        TimeSpan span = (DateTime.Now - s_dReportStartTime);
-        return span.TotalMilliseconds;
+        return (DateTime.Now - s_dReportStartTime).TotalMilliseconds;
     }
 
     public static void SetReportIsOpen(bool bOpen)
