@@ -114,8 +114,8 @@ public class AtlasSpriteReplace
 
 					// The whole hierarchy is checked first; the callback runs only if at least one
 					// sprite matched.
-					bool bTrue = ReBulid(goTemp.transform, ref bChange, goTemp.name);
-					if ( bTrue )
+					bool bSuccess = ReBulid(goTemp.transform, ref bChange, goTemp.name);
+					if ( bSuccess )
 					{
 						if( bChange )
 						{
@@ -157,9 +157,9 @@ public class AtlasSpriteReplace
 		UISprite pSprite = goTemp.GetComponent<UISprite>();
 		if (pSprite != null )
 		{
-			UIAtlas pAtals = pSprite.atlas;
+			UIAtlas pAtlas = pSprite.atlas;
 
-            if ( pAtals != null && CheckFindTarget( pAtals, pSprite.spriteName ) )
+            if ( pAtlas != null && CheckFindTarget( pAtlas, pSprite.spriteName ) )
 			{
 				bChange = true;
                 DoReplace(pSprite);
@@ -190,10 +190,10 @@ public class AtlasSpriteReplace
 	/// </summary>
 	public static void OnFinishLoadAtlas( System.Object obj, System.Object param )
 	{
-		object[] params2 = ((object[])param);
+		object[] arrParam = ((object[])param);
 
-		UISprite sprite = (UISprite)params2[0];
-		bool bChangeSize = (bool)params2[1];
+		UISprite sprite = (UISprite)arrParam[0];
+		bool bChangeSize = (bool)arrParam[1];
 
 		GameObject goLoad = obj as GameObject;
 
