@@ -16,9 +16,9 @@ public class AvatarFlyCharMgr
         // shifting elements.
         if (m_Unused.Count > 0)
         {
-            int nCount = m_Unused.Count;
-            HUDText flyChar = m_Unused[nCount - 1];
-            m_Unused.RemoveAt(nCount - 1);
+            int nUnused = m_Unused.Count;
+            HUDText flyChar = m_Unused[nUnused - 1];
+            m_Unused.RemoveAt(nUnused - 1);
             m_List.Add(flyChar);
 
             // A null character still moves the reused panel into the active list; it just is not
@@ -32,8 +32,8 @@ public class AvatarFlyCharMgr
         {
             // Without a pooled panel, Npc is dereferenced here for its id, so a null Npc throws on
             // this path.
-            ResourceLoader.OnFinishEventHandler listner = new ResourceLoader.OnFinishEventHandler(OnFinishHUDText);
-            ResourceLoader.LoadResourceAsync("UI/Prefabs/HUDText.prefab", listner, Npc.m_nNpcID);
+            ResourceLoader.OnFinishEventHandler listener = new ResourceLoader.OnFinishEventHandler(OnFinishHUDText);
+            ResourceLoader.LoadResourceAsync("UI/Prefabs/HUDText.prefab", listener, Npc.m_nNpcID);
         }
     }
 
@@ -55,7 +55,7 @@ public class AvatarFlyCharMgr
             return ;
         }
 
-        HUDText flyChar = (HUDText)go.GetComponent<HUDText>();
+        HUDText flyChar = go.GetComponent<HUDText>();
         go.SetActive(false);
 
         Transform parent = UiManager.m_HeadUiPanel;
