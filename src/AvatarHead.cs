@@ -128,11 +128,11 @@ public class AvatarHead : MonoBehaviour
             ArryHeadWord = new UISprite[5];
             for (int i = 0; i < 5; i++)
             {
-                string szName1 = "HeadState" + i.ToString();
-                GameObject Word = RepresentMgr.FindChild(gameObject, szName1);
-                if (Word != null )
+                string szChildName = "HeadState" + i.ToString();
+                GameObject goWord = RepresentMgr.FindChild(gameObject, szChildName);
+                if (goWord != null )
                 {
-                    ArryHeadWord[i] = Word.GetComponent<UISprite>();                    
+                    ArryHeadWord[i] = goWord.GetComponent<UISprite>();                    
                 }                
             }            
         }
@@ -446,7 +446,7 @@ public class AvatarHead : MonoBehaviour
 
     public void SetHp(int nCurHP, int nMaxHP, bool bIsPlayer)
     {        
-        float Percentage = (float)nCurHP / (float)nMaxHP;        
+        float Percentage = (float)nCurHP / nMaxHP;        
         // For layered bars, the overall fraction is mapped onto one layer. With 3 layers and 50%
         // health, i=1 gives 0.5-2/3<0 and is skipped. i=2 gives 0.5-1/3=0.167, so the foreground
         // shows layer 1 at 0.167*3=0.5 fill and ForegroundDown shows layer 2 beneath it. At full
@@ -460,12 +460,11 @@ public class AvatarHead : MonoBehaviour
             {
                 for (int i = 1; i <= bloodLevelCnt; i++)
                 {
-                    float newPercentage = Percentage - (float)(bloodLevelCnt - i) / (float)bloodLevelCnt;
+                    float newPercentage = Percentage - (float)(bloodLevelCnt - i) / bloodLevelCnt;
                     if (newPercentage > 0)
                     {
                         Percentage = newPercentage * bloodLevelCnt;
-                        string Src = m_bloodStyle[i - 1];
-                        ForeGround.spriteName = Src;
+                        ForeGround.spriteName = m_bloodStyle[i - 1];
 
                         if (i == bloodLevelCnt)
                         { 
@@ -476,8 +475,7 @@ public class AvatarHead : MonoBehaviour
                         else
                         {
                             ForeGroundDown.gameObject.SetActive(true);
-                            string down = m_bloodStyle[i];
-                            ForeGroundDown.spriteName = down;
+                            ForeGroundDown.spriteName = m_bloodStyle[i];
 
                         }
                         
@@ -617,13 +615,13 @@ public class AvatarHead : MonoBehaviour
             // With no fixed sprite name, the first animation frame (prefix plus 1) is passed with
             // the target sprite to the async atlas load, whose finish handler is
             // WndCom.OnFinishLoadAtlas.
-            string szSpirName = SpriteInfo.m_szSpriteName;
-            if (szSpirName == string.Empty )
+            string szSpriteName = SpriteInfo.m_szSpriteName;
+            if (szSpriteName == string.Empty )
             {
-                szSpirName = SpriteInfo.m_szSpritePrefix + "1";
+                szSpriteName = SpriteInfo.m_szSpritePrefix + "1";
             }
             ResourceLoader.OnFinishEventHandler onFinishHandler = new ResourceLoader.OnFinishEventHandler(WndCom.OnFinishLoadAtlas);
-            ResourceLoader.LoadResourceAsync(SpriteInfo.m_szAltas, onFinishHandler, new object[] { NpcSpriteTitle, szSpirName, false, false, ++NpcSpriteTitle.nVersion });
+            ResourceLoader.LoadResourceAsync(SpriteInfo.m_szAltas, onFinishHandler, new object[] { NpcSpriteTitle, szSpriteName, false, false, ++NpcSpriteTitle.nVersion });
                                 
         }
         if (SpriteInfo.m_szSpritePrefix != string.Empty)
@@ -672,14 +670,14 @@ public class AvatarHead : MonoBehaviour
         // 1 is hidden for the empty entry, slot 2 shows b, and slots 3 and 4 are hidden. Entries
         // past the fifth are ignored.
         string[] strArry = strHeadWord.Split('|');
-        int m_Cnt = strArry.Length;
+        int nCnt = strArry.Length;
 
 
         for (int i = 0; i < ArryHeadWord.Length; i++)
         {
             if (ArryHeadWord[i] != null )
             {
-                if (m_Cnt > i && strArry[i] != "")
+                if (nCnt > i && strArry[i] != "")
                 {
                     ArryHeadWord[i].spriteName = strArry[i];
                     ArryHeadWord[i].gameObject.SetActive(true);
