@@ -18,8 +18,8 @@ public class AvatarHeadInfoMgr
 
     public static void Init()
     {
-        ResourceLoader.OnFinishEventHandler dele = new ResourceLoader.OnFinishEventHandler(OnFinishAvatarHead);
-        ResourceLoader.LoadResourceAsync("UI/Prefabs/Login/RoleData.prefab", dele, null);
+        ResourceLoader.OnFinishEventHandler listener = new ResourceLoader.OnFinishEventHandler(OnFinishAvatarHead);
+        ResourceLoader.LoadResourceAsync("UI/Prefabs/Login/RoleData.prefab", listener, null);
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ public class AvatarHeadInfoMgr
     public static void AddHeadUiToGameObj(string szGameObj)
     {
         //为了获取位置
-        Transform objTransform = SceneMgr.MapObject.transform.Find(szGameObj + "/HeadUiPoint");
-        if (!objTransform)
+        Transform pointTransform = SceneMgr.MapObject.transform.Find(szGameObj + "/HeadUiPoint");
+        if (!pointTransform)
         {
 			Debug.LogError("AddHeadUiToGameObj not obj " + szGameObj);
             return;
@@ -77,18 +77,18 @@ public class AvatarHeadInfoMgr
             }
 
             obj.name = "HeadUi_" + szGameObj.Replace('/', '\\');
-            Transform tempTransform = obj.transform;
-            tempTransform.parent = parentTransform;
-            tempTransform.localPosition = Vector3.zero;
-            tempTransform.localRotation = Quaternion.identity;
-            tempTransform.localScale = Vector3.one;
+            Transform objTransform = obj.transform;
+            objTransform.parent = parentTransform;
+            objTransform.localPosition = Vector3.zero;
+            objTransform.localRotation = Quaternion.identity;
+            objTransform.localScale = Vector3.one;
             obj.layer = parentTransform.gameObject.layer;
         }
 
         // Makes the label track the scene object's HeadUiPoint in screen space through the UI
         // camera.
         UIFollowTarget pUIFollowTarget = obj.GetComponent<UIFollowTarget>();
-        pUIFollowTarget.target = objTransform;
+        pUIFollowTarget.target = pointTransform;
         pUIFollowTarget.uiCamera = CameraMgr.GetUiCamera();
         pUIFollowTarget.enabled = true;
 

@@ -20,8 +20,8 @@ public class AvatarHeadMgr
     /// </summary>
     public static void Init()
     {
-        ResourceLoader.OnFinishEventHandler listner = new ResourceLoader.OnFinishEventHandler(OnFinishAvatarHead);
-        ResourceLoader.LoadResourceAsync("UI/Prefabs/PlayerHead.prefab", listner, null);
+        ResourceLoader.OnFinishEventHandler listener = new ResourceLoader.OnFinishEventHandler(OnFinishAvatarHead);
+        ResourceLoader.LoadResourceAsync("UI/Prefabs/PlayerHead.prefab", listener, null);
     }
 
     static Object m_HeadObj = null;
