@@ -13,10 +13,10 @@ public class CDControl : MonoBehaviour {
 	/// Passing a left time of 0 or less, a total of 0 or less, or no sprite hides the overlay (the
 	/// given sprite, if any, and the label) and resets its state.
 	/// </summary>
-	public void SetCDControl(UISprite Sprite, float nLeftTime, float fTotalTime)
+	public void SetCDControl(UISprite Sprite, float fLeftTime, float fTotalTime)
 	{
         m_Sprite = Sprite;
-		m_fEndTime = Time.time + nLeftTime;
+		m_fEndTime = Time.time + fLeftTime;
 		m_fTotalTime = fTotalTime;
 
 
@@ -47,12 +47,12 @@ public class CDControl : MonoBehaviour {
 		{
             // Fraction remaining, for example 3 s left of 10 gives a fill of 0.3, or 0.7 when
             // inverted.
-            float fTemp = (m_fEndTime - Time.time) / m_fTotalTime;
+            float fLeftRate = (m_fEndTime - Time.time) / m_fTotalTime;
             
             if( m_bInvert )
-                m_Sprite.fillAmount = 1f - fTemp;
+                m_Sprite.fillAmount = 1f - fLeftRate;
             else
-                m_Sprite.fillAmount = fTemp;
+                m_Sprite.fillAmount = fLeftRate;
 
 
 
