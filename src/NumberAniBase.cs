@@ -23,7 +23,7 @@ public class NumberAniBase : MonoBehaviour
 
     private TweenPosition m_tweener;
 
-    private UILabel m_lable;
+    private UILabel m_label;
     private UISprite m_sprite;
 
     private Vector3 m_PosCache;
@@ -55,18 +55,18 @@ public class NumberAniBase : MonoBehaviour
             m_tweener.enabled = false;
         }
 
-        m_lable = gameObject.GetComponent<UILabel>();
+        m_label = gameObject.GetComponent<UILabel>();
         m_sprite = gameObject.GetComponent<UISprite>();
 
         m_PosCache = transform.localPosition;
 
-        if (m_lable && IsVeitical)
+        if (m_label && IsVeitical)
         {
-            m_nLength = m_lable.height;
+            m_nLength = m_label.height;
         }
-        else if (m_lable)
+        else if (m_label)
         {
-            m_nLength = m_lable.width;
+            m_nLength = m_label.width;
         }
         else if (m_sprite && IsVeitical)
         {
@@ -116,11 +116,11 @@ public class NumberAniBase : MonoBehaviour
     /// <summary>
     /// With true, the clones are kept so the next roll can reuse them.
     /// </summary>
-    public void ResetState(bool bNotDestoryObj = false)
+    public void ResetState(bool bNotDestroyObj = false)
     {
         transform.localPosition = m_PosCache;
         m_tweener.enabled = false;
-        if (!bNotDestoryObj)
+        if (!bNotDestroyObj)
         {
             for (int i = 0; i < m_lstObj.Count; i++)
             {
@@ -140,9 +140,9 @@ public class NumberAniBase : MonoBehaviour
         {
             m_nCurNum = m_nCurNum +10;
         }
-        if (m_lable)
+        if (m_label)
         {
-            m_lable.text = m_nCurNum.ToString();
+            m_label.text = m_nCurNum.ToString();
         }
         else if (m_sprite)
         {
@@ -176,38 +176,38 @@ public class NumberAniBase : MonoBehaviour
         for (int i = 0; i < 3; i++)
         {
 
-            GameObject obj = gameObject;
+            GameObject goSource = gameObject;
             if (i > 0)
             {
                 // Later clones are copied from the first clone, not from this object.
-                obj = m_lstObj[0];
+                goSource = m_lstObj[0];
             }
             if (m_lstObj.Count > i)
             {
                 continue;
             }
-            GameObject tempObj = GameObject.Instantiate(obj) as GameObject;
-            tempObj.transform.SetParent(transform);
-            tempObj.transform.localPosition = Vector3.zero;
-            tempObj.transform.localScale = transform.localScale;
-            tempObj.transform.localRotation = transform.localRotation;
-            m_lstObj.Add(tempObj);
+            GameObject goClone = GameObject.Instantiate(goSource) as GameObject;
+            goClone.transform.SetParent(transform);
+            goClone.transform.localPosition = Vector3.zero;
+            goClone.transform.localScale = transform.localScale;
+            goClone.transform.localRotation = transform.localRotation;
+            m_lstObj.Add(goClone);
         }
 
-        Vector3 tempP = transform.localPosition;
+        Vector3 vFrom = transform.localPosition;
 
         if (IsVeitical)
         {
             // The tween runs from nChange cells back to the cached resting position. Example: a
             // 40-pixel cell, 10 cells and adding give a start 400 below.
-            tempP.y -= (nChange * m_nLength * m_nSign);
+            vFrom.y -= (nChange * m_nLength * m_nSign);
         }
         else
         {
-            tempP.x -= (nChange * m_nLength * m_nSign);
+            vFrom.x -= (nChange * m_nLength * m_nSign);
         }
 
-        m_tweener.from = tempP;
+        m_tweener.from = vFrom;
         m_tweener.to = transform.localPosition;
         m_tweener.duration = fTime;
         m_tweener.style = UITweener.Style.Once;
@@ -235,7 +235,7 @@ public class NumberAniBase : MonoBehaviour
             {
                 continue;
             }
-            Vector3 tempP = m_lstObj[i].transform.localPosition;  
+            Vector3 vPos = m_lstObj[i].transform.localPosition;  
             int nIndex = m_nChange - (nSelfGridNum + (nLap > i ? 1 : 0)) * 3 - i;
             // Slot 0 is this object itself, which already shows the final digit.
             if (nIndex <= 0)
@@ -247,13 +247,13 @@ public class NumberAniBase : MonoBehaviour
                 m_lstObj[i].SetActive(true);
                 if (IsVeitical)
                 {
-                    tempP.y = nIndex * m_nLength * m_nSign;
+                    vPos.y = nIndex * m_nLength * m_nSign;
                 }
                 else
                 {
-                    tempP.x = nIndex * m_nLength * m_nSign;
+                    vPos.x = nIndex * m_nLength * m_nSign;
                 }
-                m_lstObj[i].transform.localPosition = tempP;
+                m_lstObj[i].transform.localPosition = vPos;
                 // The digit at a slot is the final digit stepped back nIndex times. Example: final
                 // 3, adding, slot 9 shows 4.
                 int nShowNum = (m_nCurNum - (nIndex % 10 * m_nSign)) % 10;
@@ -262,15 +262,15 @@ public class NumberAniBase : MonoBehaviour
                     nShowNum = nShowNum + 10;
                 }
 
-                if (m_lable)
+                if (m_label)
                 {
-                    UILabel temp_Lable = m_lstObj[i].GetComponent<UILabel>();
-                    temp_Lable.text = nShowNum.ToString();
+                    UILabel label = m_lstObj[i].GetComponent<UILabel>();
+                    label.text = nShowNum.ToString();
                 }
                 else if (m_sprite)
                 {
-                    UISprite temp_Sprite = m_lstObj[i].GetComponent<UISprite>();
-                    temp_Sprite.spriteName = nShowNum.ToString();
+                    UISprite sprite = m_lstObj[i].GetComponent<UISprite>();
+                    sprite.spriteName = nShowNum.ToString();
                 }
             }
         }
