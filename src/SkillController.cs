@@ -175,18 +175,18 @@ public class SkillController : MonoBehaviour
         {
             case EffectMoveType.Rotate:
                 {
-                    int dir = GetJoyStickDir();
-                    if (dir >= 0)
+                    int nDir = GetJoyStickDir();
+                    if (nDir >= 0)
                     {
                         // Directions run 0..63 over a full turn; adding 32 turns the effect half a
                         // turn, so 10 becomes 42 and 40 becomes 8.
-                        rep.SetEffectDir(s_nBindEffectResId, (dir + 32) % 64);
+                        rep.SetEffectDir(s_nBindEffectResId, (nDir + 32) % 64);
                     }
                 }
                 break;
             case EffectMoveType.Move:
                 {
-                    Vector2 fs = GetJoyStickAxis();
+                    Vector2 vAxis = GetJoyStickAxis();
                     if (CameraMgr.s_CurSceneCamera != null)
                     {
                         // Rotates the stick axis by the negative camera yaw into world x/z; with
@@ -195,8 +195,8 @@ public class SkillController : MonoBehaviour
                         float angle = -CameraMgr.s_CurSceneCamera.transform.rotation.eulerAngles.y;
                         float sin   = Mathf.Sin(angle * Mathf.Deg2Rad);
                         float cos   = Mathf.Cos(angle * Mathf.Deg2Rad);
-                        Vector2 realfs = new Vector2(cos * fs.x - sin * fs.y, sin * fs.x + cos * fs.y);
-                        rep.SetEffectPosition(s_nBindEffectResId, realfs.x * s_nSkillRadius, 0, realfs.y * s_nSkillRadius);
+                        Vector2 vWorldAxis = new Vector2(cos * vAxis.x - sin * vAxis.y, sin * vAxis.x + cos * vAxis.y);
+                        rep.SetEffectPosition(s_nBindEffectResId, vWorldAxis.x * s_nSkillRadius, 0, vWorldAxis.y * s_nSkillRadius);
                     }
                 }
                 break;
@@ -248,14 +248,14 @@ public class SkillController : MonoBehaviour
     /// <summary>
     /// 绑定npc与特效
     /// </summary>
-    public static void BindNpcEffect(int nMoveType, int nNpcId, int nEffectResId, int nSkillRadiusId, float fUpdateDis = 0.1f)
+    public static void BindNpcEffect(int nMoveType, int nNpcId, int nEffectResId, int nSkillRadius, float fUpdateDis = 0.1f)
     {
         // nMoveType is cast without a range check; values other than 0 and 1 match no case in
         // UpdateEffect, so the effect never updates.
         s_emEffectMoveType      = (EffectMoveType)nMoveType;
         s_nBindNpcId            = nNpcId;
         s_nBindEffectResId      = nEffectResId;
-        s_nSkillRadius          = nSkillRadiusId;
+        s_nSkillRadius          = nSkillRadius;
         s_fFirstUpdateDistance  = fUpdateDis;
     }
 
