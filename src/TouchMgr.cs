@@ -39,7 +39,7 @@ public class TouchMgr : MonoBehaviour
     private static EasyJoystick s_JoyStick;
 
     public static bool m_bInitGamesir   = false;
-    static GameSirButton[] m_GameDirButton;
+    static GameSirButton[] s_GamesirButton;
     /// <summary>
     /// 摇杆输入速度控制
     /// </summary>
@@ -481,16 +481,16 @@ public class TouchMgr : MonoBehaviour
     public static void InitGamesirStick()
     {
         // Order here sets the order in which presses are checked each frame.
-        string[] GameStickButton = new string[]
+        string[] arrButtonName = new string[]
         {
             Gamesir.GamesirInput.BTN_R1, Gamesir.GamesirInput.BTN_R2, Gamesir.GamesirInput.BTN_L1, Gamesir.GamesirInput.BTN_L2,
             Gamesir.GamesirInput.BTN_A, Gamesir.GamesirInput.BTN_B, Gamesir.GamesirInput.BTN_X, Gamesir.GamesirInput.BTN_Y,
             Gamesir.GamesirInput.BTN_SELECT, Gamesir.GamesirInput.BTN_START
         };
-        m_GameDirButton = new GameSirButton[GameStickButton.Length];
+        s_GamesirButton = new GameSirButton[arrButtonName.Length];
 
-        for (int i = 0; i < GameStickButton.Length; i++)
-            m_GameDirButton[i] = new GameSirButton(GameStickButton[i], 0.0f);
+        for (int i = 0; i < arrButtonName.Length; i++)
+            s_GamesirButton[i] = new GameSirButton(arrButtonName[i], 0.0f);
 
         Gamesir.GamesirInput.Instance().setHiddenConnectIcon();
         Gamesir.GamesirInput.Instance().onStart();
@@ -512,12 +512,12 @@ public class TouchMgr : MonoBehaviour
         if (m_bInitGamesir && Gamesir.GamesirInput.Instance().GetGameSirState() == 3)
         {
             float time = Time.time;
-            for (int i = 0; i < m_GameDirButton.Length; i++)
-                if (time > m_GameDirButton[i].mTime && Gamesir.GamesirInput.Instance().GetButton(m_GameDirButton[i].ButName))
+            for (int i = 0; i < s_GamesirButton.Length; i++)
+                if (time > s_GamesirButton[i].mTime && Gamesir.GamesirInput.Instance().GetButton(s_GamesirButton[i].ButName))
                 {
                     // Holding a button repeats the Lua call every 0.1 s.
-                    m_GameDirButton[i].mTime = time+0.1f;
-                    LuaManager.Call("Operation:OnGamesirStickClick", m_GameDirButton[i].ButName);
+                    s_GamesirButton[i].mTime = time+0.1f;
+                    LuaManager.Call("Operation:OnGamesirStickClick", s_GamesirButton[i].ButName);
                 }
         }
     }
