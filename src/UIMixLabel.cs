@@ -51,7 +51,7 @@ public class UIMixLabel : MonoBehaviour
     /// <summary>
     /// Static, so the table is read once and shared by every label, keyed by emoticon ID.
     /// </summary>
-    static Dictionary<int, EmotionInfo> m_emotionInfo = null;
+    static Dictionary<int, EmotionInfo> s_emotionInfo = null;
     static object s_emotionPrefab = null;
     static object s_chatLinkPrefab = null;
     /// <summary>
@@ -98,7 +98,7 @@ public class UIMixLabel : MonoBehaviour
     
     /// <summary>
     /// Must run before any text containing '#' is set, since CalculateEmotionPos looks up emoticon
-    /// IDs in m_emotionInfo. The loads are asynchronous, so until their callbacks run, AddEmotion
+    /// IDs in s_emotionInfo. The loads are asynchronous, so until their callbacks run, AddEmotion
     /// and AddChatLink place nothing.
     /// </summary>
     public static void LoadRes()
@@ -117,10 +117,10 @@ public class UIMixLabel : MonoBehaviour
             ResourceLoader.LoadResourceAsync(fileName, callback, null);
         }
 
-        if (m_emotionInfo == null)
+        if (s_emotionInfo == null)
         {
             s_emotionAtlas = new Dictionary<int, UIAtlas>();
-            m_emotionInfo = new Dictionary<int, EmotionInfo>();
+            s_emotionInfo = new Dictionary<int, EmotionInfo>();
             // Gives each distinct asset name the next index in order of first appearance: assets
             // A, B, A get 0, 1, 0. Each asset is loaded only once, with its index passed as the
             // callback parameter.
@@ -142,13 +142,12 @@ public class UIMixLabel : MonoBehaviour
                 {
                     int nAssetIdx = sAssetIdx.Count;
                     sAssetIdx.Add(sAsset, nAssetIdx);
-                    string fileName = sAsset;
                     ResourceLoader.OnFinishEventHandler fun = OnFinishLoadAtlas;
-                    ResourceLoader.LoadResourceAsync(fileName, fun, nAssetIdx);
+                    ResourceLoader.LoadResourceAsync(sAsset, fun, nAssetIdx);
                 }
                 stEmotionInfo.nAtlasIdx = sAssetIdx[sAsset];
                 // Dictionary.Add throws if the same emoticon ID appears on two rows.
-                m_emotionInfo.Add(nEmotionID, stEmotionInfo);
+                s_emotionInfo.Add(nEmotionID, stEmotionInfo);
             }
         }
     }
@@ -176,8 +175,8 @@ public class UIMixLabel : MonoBehaviour
     static void OnFinishLoadAtlas(object obj, object param)
     {
         int nAssetIdx = (int)param;
-        GameObject atlas = obj as GameObject;
-        UIAtlas pAtlas = atlas.GetComponent<UIAtlas>();
+        GameObject goAtlas = obj as GameObject;
+        UIAtlas pAtlas = goAtlas.GetComponent<UIAtlas>();
 
         if (pAtlas)
         {
@@ -280,7 +279,7 @@ public class UIMixLabel : MonoBehaviour
         // w the link number. A value of -1 in x and z means no link is open.
         Vector4 vChatLink = new Vector4(-1, -1, -1, -1);
         // Counts each '<' that opens a link, so the first link gets number 1.
-        int nChatLinkLine = 0;
+        int nChatLinkNum = 0;
         int nEmotionId = 0;
         int nNumberCount = 0;
         for (int j = 0; j < textLength; ++j)
@@ -324,12 +323,12 @@ public class UIMixLabel : MonoBehaviour
             if (text[j] == '#'
                 && j + 1 < textLength
                 && GetNumberFromStr(text.Substring(j + 1), 3, out nNumberCount, out nEmotionId)
-                && m_emotionInfo.ContainsKey(nEmotionId))
+                && s_emotionInfo.ContainsKey(nEmotionId))
             {
                 Vector4 vPos = Vector4.zero;
 
                 // 计算出表情长度
-                int nEmotionLen = (int)(m_emotionInfo[nEmotionId].nLen * EmotionScale);
+                int nEmotionLen = (int)(s_emotionInfo[nEmotionId].nLen * EmotionScale);
 
                 // 计算当前表情前部分字符的长度
                 vTextSize = NGUIText.CalculatePrintedSize(text.Substring(nPreCutPos, j - nPreCutPos));
@@ -405,7 +404,7 @@ public class UIMixLabel : MonoBehaviour
                     && vChatLink.x < 0
                     && vChatLink.z < 0)
                 {
-                    nChatLinkLine++;
+                    nChatLinkNum++;
                     vChatLink.x = vTextSize.x - NGUIText.CalculatePrintedSize("<").x;
                     vChatLink.y = m_textLineList.Count;
                 }
@@ -416,7 +415,7 @@ public class UIMixLabel : MonoBehaviour
                     && vChatLink.z < 0)
                 {
                     vChatLink.z = vTextSize.x;
-                    vChatLink.w = nChatLinkLine;
+                    vChatLink.w = nChatLinkNum;
                     // A link that stays on one line gives one rectangle. One that started on an
                     // earlier line gives two: from its start to the label width on the first line,
                     // and from 0 to its end on the current line.
@@ -552,37 +551,37 @@ public class UIMixLabel : MonoBehaviour
             go.transform.localPosition = new Vector3(vPos.x, vPos.y, 0);
             // The picture lives on the child named TextureEmotion. Its atlas comes from the
             // emoticon's atlas index once that atlas has loaded, and its sprite name is the ID.
-            Transform tmp = go.transform.FindChild("TextureEmotion");
+            Transform trEmotion = go.transform.FindChild("TextureEmotion");
 
-            UISprite sprite = tmp.GetComponent<UISprite>();
+            UISprite sprite = trEmotion.GetComponent<UISprite>();
             if (sprite != null)
             {
                 UIAtlas pAtlas;
-                if (s_emotionAtlas.TryGetValue(m_emotionInfo[nEmotionID].nAtlasIdx, out pAtlas))
+                if (s_emotionAtlas.TryGetValue(s_emotionInfo[nEmotionID].nAtlasIdx, out pAtlas))
                     sprite.atlas = pAtlas;
                 sprite.spriteName = nEmotionID.ToString();
             }
 
             go.transform.localScale = new Vector3(EmotionScale, EmotionScale, EmotionScale);
-            UIWidget widget = tmp.GetComponent<UIWidget>();
+            UIWidget widget = trEmotion.GetComponent<UIWidget>();
             if (widget)
             {
-                widget.width = m_emotionInfo[nEmotionID].nSizeX;
-                widget.height = m_emotionInfo[nEmotionID].nSizeY;
+                widget.width = s_emotionInfo[nEmotionID].nSizeX;
+                widget.height = s_emotionInfo[nEmotionID].nSizeY;
 
                 float fLabelSize = m_label.fontSize;
 
                 // Shifts the picture up by half the extra height the scale adds to the font size:
                 // font size 20 at scale 1.5 adds (30 - 20) / 2 = 5 to its current y.
-                float fCenterMove = (fLabelSize * EmotionScale - fLabelSize) / 2 + tmp.localPosition.y;
-                tmp.localPosition = new Vector3(0, fCenterMove, 0);
+                float fCenterMove = (fLabelSize * EmotionScale - fLabelSize) / 2 + trEmotion.localPosition.y;
+                trEmotion.localPosition = new Vector3(0, fCenterMove, 0);
             }
             
-            UISpriteAnimation uiSpritAnim = tmp.GetComponent<UISpriteAnimation>();
-            if (uiSpritAnim != null)
+            UISpriteAnimation spriteAnim = trEmotion.GetComponent<UISpriteAnimation>();
+            if (spriteAnim != null)
             {
                 // The animation frames are the sprites named with the ID followed by '-'.
-                uiSpritAnim.namePrefix = nEmotionID.ToString() + "-";
+                spriteAnim.namePrefix = nEmotionID.ToString() + "-";
             }
         }
     }
@@ -611,15 +610,15 @@ public class UIMixLabel : MonoBehaviour
 
             GameObject go = NGUITools.AddChild(this.m_containerNode.gameObject, (GameObject)s_chatLinkPrefab);
             go.transform.localPosition = vPosition;
-            BoxCollider boxCollier = go.gameObject.GetComponent<BoxCollider>();
-            boxCollier.size = new Vector3(fLineLen, fLineHei, 0);
-            boxCollier.center = Vector3.zero;
+            BoxCollider boxCollider = go.gameObject.GetComponent<BoxCollider>();
+            boxCollider.size = new Vector3(fLineLen, fLineHei, 0);
+            boxCollider.center = Vector3.zero;
             // The click carries the link number, so the handler can tell which link was touched.
             // It also carries the window's touch callback and script.
-            UIClick wndLua = go.GetComponent<UIClick>();
-            wndLua.m_nClickId = nLinkID;
-            wndLua.OnTouchEvent = wnd.OnTouchEvent;
-            wndLua.luaTable = wnd.GetScript();
+            UIClick click = go.GetComponent<UIClick>();
+            click.m_nClickId = nLinkID;
+            click.OnTouchEvent = wnd.OnTouchEvent;
+            click.luaTable = wnd.GetScript();
         }
     }
 }

@@ -46,7 +46,7 @@ public class WidgetTests : EngineTest
 
     static void PrepareChatRes()
     {
-        foreach (string f in new[] { "m_emotionInfo", "s_emotionPrefab", "s_chatLinkPrefab", "s_emotionAtlas" })
+        foreach (string f in new[] { "s_emotionInfo", "s_emotionPrefab", "s_chatLinkPrefab", "s_emotionAtlas" })
             typeof(UIMixLabel).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         ResCache.CacheResource.s_dicCacheResource.Clear();
         FtDebug.bNormalVar = false;                     // loose resources, not the packed bundles
