@@ -63,8 +63,8 @@ public class RebulidBasePrefab
         List<string> prefabList = new List<string>();
 
         // This relative path depends on the current directory being the project root.
-        DirectoryInfo mydir = new DirectoryInfo(".\\Assets\\Resources\\UI\\Prefabs");
-        GetAll(mydir, prefabList);
+        DirectoryInfo dir = new DirectoryInfo(".\\Assets\\Resources\\UI\\Prefabs");
+        GetAll(dir, prefabList);
 
         return prefabList;
     }

@@ -34,14 +34,14 @@ public class ProgressBarAni : MonoBehaviour
             m_bProgress = false;
         }
 
-        int curLevel = (int)Mathf.Floor(m_fCurPercent);
+        int nCurLevel = (int)Mathf.Floor(m_fCurPercent);
 
         if (m_Level)
         {
-            m_Level.text = (curLevel + m_nBeginLevel).ToString();
+            m_Level.text = (nCurLevel + m_nBeginLevel).ToString();
         }
         
-        float fShowPercent = m_fCurPercent - curLevel;
+        float fShowPercent = m_fCurPercent - nCurLevel;
         if (m_Percent)
         {
             m_Percent.text = Mathf.Floor(fShowPercent * 100) + "%";

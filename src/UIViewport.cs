@@ -35,10 +35,10 @@ public class UIViewport : MonoBehaviour
 			Rect rect = new Rect(c0.x / Screen.width, c1.y / Screen.height,
 				(c1.x - c0.x) / Screen.width, (c0.y - c1.y) / Screen.height);
 
-			float szy = fullSize * rect.height;
+			float fSize = fullSize * rect.height;
 
 			if (rect != mCam.rect) mCam.rect = rect;
-			if (mCam.orthographicSize != szy) mCam.orthographicSize = szy;
+			if (mCam.orthographicSize != fSize) mCam.orthographicSize = fSize;
 		}
 	}
 }
