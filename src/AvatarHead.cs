@@ -537,9 +537,7 @@ public class AvatarHead : MonoBehaviour
 
         // The camp colour goes only on the kin title; the name copies it the next time a
         // non-gradient style is applied.
-        Color color = RepresentSetting.GetCampColor(nCamp);
-
-        KinTitle.color = color;
+        KinTitle.color = RepresentSetting.GetCampColor(nCamp);
     }
 
     public void SetHonorTitle(string szHonorTitle)
