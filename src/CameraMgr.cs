@@ -43,9 +43,9 @@ public class CameraMgr
         m_RT = RenderTexture.GetTemporary(667, 375);
         m_RT.depth = 16;
 
-        GameObject TmpCamera = GameObject.Find("/MainObj/__TmpCamera");
-        if (TmpCamera!=null)
-	        s_TmpCamera = TmpCamera.GetComponent<Camera>();
+        GameObject goTmpCamera = GameObject.Find("/MainObj/__TmpCamera");
+        if (goTmpCamera!=null)
+	        s_TmpCamera = goTmpCamera.GetComponent<Camera>();
     }
 
     public static void LoadCameraSetting()
@@ -140,8 +140,7 @@ public class CameraMgr
 			}
 			else
 			{
-                bool bRet = s_GameObjAni.Update(s_CurSceneCamera.transform);
-				if(bRet)
+				if(s_GameObjAni.Update(s_CurSceneCamera.transform))
 				{
 					OnGameObjAniFinish(s_GameObjAni);
 					s_GameObjAni = null;
@@ -165,9 +164,9 @@ public class CameraMgr
 				// consistently: e.g. a 400x300 widget on a 1920x1080 screen gets height
 				// 400*1080/1920 = 225, then width 225*400/300 = 300. Integer division truncates
 				// both steps.
-				int tt = Texture.height;
+				int nOldHeight = Texture.height;
 				Texture.height = Texture.width * Screen.height / Screen.width;
-                Texture.width = Texture.height * Texture.width / tt;
+                Texture.width = Texture.height * Texture.width / nOldHeight;
             }
 
 			if(s_TmpCamera != null)
@@ -189,10 +188,10 @@ public class CameraMgr
             }
         }
     }
-    public static void SetCameraFixPos(bool bUse, Vector3 vePos)
+    public static void SetCameraFixPos(bool bUse, Vector3 vPos)
     {
         s_bUseFixPos = bUse;
-        s_CameraFixPos = vePos;
+        s_CameraFixPos = vPos;
     }
     public static void ResetMainCamera(bool bSetTrans)
     {
@@ -209,9 +208,9 @@ public class CameraMgr
             // -z) gives 0 degrees when the camera is directly behind on -z.
             YRotation = -Mathf.Atan2(s_CameraPos.x, -s_CameraPos.z) * Mathf.Rad2Deg;
 
-            Quaternion tp = new Quaternion();
-            tp.eulerAngles = new Vector3(s_fCameraLookDownAngle, YRotation, 0.0f);
-            s_CurSceneCamera.transform.rotation = tp;
+            Quaternion qRotation = new Quaternion();
+            qRotation.eulerAngles = new Vector3(s_fCameraLookDownAngle, YRotation, 0.0f);
+            s_CurSceneCamera.transform.rotation = qRotation;
 
             s_CurSceneCamera.fieldOfView = s_fCameraFieldOfView;
             // Seeds the followed point from the current world position so the first Activate after
@@ -318,11 +317,11 @@ public class CameraMgr
          // distance cos(30°)*10 ≈ 8.66. The extra 1 lifts the aim above the target's feet.
          float nCameraHeight = Mathf.Sin(s_fCameraLookDownAngle / 180.0f * Mathf.PI) * s_fCameraDistance + nHeight;  // compute the camera height
          float nDistance = Mathf.Cos(s_fCameraLookDownAngle / 180.0f * Mathf.PI) * s_fCameraDistance; // compute the distance from camre to the player
-         // A direction with zero X and Z (straight up or down) makes nTemp zero and the division
+         // A direction with zero X and Z (straight up or down) makes fXZLength zero and the division
          // yields NaN or infinity.
-         float nTemp = Mathf.Sqrt(vOrgPosition.x * vOrgPosition.x + vOrgPosition.z * vOrgPosition.z);	// Compute the direction vector XZ
-         float x = vOrgPosition.x * Mathf.Abs(nDistance / nTemp);
-         float z = vOrgPosition.z * Mathf.Abs(nDistance / nTemp);
+         float fXZLength = Mathf.Sqrt(vOrgPosition.x * vOrgPosition.x + vOrgPosition.z * vOrgPosition.z);	// Compute the direction vector XZ
+         float x = vOrgPosition.x * Mathf.Abs(nDistance / fXZLength);
+         float z = vOrgPosition.z * Mathf.Abs(nDistance / fXZLength);
          return new Vector3(x, nCameraHeight, z);
 	}
 
@@ -450,21 +449,21 @@ public class CameraMgr
             Debug.LogError("CameraMgr.MoveCameraTo fail !! has another animation is play !!");
 			return;
 		}
-        Transform p = s_CurSceneCamera.GetComponent<Transform>();
+        Transform trCamera = s_CurSceneCamera.GetComponent<Transform>();
 
 		// Zero means "keep the current value" for each coordinate and angle, so an exact zero
 		// target cannot be requested.
-		X = X == 0.0f ? p.localPosition.x : X;
-		Y = Y == 0.0f ? p.localPosition.y : Y;
-		Z = Z == 0.0f ? p.localPosition.z : Z;
+		X = X == 0.0f ? trCamera.localPosition.x : X;
+		Y = Y == 0.0f ? trCamera.localPosition.y : Y;
+		Z = Z == 0.0f ? trCamera.localPosition.z : Z;
 
-		rX = rX == 0.0f ? p.localEulerAngles.x : rX;
-		rY = rY == 0.0f ? p.localEulerAngles.y : rY;
-		rZ = rZ == 0.0f ? p.localEulerAngles.z : rZ;
+		rX = rX == 0.0f ? trCamera.localEulerAngles.x : rX;
+		rY = rY == 0.0f ? trCamera.localEulerAngles.y : rY;
+		rZ = rZ == 0.0f ? trCamera.localEulerAngles.z : rZ;
 
 		NormalLinearInterpolation ani = new NormalLinearInterpolation();
 
-		ani.Init(nTime, p, new Vector3(X, Y, Z), new Vector3(rX, rY, rZ));
+		ani.Init(nTime, trCamera, new Vector3(X, Y, Z), new Vector3(rX, rY, rZ));
 
 		PlayGameObjAni(ani, nTime);
 
@@ -478,56 +477,56 @@ public class CameraMgr
 
 	public static void MoveCameraToPosition(float nTime, int nPosX, int nPosY, int nDist)
 	{
-        Vector3 tmp = s_CurSceneCamera.transform.position;
-        Vector3 ri = s_CurSceneCamera.transform.eulerAngles;
+        Vector3 vCamPos = s_CurSceneCamera.transform.position;
+        Vector3 vCamAngles = s_CurSceneCamera.transform.eulerAngles;
 
-		float nDistance = Mathf.Cos(ri.x / 180.0f * Mathf.PI) * s_fCameraDistance;
+		float nDistance = Mathf.Cos(vCamAngles.x / 180.0f * Mathf.PI) * s_fCameraDistance;
 
-		float DiffX = Mathf.Sin(ri.y/180.0f*Mathf.PI)*nDistance;
-		float DiffZ = Mathf.Cos(ri.y/180.0f*Mathf.PI)*nDistance;
+		float DiffX = Mathf.Sin(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
+		float DiffZ = Mathf.Cos(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
 
         // A positive map coordinate sets the look-at point; zero or less keeps the point the
         // camera now looks at, one horizontal distance ahead along its yaw.
-        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (tmp.x + DiffX);
-        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (tmp.z + DiffZ);
+        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
+        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
 
-        float nPosY1 = SceneMgr.GetMapHeight(nX, nZ, false);
+        float fGroundHeight = SceneMgr.GetMapHeight(nX, nZ, false);
 
 		// Backs off from the look-at point along the view direction, scaled so the total
 		// horizontal distance covers s_fCameraDistance plus nDist; e.g. distance 10 and nDist 5
 		// scale the offset by 1.5.
-		float DescX = nX - DiffX * (nDist + s_fCameraDistance) / s_fCameraDistance;
-		float DescZ = nZ - DiffZ * (nDist + s_fCameraDistance) / s_fCameraDistance;
-        float nHeight = nPosY1 + 1.0f + Mathf.Sin(ri.x / 180.0f * Mathf.PI) * (s_fCameraDistance + nDist);
+		float fDestX = nX - DiffX * (nDist + s_fCameraDistance) / s_fCameraDistance;
+		float fDestZ = nZ - DiffZ * (nDist + s_fCameraDistance) / s_fCameraDistance;
+        float nHeight = fGroundHeight + 1.0f + Mathf.Sin(vCamAngles.x / 180.0f * Mathf.PI) * (s_fCameraDistance + nDist);
 
-        MoveCameraTo(nTime, DescX, nHeight, DescZ, 0.0f, 0.0f, 0.0f);
+        MoveCameraTo(nTime, fDestX, nHeight, fDestZ, 0.0f, 0.0f, 0.0f);
 	}
 
 
 	public static void MoveCameraToPositionWhithRotation(float nTime, int nPosX, int nPosY, float fDist, float fHeight, float fRX)
 	{
-        Vector3 tmp = s_CurSceneCamera.transform.position;
-        Vector3 ri = s_CurSceneCamera.transform.eulerAngles;
+        Vector3 vCamPos = s_CurSceneCamera.transform.position;
+        Vector3 vCamAngles = s_CurSceneCamera.transform.eulerAngles;
 
-		float nDistance = Mathf.Cos(ri.x / 180.0f * Mathf.PI) * s_fCameraDistance;
+		float nDistance = Mathf.Cos(vCamAngles.x / 180.0f * Mathf.PI) * s_fCameraDistance;
 
-		float DiffX = Mathf.Sin(ri.y/180.0f*Mathf.PI)*nDistance;
-		float DiffZ = Mathf.Cos(ri.y/180.0f*Mathf.PI)*nDistance;
+		float DiffX = Mathf.Sin(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
+		float DiffZ = Mathf.Cos(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
 
-        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (tmp.x + DiffX);
-        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (tmp.z + DiffZ);
+        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
+        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
 
-        float nPosY1 = SceneMgr.GetMapHeight(nX, nZ, false);
+        float fGroundHeight = SceneMgr.GetMapHeight(nX, nZ, false);
 
 		// Rescales horizontal distance for the new pitch fRX, since the offset was measured with
-		// the current pitch ri.x.
-		float nDistPer = Mathf.Cos(fRX / 180.0f * Mathf.PI) / Mathf.Cos(ri.x / 180.0f * Mathf.PI);
+		// the current pitch vCamAngles.x.
+		float nDistPer = Mathf.Cos(fRX / 180.0f * Mathf.PI) / Mathf.Cos(vCamAngles.x / 180.0f * Mathf.PI);
 
-		float DescX = nX - DiffX * (fDist + s_fCameraDistance) / s_fCameraDistance * nDistPer;
-		float DescZ = nZ - DiffZ * (fDist + s_fCameraDistance) / s_fCameraDistance * nDistPer;
-		float nHeight = nPosY1 + fHeight + Mathf.Sin(fRX / 180.0f * Mathf.PI) * (s_fCameraDistance + fDist);
+		float fDestX = nX - DiffX * (fDist + s_fCameraDistance) / s_fCameraDistance * nDistPer;
+		float fDestZ = nZ - DiffZ * (fDist + s_fCameraDistance) / s_fCameraDistance * nDistPer;
+		float nHeight = fGroundHeight + fHeight + Mathf.Sin(fRX / 180.0f * Mathf.PI) * (s_fCameraDistance + fDist);
 
-		MoveCameraTo(nTime, DescX, nHeight, DescZ, fRX, 0.0f, 0.0f);
+		MoveCameraTo(nTime, fDestX, nHeight, fDestZ, fRX, 0.0f, 0.0f);
 	}
 
 	public static void ChangeCameraSetting(float fDistance, float fLookDownAngle, float fFieldOfView)
@@ -595,8 +594,7 @@ public class CameraMgr
         // finishes the turn.
         s_LastTime -= Mathf.Min(s_LastTime, Time.deltaTime);
 
-        Vector3 v;
-        v = new Vector3();
+        Vector3 v = new Vector3();
         v.x = transform.rotation.eulerAngles.x;
         v.y = s_FYSpeed * (s_FTotalTime - s_LastTime) + s_FYStartRotation;
         v.z = transform.rotation.eulerAngles.z;
@@ -777,8 +775,7 @@ public class CameraMgr
         // camera it would attach to may be gone.
         if (SceneMgr.s_bOnLoadingScene)
             return ;
-        GameObject GSC = GameObject.Instantiate((GameObject)obj) as GameObject;
-        s_CameraGray = GSC;
+        s_CameraGray = GameObject.Instantiate((GameObject)obj);
         s_CameraGray.transform.parent = s_CurSceneCamera.gameObject.transform;
         // Placed just past the near clip plane and scaled past the view so the plane covers the
         // whole screen.
@@ -810,10 +807,9 @@ public class CameraMgr
             s_CameraGray.name = "CameraGrayPlane";
             return ;
         }
-        ResourceLoader.OnFinishEventHandler Eventfun = new ResourceLoader.OnFinishEventHandler(LoadSceneGrayFinish);
         // If the plane is not already under the camera, it is loaded asynchronously and shown or
         // hidden by s_bOpenGray when it arrives.
-        ResourceLoader.LoadResourceAsync(Path, Eventfun, 1);
+        ResourceLoader.LoadResourceAsync(Path, LoadSceneGrayFinish, 1);
     }
 
     public static void SetCameraGray(bool bOpen)
@@ -847,11 +843,11 @@ public class CameraMgr
             UnityEngine.Object.DestroyImmediate(AudioPlayer);
         }
 
-        SceneColorEffect CScc = cam.GetComponent<SceneColorEffect>();
+        SceneColorEffect sceneColor = cam.GetComponent<SceneColorEffect>();
 
-        if(CScc!=null)
+        if(sceneColor!=null)
         {
-            UnityEngine.Object.DestroyImmediate(CScc);
+            UnityEngine.Object.DestroyImmediate(sceneColor);
         }
         // Copying settings from the scene camera last also copies its position, rotation and
         // parent; callers reset the local transform afterwards.
