@@ -11,12 +11,12 @@ public class ObjCullRange : MonoBehaviour
     public float m_fObjExtRange = 0.0f;      //额外的直径增量
     public float m_fObjRange = 0.0f;
     private Renderer m_Render = null;
-    private Transform m_TransForm = null;
+    private Transform m_Transform = null;
 
     public void Init()
     {
         m_Render = GetComponent<Renderer>();
-        m_TransForm = transform;
+        m_Transform = transform;
 
         if (m_Render == null)
         {
@@ -36,9 +36,9 @@ public class ObjCullRange : MonoBehaviour
         {
             return;
         }
-        Vector3 ObjExtent = gameObj.GetComponent<Renderer>().bounds.size;
-        float fObjDiameter = Vector3.Distance(new Vector3(0f, 0f, 0f), ObjExtent) * 0.5f;
-        if (fObjDiameter > 2f)
+        Vector3 vObjSize = gameObj.GetComponent<Renderer>().bounds.size;
+        float fObjRadius = Vector3.Distance(new Vector3(0f, 0f, 0f), vObjSize) * 0.5f;
+        if (fObjRadius > 2f)
         {
             return;
         }
@@ -67,12 +67,12 @@ public class ObjCullRange : MonoBehaviour
             return;
         }
 
-        Vector3 CameraPos = CameraMgr.s_TargetObj.m_Transform.position;
-        Vector3 ObjPos = m_TransForm.position;
+        Vector3 vTargetPos = CameraMgr.s_TargetObj.m_Transform.position;
+        Vector3 ObjPos = m_Transform.position;
 
         // This is the gap from the target to the sphere's surface: a target 10 away from an object
         // of radius 1.5 gives 8.5, so the renderer is hidden.
-        float fDistance = Vector3.Distance(CameraPos, ObjPos) - m_fObjRange - m_fObjExtRange;
+        float fDistance = Vector3.Distance(vTargetPos, ObjPos) - m_fObjRange - m_fObjExtRange;
         if (fDistance > 8f)
         {
             //可调
