@@ -30,10 +30,10 @@ public class SphericalCoordinatesLinearInterpolationAni : GameObjAniBase
     protected override void OnUpdate(Transform transform, float fPassTime)
     {
         Vector3 vPos;
-        Quaternion vQua;
-        bool ret = GetCurPos(transform.forward, out vPos, out vQua);
+        Quaternion qRotation;
+        GetCurPos(transform.forward, out vPos, out qRotation);
         transform.position = vPos;
-        transform.rotation = vQua;
+        transform.rotation = qRotation;
     }
 
     public bool GetCurPos(Vector3 vForward, out Vector3 vPos, out Quaternion outRotation)
@@ -62,21 +62,21 @@ public class SphericalCoordinatesLinearInterpolationAni : GameObjAniBase
         // look-down angle.
         Vector3 vCamPos = CalculatePosition(-vForward, fLookDownAngle, fDistance);
         heading = -Mathf.Atan2(vCamPos.x, -vCamPos.z) * Mathf.Rad2Deg;
-        Quaternion Q = new Quaternion();
-        Q.eulerAngles = new Vector3(fLookDownAngle, heading, 0f);
-        outRotation = Q;
+        Quaternion qRotation = new Quaternion();
+        qRotation.eulerAngles = new Vector3(fLookDownAngle, heading, 0f);
+        outRotation = qRotation;
         outPosition = vCamPos;
     }
 
     private static Vector3 CalculatePosition(Vector3 vOrgPosition, float fLookDownAngle, float fDistance)
     {
         // For angle 30 and distance 10 the height is 5 and the horizontal reach is about 8.66.
-        float h = Mathf.Sin(fLookDownAngle / 180f * Mathf.PI) * fDistance;
-        float x = Mathf.Cos(fLookDownAngle / 180f * Mathf.PI) * fDistance;
-        // A forward vector with no horizontal part makes y zero and the x and z offsets NaN.
-        float y = Mathf.Sqrt(vOrgPosition.x * vOrgPosition.x + vOrgPosition.z * vOrgPosition.z);
-        float kx = vOrgPosition.x * Mathf.Abs(x / y);
-        float kz = vOrgPosition.z * Mathf.Abs(x / y);
-        return new Vector3(kx, h, kz);
+        float fHeight = Mathf.Sin(fLookDownAngle / 180f * Mathf.PI) * fDistance;
+        float fReach = Mathf.Cos(fLookDownAngle / 180f * Mathf.PI) * fDistance;
+        // A forward vector with no horizontal part makes fXZLength zero and the x and z offsets NaN.
+        float fXZLength = Mathf.Sqrt(vOrgPosition.x * vOrgPosition.x + vOrgPosition.z * vOrgPosition.z);
+        float kx = vOrgPosition.x * Mathf.Abs(fReach / fXZLength);
+        float kz = vOrgPosition.z * Mathf.Abs(fReach / fXZLength);
+        return new Vector3(kx, fHeight, kz);
     }
 }
