@@ -29,7 +29,6 @@ public class CameraCross
         }
         // Each axis adds the elapsed fraction of its distance: for frames 0 to 10 and x from 0 to
         // 20, time 5 gives x 10.
-        Vector3 result = new Vector3(this.m_vBeginPos.x + (vEndPos.x - this.m_vBeginPos.x) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame), this.m_vBeginPos.y + (vEndPos.y - this.m_vBeginPos.y) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame), this.m_vBeginPos.z + (vEndPos.z - this.m_vBeginPos.z) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame));
-        return result;
+        return new Vector3(this.m_vBeginPos.x + (vEndPos.x - this.m_vBeginPos.x) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame), this.m_vBeginPos.y + (vEndPos.y - this.m_vBeginPos.y) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame), this.m_vBeginPos.z + (vEndPos.z - this.m_vBeginPos.z) * (fTime - this.m_fBeginFrame) / (this.m_fEndFrame - this.m_fBeginFrame));
     }
 }

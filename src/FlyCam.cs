@@ -22,7 +22,7 @@ public class FlyCam : MonoBehaviour {
       {
          // The distance is measured in this object's local space, so scale affects it; at scale 1
          // it equals world distance.
-         Vector3 p = transform.InverseTransformPoint(
+         Vector3 vLocalTarget = transform.InverseTransformPoint(
             new Vector3(WaypointCam.waypoints[currentWaypoint].position.x,
                         WaypointCam.waypoints[currentWaypoint].position.y,
                         WaypointCam.waypoints[currentWaypoint].position.z)
@@ -44,7 +44,7 @@ public class FlyCam : MonoBehaviour {
 		 transform.position += forward*moveSpeed*Time.deltaTime;
          
          // If a turn is too wide to pass within magnitudeMax of a point, the object circles it.
-         if (p.magnitude < magnitudeMax)
+         if (vLocalTarget.magnitude < magnitudeMax)
          {
             currentWaypoint ++;
             if (currentWaypoint >= WaypointCam.waypoints.Length)
