@@ -163,7 +163,7 @@ public class SceneProperty : MonoBehaviour
                         //绘制当前选中adv对象位置
                         if (m_currentBrush == BrushType.trap || m_currentBrush == BrushType.dynamic_obs)
                         {
-                            Gizmos.DrawWireSphere(pos, 0.28f / 3);
+                            Gizmos.DrawWireSphere(pos, GRID_SIZE / 3);
                             Gizmos.DrawLine(pos, pos + new Vector3(0f, 1000f, 0f));
                         }
                     }
@@ -296,9 +296,9 @@ public class SceneProperty : MonoBehaviour
     /// </summary>
     public bool IsInBrush(float fX,float fY)
     {
-        float fOffSetX = m_nBrushSize / 2.0f * GRID_SIZE;
-        return Mathf.Abs(m_fBrushPosX - fX) < fOffSetX
-                && Mathf.Abs(m_fBrushPosY - fY) < fOffSetX;
+        float fHalfWidth = m_nBrushSize / 2.0f * GRID_SIZE;
+        return Mathf.Abs(m_fBrushPosX - fX) < fHalfWidth
+                && Mathf.Abs(m_fBrushPosY - fY) < fHalfWidth;
     }
 
     public bool IsBarrier(int nIth)
