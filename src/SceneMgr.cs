@@ -299,9 +299,9 @@ class SceneMgr
             }
         }
 
-        long lEndTime = ToolFunction.GetTickCount() - lStartTime;
+        long lCostTime = ToolFunction.GetTickCount() - lStartTime;
 
-        CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogInfo, "UpdateMapObjLayer Tick Time : ", lEndTime);
+        CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogInfo, "UpdateMapObjLayer Tick Time : ", lCostTime);
     }
 
     /// <summary>
@@ -502,8 +502,7 @@ class SceneMgr
                 // bring it to zero too early.
                 s_nLoadLightCount++;
                 string loadName = pTemplate.m_strResPath + "/LightmapFar-" + i.ToString() + ".exr";
-                ResourceLoader.OnFinishEventHandler pFinish = new ResourceLoader.OnFinishEventHandler(LoadLightMappingFinish);
-                ResourceLoader.LoadResourceAsync(loadName, pFinish, new object[] { 0, i });
+                ResourceLoader.LoadResourceAsync(loadName, LoadLightMappingFinish, new object[] { 0, i });
             }
         }
         if (pTemplate.m_nLightNearCount > 0)
@@ -512,8 +511,7 @@ class SceneMgr
             {
                 s_nLoadLightCount++;
                 string loadName = pTemplate.m_strResPath + "/LightmapNear-" + i.ToString() + ".exr";
-                ResourceLoader.OnFinishEventHandler pFinish = new ResourceLoader.OnFinishEventHandler(LoadLightMappingFinish);
-                ResourceLoader.LoadResourceAsync(loadName, pFinish, new object[] { 1, i });
+                ResourceLoader.LoadResourceAsync(loadName, LoadLightMappingFinish, new object[] { 1, i });
             }
         }
     }
