@@ -9,7 +9,7 @@ public class CameraMgr
 	private static Camera s_UICamera = null;
 
 	private static bool s_bIsMove = false;
-    private static float s_LastTime = 0.0f;
+    private static float s_fLeftTime = 0.0f;
 	private static float s_FTotalTime = 0.0f;
 	private static float s_FYStartRotation = 9999.0f;
 	private static float s_FYSpeed = 9999.0f;
@@ -17,7 +17,7 @@ public class CameraMgr
 	public static float s_fCameraLookDownAngle;
 	public static float s_fCameraFieldOfView;
     public static NpcRepresent s_TargetObj { get; set; }
-    private static Vector3 s_CameraPos { get; set; }
+    private static Vector3 s_vCameraOffset { get; set; }
     public static Camera s_CurSceneCamera { get; set; }
     public static Camera s_TmpCamera { get; set; }
     public static string s_CurSceneCameraName { get; set; }
@@ -93,7 +93,7 @@ public class CameraMgr
         {
             if (s_TargetObj != null)
             {
-                s_CurSceneCamera.transform.position = s_CameraPos;
+                s_CurSceneCamera.transform.position = s_vCameraOffset;
                 Vector3 pos;
                 if (s_bUseFixPos)
                 {
@@ -117,9 +117,9 @@ public class CameraMgr
                         s_Cross = null;
                 }
 
-                // The camera sits at s_CameraPos relative to the followed point, so adding the
+                // The camera sits at s_vCameraOffset relative to the followed point, so adding the
                 // point here turns that offset into a world position; ResetMainCamera recomputes
-                // s_CameraPos as an offset, not a world position.
+                // s_vCameraOffset as an offset, not a world position.
                 s_CurSceneCamera.transform.position += s_LastFramePos;
 
             }
@@ -203,10 +203,10 @@ public class CameraMgr
             float YRotation = 0.0f;
             // The offset is built from the camera's current facing reversed, so the camera stays
             // on the same side of the target while distance and angle come from the settings.
-            s_CameraPos = CalculatePosition(-s_CurSceneCamera.transform.forward);
+            s_vCameraOffset = CalculatePosition(-s_CurSceneCamera.transform.forward);
             // Yaw that makes the camera face back toward the target from that offset; Atan2 of (x,
             // -z) gives 0 degrees when the camera is directly behind on -z.
-            YRotation = -Mathf.Atan2(s_CameraPos.x, -s_CameraPos.z) * Mathf.Rad2Deg;
+            YRotation = -Mathf.Atan2(s_vCameraOffset.x, -s_vCameraOffset.z) * Mathf.Rad2Deg;
 
             Quaternion qRotation = new Quaternion();
             qRotation.eulerAngles = new Vector3(s_fCameraLookDownAngle, YRotation, 0.0f);
@@ -215,7 +215,7 @@ public class CameraMgr
             s_CurSceneCamera.fieldOfView = s_fCameraFieldOfView;
             // Seeds the followed point from the current world position so the first Activate after
             // a reset does not jump when no cross transition is running.
-            s_LastFramePos = s_CurSceneCamera.transform.position - s_CameraPos;
+            s_LastFramePos = s_CurSceneCamera.transform.position - s_vCameraOffset;
         }
     }
 
@@ -439,7 +439,7 @@ public class CameraMgr
 			return;
 		}
         Animator Animator = s_CurSceneCamera.GetComponent<Animator>();
-		if(s_LastTime > 0.0f || (Animator != null && Animator.isActiveAndEnabled && Animator.runtimeAnimatorController != null))
+		if(s_fLeftTime > 0.0f || (Animator != null && Animator.isActiveAndEnabled && Animator.runtimeAnimatorController != null))
 		{
             Debug.LogError("CameraMgr.MoveCameraTo fail !! has another animation is play !!");
 			return;
@@ -469,9 +469,9 @@ public class CameraMgr
 
 		EnterCameraAnimationState();
 
-		// s_LastTime above zero marks a move in progress and blocks MoveCameraTo and
+		// s_fLeftTime above zero marks a move in progress and blocks MoveCameraTo and
 		// MoveCameraByTarget until OnPlayCameraAnimationFinish clears it.
-		s_LastTime = nTime;
+		s_fLeftTime = nTime;
 		s_bIsMove = true;
 	}
 
@@ -548,7 +548,7 @@ public class CameraMgr
 
 	public static void MoveCameraByTarget(float nTime, float rY)
 	{
-		if(s_CurSceneCamera == null || s_LastTime > 0.0f)
+		if(s_CurSceneCamera == null || s_fLeftTime > 0.0f)
 		{
             CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "CameraMgr.MoveCamerByTarget fal !! has another animation is play !!");
 			return;
@@ -566,7 +566,7 @@ public class CameraMgr
 		// Degrees per second; the turn is linear, so going from 350 to 10 rotates the long way
 		// through 180.
 		s_FYSpeed = (rY - transform.localEulerAngles.y) / nTime;
-		s_LastTime = nTime;
+		s_fLeftTime = nTime;
 		s_FTotalTime = nTime;
 		s_LastCameraRotation = transform.rotation.eulerAngles;
 	}
@@ -579,12 +579,12 @@ public class CameraMgr
             return;
 
         Transform transform = s_CurSceneCamera.GetComponent<Transform>();
-        if (s_LastTime <= 0.0f)
+        if (s_fLeftTime <= 0.0f)
         {
             s_FYSpeed = 9999.0f;
             s_FYStartRotation = 9999.0f;
             s_FTotalTime = 0.0f;
-            s_LastTime = 0.0f;
+            s_fLeftTime = 0.0f;
             ResetMainCamera(true);
             OnPlayCameraAnimationFinish();
             return;
@@ -592,11 +592,11 @@ public class CameraMgr
 
         // Clamped so the remaining time never drops below zero; the next call then sees zero and
         // finishes the turn.
-        s_LastTime -= Mathf.Min(s_LastTime, Time.deltaTime);
+        s_fLeftTime -= Mathf.Min(s_fLeftTime, Time.deltaTime);
 
         Vector3 v = new Vector3();
         v.x = transform.rotation.eulerAngles.x;
-        v.y = s_FYSpeed * (s_FTotalTime - s_LastTime) + s_FYStartRotation;
+        v.y = s_FYSpeed * (s_FTotalTime - s_fLeftTime) + s_FYStartRotation;
         v.z = transform.rotation.eulerAngles.z;
         transform.localEulerAngles = v;
 
@@ -639,7 +639,7 @@ public class CameraMgr
 		if(bLeaveAnimationState)
 			LeaveCameraAnimationState();
 
-		s_LastTime = 0.0f;
+		s_fLeftTime = 0.0f;
 		s_bIsMove = false;
 
 		LuaManager.Call("Ui:OnPlayCameraAnimationFinish");
@@ -679,7 +679,7 @@ public class CameraMgr
             Animator.runtimeAnimatorController = null;
 		}
 
-		s_LastTime = 0.0f;
+		s_fLeftTime = 0.0f;
 		s_bIsMove = false;
         ResetMainCamera(true);
 	}
