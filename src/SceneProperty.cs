@@ -317,7 +317,7 @@ public class SceneProperty : MonoBehaviour
         int centerIndexY = (int)(fBrushPosY / GRID_SIZE);
 
         int nSize = m_nBrushSize * m_nBrushSize;
-        Point[] array = new Point[nSize];
+        Point[] grids = new Point[nSize];
         int nHalfGrid = (m_nBrushSize - 1) / 2;
 
         int nDisplayIndex = 0;
@@ -326,19 +326,19 @@ public class SceneProperty : MonoBehaviour
             for (int i = 0; i < m_nBrushSize; ++i)
             {
                 nDisplayIndex = j * m_nBrushSize + i;
-                array[nDisplayIndex].x = centerIndexX + i - nHalfGrid;                
-                array[nDisplayIndex].y = centerIndexY + j - nHalfGrid;
+                grids[nDisplayIndex].x = centerIndexX + i - nHalfGrid;                
+                grids[nDisplayIndex].y = centerIndexY + j - nHalfGrid;
 
                 
-                if (!IsGridInMap(array[nDisplayIndex].x, array[nDisplayIndex].y))
+                if (!IsGridInMap(grids[nDisplayIndex].x, grids[nDisplayIndex].y))
                 {
-                    array[nDisplayIndex].x = centerIndexX;
-                    array[nDisplayIndex].y = centerIndexY;
+                    grids[nDisplayIndex].x = centerIndexX;
+                    grids[nDisplayIndex].y = centerIndexY;
                 }
             }
         }
 
-        return array;
+        return grids;
     }
 
 
