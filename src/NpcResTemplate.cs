@@ -31,7 +31,7 @@ public class NpcResTemplate
 	/// Each of these maps an action id to its cross-fade time; an id with no entry means no
 	/// cross-fade.
 	/// </summary>
-	private Dictionary<byte, float> m_ActioCrossFade;
+	private Dictionary<byte, float> m_ActionCrossFade;
 
 	private Dictionary<byte, float> m_RideCrossFade;
 
@@ -41,7 +41,7 @@ public class NpcResTemplate
 
 	public NpcResTemplate(TabFile TbFile, int nLine)
 	{
-		this.m_ActioCrossFade = new Dictionary<byte, float>();
+		this.m_ActionCrossFade = new Dictionary<byte, float>();
 		this.m_RideCrossFade = new Dictionary<byte, float>();
 		this.m_BQCrossFade = new Dictionary<byte, float>();
 		this.m_BQHideWeapon = new Dictionary<byte, int>();
@@ -49,13 +49,13 @@ public class NpcResTemplate
 		this.m_szResFile = TbFile.GetCell(nLine, "NpcResFile");
 		foreach (ActionInfo actionInfo in RepresentSetting.m_DicAction.Values)
 		{
-			float num = 0f;
-			TbFile.GetFloat(nLine, actionInfo.m_strName + "_cross", 0f, out num);
+			float fCrossFade = 0f;
+			TbFile.GetFloat(nLine, actionInfo.m_strName + "_cross", 0f, out fCrossFade);
 			// A tiny or zero value such as 0.000001 is skipped, and GetCrossFade then returns 0
 			// for that action.
-			if (num > 1E-05f)
+			if (fCrossFade > 1E-05f)
 			{
-				this.m_ActioCrossFade[actionInfo.m_byId] = num;
+				this.m_ActionCrossFade[actionInfo.m_byId] = fCrossFade;
 			}
 		}
 		TbFile.GetFloat(nLine, "Height", 0f, out this.m_fHeight);
@@ -68,7 +68,7 @@ public class NpcResTemplate
 	/// </summary>
 	public NpcResTemplate()
 	{
-		this.m_ActioCrossFade = new Dictionary<byte, float>();
+		this.m_ActionCrossFade = new Dictionary<byte, float>();
 		this.m_RideCrossFade = new Dictionary<byte, float>();
 		this.m_BQCrossFade = new Dictionary<byte, float>();
 		this.m_BQHideWeapon = new Dictionary<byte, int>();
@@ -87,11 +87,11 @@ public class NpcResTemplate
 			// Actions with no riding name have no riding column to read and are skipped.
 			if (actionInfo.m_strRide != string.Empty)
 			{
-				float num = 0f;
-				TbFile.GetFloat(nLine, actionInfo.m_strRide + "_cross", 0f, out num);
-				if (num > 1E-05f)
+				float fCrossFade = 0f;
+				TbFile.GetFloat(nLine, actionInfo.m_strRide + "_cross", 0f, out fCrossFade);
+				if (fCrossFade > 1E-05f)
 				{
-					this.m_RideCrossFade[actionInfo.m_byId] = num;
+					this.m_RideCrossFade[actionInfo.m_byId] = fCrossFade;
 				}
 			}
 		}
@@ -105,18 +105,18 @@ public class NpcResTemplate
 		{
 			if (otherActionInfo.m_strName != string.Empty)
 			{
-				float num = 0f;
-				TbFile.GetFloat(nLine, otherActionInfo.m_strName + "_cross", 0f, out num);
-				if (num > 1E-05f)
+				float fCrossFade = 0f;
+				TbFile.GetFloat(nLine, otherActionInfo.m_strName + "_cross", 0f, out fCrossFade);
+				if (fCrossFade > 1E-05f)
 				{
-					this.m_BQCrossFade[otherActionInfo.m_byId] = num;
+					this.m_BQCrossFade[otherActionInfo.m_byId] = fCrossFade;
 				}
-				int num2 = 0;
-				TbFile.GetInteger(nLine, otherActionInfo.m_strName + "_hideweapon", 0, out num2);
+				int nHideWeapon = 0;
+				TbFile.GetInteger(nLine, otherActionInfo.m_strName + "_hideweapon", 0, out nHideWeapon);
 				// Only nonzero values are stored; GetBQHideWeapon gives 0 for the rest.
-				if (num2 != 0)
+				if (nHideWeapon != 0)
 				{
-					this.m_BQHideWeapon[otherActionInfo.m_byId] = num2;
+					this.m_BQHideWeapon[otherActionInfo.m_byId] = nHideWeapon;
 				}
 			}
 		}
@@ -124,36 +124,36 @@ public class NpcResTemplate
 
 	public int GetBQHideWeapon(byte byActId)
 	{
-		int num = 0;
-		if (this.m_BQHideWeapon != null && !this.m_BQHideWeapon.TryGetValue(byActId, out num))
+		int nHideWeapon = 0;
+		if (this.m_BQHideWeapon != null && !this.m_BQHideWeapon.TryGetValue(byActId, out nHideWeapon))
 		{
-			num = 0;
+			nHideWeapon = 0;
 		}
-		return num;
+		return nHideWeapon;
 	}
 
 	public float GetCrossFade(byte byActId, bool bRide = false, byte byResType = 0)
 	{
-		float result = 0f;
+		float fCrossFade = 0f;
 		// A byResType of 1 wins over bRide, so a riding character still gets the BQ time.
 		if (byResType == 1)
 		{
 			if (this.m_BQCrossFade != null)
 			{
-				this.m_BQCrossFade.TryGetValue(byActId, out result);
+				this.m_BQCrossFade.TryGetValue(byActId, out fCrossFade);
 			}
 		}
 		else if (!bRide)
 		{
-			if (this.m_ActioCrossFade != null)
+			if (this.m_ActionCrossFade != null)
 			{
-				this.m_ActioCrossFade.TryGetValue(byActId, out result);
+				this.m_ActionCrossFade.TryGetValue(byActId, out fCrossFade);
 			}
 		}
 		else if (this.m_RideCrossFade != null)
 		{
-			this.m_RideCrossFade.TryGetValue(byActId, out result);
+			this.m_RideCrossFade.TryGetValue(byActId, out fCrossFade);
 		}
-		return result;
+		return fCrossFade;
 	}
 }
