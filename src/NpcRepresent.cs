@@ -76,8 +76,8 @@ public class NpcRepresent : MonoBehaviour
     private long m_lBrightRetTickCount;
     private Color m_CurColor = new Color(1.0f, 1.0f, 1.0f, 1.0f);
     private int m_nFightMode;
-    private float m_fDefRoateSpeed;
-    private bool m_bRetsetPos;
+    private float m_fDefRotateSpeed;
+    private bool m_bResetPos;
     //传入移动的目标点数据
     private float m_TargetPosX;
     private float m_TargetPosY;
@@ -85,8 +85,8 @@ public class NpcRepresent : MonoBehaviour
     //表现闲聊
     private List<string> m_ListSpecialWorld = new List<string>();
 
-    private float m_nLastTalkTime = 0;
-    private float m_nTalkHideTime = -1.0f;
+    private float m_fLastTalkTime = 0;
+    private float m_fTalkHideTime = -1.0f;
     private int m_nTalkInterval = 0;
     private int m_nTalkDistance = 0;
     private int m_nCamp = 0;
@@ -95,7 +95,7 @@ public class NpcRepresent : MonoBehaviour
     private bool m_bShowModelEffect = true;
     private bool m_bShadowActive = true;
     private string m_strHeadWord = string.Empty;
-    private bool m_bShowBoold = true;
+    private bool m_bShowBlood = true;
     //实时阴影
     public bool m_bRealShadow = false;
     public int m_nMasterNpcID = 0;
@@ -219,9 +219,9 @@ public class NpcRepresent : MonoBehaviour
         m_ShadowTrans = null;
 
         m_nFightMode = 0;
-        m_fDefRoateSpeed = RepresentSetting.m_NpcRepSet.m_fRoateSpeed;
+        m_fDefRotateSpeed = RepresentSetting.m_NpcRepSet.m_fRoateSpeed;
 
-        m_bRetsetPos = false;
+        m_bResetPos = false;
 
         m_szHonorTitle = string.Empty;
         m_strKinTitle = string.Empty;
@@ -235,13 +235,13 @@ public class NpcRepresent : MonoBehaviour
         //表现闲聊
         m_nTalkInterval = 0;
         m_nTalkDistance = 0;
-        m_nLastTalkTime = 0;
-        m_nTalkHideTime = -1.0f;
+        m_fLastTalkTime = 0;
+        m_fTalkHideTime = -1.0f;
         m_talkList = null;
         m_bHeadUIFlag = true;
         m_bShowModelEffect = true;
         m_bShadowActive = true;
-        m_bShowBoold = true;
+        m_bShowBlood = true;
         m_strHeadWord = string.Empty;
         m_nCamp = 0;
         m_nNameColorId = 0;
@@ -297,11 +297,11 @@ public class NpcRepresent : MonoBehaviour
         m_nFightMode = nMode;
         if (m_nFightMode > 0)
         {
-            m_fDefRoateSpeed = RepresentSetting.m_NpcRepSet.m_fFightRoateSpeed;
+            m_fDefRotateSpeed = RepresentSetting.m_NpcRepSet.m_fFightRoateSpeed;
         }
         else
         {
-            m_fDefRoateSpeed = RepresentSetting.m_NpcRepSet.m_fRoateSpeed;
+            m_fDefRotateSpeed = RepresentSetting.m_NpcRepSet.m_fRoateSpeed;
         }
     }
 
@@ -474,10 +474,10 @@ public class NpcRepresent : MonoBehaviour
         m_headUi.SetNpcTitleTxt(m_TitleTxt);
         m_headUi.SetNpcTitleSprite(m_TitleSprite);
         m_headUi.SetCamp(m_nCamp);
-        m_headUi.SetBloodVisable(m_bShowBoold);
+        m_headUi.SetBloodVisable(m_bShowBlood);
 
         // A speech bubble whose timer is still running is left visible.
-        if (m_nTalkHideTime <= 0.0f)
+        if (m_fTalkHideTime <= 0.0f)
         {
             m_headUi.HideTalkUi();
         }
@@ -500,7 +500,7 @@ public class NpcRepresent : MonoBehaviour
 
     public void SetBloodVisable(bool bShow)
     {
-        m_bShowBoold = bShow;
+        m_bShowBlood = bShow;
         if (m_headUi == null)
             return;
         m_headUi.SetBloodVisable(bShow);
@@ -663,8 +663,8 @@ public class NpcRepresent : MonoBehaviour
             fCrossFade = m_fCurCrossFade;
             m_fCurCrossFade = -1.0f;
         }
-        bool bSetSucess = m_NpcFeature.PlayMainAnimation(stAni, fCrossFade, wrapMode, fSpeed);
-        if (!bSetSucess)
+        bool bSetSuccess = m_NpcFeature.PlayMainAnimation(stAni, fCrossFade, wrapMode, fSpeed);
+        if (!bSetSuccess)
         {
             PlayAnimationFaild(stAni);
             return;
@@ -806,19 +806,19 @@ public class NpcRepresent : MonoBehaviour
     /// </summary>
     void CheckForceAnimation()
     {
-        if (fAniTime <= 0.0f)
+        if (m_fForceAniTime <= 0.0f)
         {
             return;
         }
-        fAniTime -= Time.deltaTime;
-        if (fAniTime <= 0.0f)
+        m_fForceAniTime -= Time.deltaTime;
+        if (m_fForceAniTime <= 0.0f)
         {
             m_NpcFeature.GetBodyPart().m_bAutoPlay = false;
             m_byActId = 0;
         }
     }
 
-    private float fAniTime = 0.0f;
+    private float m_fForceAniTime = 0.0f;
     /// <summary>
     /// Returns the clip length in seconds; 0 when the play failed and no length was read.
     /// </summary>
@@ -826,7 +826,7 @@ public class NpcRepresent : MonoBehaviour
     {
         m_NpcFeature.GetBodyPart().m_bAutoPlay = true;
         PlayAnimation(stAni, fCrossFade, (WrapMode)nWrap, fSpeed);
-        fAniTime = m_fCurAniTime;
+        m_fForceAniTime = m_fCurAniTime;
         return m_fCurAniTime;
     }
     
@@ -836,11 +836,11 @@ public class NpcRepresent : MonoBehaviour
         {
             return;
         }
-        Vector3 CamerPos = CameraMgr.s_CurSceneCamera.transform.position;
+        Vector3 veCameraPos = CameraMgr.s_CurSceneCamera.transform.position;
         // Atan2 returns -PI..PI; adding PI and scaling by 64/(2*PI) maps it to 0..64. Example: an
         // angle of 0 gives step 32.
-        double nAngole = System.Math.Atan2(m_Transform.position.x - CamerPos.x, m_Transform.position.z - CamerPos.z);
-        m_RepData.m_nDir = (int)((nAngole + System.Math.PI) / (2 * System.Math.PI) * 64);
+        double dAngle = System.Math.Atan2(m_Transform.position.x - veCameraPos.x, m_Transform.position.z - veCameraPos.z);
+        m_RepData.m_nDir = (int)((dAngle + System.Math.PI) / (2 * System.Math.PI) * 64);
     }
 
     public void ModifyNpcDirection(int nDir, bool bSet = false)
@@ -945,9 +945,9 @@ public class NpcRepresent : MonoBehaviour
         {
             // Maps the logic frame onto clip time. Example: frame 10 of 20 on a 1.2 s clip gives
             // 0.6 s. The total is clamped to at least 1 so a zero total cannot divide by zero.
-            float fTmepTotalFrame = Mathf.Max(1, (float)m_RepData.m_nTotalFrame);
-            float fTmepValue = (m_RepData.m_nActFrame / fTmepTotalFrame) * m_fCurAniTime;
-            m_AniFrame.SetValue(fTmepValue);
+            float fTotalFrame = Mathf.Max(1, (float)m_RepData.m_nTotalFrame);
+            float fAniTime = (m_RepData.m_nActFrame / fTotalFrame) * m_fCurAniTime;
+            m_AniFrame.SetValue(fAniTime);
             m_nActFrame = m_RepData.m_nActFrame;
         }
         else if (m_bFeatureAnimation && m_nActFrame > 0 && m_nLoopFrame != GameWorld.m_nLogicFrame)
@@ -959,19 +959,19 @@ public class NpcRepresent : MonoBehaviour
 
     public void UpdatePos()
     {
-        if (m_bRetsetPos)
+        if (m_bResetPos)
         {
             m_PosFrame.Reset();
-            m_bRetsetPos = false;
+            m_bResetPos = false;
         }
         Vector3 logicPos = SceneMgr.LogicPos2MapPos(m_RepData.m_nX, m_RepData.m_nY, m_RepData.m_byIgnoreObstacleJump > 0);
         // The logic height is in hundredths. Example: 150 lifts the NPC by 1.5 units above the map
         // height.
-        float fHeight = m_RepData.m_nHeight * (float)0.01;
+        float fHeight = m_RepData.m_nHeight * 0.01f;
         float fCurY = logicPos.y + fHeight;
         if (m_nDir != m_RepData.m_nDir)
         {
-            ChangeDir(m_RepData.m_nDir, m_fDefRoateSpeed);
+            ChangeDir(m_RepData.m_nDir, m_fDefRotateSpeed);
         }
         m_PosFrame.SetPosition(logicPos.x, fCurY, logicPos.z, fHeight);
         UpdateShadowAngle(logicPos);
@@ -997,7 +997,7 @@ public class NpcRepresent : MonoBehaviour
 
     public void RetsetPos()
     {
-        m_bRetsetPos = true;
+        m_bResetPos = true;
     }
 
     /// <summary>
@@ -1235,8 +1235,8 @@ public class NpcRepresent : MonoBehaviour
             return;
         }
         m_headUi.Talk(szContent);
-        m_nTalkHideTime = Time.realtimeSinceStartup + nDuration;
-        m_nLastTalkTime = Time.realtimeSinceStartup;
+        m_fTalkHideTime = Time.realtimeSinceStartup + nDuration;
+        m_fLastTalkTime = Time.realtimeSinceStartup;
     }
 
     /// <summary>
@@ -1246,12 +1246,12 @@ public class NpcRepresent : MonoBehaviour
     /// </summary>
     public void UpdateTalk()
     {
-        if (m_nTalkHideTime > 0.0f)
+        if (m_fTalkHideTime > 0.0f)
         {
-            if (Time.realtimeSinceStartup > m_nTalkHideTime)
+            if (Time.realtimeSinceStartup > m_fTalkHideTime)
             {
                 m_headUi.HideTalkUi();
-                m_nTalkHideTime = -1.0f;
+                m_fTalkHideTime = -1.0f;
             }
         }
 
@@ -1260,7 +1260,7 @@ public class NpcRepresent : MonoBehaviour
             return;
         }
 
-        float fTimeInterval = Time.realtimeSinceStartup - m_nLastTalkTime;
+        float fTimeInterval = Time.realtimeSinceStartup - m_fLastTalkTime;
         if (fTimeInterval > m_nTalkInterval)
         {
             //离你近, 且随机选择闲聊后, 防止每次相同
@@ -1270,8 +1270,8 @@ public class NpcRepresent : MonoBehaviour
                 // Both sides are squared, so there is no square root.
                 if (fDist < m_nTalkDistance * m_nTalkDistance)
                 {
-                    int index = UnityEngine.Random.Range(0, m_talkList.Count);
-                    TalkContent talkInfo = this.m_talkList[index];
+                    int nIndex = UnityEngine.Random.Range(0, m_talkList.Count);
+                    TalkContent talkInfo = this.m_talkList[nIndex];
 
                     m_headUi.Talk(talkInfo.szContent);
 
@@ -1279,10 +1279,10 @@ public class NpcRepresent : MonoBehaviour
                     {
                         ReprentEvent.OnLogicReptEvent(LogicRepEventDef.logic_rep_npc_do_common, m_nNpcID, talkInfo.nActID, 0, 0);
                     }
-                    m_nTalkHideTime = Time.realtimeSinceStartup + talkInfo.nDuration;
+                    m_fTalkHideTime = Time.realtimeSinceStartup + talkInfo.nDuration;
                 }
             }
-            m_nLastTalkTime = Time.realtimeSinceStartup;
+            m_fLastTalkTime = Time.realtimeSinceStartup;
         }
 
     }
@@ -1786,10 +1786,10 @@ public class NpcRepresent : MonoBehaviour
         if (!bSelected)
             return;
 
-        GameObject tempobj = RepresentMgr.m_targetPeopleCircleGreen;
-        tempobj.transform.parent = gameObject.transform;
-        tempobj.transform.localPosition = new Vector3(0, 0, 0);
-        tempobj.SetActive(true);
+        GameObject goCircle = RepresentMgr.m_targetPeopleCircleGreen;
+        goCircle.transform.parent = gameObject.transform;
+        goCircle.transform.localPosition = new Vector3(0, 0, 0);
+        goCircle.SetActive(true);
     }
 
     //-------------------- 播放npc特效相关
@@ -1900,11 +1900,11 @@ public class NpcRepresent : MonoBehaviour
         }
         if (parentTrans != null)
         {
-            GameObject CurObj = (GameObject)UnityEngine.GameObject.Instantiate((GameObject)obj);
+            GameObject CurObj = UnityEngine.GameObject.Instantiate((GameObject)obj);
             EffectPlay effectPlay = CurObj.GetComponent<EffectPlay>();
             if (effectPlay == null)
             {
-                effectPlay = (EffectPlay)CurObj.AddComponent<EffectPlay>();
+                effectPlay = CurObj.AddComponent<EffectPlay>();
                 effectPlay.InitInfo();
             }
             // Only effects that follow the NPC's rotation take its current scale; locked ones keep
@@ -1971,11 +1971,11 @@ public class NpcRepresent : MonoBehaviour
 
         if (parentTrans2 != null)
         {
-            GameObject CurObj = (GameObject)UnityEngine.GameObject.Instantiate((GameObject)obj);
+            GameObject CurObj = UnityEngine.GameObject.Instantiate((GameObject)obj);
             EffectPlay effectPlay = CurObj.GetComponent<EffectPlay>();
             if (effectPlay == null)
             {
-                effectPlay = (EffectPlay)CurObj.AddComponent<EffectPlay>();
+                effectPlay = CurObj.AddComponent<EffectPlay>();
                 effectPlay.InitInfo();
             }
 
@@ -2394,7 +2394,7 @@ public class NpcRepresent : MonoBehaviour
         }
         object[] LoadParam = (object[])param;
         int nNpcID = (int)LoadParam[0];
-        int resID = (int)LoadParam[1];
+        int nResID = (int)LoadParam[1];
         bool bSingleNpc = (bool)LoadParam[2];
         int nResAttribID = (int)LoadParam[3];
 
@@ -2406,7 +2406,7 @@ public class NpcRepresent : MonoBehaviour
         NpcPart npcPart = npcRepresent.m_NpcFeature.GetLayerPart((int)NpcPartType.def_part_body, (int)NpcPartLayer.def_layer_default);
         // Skips stale loads: the body resource or the single-model mode changed while this load
         // was pending.
-        if (npcPart.m_Res.m_nID != resID || npcRepresent.m_NpcFeature.m_bSingleNpc != bSingleNpc)
+        if (npcPart.m_Res.m_nID != nResID || npcRepresent.m_NpcFeature.m_bSingleNpc != bSingleNpc)
         {
             return;
         }
@@ -2427,19 +2427,19 @@ public class NpcRepresent : MonoBehaviour
         CurObj.transform.localRotation = new Quaternion();
         //获取身体的逻辑高度
         float fMeshHeight = npcPart.GetMeshHeight();
-        string szSlR = RepresentSetting.GetSlotName((int)NpcSlot.slot_body_supper_0);
+        string szHorseSlot = RepresentSetting.GetSlotName((int)NpcSlot.slot_body_supper_0);
         // 如果身体部分有坐骑插槽　则设置为身体绑定目标
         NpcPart horsePart = npcRepresent.m_NpcFeature.GetHorsePart();
-        npcPart.BindGameObjSlot(horsePart.m_GameObject, szSlR);
+        npcPart.BindGameObjSlot(horsePart.m_GameObject, szHorseSlot);
         //计算逻辑的模型高度
-        GameObject temObj = null;
+        GameObject goSplitSlot = null;
         // Uses the first split slot found, in id order, as the root that model effects track in
         // height.
         for (int i = (int)NpcSlot.slot_body_split_0; i <= (int)NpcSlot.slot_body_split_1; i++)
         {
             string szSlot = RepresentSetting.GetSlotName(i);
-            temObj = npcPart.GetSlot(szSlot);
-            if (temObj != null)
+            goSplitSlot = npcPart.GetSlot(szSlot);
+            if (goSplitSlot != null)
             {
                 break;
             }
@@ -2454,9 +2454,9 @@ public class NpcRepresent : MonoBehaviour
         {
             npcRepresent.m_fMinModeEffectY = fMeshHeight * 0.68f;
         }
-        if (temObj)
+        if (goSplitSlot)
         {
-            npcRepresent.m_BodyRootTrans = temObj.transform;
+            npcRepresent.m_BodyRootTrans = goSplitSlot.transform;
         }
         else
         {
@@ -2736,46 +2736,46 @@ public class NpcRepresent : MonoBehaviour
     //------------------ Npc模型的显隐是否正式设置
     public void SetNpcRepVisible(bool bShowVisible)
     {
-        bool bFlag = bShowVisible;
+        bool bVisible = bShowVisible;
         int nBlood = m_byCurBloodType;
         if (!m_bValidFeatureRes && (nBlood != (int)bloodType.mozart) && !RepresentMgr.m_bUpdateLoadResPath)
         {
             //不是魔王的同时也保证特性是有效的
-            bFlag = false;
+            bVisible = false;
         }
 
         if (RepresentMgr.IsShowRepNpc(m_nNpcID))
         {
-            bFlag = true;
+            bVisible = true;
         }
 
         // The counter goes up on every visible request, even when the state does not change.
         // ClearRep decrements it for activity kinds and clamps at 0.
-        if (bFlag)
+        if (bVisible)
         {
             RepresentMgr.m_nUpdateShowNpcCount++;
         }
 
-        if (m_bNpcRepresent == bFlag)
+        if (m_bNpcRepresent == bVisible)
         {
             return;
         }
         // m_bNpcRepresent is set to true for a moment so SetFeatureVisible, which returns early
         // while it is false, still applies the new state. The real value is stored at the end.
         m_bNpcRepresent = true;
-        SetFeatureVisible(bFlag);
+        SetFeatureVisible(bVisible);
 
         // When clearing is on, hiding also stops loading. Type 1 frees all parts right away and
         // asks for them again when shown. Otherwise the request is only sent if no feature is
         // present or a body change was postponed.
         if (RepresentMgr.m_bShowNpcClearRes)
         {
-            m_bRepLoadRes = bFlag;
+            m_bRepLoadRes = bVisible;
 
             if (RepresentMgr.m_nShowNpcClearType == 1)
             {
                 //旧处理
-                if (!bFlag)
+                if (!bVisible)
                 {
                     // 释放Npc的所有部件
                     m_NpcFeature.ClearAllPart(!m_bIsPlayer);
@@ -2801,11 +2801,11 @@ public class NpcRepresent : MonoBehaviour
         }
 
         // 设定Npc的表现根节点（如特效）
-        m_EffectRoot.gameObject.SetActive(bFlag);
-        m_ModeEffectRoot.gameObject.SetActive(bFlag);
+        m_EffectRoot.gameObject.SetActive(bVisible);
+        m_ModeEffectRoot.gameObject.SetActive(bVisible);
 
-        m_bNpcRepresent = bFlag;
-        if (bFlag)
+        m_bNpcRepresent = bVisible;
+        if (bVisible)
         {
             ResetRepData();
         }
@@ -3120,7 +3120,7 @@ public class NpcRepresent : MonoBehaviour
         {
             return false;
         }
-        Vector3 wordPos = Vector3.zero;
+        Vector3 veEffectPos = Vector3.zero;
         Transform parent = m_Transform;
         if (PlayEffectInfo.m_EffectPlay != null)
         {
@@ -3136,12 +3136,12 @@ public class NpcRepresent : MonoBehaviour
         }
         // The point is taken relative to the transform the effect hangs on (an unbound effect has
         // none, so its local position is the world point).
-        wordPos = SceneMgr.LogicPos2MapPos(fX, fY, false);
+        veEffectPos = SceneMgr.LogicPos2MapPos(fX, fY, false);
         if (parent != null)
         {
-            wordPos = parent.InverseTransformPoint(wordPos);
+            veEffectPos = parent.InverseTransformPoint(veEffectPos);
         }
-        return SetEffectPosition(nEffectResId, wordPos.x, 0, wordPos.z);
+        return SetEffectPosition(nEffectResId, veEffectPos.x, 0, veEffectPos.z);
     }
     ////获取配置的特效位置
     public Vector3 GetEffectPosition(int nEffectResId)
