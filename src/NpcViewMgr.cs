@@ -23,7 +23,7 @@ public class NpcViewMgr
     static public void Init()
     {
         GameObject CameraObj = new GameObject();
-        Camera ViewCamera = CameraMgr.GetUiCamera();
+        Camera uiCamera = CameraMgr.GetUiCamera();
         m_ViewCamera = CameraObj.AddComponent<Camera>();        
         // Only objects on the "UiModel" layer are drawn, so preview nodes and their loaded parts
         // must be moved to that layer.
@@ -32,7 +32,7 @@ public class NpcViewMgr
         // Transparent clear colour lets the texture show only the model over the window behind it.
         m_ViewCamera.backgroundColor = new Color(0f, 0f, 0f, 0f);
         // Depth is copied from the UI camera once here and does not follow later changes to it.
-        m_ViewCamera.depth = ViewCamera.depth;        
+        m_ViewCamera.depth = uiCamera.depth;        
 
         Quaternion rotation = new Quaternion();        
         rotation.eulerAngles = new Vector3(-1.2f, 0, 0);
@@ -228,8 +228,7 @@ public class NpcViewMgr
             return;
         }
 
-        GameObject go = (GameObject)obj;
-        GameObject effect = (GameObject)GameObject.Instantiate(go);
+        GameObject effect = GameObject.Instantiate((GameObject)obj);
 
         Vector3 orgSize = effect.transform.localScale;
         effect.transform.localScale *= node.m_fScale;
@@ -290,8 +289,7 @@ public class NpcViewMgr
             return;
         }
 
-        GameObject go = (GameObject)obj;
-        GameObject effect = (GameObject)GameObject.Instantiate(go);
+        GameObject effect = GameObject.Instantiate((GameObject)obj);
 
         EffectPlay play = effect.GetComponent<EffectPlay>();
         if (play == null)
@@ -382,8 +380,8 @@ public class NpcViewMgr
         }
 
         // An unknown effect id gives no path and only logs.
-        string ResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
-        if (ResPath == null)
+        string szResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
+        if (szResPath == null)
         {
             Debug.LogError("No Effect Res" + nEffecResID);
             return;
@@ -391,7 +389,7 @@ public class NpcViewMgr
 
 
         ResourceLoader.OnFinishEventHandler handler = LoadEffectFinish;
-        ResourceLoader.LoadResourceAsync(ResPath, handler, new System.Object[] { nFeatureId, nEffecResID, nLoop, szUiName, szObjectName });
+        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffecResID, nLoop, szUiName, szObjectName });
     }
 
     static public void PlayNpcEffectBullect(int nFeatureId, int nEffecResID, float fBulletTime = 0, float x1 = 0, float y1 = 0, float z1 = 0, float x2 = 0, float y2 = 0, float z2 = 0)
@@ -402,15 +400,15 @@ public class NpcViewMgr
             return;
         }
 
-        string ResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
-        if (ResPath == null)
+        string szResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
+        if (szResPath == null)
         {
             UnityEngine.Debug.LogError("No Effect Res" + nEffecResID);
             return;
         }
 
         ResourceLoader.OnFinishEventHandler handler = LoadEffectFinishBullect;
-        ResourceLoader.LoadResourceAsync(ResPath, handler, new System.Object[] { nFeatureId, nEffecResID, fBulletTime, x1, y1, z1, x2, y2, z2 });
+        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffecResID, fBulletTime, x1, y1, z1, x2, y2, z2 });
     }
 
     /// <summary>
@@ -472,14 +470,14 @@ public class NpcViewMgr
         }
     }
 
-    static public void ScaleModel(int nId, float fSacle)
+    static public void ScaleModel(int nId, float fScale)
     {
         FeatureNode node = GetFeatureNode(nId);
         if (node == null)
         {
             return;
         }
-        node.m_GameObject.transform.localScale = new Vector3(fSacle, fSacle, fSacle);
+        node.m_GameObject.transform.localScale = new Vector3(fScale, fScale, fScale);
     }
 
     /// <summary>
@@ -519,8 +517,8 @@ public class NpcViewMgr
     public static void PlayAnimationFaild(int nNodeID, string stAni)
     {
         // Retries on body part 0 and horse part 3, since either may own the main animation.
-        LoadPartAniClip(nNodeID, 0, stAni, true);
-        LoadPartAniClip(nNodeID, 3, stAni, true);
+        LoadPartAniClip(nNodeID, (int)NpcPartType.def_part_body, stAni, true);
+        LoadPartAniClip(nNodeID, (int)NpcPartType.def_part_horse, stAni, true);
     }
 
     /// <summary>
@@ -535,7 +533,7 @@ public class NpcViewMgr
             return;
         }
 
-        NpcPart bodyPart = node.m_NpcFeature.GetLayerPart(nPart, 0);
+        NpcPart bodyPart = node.m_NpcFeature.GetLayerPart(nPart, (int)NpcPartLayer.def_layer_default);
         if (bodyPart.m_Animation == null || bodyPart.m_Res == null)
         {
             return;
@@ -582,14 +580,14 @@ public class NpcViewMgr
         string stModelFile = (string)Params[2];
         string stAniName = (string)Params[3];
         int nPart = (int)Params[4];
-        bool bReatAni = (bool)Params[5];
+        bool bResetAni = (bool)Params[5];
         FeatureNode node = GetFeatureNode(nNodeID);
         if (node == null)
         {
             return;
         }
 
-        NpcPart np = node.m_NpcFeature.GetLayerPart(nPart, 0);
+        NpcPart np = node.m_NpcFeature.GetLayerPart(nPart, (int)NpcPartLayer.def_layer_default);
         if (np == null)
         {
             return;
@@ -621,7 +619,7 @@ public class NpcViewMgr
         np.m_Animation.AddClip(ac, stAniName);
         // Restarts playback only if this clip is still the current animation, so a late load does
         // not override a newer request.
-        if (bReatAni && stAniName == node.m_NpcFeature.m_strCurAni)
+        if (bResetAni && stAniName == node.m_NpcFeature.m_strCurAni)
         {
             node.m_NpcFeature.ResetPlayMainAnimation();
         }
@@ -662,17 +660,17 @@ public class NpcViewMgr
         {
             return;
         }
-        GameObject go = (GameObject)GameObject.Instantiate((GameObject)obj);
+        GameObject go = GameObject.Instantiate((GameObject)obj);
         string stSlot = string.Empty;
         NpcPart rBodyPart = node.m_NpcFeature.GetBodyPart();
         // Part 2 binds to slot name 3; for part 1 the index flips, as in NpcRepresent: the first
         // file binds to slot name 2 and is stored as the extra object, the second binds to slot
         // name 1 and becomes the main object. Other parts use an empty slot name.
-        if (nPart == 2)
+        if (nPart == (int)NpcPartType.def_part_weapon)
         {
             stSlot = RepresentSetting.GetSlotName(3);
         }
-        else if (nPart == 1)
+        else if (nPart == (int)NpcPartType.def_part_barb)
         {
             if (nSlot == 1)
             {
@@ -731,7 +729,7 @@ public class NpcViewMgr
             return;
         }
 
-        NpcPart np = node.m_NpcFeature.GetLayerPart(0,0);
+        NpcPart np = node.m_NpcFeature.GetLayerPart((int)NpcPartType.def_part_body, (int)NpcPartLayer.def_layer_default);
         if (np.m_Res.m_nID != nResID || node.m_NpcFeature.m_bSingleNpc != bSingleNpc)
         {
             return;
@@ -740,14 +738,14 @@ public class NpcViewMgr
         // body loads.
         node.m_NpcFeature.UnbindPartFromBody(node.m_GameObject);
         np.ClearObj(false);
-        GameObject go = (GameObject)GameObject.Instantiate((GameObject)obj);
+        GameObject go = GameObject.Instantiate((GameObject)obj);
         np.Init(go, false);
         np.ChangeResAttrib(nModelAttrib, false);
         go.transform.localScale *= node.m_fScale;
         go.transform.parent = node.m_GameObject.transform;
         go.transform.localPosition = new Vector3();
         go.transform.localRotation = new Quaternion();
-        string stSlot = RepresentSetting.GetSlotName(152);
+        string stSlot = RepresentSetting.GetSlotName((int)NpcSlot.slot_body_supper_0);
         string stAni = "st";
         NpcPart rHorsePart = node.m_NpcFeature.GetHorsePart();
         // The body binds to the horse's slot 152 when a horse is present; "hst" is the riding idle
@@ -770,7 +768,7 @@ public class NpcViewMgr
         RepresentMgr.ChangeWeaponState(go, node.nWeaponState);
 
         // Tells the UI the body is ready; the same event fires when the body is already loaded.
-        EventAgent.UiNotify(56, nNodeID);
+        EventAgent.UiNotify((int)EventRepID.rep_feature_finish, nNodeID);
     }
 
     /// <summary>
@@ -780,7 +778,7 @@ public class NpcViewMgr
     static public void ChangePartBody(int nNodeId, int nResID, bool bSingleNpc = false)
     {
         FeatureNode node = GetFeatureNode(nNodeId);
-        NpcPart bodyPart = node.m_NpcFeature.GetLayerPart(0, 0);
+        NpcPart bodyPart = node.m_NpcFeature.GetLayerPart((int)NpcPartType.def_part_body, (int)NpcPartLayer.def_layer_default);
         if (node.m_NpcFeature.m_bSingleNpc == bSingleNpc && bodyPart.m_Res.m_nID == nResID)
         {
             string stAni = "st";
@@ -793,7 +791,7 @@ public class NpcViewMgr
             {
                 PlayAnimationFaild(nNodeId, stAni);
             }
-            EventAgent.UiNotify(56, nNodeId);
+            EventAgent.UiNotify((int)EventRepID.rep_feature_finish, nNodeId);
             return;
         }
         if (nResID == 0)
@@ -819,7 +817,7 @@ public class NpcViewMgr
         }
         else
         {
-            pr = RepresentSetting.GetPartRes(0, nResID, 0);
+            pr = RepresentSetting.GetPartRes((int)NpcPartType.def_part_body, nResID, (int)NpcPartLayer.def_layer_default);
             nResAttrib = pr != null ? pr.m_ResAttribID : 0;
         }
         if (pr == null)
@@ -864,7 +862,7 @@ public class NpcViewMgr
 
         node.m_NpcFeature.UnbindPartFromHorse(node.m_GameObject);
         np.ClearObj(false);
-        GameObject go = (GameObject)GameObject.Instantiate((GameObject)obj);
+        GameObject go = GameObject.Instantiate((GameObject)obj);
         np.Init(go, true);
         np.ChangeResAttrib(nModelAttrib, false);
         go.transform.localScale *= node.m_fScale;
@@ -907,7 +905,7 @@ public class NpcViewMgr
             }
             return;
         }
-        NpcPartRes pr = RepresentSetting.GetPartRes(3, nResID, 0);
+        NpcPartRes pr = RepresentSetting.GetPartRes((int)NpcPartType.def_part_horse, nResID, (int)NpcPartLayer.def_layer_default);
         if (pr == null)
         {
             return;
@@ -927,7 +925,7 @@ public class NpcViewMgr
             return;
         }
         // Body (0) and horse (3) have their own methods and are rejected here.
-        if (nPartID == 0 || nPartID == 3)
+        if (nPartID == (int)NpcPartType.def_part_body || nPartID == (int)NpcPartType.def_part_horse)
         {
             Debug.LogError("ChangeNpcPart " + nPartID + " , ResId" + nResID);
             return;
@@ -962,13 +960,13 @@ public class NpcViewMgr
         if (pr.m_ResFile != string.Empty && pr.m_ResFile != null)
         {
             ResourceLoader.OnFinishEventHandler handler = LoadNpcPartFinish;
-            ResourceLoader.LoadResourceAsync(pr.m_ResFile, handler, new System.Object[] { nNodeId, nPartID, nResID, 1, nLayer, pr.m_ResAttribID });
+            ResourceLoader.LoadResourceAsync(pr.m_ResFile, handler, new System.Object[] { nNodeId, nPartID, nResID, (int)enumPartChangeType.change_type_part_obj_one, nLayer, pr.m_ResAttribID });
         }
 
         if (pr.m_ResFile2 != string.Empty && pr.m_ResFile2 != null)
         {
             ResourceLoader.OnFinishEventHandler handler = LoadNpcPartFinish;
-            ResourceLoader.LoadResourceAsync(pr.m_ResFile2, handler, new System.Object[] { nNodeId, nPartID, nResID, 2, nLayer, pr.m_ResAttribID2 });
+            ResourceLoader.LoadResourceAsync(pr.m_ResFile2, handler, new System.Object[] { nNodeId, nPartID, nResID, (int)enumPartChangeType.change_type_part_obj_two, nLayer, pr.m_ResAttribID2 });
         }
     }
 
@@ -981,7 +979,7 @@ public class NpcViewMgr
         FeatureNode node = GetFeatureNode(nNodeId);
         if (bAltValue == false)
         {
-            node.m_GameObject.transform.localRotation = Quaternion.Euler(0f, (float)nAngle, 0f);
+            node.m_GameObject.transform.localRotation = Quaternion.Euler(0f, nAngle, 0f);
         }
         else
         {
