@@ -167,8 +167,8 @@ public class NpcResAttrib
             // Each axis is clamped to at least 0.001, so a zero or negative entry cannot flatten
             // or mirror the model. For example, "0|2" gives (0.001, 2, 1), because the missing
             // third value defaults to 1.
-            float[] arryRed = AnalysisFloatArry(szScale);
-            m_SizeScale = new Vector3(Mathf.Max(0.001f, arryRed[0]), Mathf.Max(0.001f, arryRed[1]), Mathf.Max(0.001f, arryRed[2]));
+            float[] arrScale = AnalysisFloatArry(szScale);
+            m_SizeScale = new Vector3(Mathf.Max(0.001f, arrScale[0]), Mathf.Max(0.001f, arrScale[1]), Mathf.Max(0.001f, arrScale[2]));
         }
         // At most nine slots, SlotName1 to SlotName9, are read.
         for (int i=1;i<10;i++)
@@ -233,28 +233,28 @@ public class NpcResAttrib
     // 颜色
     public float[] AnalysisFloatArry(string szFloat)
     {
-        string[] arrInt = szFloat.Split('|');
-        float[] arrScale = new float[4];
-        int nLength = arrInt.Length;
-        for (int i = 0; i < arrScale.Length; i++)
+        string[] arrValue = szFloat.Split('|');
+        float[] arrFloat = new float[4];
+        int nLength = arrValue.Length;
+        for (int i = 0; i < arrFloat.Length; i++)
         {
             if (nLength > i)
             {
-                arrScale[i] = float.Parse(arrInt[i]);
+                arrFloat[i] = float.Parse(arrValue[i]);
             }
             else
             {
-                arrScale[i] = 1;
+                arrFloat[i] = 1;
             }
         }
-        return arrScale;
+        return arrFloat;
     }
 }
 /**************Start npc资源模板*****************/
 //全局表现配置
 public static class RepresentSetting
 {
-    private static Dictionary<int, NpcResTemplate> m_NpcALLRes;
+    private static Dictionary<int, NpcResTemplate> m_NpcAllRes;
     public static Dictionary<int, ActionInfo> m_DicAction;//动作
     public static Dictionary<int, OtherActionInfo> m_DicBQAction;//表情动作
     private static Dictionary<int, EffectResInfo> m_DicEffectRes;
@@ -299,9 +299,9 @@ public static class RepresentSetting
     //获取预加载动作集合
     public static HashSet<string> GetPreLoadNpcAni(int nPreType)
     {
-        HashSet<string> v = null;
-        m_DicPreLoadAni.TryGetValue(nPreType, out v);
-        return v;
+        HashSet<string> aniSet = null;
+        m_DicPreLoadAni.TryGetValue(nPreType, out aniSet);
+        return aniSet;
     }
     //动作预加载表
     private static void LoadPreLoadNpcAni()
@@ -316,18 +316,18 @@ public static class RepresentSetting
         // Row 1 is not read as data. Every table loop in this class starts at row 2.
         for (int i = 2; i <= nRow; ++i)
         {
-            int type;
-            tabFile.GetInteger(i, "PreType", out type);
-            HashSet<string> v = null;
-            if (!m_DicPreLoadAni.TryGetValue(type, out v))
+            int nPreType;
+            tabFile.GetInteger(i, "PreType", out nPreType);
+            HashSet<string> aniSet = null;
+            if (!m_DicPreLoadAni.TryGetValue(nPreType, out aniSet))
             {
-                v = new HashSet<string>();
-                m_DicPreLoadAni[type] = v;
+                aniSet = new HashSet<string>();
+                m_DicPreLoadAni[nPreType] = aniSet;
             }
-            string ani = tabFile.GetCell(i, "AniName");
-            if (!v.Contains(ani))
+            string szAni = tabFile.GetCell(i, "AniName");
+            if (!aniSet.Contains(szAni))
             {
-                v.Add(ani);
+                aniSet.Add(szAni);
             }
         }
     }
@@ -405,7 +405,7 @@ public static class RepresentSetting
     public static NpcResTemplate GetNpcRes(int nResId)
     {
         NpcResTemplate Cur = null;
-        m_NpcALLRes.TryGetValue(nResId, out Cur);
+        m_NpcAllRes.TryGetValue(nResId, out Cur);
         return Cur;
     }
 
@@ -442,7 +442,7 @@ public static class RepresentSetting
     // 加载模版数值
     private static void LoadNpcRes()
     {
-        m_NpcALLRes = new Dictionary<int, NpcResTemplate>();
+        m_NpcAllRes = new Dictionary<int, NpcResTemplate>();
         TabFile TbFile = new TabFile();
         //Npc资源
         if (!TbFile.LoadFile("Setting/Npc/Res/NpcRes.tab"))
@@ -455,7 +455,7 @@ public static class RepresentSetting
             int nNpcResId;
             TbFile.GetInteger(i, "NpcResId", out nNpcResId);
             NpcResTemplate npcRes = new NpcResTemplate(TbFile, i);
-            m_NpcALLRes[nNpcResId] = npcRes;
+            m_NpcAllRes[nNpcResId] = npcRes;
         }
         // Ride and expression rows extend templates already loaded above, so they must run after
         // the main loop. Type 1 selects ride info and type 2 selects expression info.
@@ -626,10 +626,10 @@ public static class RepresentSetting
         m_NpcRepSet.m_arrCampColor = new int[10];
         for (int i = 0; i < m_NpcRepSet.m_arrCampColor.Length; i++)
         {
-            int info;
+            int nColorID;
             string szKey = "Camp" + i.ToString();
-            iniFile.GetInteger("CampColor", szKey, 0, out info);
-            m_NpcRepSet.m_arrCampColor[i] = info;
+            iniFile.GetInteger("CampColor", szKey, 0, out nColorID);
+            m_NpcRepSet.m_arrCampColor[i] = nColorID;
         }
         // Six series sprites, keys "0" to "5" in the Series section. GetSeriesSprite uses the same
         // bound.
@@ -648,9 +648,8 @@ public static class RepresentSetting
         {
             return new Color(1, 1, 1, 1);
         }
-        int szColor = m_NpcRepSet.m_arrCampColor[nCamp];
-        Color CurColor = GetColorSet(szColor);
-        return CurColor;
+        int nColorID = m_NpcRepSet.m_arrCampColor[nCamp];
+        return GetColorSet(nColorID);
     }
     public static string GetSeriesSprite(int nSeries)
     {
@@ -680,8 +679,7 @@ public static class RepresentSetting
     {
         // Falls back to "Geometry" when the shader has no Queue tag.
         string szQueue = Mat.GetTag("Queue", true, "Geometry");
-        int nSortQueue = GetRenderQueueTag(szQueue);
-        return nSortQueue;
+        return GetRenderQueueTag(szQueue);
     }
     // 解析渲染顺序标签
     public static int GetRenderQueueTag(string szName)
@@ -857,9 +855,9 @@ public static class RepresentSetting
         int nRowCount = PartSlot.nRowCount;
         for (int i = 2; i <= nRowCount; ++i)
         {
-            int nSlotid;
-            PartSlot.GetInteger(i, "SlotId", 0, out nSlotid);
-            m_DicPartSlot[nSlotid] = PartSlot.GetCell(i, "SlotName");
+            int nSlotId;
+            PartSlot.GetInteger(i, "SlotId", 0, out nSlotId);
+            m_DicPartSlot[nSlotId] = PartSlot.GetCell(i, "SlotName");
         }
     }
     //获取槽口名字
