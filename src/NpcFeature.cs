@@ -20,11 +20,11 @@ public class NpcFeature
 	public NpcFeature()
 	{
         m_NpcPart = new NpcPart[LAYER_COUNT, PART_COUNT];
-		for (int npc_layer_id = 0; npc_layer_id < LAYER_COUNT; npc_layer_id++)
+		for (int nLayer = 0; nLayer < LAYER_COUNT; nLayer++)
 		{
-			for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+			for (int nPart = 0; nPart < PART_COUNT; nPart++)
 			{
-				m_NpcPart[npc_layer_id, npc_part_id] = new NpcPart(this);
+				m_NpcPart[nLayer, nPart] = new NpcPart(this);
 			}
 		}
         m_bSingleNpc = true;
@@ -49,17 +49,17 @@ public class NpcFeature
 
 	public void UnbindPartFromBody(GameObject GameObj)
 	{
-		for (int npc_layer_id = 0; npc_layer_id < LAYER_COUNT; npc_layer_id++)
+		for (int nLayer = 0; nLayer < LAYER_COUNT; nLayer++)
 		{
 			// Part 0, the body, and the horse are skipped. The head and weapon are moved off the
 			// body before it is replaced, so destroying the body does not take them with it.
-			for (int npc_part_id = 1; npc_part_id < PART_COUNT; npc_part_id++)
+			for (int nPart = 1; nPart < PART_COUNT; nPart++)
 			{
-                if (npc_part_id == PART_HORSE)
+                if (nPart == PART_HORSE)
 				{
 					continue;
 				}
-                NpcPart CurPart = GetLayerPart(npc_part_id, npc_layer_id);
+                NpcPart CurPart = GetLayerPart(nPart, nLayer);
 				if (CurPart == null)
 				{
 					continue;
@@ -83,15 +83,15 @@ public class NpcFeature
             return;
         }
 
-        for (int npc_layer_id = 0; npc_layer_id < LAYER_COUNT; npc_layer_id++)
+        for (int nLayer = 0; nLayer < LAYER_COUNT; nLayer++)
         {
-            for (int npc_part_id = 1; npc_part_id < PART_COUNT; npc_part_id++)
+            for (int nPart = 1; nPart < PART_COUNT; nPart++)
             {
-                if (npc_part_id == PART_HORSE)
+                if (nPart == PART_HORSE)
                 {
                     continue;
                 }
-                NpcPart CurPart = GetLayerPart(npc_part_id, npc_layer_id);
+                NpcPart CurPart = GetLayerPart(nPart, nLayer);
                 if (CurPart == null)
                 {
                     continue;
@@ -119,8 +119,8 @@ public class NpcFeature
 	}
     public void ResetBindPartFromHorse()
     {
-        GameObject BodyGameObj = GetHorseGameObj();
-        if (BodyGameObj == null)
+        GameObject HorseGameObj = GetHorseGameObj();
+        if (HorseGameObj == null)
         {
             return;
         }
@@ -128,15 +128,14 @@ public class NpcFeature
         NpcPart BodyPart = GetBodyPart();
         if (BodyPart != null)
         {
-            BodyPart.BindGameObjSlot(BodyGameObj, BodyPart.m_szSlot);
+            BodyPart.BindGameObjSlot(HorseGameObj, BodyPart.m_szSlot);
 
             SetVisible(m_bVisible);
         }
     }
 	public bool	ResetPlayMainAnimation()
 	{
-		bool bRet= PlayMainAnimation(m_strCurAni , m_fCurCrossFade , m_wrCurWrapMode , m_fCurSpeed);
-		return bRet;
+		return PlayMainAnimation(m_strCurAni , m_fCurCrossFade , m_wrCurWrapMode , m_fCurSpeed);
 	}
 	public bool PlayMainAnimation(String stAni , float fCrossFade = 0.1f , WrapMode wrapMode = WrapMode.Loop , float fSpeed = 1.0f)
 	{
@@ -261,14 +260,14 @@ public class NpcFeature
 
 	public GameObject GetHorseGameObj()
 	{
-		NpcPart hRidePart = GetHorsePart();
-		return hRidePart.m_GameObject;
+		NpcPart HorsePart = GetHorsePart();
+		return HorsePart.m_GameObject;
 	}
 
 	public bool IsRide()
 	{
-		NpcPart hRidePart = GetHorsePart();
-		return (hRidePart.m_GameObject != null);
+		NpcPart HorsePart = GetHorsePart();
+		return (HorsePart.m_GameObject != null);
 	}
 
 	public NpcPart GetBodyPart()
@@ -282,11 +281,11 @@ public class NpcFeature
 
 	public void ClearAllPart(bool bRecycle = false)
 	{
-		for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+		for (int nPart = 0; nPart < PART_COUNT; nPart++)
 		{
-			for (int npc_layer_id = 0; npc_layer_id < LAYER_COUNT; npc_layer_id++)
+			for (int nLayer = 0; nLayer < LAYER_COUNT; nLayer++)
 			{
-				NpcPart CurPart = GetLayerPart(npc_part_id, npc_layer_id);
+				NpcPart CurPart = GetLayerPart(nPart, nLayer);
 				if (CurPart == null)
 				{
 					continue;
@@ -299,9 +298,9 @@ public class NpcFeature
 	public void SetAllPartColor(Color NewColor)
 	{
         // Only the body layer is tinted, so the second layer keeps its colour.
-        for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+        for (int nPart = 0; nPart < PART_COUNT; nPart++)
 		{
-			NpcPart CurPart = GetLayerPart(npc_part_id, LAYER_BODY);
+			NpcPart CurPart = GetLayerPart(nPart, LAYER_BODY);
 			if (CurPart == null)
 			{
 				continue;
@@ -313,9 +312,9 @@ public class NpcFeature
 
     public void OpenRealShadow(bool bRealShadow)
     {
-        for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+        for (int nPart = 0; nPart < PART_COUNT; nPart++)
         {
-            NpcPart CurPart = GetLayerPart(npc_part_id, LAYER_BODY);
+            NpcPart CurPart = GetLayerPart(nPart, LAYER_BODY);
             if (CurPart == null)
             {
                 continue;
@@ -327,9 +326,9 @@ public class NpcFeature
 
 	public void SetAllPartBright(float fBright)
 	{
-		for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+		for (int nPart = 0; nPart < PART_COUNT; nPart++)
 		{
-            NpcPart CurPart = GetLayerPart(npc_part_id, LAYER_BODY);
+            NpcPart CurPart = GetLayerPart(nPart, LAYER_BODY);
 			if (CurPart == null)
 			{
 				continue;
@@ -341,9 +340,9 @@ public class NpcFeature
 
 	public void SetAllPartAlpha(float fAlpha)
 	{
-		for (int npc_part_id = 0; npc_part_id < PART_COUNT; npc_part_id++)
+		for (int nPart = 0; nPart < PART_COUNT; nPart++)
 		{
-            NpcPart CurPart = GetLayerPart(npc_part_id, LAYER_BODY);
+            NpcPart CurPart = GetLayerPart(nPart, LAYER_BODY);
 			if (CurPart == null)
 			{
 				continue;
