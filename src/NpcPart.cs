@@ -230,9 +230,9 @@ public class NpcPart
             return;
         }
         
-        int NRendersNum  = ArryRenders.Length;
+        int nRenderCount  = ArryRenders.Length;
 
-        for (int i = 0; i < NRendersNum; i++)
+        for (int i = 0; i < nRenderCount; i++)
         {
             Renderer CurRender	   = ArryRenders[i];
             if (CurRender == null)
@@ -336,10 +336,10 @@ public class NpcPart
             return 0.0f;
         }
 
-        int NRendersNum = m_Renders.Length;
+        int nRenderCount = m_Renders.Length;
 
         float fRet = -1.0f;
-        for (int i = 0; i < NRendersNum; i++)
+        for (int i = 0; i < nRenderCount; i++)
         {
             SkinnedMeshRenderer CurRender = m_Renders[i] as SkinnedMeshRenderer;
             if (CurRender == null)
@@ -347,12 +347,12 @@ public class NpcPart
                 continue;
             }
             // The x extent of localBounds is scaled by the y scale. The tallest skinned mesh wins.
-            float fCurHeigth = Mathf.Abs(CurRender.localBounds.size.x * m_GameObject.transform.localScale.y);
-            if (fRet > fCurHeigth)
+            float fCurHeight = Mathf.Abs(CurRender.localBounds.size.x * m_GameObject.transform.localScale.y);
+            if (fRet > fCurHeight)
             {
                 continue;
             }
-            fRet = fCurHeigth;
+            fRet = fCurHeight;
         }
 
         // When there are no skinned meshes, or the size is zero, the height falls back to 1.7.
@@ -369,8 +369,8 @@ public class NpcPart
     {
         if (m_Renders != null && bMain)
         {
-            int NRendersNum = m_Renders.Length;
-            for (int i = 0; i < NRendersNum; i++)
+            int nRenderCount = m_Renders.Length;
+            for (int i = 0; i < nRenderCount; i++)
             {
                 if (m_Renders[i] == null)
                 {
@@ -383,8 +383,8 @@ public class NpcPart
         }
         if (m_RendersExt != null && bExt)
         {
-            int NRendersNumExt = m_RendersExt.Length;
-            for (int i = 0; i < NRendersNumExt; i++)
+            int nRenderCountExt = m_RendersExt.Length;
+            for (int i = 0; i < nRenderCountExt; i++)
             {
                 if (m_RendersExt[i] == null)
                 {
@@ -532,18 +532,18 @@ public class NpcPart
 
 		if(m_Renders != null)
 		{
-		    int NRendersNum = m_Renders.Length;
-		    bool bChang	    = false;
+		    int nRenderCount = m_Renders.Length;
+		    bool bChanged	    = false;
 		
-			for (int nRender = 0; nRender < NRendersNum; nRender++)
+			for (int nRender = 0; nRender < nRenderCount; nRender++)
 			{
                 if ((m_Renders[nRender] == null || m_Renders[nRender].materials == null || m_Renders[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
 
-		        int NMaterialsNum	= m_Renders[nRender].materials.Length;
-		    	for (int n = 0; n < NMaterialsNum; n++)
+		        int nMaterialCount	= m_Renders[nRender].materials.Length;
+		    	for (int n = 0; n < nMaterialCount; n++)
 		    	{
                     Material CurMaterial = m_Renders[nRender].materials[n];
                     if (CurMaterial == null || CurMaterial.HasProperty("_Color") == false)
@@ -562,13 +562,13 @@ public class NpcPart
 			        OldColor.g	= Ratio.g * NewColor.g;
 			        OldColor.b	= Ratio.b * NewColor.b;
                     CurMaterial.SetColor("_Color", OldColor);
-			        bChang		= true;
+			        bChanged		= true;
                 }
 			}
 
 			// m_LastColor only advances when at least one material took the tint, so a part
 			// without any _Color material keeps dividing by the old value.
-			if(bChang == true)
+			if(bChanged == true)
 			{
 				m_LastColor = NewColor;
 			}
@@ -576,18 +576,18 @@ public class NpcPart
 
 		if(m_RendersExt != null)
 		{
-		    int NRendersNumExt = m_RendersExt.Length;
-		    bool bChang		   = false;
+		    int nRenderCountExt = m_RendersExt.Length;
+		    bool bChanged		   = false;
 	
-		    for (int nRender = 0; nRender < NRendersNumExt; nRender++)
+		    for (int nRender = 0; nRender < nRenderCountExt; nRender++)
 		    {
                 if ((m_RendersExt[nRender] == null || m_RendersExt[nRender].materials == null || m_RendersExt[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
-                int NMaterialsNumExt = m_RendersExt[nRender].materials.Length;
+                int nMaterialCountExt = m_RendersExt[nRender].materials.Length;
 
-		    	for (int n = 0 ; n < NMaterialsNumExt ; n++)
+		    	for (int n = 0 ; n < nMaterialCountExt ; n++)
 		    	{
 			        Material CurMaterial = m_RendersExt[nRender].materials[n];
                     if (CurMaterial == null || CurMaterial.HasProperty("_Color") == false)
@@ -603,11 +603,11 @@ public class NpcPart
                     OldColor.b	= Ratio.b * NewColor.b;
 			        CurMaterial.SetColor("_Color" , OldColor);
 
-			        bChang		= true;
+			        bChanged		= true;
 		    	}
 		    }
 
-            if (bChang == true)
+            if (bChanged == true)
             {
                 m_LastColorExt = NewColor;
             }
@@ -619,18 +619,18 @@ public class NpcPart
 	{
 		if(m_Renders != null)
 		{
-		    int NRendersNum = m_Renders.Length;
-		    bool bChang	    = false;
+		    int nRenderCount = m_Renders.Length;
+		    bool bChanged	    = false;
 
-            for (int nRender = 0; nRender < NRendersNum; nRender++)
+            for (int nRender = 0; nRender < nRenderCount; nRender++)
             {
                 if ((m_Renders[nRender] == null || m_Renders[nRender].materials == null || m_Renders[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
 
-                int NMaterialsNum = m_Renders[nRender].materials.Length;
-                for (int n = 0; n < NMaterialsNum; n++)
+                int nMaterialCount = m_Renders[nRender].materials.Length;
+                for (int n = 0; n < nMaterialCount; n++)
 			    	{
                     if (m_Renders[nRender].materials[n] == null || m_Renders[nRender].materials[n].HasProperty("_Bright") == false)
                     {
@@ -643,11 +643,11 @@ public class NpcPart
 			        fOldBright		-= m_fBright;
 			        fOldBright		+= fBright;
                     m_Renders[nRender].materials[n].SetFloat("_Bright", fOldBright);
-			        bChang			= true;
+			        bChanged			= true;
 			    }
 		    }
 
-		    if(bChang == true)
+		    if(bChanged == true)
 		    {
 			    m_fBright = fBright;
 		    }
@@ -655,17 +655,17 @@ public class NpcPart
 
 		if(m_RendersExt != null)
 		{
-		    int NRendersNumExt = m_RendersExt.Length;
-		    bool bChang		   = false;
+		    int nRenderCountExt = m_RendersExt.Length;
+		    bool bChanged		   = false;
 
-            for (int nRender = 0; nRender < NRendersNumExt; nRender++)
+            for (int nRender = 0; nRender < nRenderCountExt; nRender++)
             {
                 if ((m_RendersExt[nRender] == null || m_RendersExt[nRender].materials == null || m_RendersExt[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
-                int NMaterialsNumExt = m_RendersExt[nRender].materials.Length;
-                for (int n = 0; n < NMaterialsNumExt; n++)
+                int nMaterialCountExt = m_RendersExt[nRender].materials.Length;
+                for (int n = 0; n < nMaterialCountExt; n++)
                 {
                     if (m_RendersExt[nRender].materials[n] == null || m_RendersExt[nRender].materials[n].HasProperty("_Bright") == false)
                     {
@@ -675,11 +675,11 @@ public class NpcPart
                     fOldBright		-= m_fBrightExt;
                     fOldBright		+= fBright;
                     m_RendersExt[nRender].materials[n].SetFloat("_Bright", fOldBright);
-			        bChang			= true;
+			        bChanged			= true;
 		    	}
 		    }
 
-		    if(bChang == true)
+		    if(bChanged == true)
 		    {
 		    	m_fBrightExt = fBright;
 		    }
@@ -690,17 +690,17 @@ public class NpcPart
 	{
 		if(m_Renders != null)
 		{
-		    int NRendersNum = m_Renders.Length;
-		    bool bChang = false;
-		    for (int nRender = 0; nRender < NRendersNum; nRender++)
+		    int nRenderCount = m_Renders.Length;
+		    bool bChanged = false;
+		    for (int nRender = 0; nRender < nRenderCount; nRender++)
 		    {
                 if ((m_Renders[nRender] == null || m_Renders[nRender].materials == null || m_Renders[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
-                int NMaterialsNum = m_Renders[nRender].materials.Length;
+                int nMaterialCount = m_Renders[nRender].materials.Length;
 
-                for (int n = 0; n < NMaterialsNum; n++)
+                for (int n = 0; n < nMaterialCount; n++)
                 {
                     if (m_Renders[nRender].materials[n] == null || m_Renders[nRender].materials[n].HasProperty("_AlphaValue") == false)
                     {
@@ -713,11 +713,11 @@ public class NpcPart
                     fOldAlpha		-= m_fAlpha;
                     fOldAlpha		+= fAlpha;
                     m_Renders[nRender].materials[n].SetFloat("_AlphaValue", fOldAlpha);
-                    bChang			= true;
+                    bChanged			= true;
 		    	}
 		    }
 
-		    if(bChang == true)
+		    if(bChanged == true)
 		    {
 			    m_fAlpha = fAlpha;
 		    }
@@ -725,16 +725,16 @@ public class NpcPart
 
 		if(m_RendersExt != null)
 		{
-		    int NRendersNumExt = m_RendersExt.Length;
-		    bool bChang		   = false;
-            for (int nRender = 0; nRender < NRendersNumExt; nRender++)
+		    int nRenderCountExt = m_RendersExt.Length;
+		    bool bChanged		   = false;
+            for (int nRender = 0; nRender < nRenderCountExt; nRender++)
             {
                 if ((m_RendersExt[nRender] == null || m_RendersExt[nRender].materials == null || m_RendersExt[nRender].materials.Length <= 0))
                 {
                     continue;
                 }
-                int NMaterialsNumExt = m_RendersExt[nRender].materials.Length;
-                for (int n = 0; n < NMaterialsNumExt; n++)
+                int nMaterialCountExt = m_RendersExt[nRender].materials.Length;
+                for (int n = 0; n < nMaterialCountExt; n++)
                 {
                     if (m_RendersExt[nRender].materials[n] == null || m_RendersExt[nRender].materials[n].HasProperty("_AlphaValue") == false)
                     {
@@ -744,11 +744,11 @@ public class NpcPart
                     fOldAlpha		-= m_fAlphaExt;
                     fOldAlpha		+= fAlpha;
                     m_RendersExt[nRender].materials[n].SetFloat("_AlphaValue", fOldAlpha);
-			        bChang			= true;
+			        bChanged			= true;
 		    	}
 		    }
 
-		    if(bChang == true)
+		    if(bChanged == true)
 		    {
 		    	m_fAlphaExt = fAlpha;
 		    }
