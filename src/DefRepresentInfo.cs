@@ -12,8 +12,7 @@ public class DefRepresentInfo
 		// the settings only at that moment.
 		if (m_NpcMask == null)
 		{
-			Shader shader = Shader.Find(m_szMaskShader);
-			m_NpcMask = new Material(shader);
+			m_NpcMask = new Material(Shader.Find(m_szMaskShader));
 			m_NpcMask.hideFlags = HideFlags.HideAndDontSave;
 			Color colorSet = RepresentSetting.GetColorSet(RepresentSetting.m_NpcRepSet.m_nPlayerMaskColorID);
 			m_NpcMask.SetColor("_MaskColor", colorSet);

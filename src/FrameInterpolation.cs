@@ -37,12 +37,12 @@ public static class FrameInterpolation
     public static void UpdateFrameInterval()
     {
         double lfCount = GetTickCount();
-        double lfPrevCount = lfCount - m_slfFrameTickCount;
-        double lsDeltaFrame = lfPrevCount - m_lfFrameInterval;
+        double lfElapsed = lfCount - m_slfFrameTickCount;
+        double lfDeltaFrame = lfElapsed - m_lfFrameInterval;
 
         // Exponential smoothing with weight 0.95: an interval of 66 and a measured gap of 86 give
         // 66 * 0.95 + 86 * 0.05 = 67.
-        double lfValue = m_lfFrameInterval * m_lfK + lfPrevCount  * (1.0 - m_lfK);
+        double lfValue = m_lfFrameInterval * m_lfK + lfElapsed  * (1.0 - m_lfK);
         // The smoothed interval is accepted only while within 2 ms of the nominal one, so a burst
         // of late frames cannot drag it far.
         if (System.Math.Abs(lfValue - m_fFixFrameInterval) < m_fDiffInter)
@@ -56,13 +56,13 @@ public static class FrameInterpolation
         {
             // A gap more than one interval off snaps the frame clock to the current tick instead
             // of correcting by the difference.
-            if (System.Math.Abs(lsDeltaFrame) > m_lfFrameInterval)
+            if (System.Math.Abs(lfDeltaFrame) > m_lfFrameInterval)
             {
                 lfNewCount = lfCount;
             }
             else
             {
-                lfNewCount = lfCount - lsDeltaFrame;
+                lfNewCount = lfCount - lfDeltaFrame;
             }
             // The clock must strictly increase; if the correction would go backwards it is shrunk
             // by 0.9 and retried up to 30 times, and left unchanged if all tries fail.
@@ -72,7 +72,7 @@ public static class FrameInterpolation
                 return;
             }
 
-            lsDeltaFrame *= m_fScaleDeltaFrame;
+            lfDeltaFrame *= m_fScaleDeltaFrame;
             nMax -= 1;
         } while (nMax > 0);
     }
