@@ -1801,7 +1801,7 @@ public class NpcRepresent : MonoBehaviour
         object[] LoadParam = (object[])Param;
         bool bLoop = (bool)LoadParam[0];
         int nNpcID = (int)LoadParam[1];
-        int nEffecResID = (int)LoadParam[2];
+        int nEffectResID = (int)LoadParam[2];
 
         // A looping effect restarts itself. A one-shot effect clears its slot, or is recycled
         // directly if the NPC is gone.
@@ -1818,7 +1818,7 @@ public class NpcRepresent : MonoBehaviour
                 return;
             }
             //停播清空特效插入位
-            npcRepresent.ClearPlayNpcEffect(nEffecResID);
+            npcRepresent.ClearPlayNpcEffect(nEffectResID);
         }
     }
 
@@ -1852,7 +1852,7 @@ public class NpcRepresent : MonoBehaviour
         int nNpcID = (int)LoadParam[0];
         float fSpeed = (float)LoadParam[1];
         bool bLoop = (bool)LoadParam[2];
-        int nEffecResID = (int)LoadParam[3];
+        int nEffectResID = (int)LoadParam[3];
         int nSlotID = (int)LoadParam[4];
         bool bSceneHeight = (bool)LoadParam[5];
 
@@ -1861,7 +1861,7 @@ public class NpcRepresent : MonoBehaviour
         {
             return;
         }
-        NpcEffectInfo effPlayInfo = npcRepresent.GetNpcEffectInfo(nEffecResID);
+        NpcEffectInfo effPlayInfo = npcRepresent.GetNpcEffectInfo(nEffectResID);
         if (effPlayInfo == null)
         {
             return;
@@ -1966,7 +1966,7 @@ public class NpcRepresent : MonoBehaviour
             //检测层级是否符合，不符合重新更改            
             npcRepresent.ChangeObjToSelfLayer(CurObj);
 
-            effectPlay.RegisterEndCallback(new OnEffectPlayEndEvent(EffectEnd), new object[] { bLoop, nNpcID, nEffecResID });
+            effectPlay.RegisterEndCallback(new OnEffectPlayEndEvent(EffectEnd), new object[] { bLoop, nNpcID, nEffectResID });
         }
 
         if (parentTrans2 != null)
@@ -2019,32 +2019,32 @@ public class NpcRepresent : MonoBehaviour
 
             //检测层级是否符合，不符合重新更改
             npcRepresent.ChangeObjToSelfLayer(CurObj);
-            effectPlay.RegisterEndCallback(new OnEffectPlayEndEvent(EffectEnd), new object[] { bLoop, nNpcID, nEffecResID });
+            effectPlay.RegisterEndCallback(new OnEffectPlayEndEvent(EffectEnd), new object[] { bLoop, nNpcID, nEffectResID });
         }
     }
 
     /// <summary>
     /// 播放npc特效（池版）
     /// </summary>
-    /// <param name="nEffecResID">特效ID</param>
+    /// <param name="nEffectResID">特效ID</param>
     /// <param name="fSpeed">播放速度（比如0.25表示播放一遍的时间为源特效的4倍）</param>
     /// <param name="bLoop">是否循环</param>
     /// <param name="nSlotID">插在哪个骨骼上，0（默认）将直接插入模型根节点上</param>
     /// <param name="bHeadEffect">优先于nSlotID</param>
     /// <param name="bUnbind">模型移动后，该值为true的特效需要单独手动的更新节点信息</param>
     /// <param name="bSceneHeight">for引导箭头</param>
-    public void PlayNpcEffect(int nEffecResID, float fSpeed, bool bLoop, int nSlotID = 0, bool bHeadEffect = false, bool bUnbind = false, bool bSceneHeight = false, bool bModelEffect = false)
+    public void PlayNpcEffect(int nEffectResID, float fSpeed, bool bLoop, int nSlotID = 0, bool bHeadEffect = false, bool bUnbind = false, bool bSceneHeight = false, bool bModelEffect = false)
     {
         //此处需要判断是否调用低配模型特效资源
         bool bLowResNpc = RepresentMgr.IsUseLowResNpc(this);
-        string szPrefab = RepresentSetting.GetEffectRes(nEffecResID, bLowResNpc);
+        string szPrefab = RepresentSetting.GetEffectRes(nEffectResID, bLowResNpc);
         if (szPrefab == null)
         {
-            Debug.LogError("No Effect Res" + nEffecResID);
+            Debug.LogError("No Effect Res" + nEffectResID);
             return;
         }
         //特效ID对应的特效插入位在插入播放之前先清空
-        ClearPlayNpcEffect(nEffecResID);
+        ClearPlayNpcEffect(nEffectResID);
         //NPC处于不允许显示状态下，不可播放非循环特效
         if (m_bNpcRepresent == false && bLoop == false)
         {
@@ -2052,7 +2052,7 @@ public class NpcRepresent : MonoBehaviour
         }
         //立即插入特效信息主键，延时异步加载，主键已存在后续重复调用将不再加载特效
         NpcEffectInfo effPlayInfo = new NpcEffectInfo();
-        effPlayInfo.m_nEffectId = nEffecResID;
+        effPlayInfo.m_nEffectId = nEffectResID;
         effPlayInfo.m_EffectPlay = null;
         effPlayInfo.m_EffectPlay2 = null;
         effPlayInfo.m_bHead = bHeadEffect;
@@ -2063,10 +2063,10 @@ public class NpcRepresent : MonoBehaviour
         effPlayInfo.m_vecPosition = Vector3.zero;
         effPlayInfo.m_bLockRotate = false;
 
-        m_NpcEffect[nEffecResID] = effPlayInfo;
+        m_NpcEffect[nEffectResID] = effPlayInfo;
 
         ResourceLoader.OnFinishEventHandler handle = new ResourceLoader.OnFinishEventHandler(LoadPlayNpcEffectFinish);
-        ResourceLoader.LoadResourceAsync(szPrefab, handle, new System.Object[] { m_nNpcID, fSpeed, bLoop, nEffecResID, nSlotID, bSceneHeight });
+        ResourceLoader.LoadResourceAsync(szPrefab, handle, new System.Object[] { m_nNpcID, fSpeed, bLoop, nEffectResID, nSlotID, bSceneHeight });
     }
 
     public void ShowModelEffect(bool bShow)
@@ -2088,16 +2088,16 @@ public class NpcRepresent : MonoBehaviour
         }
     }
 
-    public NpcEffectInfo GetNpcEffectInfo(int nEffecResID)
+    public NpcEffectInfo GetNpcEffectInfo(int nEffectResID)
     {
         NpcEffectInfo effPlayInfo = null;
-        m_NpcEffect.TryGetValue(nEffecResID, out effPlayInfo);
+        m_NpcEffect.TryGetValue(nEffectResID, out effPlayInfo);
         return effPlayInfo;
     }
 
-    public void ClearPlayNpcEffect(int nEffecResID)
+    public void ClearPlayNpcEffect(int nEffectResID)
     {
-        NpcEffectInfo effPlayInfo = GetNpcEffectInfo(nEffecResID);
+        NpcEffectInfo effPlayInfo = GetNpcEffectInfo(nEffectResID);
         if (effPlayInfo == null)
         {
             return;
@@ -2111,7 +2111,7 @@ public class NpcRepresent : MonoBehaviour
             PreloadResource.RecycleGameObject(effPlayInfo.m_EffectPlay2.gameObject, RecycleResType.recycle_type_normal);
         }
 
-        m_NpcEffect.Remove(nEffecResID);
+        m_NpcEffect.Remove(nEffectResID);
     }
     //------------------------ 特效部分
 

@@ -210,7 +210,7 @@ public class NpcViewMgr
 
         object[] Params = (object[])param;
         int nFeatureId = (int)Params[0];
-        int nEffecResID = (int)Params[1];
+        int nEffectResID = (int)Params[1];
         float fBulletTime = (float)Params[2];
         float fx1 = (float)Params[3];
         float fy1 = (float)Params[4];
@@ -243,26 +243,26 @@ public class NpcViewMgr
         // destroys itself at its end, because EffectEnd receives loop 0.
         if (fBulletTime > 0)
         {
-            MoveEffect eff = effect.GetComponent<MoveEffect>();
+            MoveEffect moveEffect = effect.GetComponent<MoveEffect>();
             // Move settings are applied only when the prefab had no MoveEffect of its own.
-            if (eff == null)
+            if (moveEffect == null)
             {
-                eff = effect.AddComponent<MoveEffect>();
-                eff.m_fMoveTime = fBulletTime;
-                eff.m_VFrom = new Vector3(fx1, fy1, fz1);
-                eff.m_VTo = new Vector3(fx2, fy2, fz2);
+                moveEffect = effect.AddComponent<MoveEffect>();
+                moveEffect.m_fMoveTime = fBulletTime;
+                moveEffect.m_VFrom = new Vector3(fx1, fy1, fz1);
+                moveEffect.m_VTo = new Vector3(fx2, fy2, fz2);
             }
         }
         else
         {
-            EffectPlay play = effect.GetComponent<EffectPlay>();
-            if (play == null)
+            EffectPlay effectPlay = effect.GetComponent<EffectPlay>();
+            if (effectPlay == null)
             {
-                play = effect.AddComponent<EffectPlay>();
-                play.InitInfo();
-                play.m_veOrgSize = orgSize;
+                effectPlay = effect.AddComponent<EffectPlay>();
+                effectPlay.InitInfo();
+                effectPlay.m_veOrgSize = orgSize;
             }
-            play.RegisterEndCallback(EffectEnd, 0);
+            effectPlay.RegisterEndCallback(EffectEnd, 0);
         }    
     }
 
@@ -280,7 +280,7 @@ public class NpcViewMgr
 
         object[] Params = (object[])param;
         int nFeatureId = (int)Params[0];
-        int nEffecResID = (int)Params[1];
+        int nEffectResID = (int)Params[1];
         int nLoop = (int)Params[2];
         FeatureNode node = GetFeatureNode(nFeatureId);
         if (node == null)            
@@ -291,11 +291,11 @@ public class NpcViewMgr
 
         GameObject effect = GameObject.Instantiate((GameObject)obj);
 
-        EffectPlay play = effect.GetComponent<EffectPlay>();
-        if (play == null)
+        EffectPlay effectPlay = effect.GetComponent<EffectPlay>();
+        if (effectPlay == null)
         {
-            play = effect.AddComponent<EffectPlay>();
-            play.InitInfo();
+            effectPlay = effect.AddComponent<EffectPlay>();
+            effectPlay.InitInfo();
         }
 
         effect.transform.localScale *= node.m_fScale;
@@ -306,7 +306,7 @@ public class NpcViewMgr
         effect.transform.localPosition = new Vector3(0, 0, 0);
         effect.transform.localEulerAngles = new Vector3(0, 0, 0);
         ChangeLayersRecursively(effect.transform, node.m_GameObject.layer);
-        play.RegisterEndCallback(EffectEnd, nLoop);
+        effectPlay.RegisterEndCallback(EffectEnd, nLoop);
 
         // Render-queue binding happens only when both the window name and widget name were passed.
         if (Params[3] != null && Params[4] != null)
@@ -371,7 +371,7 @@ public class NpcViewMgr
         }
     }
 
-    static public void PlayNpcEffect(int nFeatureId, int nEffecResID,int nLoop = 0, string szUiName = null, string szObjectName = null)    
+    static public void PlayNpcEffect(int nFeatureId, int nEffectResID,int nLoop = 0, string szUiName = null, string szObjectName = null)    
     {
         FeatureNode node = NpcViewMgr.GetFeatureNode(nFeatureId);
         if (node == null)
@@ -380,19 +380,19 @@ public class NpcViewMgr
         }
 
         // An unknown effect id gives no path and only logs.
-        string szResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
+        string szResPath = RepresentSetting.GetEffectRes(nEffectResID, false);
         if (szResPath == null)
         {
-            Debug.LogError("No Effect Res" + nEffecResID);
+            Debug.LogError("No Effect Res" + nEffectResID);
             return;
         }
 
 
         ResourceLoader.OnFinishEventHandler handler = LoadEffectFinish;
-        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffecResID, nLoop, szUiName, szObjectName });
+        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffectResID, nLoop, szUiName, szObjectName });
     }
 
-    static public void PlayNpcEffectBullect(int nFeatureId, int nEffecResID, float fBulletTime = 0, float x1 = 0, float y1 = 0, float z1 = 0, float x2 = 0, float y2 = 0, float z2 = 0)
+    static public void PlayNpcEffectBullect(int nFeatureId, int nEffectResID, float fBulletTime = 0, float x1 = 0, float y1 = 0, float z1 = 0, float x2 = 0, float y2 = 0, float z2 = 0)
     {
         FeatureNode node = NpcViewMgr.GetFeatureNode(nFeatureId);
         if (node == null)
@@ -400,15 +400,15 @@ public class NpcViewMgr
             return;
         }
 
-        string szResPath = RepresentSetting.GetEffectRes(nEffecResID, false);
+        string szResPath = RepresentSetting.GetEffectRes(nEffectResID, false);
         if (szResPath == null)
         {
-            UnityEngine.Debug.LogError("No Effect Res" + nEffecResID);
+            UnityEngine.Debug.LogError("No Effect Res" + nEffectResID);
             return;
         }
 
         ResourceLoader.OnFinishEventHandler handler = LoadEffectFinishBullect;
-        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffecResID, fBulletTime, x1, y1, z1, x2, y2, z2 });
+        ResourceLoader.LoadResourceAsync(szResPath, handler, new System.Object[] { nFeatureId, nEffectResID, fBulletTime, x1, y1, z1, x2, y2, z2 });
     }
 
     /// <summary>
@@ -533,18 +533,18 @@ public class NpcViewMgr
             return;
         }
 
-        NpcPart bodyPart = node.m_NpcFeature.GetLayerPart(nPart, (int)NpcPartLayer.def_layer_default);
-        if (bodyPart.m_Animation == null || bodyPart.m_Res == null)
+        NpcPart npcPart = node.m_NpcFeature.GetLayerPart(nPart, (int)NpcPartLayer.def_layer_default);
+        if (npcPart.m_Animation == null || npcPart.m_Res == null)
         {
             return;
         }
 
-        AnimationClip ac = bodyPart.m_Animation.GetClip(stAni);
-        if (ac != null)
+        AnimationClip aniClip = npcPart.m_Animation.GetClip(stAni);
+        if (aniClip != null)
         {
             return;
         }
-        string stModelFile = bodyPart.m_Res.m_ResFile;
+        string stModelFile = npcPart.m_Res.m_ResFile;
 
         if (stModelFile == null || stModelFile == string.Empty)
         {
@@ -563,7 +563,7 @@ public class NpcViewMgr
             return;
         }
         ResourceLoader.OnFinishEventHandler handler = LoadPartAniClipFinish;
-        ResourceLoader.LoadResourceAsync(stAniFile, handler, new System.Object[] { nNodeID, bodyPart.m_Res.m_nID, stModelFile, stAni, nPart, bResetAni });
+        ResourceLoader.LoadResourceAsync(stAniFile, handler, new System.Object[] { nNodeID, npcPart.m_Res.m_nID, stModelFile, stAni, nPart, bResetAni });
     }
 
     private static void LoadPartAniClipFinish(System.Object obj, System.Object param)
@@ -605,18 +605,18 @@ public class NpcViewMgr
             return;
         }
 
-        AnimationClip ac = np.m_Animation.GetClip(stAniName);
-        if (ac != null)
+        AnimationClip aniClip = np.m_Animation.GetClip(stAniName);
+        if (aniClip != null)
         {
             return;
         }
 
-        ac = obj as AnimationClip;
-        if (ac == null)
+        aniClip = obj as AnimationClip;
+        if (aniClip == null)
         {
             return;
         }
-        np.m_Animation.AddClip(ac, stAniName);
+        np.m_Animation.AddClip(aniClip, stAniName);
         // Restarts playback only if this clip is still the current animation, so a late load does
         // not override a newer request.
         if (bResetAni && stAniName == node.m_NpcFeature.m_strCurAni)
@@ -662,7 +662,7 @@ public class NpcViewMgr
         }
         GameObject go = GameObject.Instantiate((GameObject)obj);
         string stSlot = string.Empty;
-        NpcPart rBodyPart = node.m_NpcFeature.GetBodyPart();
+        NpcPart bodyPart = node.m_NpcFeature.GetBodyPart();
         // Part 2 binds to slot name 3; for part 1 the index flips, as in NpcRepresent: the first
         // file binds to slot name 2 and is stored as the extra object, the second binds to slot
         // name 1 and becomes the main object. Other parts use an empty slot name.
@@ -690,7 +690,7 @@ public class NpcViewMgr
             np.ChangeResAttrib(nModelAttrib, false);
             RepresentMgr.CloseShadowGameObj(go, false, false);
             RepresentMgr.ChangeAllChildLayer(go, node.m_GameObject.layer);
-            np.BindGameObjSlot(rBodyPart.m_GameObject, stSlot);
+            np.BindGameObjSlot(bodyPart.m_GameObject, stSlot);
 
             np.PlayAnimation(string.Empty, 0.1f, WrapMode.Loop, 1);
         }
@@ -700,7 +700,7 @@ public class NpcViewMgr
             np.ChangeResAttribExt(nModelAttrib, false);
             RepresentMgr.CloseShadowGameObj(go, false, false);
             RepresentMgr.ChangeAllChildLayer(go, node.m_GameObject.layer);
-            np.BindGameObjExtSlot(rBodyPart.m_GameObject, stSlot);
+            np.BindGameObjExtSlot(bodyPart.m_GameObject, stSlot);
         }
         RepresentMgr.ChangeWeaponState(go, node.nWeaponState);
     }
@@ -747,10 +747,10 @@ public class NpcViewMgr
         go.transform.localRotation = new Quaternion();
         string stSlot = RepresentSetting.GetSlotName((int)NpcSlot.slot_body_supper_0);
         string stAni = "st";
-        NpcPart rHorsePart = node.m_NpcFeature.GetHorsePart();
+        NpcPart horsePart = node.m_NpcFeature.GetHorsePart();
         // The body binds to the horse's slot 152 when a horse is present; "hst" is the riding idle
         // and "st" the standing idle.
-        np.BindGameObjSlot(rHorsePart.m_GameObject, stSlot);
+        np.BindGameObjSlot(horsePart.m_GameObject, stSlot);
         RepresentMgr.CloseShadowGameObj(go, false, false);
         RepresentMgr.ChangeAllChildLayer(go, node.m_GameObject.layer);
         node.m_NpcFeature.ResetBindPartFromBody();
