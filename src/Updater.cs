@@ -63,7 +63,7 @@ public static class Updater
     static private bool s_bIsDone = false;
     static private long s_nTotalSize = 1;
     static private long s_nCurDownloadSize = 0;
-    static private string s_nLastDownUrl = null;
+    static private string s_szLastDownUrl = null;
     //  FileName, Version && Length
     static Dictionary<string, KeyValuePair<long, long>> s_dicFileListInfo = null;
     static List<string> s_lstFileList = new List<string>();
@@ -93,7 +93,7 @@ public static class Updater
         {
             s_Loading = loading;
             s_Loading.SetIsUpdate( true );
-            s_Loading.SetUpdateInfo(Tips.GetTips( 5 ) );
+            s_Loading.SetUpdateInfo(Tips.GetTips(Tips.TIP_LOADING) );
         }
 
         AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
@@ -123,9 +123,9 @@ public static class Updater
         if (!(bool)ret.objResult)
         {
             s_Loading.ShowMsg(
-                Tips.GetTips( 6 ),
-                Tips.GetTips( 3 ),
-                Tips.GetTips( 4 ),
+                Tips.GetTips(Tips.TIP_NETWORK_ERROR),
+                Tips.GetTips(Tips.TIP_RETRY),
+                Tips.GetTips(Tips.TIP_EXIT),
                 (GameObject g) =>
                 {
                     CoroutineManager.FTStartCoroutine(WaitDoUpdate());
@@ -149,9 +149,9 @@ public static class Updater
                                             s_nServerVersion.ToString(),
                                             s_nGameVesion >= s_nServerVersion ? "0" : "1");
             s_Loading.ShowMsg(
-                Tips.GetTips( 7 ),
-                Tips.GetTips( 8 ),
-                Tips.GetTips( 9 ),
+                Tips.GetTips(Tips.TIP_VERSION_UPDATE),
+                Tips.GetTips(Tips.TIP_GOTO_UPDATE),
+                Tips.GetTips(Tips.TIP_EXIT_GAME),
                 UpdatePack, QuitGame);
             yield break;
         }
@@ -366,7 +366,7 @@ public static class Updater
     }
 
     #region 检查更新的那个suo'suo'suo
-    public static void StartDownloadFileList(GameObject og)
+    public static void StartDownloadFileList(GameObject go)
     {
         CoroutineManager.FTStartCoroutine( DoDownloadFiles());
     }
@@ -381,8 +381,8 @@ public static class Updater
         }
         s_dicFileListInfo = new Dictionary<string, KeyValuePair<long, long>>();
         //  集合文件内容转字典
-		int lineMax = versionFile.nRowCount;
-        for (int i = 1; i <= lineMax; i++) 
+		int nRowCount = versionFile.nRowCount;
+        for (int i = 1; i <= nRowCount; i++) 
         {
 			string fileName = versionFile.GetCell(i, 1);
             if (!IsInPersistentPath(fileName))
@@ -391,11 +391,11 @@ public static class Updater
                 continue;
             }
 			string szVersion = versionFile.GetCell(i, 2);
-			string strLenth = versionFile.GetCell(i, 4);
+			string szLength = versionFile.GetCell(i, 4);
             long nVersion = 0;
             long nLength = 0;
             long.TryParse( szVersion, out nVersion );
-            long.TryParse( strLenth, out nLength );
+            long.TryParse( szLength, out nLength );
 
             if (fileName == s_szGamePackName)
             {
@@ -404,9 +404,9 @@ public static class Updater
 
 			s_dicFileListInfo[fileName] = new KeyValuePair<long, long>(nVersion, nLength);
 
-			string strLenthZip = versionFile.GetCell(i, 3);
+			string szLengthZip = versionFile.GetCell(i, 3);
             long nLengthZip = 0;
-            long.TryParse(strLenthZip, out nLengthZip);
+            long.TryParse(szLengthZip, out nLengthZip);
 
             //  判断是否有文件需要下载
             if (nVersion > s_nGameVesion)
@@ -453,9 +453,9 @@ public static class Updater
         if (dw.error != null)
         {
             s_Loading.ShowMsg(
-                Tips.GetTips( 10 ),
-                Tips.GetTips( 3 ),
-                Tips.GetTips( 4 ),
+                Tips.GetTips(Tips.TIP_DOWNLOAD_FILE_LIST_FAIL),
+                Tips.GetTips(Tips.TIP_RETRY),
+                Tips.GetTips(Tips.TIP_EXIT),
                 StartDownloadFileList, QuitGame);
             yield break;
         }
@@ -486,7 +486,7 @@ public static class Updater
         bRet = DoLoadFileList(dw.text);
         if (!bRet)
         {
-			s_Loading.ShowMsg(Tips.GetTips(11), Tips.GetTips(3), Tips.GetTips(4), StartDownloadFileList, QuitGame);
+			s_Loading.ShowMsg(Tips.GetTips(Tips.TIP_DOWNLOAD_FILE_LIST_ERROR), Tips.GetTips(Tips.TIP_RETRY), Tips.GetTips(Tips.TIP_EXIT), StartDownloadFileList, QuitGame);
             yield break;
         }
 
@@ -495,7 +495,7 @@ public static class Updater
             Application.internetReachability != NetworkReachability.ReachableViaLocalAreaNetwork /* 是否wifi */
             )
         {
-			s_Loading.ShowMsg(string.Format(Tips.GetTips(12), s_nTotalSize / 1048576.0f) , Tips.GetTips( 14 ), Tips.GetTips( 4 ), StartDownloadFile, QuitGame);
+			s_Loading.ShowMsg(string.Format(Tips.GetTips(Tips.TIP_SHOW_UPDATE_SIZE), s_nTotalSize / 1048576.0f) , Tips.GetTips(Tips.TIP_UPDATE), Tips.GetTips(Tips.TIP_EXIT), StartDownloadFile, QuitGame);
             yield break;
         }
         
@@ -519,18 +519,18 @@ public static class Updater
     private static IEnumerator DoDownloadFile( string szFileName )
     {
 		Downloader dw = new Downloader(s_szUpdateUrl + szFileName + "?ft=" + ToolFunction.GetTickCount(), 5);
-        s_nLastDownUrl = dw.url;
+        s_szLastDownUrl = dw.url;
         s_CurDownloadInfo = new KeyValuePair<string, Downloader>( szFileName, dw );
         yield return dw.StartDownload();
 
         if (dw.error != null)
         {
             s_Loading.ShowMsg(
-                Tips.GetTips( 13 ),
-                Tips.GetTips( 3 ),
-                Tips.GetTips( 4 ),
+                Tips.GetTips(Tips.TIP_GAME_UPDATE_FAIL),
+                Tips.GetTips(Tips.TIP_RETRY),
+                Tips.GetTips(Tips.TIP_EXIT),
                 StartDownloadFile, QuitGame);
-            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "1", "2", dw.error, s_nCurDownloadSize, s_nLastDownUrl, s_nTotalSize);
+            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "1", "2", dw.error, s_nCurDownloadSize, s_szLastDownUrl, s_nTotalSize);
             dw.Close();
             yield break;
         }
@@ -547,8 +547,8 @@ public static class Updater
         }
         else
         {
-            s_Loading.ShowMsg(Tips.GetTips(20), Tips.GetTips( 3 ), Tips.GetTips( 4 ), StartDownloadFile, QuitGame);
-            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "1", "3", "0", s_nCurDownloadSize, s_nLastDownUrl, s_nTotalSize);
+            s_Loading.ShowMsg(Tips.GetTips(Tips.TIP_WRITE_FILE_FAIL), Tips.GetTips(Tips.TIP_RETRY), Tips.GetTips(Tips.TIP_EXIT), StartDownloadFile, QuitGame);
+            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "1", "3", "0", s_nCurDownloadSize, s_szLastDownUrl, s_nTotalSize);
             yield break;
         }
 
@@ -607,8 +607,7 @@ public static class Updater
                 fs.Dispose();
                 fs = null;
             }
-            string szExp = exp.ToString();
-            Debug.Log(szExp);
+            Debug.Log(exp.ToString());
         }
 
         return bIsSuccess;
@@ -644,7 +643,7 @@ public static class Updater
 			sw.Flush();
 			sw.Close();
             
-            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "0", "0", "0", s_nCurDownloadSize, s_nLastDownUrl, s_nTotalSize);
+            SdkInterface.ReportDataDownLoad(s_nServerVersion.ToString(), s_nGameVesion.ToString(), "0", "0", "0", s_nCurDownloadSize, s_szLastDownUrl, s_nTotalSize);
         }
 
 		File.Delete(Updater.s_szPersistentDataPath + Updater.s_szTmpFileName);
@@ -663,7 +662,7 @@ public static class Updater
         if ( File.Exists(szCheckPath) || bIsFirstLogin)
         {
             Debug.Log("[Updater] DoResCheck Start !!");
-            Updater.s_Loading.SetUpdateInfo(Tips.GetTips( 5 ));
+            Updater.s_Loading.SetUpdateInfo(Tips.GetTips(Tips.TIP_LOADING));
 
             if (s_dicFileListInfo == null)
             {
@@ -672,9 +671,9 @@ public static class Updater
                 if (dw.error != null)
                 {
                     s_Loading.ShowMsg(
-                        Tips.GetTips( 16 ), 
-                        Tips.GetTips( 3 ),
-                        Tips.GetTips( 18 ),
+                        Tips.GetTips(Tips.TIP_CONNECT_FAIL), 
+                        Tips.GetTips(Tips.TIP_RETRY),
+                        Tips.GetTips(Tips.TIP_SKIP),
                         (GameObject go)=>
                         {
                             CoroutineManager.FTStartCoroutine(DoResCheck());
@@ -687,9 +686,9 @@ public static class Updater
                 if (!bRet)
                 {
                     s_Loading.ShowMsg(
-                        Tips.GetTips( 17 ),
-                        Tips.GetTips( 3 ), 
-                        Tips.GetTips( 18 ),
+                        Tips.GetTips(Tips.TIP_LOAD_FILE_LIST_FAIL),
+                        Tips.GetTips(Tips.TIP_RETRY), 
+                        Tips.GetTips(Tips.TIP_SKIP),
                         (GameObject go) =>
                         {
                             CoroutineManager.FTStartCoroutine(DoResCheck());
@@ -722,9 +721,9 @@ public static class Updater
                     if (!(bool)ret.objResult)
                     {
                         s_Loading.ShowMsg(
-                            Tips.GetTips( 20 ),
-                            Tips.GetTips( 3 ),
-                            Tips.GetTips( 18 ),
+                            Tips.GetTips(Tips.TIP_WRITE_FILE_FAIL),
+                            Tips.GetTips(Tips.TIP_RETRY),
+                            Tips.GetTips(Tips.TIP_SKIP),
                             (GameObject go) =>
                             {
                                 CoroutineManager.FTStartCoroutine(DoResCheck());
@@ -735,7 +734,7 @@ public static class Updater
                 }
                 else
                 {
-                    Updater.s_Loading.SetUpdateInfo(Tips.GetTips( 5 ));
+                    Updater.s_Loading.SetUpdateInfo(Tips.GetTips(Tips.TIP_LOADING));
 
                     Downloader dw = new Downloader(s_szUpdateUrl + szFileName + "?ft=" + ToolFunction.GetTickCount(), 5);
                     s_CurDownloadInfo = new KeyValuePair<string, Downloader>(szFileName, dw);
@@ -744,9 +743,9 @@ public static class Updater
                     {
                         dw.Close();
                         s_Loading.ShowMsg(
-                            Tips.GetTips( 21 ),
-                            Tips.GetTips( 3 ),
-                            Tips.GetTips( 18 ),
+                            Tips.GetTips(Tips.TIP_UNCOMPRESS_FAIL),
+                            Tips.GetTips(Tips.TIP_RETRY),
+                            Tips.GetTips(Tips.TIP_SKIP),
                             (GameObject go) =>
                             {
                                 CoroutineManager.FTStartCoroutine(DoResCheck());
@@ -759,9 +758,9 @@ public static class Updater
                     if (!bRet)
                     {
                         s_Loading.ShowMsg(
-                            Tips.GetTips( 22 ),
-                            Tips.GetTips( 3 ),
-                            Tips.GetTips( 18 ),
+                            Tips.GetTips(Tips.TIP_UNCOMPRESS_FAIL2),
+                            Tips.GetTips(Tips.TIP_RETRY),
+                            Tips.GetTips(Tips.TIP_SKIP),
                             (GameObject go) =>
                             {
                                 CoroutineManager.FTStartCoroutine(DoResCheck());
@@ -770,7 +769,7 @@ public static class Updater
                         yield break;
                     }
                 }
-                Updater.s_Loading.SetUpdateInfo(Tips.GetTips(5));
+                Updater.s_Loading.SetUpdateInfo(Tips.GetTips(Tips.TIP_LOADING));
             }
             Debug.Log("[Updater] DoResCheck Finish !!");
         }
@@ -829,7 +828,7 @@ public static class Updater
         ret.objResult = null;
 		yield return CoroutineManager.FTStartCoroutine(ReadFile(Path.Combine(s_szStreamingPath, s_szResListFile), ret));
 
-        s_Loading.SetUpdateInfo(Tips.GetTips(24));
+        s_Loading.SetUpdateInfo(Tips.GetTips(Tips.TIP_COPY_RES));
         s_Loading.ShowProgress(false);
         s_Loading.ResetProgress();
 
@@ -1036,7 +1035,7 @@ public static class Updater
     {
         if (s_lstLoadingTips.Count <= 0)
         {
-            return Tips.GetTips(25);
+            return Tips.GetTips(Tips.TIP_DEFAULT_LOADING_TIPS);
         }
         int iIdx = UnityEngine.Random.Range(0, s_lstLoadingTips.Count);
         return s_lstLoadingTips[iIdx];
