@@ -28,30 +28,30 @@ public class Launcher : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        float cTransparency = 0;
+        float fAlpha = 0;
         // For example, with 30, 60 and 30: alpha is frame/30 for frames 0 to 29, 1 for frames 30
         // to 89, and fades out over frames 90 to 119. Frame 120 gives 0, and at frame 121 control
         // hands over.
-        float Time = nCurFrame;
-        if (fEndTime < Time)
+        float fFrame = nCurFrame;
+        if (fEndTime < fFrame)
         {
             MainObj.SetActive(true);
             GameObject.Destroy(gameObject);
         }
-        else if (Time < fBeginTime + StartTime)
+        else if (fFrame < fBeginTime + StartTime)
         {
-            cTransparency = (Time - fBeginTime) / StartTime;
+            fAlpha = (fFrame - fBeginTime) / StartTime;
         }
-        else if (Time < fBeginTime + StartTime + ShowTime)
+        else if (fFrame < fBeginTime + StartTime + ShowTime)
         {
-            cTransparency = 1;
+            fAlpha = 1;
         }
-        else if (Time < fBeginTime + StartTime + ShowTime + EndTime)
+        else if (fFrame < fBeginTime + StartTime + ShowTime + EndTime)
         {
-            cTransparency = (1 - (Time - (fBeginTime + StartTime + ShowTime)) / EndTime);
+            fAlpha = (1 - (fFrame - (fBeginTime + StartTime + ShowTime)) / EndTime);
         }
 
         nCurFrame++;
-        mTexture.alpha = cTransparency;
+        mTexture.alpha = fAlpha;
     }
 }

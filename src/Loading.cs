@@ -40,7 +40,7 @@ public class Loading : MonoBehaviour {
 	#region PRIVATE_VARIABLES
 	bool m_bIsUpdate = true;
 
-	float m_fDeltalTime = 0f;
+	float m_fDeltaTime = 0f;
 	bool m_bUpdaterDownload = false;
 	bool m_bUpdateCommon = false;
 	#endregion	
@@ -110,19 +110,19 @@ public class Loading : MonoBehaviour {
         if (!m_bUpdaterDownload)
             return;
 
-        m_fDeltalTime += Time.deltaTime;
+        m_fDeltaTime += Time.deltaTime;
         // Refreshes the text and bar at most about every 0.05 seconds.
-        if (m_fDeltalTime < 0.05)
+        if (m_fDeltaTime < 0.05)
             return;
 
-        double nDownSize = Updater.GetDownloadSize();
+        double fDownSize = Updater.GetDownloadSize();
 
-        m_UpdateInfo.text = string.Format("Đang cập nhật...({0:0.00}M/{1:0.00}M)", nDownSize, Updater.nSizeNeedDownload);
+        m_UpdateInfo.text = string.Format("Đang cập nhật...({0:0.00}M/{1:0.00}M)", fDownSize, Updater.nSizeNeedDownload);
 
         // A zero nSizeNeedDownload makes this division infinite or NaN.
-        m_UpdateProgress.value = (float)(nDownSize / Updater.nSizeNeedDownload);
+        m_UpdateProgress.value = (float)(fDownSize / Updater.nSizeNeedDownload);
 
-        m_fDeltalTime = 0f;
+        m_fDeltaTime = 0f;
     }
 
 	public void UpdateCommon()

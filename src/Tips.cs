@@ -55,10 +55,10 @@ public static class Tips
         System.Text.Encoding encoding = new System.Text.UTF8Encoding();
         TabFile tabFile = new TabFile();
         tabFile.LoadFileFromText("Tips.tab", encoding.GetString(www.bytes));
-        int nLen = tabFile.nRowCount;
+        int nRowCount = tabFile.nRowCount;
         // Rows start at 2, skipping the table's first row; rows without an integer nId are
         // skipped.
-        for (int i = 2; i <= nLen; i++)
+        for (int i = 2; i <= nRowCount; i++)
         {
             int nId = 0;
             bool bRet = tabFile.GetInteger(i, "nId", out nId);
@@ -82,12 +82,12 @@ public static class Tips
     /// </summary>
     public static string GetTips(int nTipsId)
     {
-        string ret = null;
-        if (!s_dicTips.TryGetValue(nTipsId, out ret))
+        string szTips = null;
+        if (!s_dicTips.TryGetValue(nTipsId, out szTips))
         {
             return string.Empty;
         }
 
-        return ret;
+        return szTips;
     }
 }
