@@ -62,7 +62,7 @@ public static class FtDebug
     /// Sizes are clamped up to at least 1024x768. For example, a width of 500 becomes 1024, and 0
     /// or a negative value also gives 1024. Negative X and Y become 0.
     /// </summary>
-    public static void SetDebugInfo(string szInfo, float fX = 0, float fY = 0, float fWight = 0, float fHeight = 0)
+    public static void SetDebugInfo(string szInfo, float fX = 0, float fY = 0, float fWidth = 0, float fHeight = 0)
     {
         if (!bShowDebugInfo)
         {
@@ -70,9 +70,9 @@ public static class FtDebug
         }
         fX = Mathf.Max(0, fX);
         fY = Mathf.Max(0, fY);
-        fWight = fWight <= 0 ? 1024 : Math.Max(fWight, 1024);
+        fWidth = fWidth <= 0 ? 1024 : Math.Max(fWidth, 1024);
         fHeight = fHeight <= 0 ? 768 : Math.Max(fHeight, 768);
-        rect = new Rect(fX, fY, fWight, fHeight);
+        rect = new Rect(fX, fY, fWidth, fHeight);
         szDebugInfo = szInfo;
     }
 
@@ -89,10 +89,10 @@ public static class FtDebug
         if (!File.Exists(m_szDebugPath))
             return;
 
-        string text = ToolFunction.ReadTxtFile(m_szDebugPath, null);
+        string szText = ToolFunction.ReadTxtFile(m_szDebugPath, null);
 
         IniFile iniFile = new IniFile();
-        if (!iniFile.LoadFileFromText("debug.ini", text))
+        if (!iniFile.LoadFileFromText("debug.ini", szText))
             return;
 
         bDebug = true;
@@ -146,24 +146,23 @@ public static class FtDebug
     /// </summary>
     public static object[] GetDebugInfo()
     {
-        string[] ss = new string[20];
+        string[] aszInfo = new string[20];
 
-        string phoneMode = string.Empty;
-        phoneMode = ToolFunction.GetPhoneModel();
+        string phoneMode = ToolFunction.GetPhoneModel();
         // Dividing the kHz value by 1024 gives an approximate MHz figure using integer division.
         // For example, 2457600 becomes 2400.
-        ss[0] = RepresentMgr.m_NpcRepMap.Count + ",CPU:"+UiManager.GetCPUCores() + ",HZ:"+UiManager.GetCPUMaxFreqKHz() / 1024;
-        ss[1] = Screen.width + ",Sys:" + SystemInfo.operatingSystem + ",CPU:" + SystemInfo.processorType;
-        ss[2] = Screen.height + ",GPU:" + SystemInfo.graphicsDeviceName + ",Device:" + SystemInfo.deviceModel
+        aszInfo[0] = RepresentMgr.m_NpcRepMap.Count + ",CPU:"+UiManager.GetCPUCores() + ",HZ:"+UiManager.GetCPUMaxFreqKHz() / 1024;
+        aszInfo[1] = Screen.width + ",Sys:" + SystemInfo.operatingSystem + ",CPU:" + SystemInfo.processorType;
+        aszInfo[2] = Screen.height + ",GPU:" + SystemInfo.graphicsDeviceName + ",Device:" + SystemInfo.deviceModel
             + ",PhoneMode:" + phoneMode;
-        ss[3] = ResCache.CacheAssetBundle.dicABLoading.Count + ",GrapV:" + SystemInfo.graphicsDeviceVendor + ",Version:" + SystemInfo.graphicsDeviceVersion;
-        ss[4] = TouchMgr.GetJoyOperationRate() + string.Empty;
-        ss[5] = Updater.s_nPackVersion + " / " + Updater.s_nOutAPKVer;
-        ss[6] = Updater.s_nGameVesion + " / " + Updater.s_nServerVersion;
-        ss[7] = Main.m_nPerFrameTime + string.Empty;
-        ss[8] = Main.m_szInfo + string.Empty;
-        ss[9] = Main.m_szResInfo + string.Empty;
-        return ss;
+        aszInfo[3] = ResCache.CacheAssetBundle.dicABLoading.Count + ",GrapV:" + SystemInfo.graphicsDeviceVendor + ",Version:" + SystemInfo.graphicsDeviceVersion;
+        aszInfo[4] = TouchMgr.GetJoyOperationRate() + string.Empty;
+        aszInfo[5] = Updater.s_nPackVersion + " / " + Updater.s_nOutAPKVer;
+        aszInfo[6] = Updater.s_nGameVesion + " / " + Updater.s_nServerVersion;
+        aszInfo[7] = Main.m_nPerFrameTime + string.Empty;
+        aszInfo[8] = Main.m_szInfo + string.Empty;
+        aszInfo[9] = Main.m_szResInfo + string.Empty;
+        return aszInfo;
     }
     
     public static void LogResourceProfile()

@@ -136,8 +136,7 @@ public static class GameWorld
    
     public static long GetGCTotalMemory()
     {
-        long nMem = System.GC.GetTotalMemory(false);
-        return nMem;
+        return System.GC.GetTotalMemory(false);
     }
 
     public static void CollectCGMemory(int nGeneration, int nMode)

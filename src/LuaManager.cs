@@ -89,8 +89,6 @@ public class LuaManager
 			}
 		}
 		// Returns null on any lookup failure above, so callers must check for null.
-		object[] objRets = func.Call(objParams.ToArray());
-
-		return objRets;
+		return func.Call(objParams.ToArray());
 	}
 }

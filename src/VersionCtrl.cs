@@ -27,8 +27,7 @@ public class VersionCtrl:MonoBehaviour
    {
        // The array order must match the values of CoreDll.g_Version. A value outside 0 to 6
        // throws.
-       bool[] flag = new bool[7]{version_tx, version_vn, version_hk, version_tw, version_en,version_xm,version_kor};
-       bool result = flag[(int)CoreDll.g_Version];
-       return  result;
+       bool[] abVersion = new bool[7]{version_tx, version_vn, version_hk, version_tw, version_en,version_xm,version_kor};
+       return abVersion[(int)CoreDll.g_Version];
    }
 }
