@@ -17,7 +17,7 @@ public class FDownloader
     private int m_nBlockSize = DefaultBlockSize;
     private Thread thWorkingThread;
     private string m_szError;
-    private float m_fPrecent;
+    private float m_fPercent;
     private long m_nCurReceived;
     private long m_nTotalReceive;
 
@@ -72,7 +72,7 @@ public class FDownloader
     {
         get
         {
-            return m_fPrecent;
+            return m_fPercent;
         }
     }
 
@@ -296,7 +296,7 @@ public class FDownloader
             }
             else
             {
-                m_fPrecent = 1;
+                m_fPercent = 1;
                 if (File.Exists(m_szDst))
                     File.Delete(m_szDst);
                 try
@@ -327,18 +327,17 @@ public class FDownloader
 
         // Start download
         byte[] bDownloadbuffer = null;
-        HttpWebRequest req = null;
-        req = (HttpWebRequest)WebRequest.Create(m_szRes);
+        HttpWebRequest req = (HttpWebRequest)WebRequest.Create(m_szRes);
         // Requests only the missing tail; with a 1000-byte temp file the range starts at byte
         // 1000. The cast limits resumable offsets to int range.
         req.AddRange((int)fs.Length);
-        Stream dw_stream = null;
-        try { dw_stream = req.GetResponse().GetResponseStream(); }
+        Stream responseStream = null;
+        try { responseStream = req.GetResponse().GetResponseStream(); }
         catch (Exception e) { m_szError = e.ToString(); fs.Close(); return; }
         // Written only after the response arrives, so a later run can tell whether the remote
         // length changed.
         SetResLength(lDstLen);
-        m_fPrecent = (float)((double)fs.Length / (double)lDstLen);
+        m_fPercent = (float)((double)fs.Length / (double)lDstLen);
         m_nCurReceived = fs.Length;
         int nLen = 0;
         while (nLen >= 0)
@@ -348,7 +347,7 @@ public class FDownloader
                 bDownloadbuffer = new byte[m_nBlockSize];
                 // A Read of 0 means the stream ended; an exception is recorded in m_szError and
                 // also ends the loop.
-                nLen = dw_stream.Read(bDownloadbuffer, 0, bDownloadbuffer.Length);
+                nLen = responseStream.Read(bDownloadbuffer, 0, bDownloadbuffer.Length);
             }
             catch (Exception e)
             {
@@ -372,14 +371,14 @@ public class FDownloader
                 CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "[FDownloader] Download File Error : " + m_szError);
             }
             m_nCurReceived += nLen;
-            m_fPrecent = (float)((double)m_nCurReceived / (double)lDstLen);
+            m_fPercent = (float)((double)m_nCurReceived / (double)lDstLen);
             if (!string.IsNullOrEmpty(m_szError))
             {
                 m_szInfo += " [download finish]";
                 break;
             }
         }
-        dw_stream.Close();
+        responseStream.Close();
         fs.Close();
         CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogInfo, "[FDownloader] result:" + m_nCurReceived + "  " +lDstLen);
         m_szInfo += string.Format(" [result: {0}, {1}]", m_nCurReceived, lDstLen);
@@ -419,7 +418,7 @@ public class FDownloader
         {
             return;
         }
-        m_fPrecent = 1;
+        m_fPercent = 1;
         // The existing destination is deleted first because File.Move fails when the target
         // exists.
         if(File.Exists(m_szDst))
