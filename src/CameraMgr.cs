@@ -300,8 +300,8 @@ public class CameraMgr
 	{
         // Map coordinates are given in hundredths of a unit and offset by the current map origin;
         // a value of 250 becomes 2.5 units from that origin.
-        nX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-        nZ = nZ * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        nX = nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+        nZ = nZ * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         Vector3 ObjPosInView = s_CurSceneCamera.worldToCameraMatrix.MultiplyPoint3x4(s_TargetObj.transform.position);
         Vector3 DestPosInView = s_CurSceneCamera.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(nX,s_TargetObj.transform.position.y,nZ));
 
@@ -487,8 +487,8 @@ public class CameraMgr
 
         // A positive map coordinate sets the look-at point; zero or less keeps the point the
         // camera now looks at, one horizontal distance ahead along its yaw.
-        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
-        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
+        float nX = nPosX > 0 ? (nPosX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
+        float nZ = nPosY > 0 ? (nPosY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
 
         float fGroundHeight = SceneMgr.GetMapHeight(nX, nZ, false);
 
@@ -513,8 +513,8 @@ public class CameraMgr
 		float DiffX = Mathf.Sin(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
 		float DiffZ = Mathf.Cos(vCamAngles.y/180.0f*Mathf.PI)*nDistance;
 
-        float nX = nPosX > 0 ? (nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
-        float nZ = nPosY > 0 ? (nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
+        float nX = nPosX > 0 ? (nPosX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x) : (vCamPos.x + DiffX);
+        float nZ = nPosY > 0 ? (nPosY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z) : (vCamPos.z + DiffZ);
 
         float fGroundHeight = SceneMgr.GetMapHeight(nX, nZ, false);
 

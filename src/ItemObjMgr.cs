@@ -204,8 +204,8 @@ public static class ItemObjMgr
         TempObj.nObjID = nObjID;
         // Core positions are scaled by 0.01 and offset by the map origin. For example, nPosX 1250
         // on a map whose x is 100 gives 112.5.
-        TempObj.fPosX = nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-        TempObj.fPosY = nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        TempObj.fPosX = nPosX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+        TempObj.fPosY = nPosY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         if (m_dicResPath.ContainsKey(nObjID) == false)
         {
             Debug.LogError("[ItemObjMgr] AddObj ERR ?? m_dicResPath[nObjID] is null !! nObjID = " + nObjID);
@@ -243,8 +243,8 @@ public static class ItemObjMgr
         // OnLoadItemObjFinish does not convert follow positions.
         if (nObjID < 0)
         {
-            float fPosX = nPosX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-            float fPosY = nPosY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+            float fPosX = nPosX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+            float fPosY = nPosY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
             CreateFllowObj(fPosX, fPosY, nObjID);
             return;
         }
@@ -308,8 +308,8 @@ public static class ItemObjMgr
         float fPosY = TempParam.fPosY;
         if (TempParam.bIsFollowObj == false)
         {
-            fPosX = TempParam.fPosX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-            fPosY = TempParam.fPosY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+            fPosX = TempParam.fPosX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+            fPosY = TempParam.fPosY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         }
         // The map height is sampled at (x, y), and the map's y becomes world z. The extra 0.2
         // lifts the object above the ground.

@@ -112,9 +112,9 @@ public class MissileRepresent : MonoBehaviour
 	{
 		// Server coordinates are in hundredths of a unit. For example, m_nX 1250 gives 12.5 plus
 		// the map X offset.
-		float fXVal = m_RepData.m_nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-		float fZVal = m_RepData.m_nY * 0.01f + SceneMgr.s_vCurMapInfo.z;
-		float fHeightVal = m_RepData.m_nHeight * 0.01f;
+		float fXVal = m_RepData.m_nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+		float fZVal = m_RepData.m_nY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
+		float fHeightVal = m_RepData.m_nHeight * GameDataDef.LOGIC_POS_CELL;
 		float fYVal = GetHeight(fXVal,fZVal);
 		// A ground height of zero or less is treated as unset. A jump of 0.5 or more is ignored
 		// and the last height kept, which smooths spikes in the terrain lookup.

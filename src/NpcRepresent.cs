@@ -967,7 +967,7 @@ public class NpcRepresent : MonoBehaviour
         Vector3 logicPos = SceneMgr.LogicPos2MapPos(m_RepData.m_nX, m_RepData.m_nY, m_RepData.m_byIgnoreObstacleJump > 0);
         // The logic height is in hundredths. Example: 150 lifts the NPC by 1.5 units above the map
         // height.
-        float fHeight = m_RepData.m_nHeight * 0.01f;
+        float fHeight = m_RepData.m_nHeight * GameDataDef.LOGIC_POS_CELL;
         float fCurY = logicPos.y + fHeight;
         if (m_nDir != m_RepData.m_nDir)
         {

@@ -68,8 +68,8 @@ public class RepresentMgr
 
         // Logic coordinates are in hundredths of a world unit and relative to the current map
         // origin; for example nX = 1250 with a map origin x of 100 gives 112.5.
-        float fX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-		float fY = nY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        float fX = nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+		float fY = nY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         float fHeight = RepNpc.GetHeight(fX, fY);
         RepNpc.m_Transform.position = new Vector3(fX, fHeight, fY);
         // Registering before the native callback means a duplicate ID first tears down the old
@@ -113,8 +113,8 @@ public class RepresentMgr
         RepNpc.m_bRealShadow = false;
         RepNpc.SetIsPlayer(false);
 
-        float fX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-        float fY = nY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        float fX = nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+        float fY = nY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         float fHeight = RepNpc.GetHeight(fX, fY);
         RepNpc.m_Transform.position = new Vector3(fX, fHeight, fY);
         AddNpcRepresent(nNpcId, RepNpc);
@@ -502,8 +502,8 @@ public class RepresentMgr
         }
         if(bShow)
         {
-            float fX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-            float fY = nY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+            float fX = nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+            float fY = nY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
             // Lifted 0.2 above the ground height so the marker is not hidden inside the terrain.
             float fHeight = SceneMgr.GetMapHeight(fX, fY) + 0.2f;
             m_targetPositionArrow.transform.position = new Vector3(fX, fHeight, fY);
@@ -521,8 +521,8 @@ public class RepresentMgr
             Vector3 vPosition = m_targetPositionArrow.transform.position;
             // Inverse of the placement conversion: world offset from the map origin divided by
             // 0.01 gives logic units, for example 112.5 - 100 = 12.5 gives 1250.
-            vPos.x = (vPosition.x - SceneMgr.s_vCurMapInfo.x) / 0.01f;
-            vPos.y = (vPosition.z - SceneMgr.s_vCurMapInfo.z) / 0.01f;
+            vPos.x = (vPosition.x - SceneMgr.s_vCurMapInfo.x) / GameDataDef.LOGIC_POS_CELL;
+            vPos.y = (vPosition.z - SceneMgr.s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL;
         }
         return vPos;
     }
@@ -596,8 +596,8 @@ public class RepresentMgr
         RepMissile.m_nMissileID = nMissileID;
         AddMissileRepresent(nMissileID, RepMissile);
 
-        float fX = nX * 0.01f + SceneMgr.s_vCurMapInfo.x;
-        float fY = nY * 0.01f + SceneMgr.s_vCurMapInfo.z;
+        float fX = nX * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.x;
+        float fY = nY * GameDataDef.LOGIC_POS_CELL + SceneMgr.s_vCurMapInfo.z;
         float fHeight = RepMissile.GetHeight(fX, fY);
         RepMissile.m_Transform.position = new Vector3(fX, fHeight, fY);
 

@@ -96,8 +96,8 @@ class SceneMgr
     /// </summary>
     public static Vector3 LogicPos2MapPos(float fPosX, float fPosY, bool bQGLayer = false)
     {
-        float fMapX = fPosX * 0.01f + s_vCurMapInfo.x;
-        float fMapZ = fPosY * 0.01f + s_vCurMapInfo.z;
+        float fMapX = fPosX * GameDataDef.LOGIC_POS_CELL + s_vCurMapInfo.x;
+        float fMapZ = fPosY * GameDataDef.LOGIC_POS_CELL + s_vCurMapInfo.z;
         float fMapHeight = GetMapHeight(fMapX, fMapZ, bQGLayer);
         return new Vector3(fMapX, fMapHeight, fMapZ);
     }
@@ -108,8 +108,8 @@ class SceneMgr
     /// </summary>
     public static Vector2 MapPos2LogicPos(float fPosX,float fPosZ)
     {
-        float fLogicX = (fPosX - s_vCurMapInfo.x)/0.01f;
-        float fLogicZ = (fPosZ - s_vCurMapInfo.z) / 0.01f;
+        float fLogicX = (fPosX - s_vCurMapInfo.x)/GameDataDef.LOGIC_POS_CELL;
+        float fLogicZ = (fPosZ - s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL;
         return new Vector2(fLogicX, fLogicZ);
     }
 

@@ -303,8 +303,8 @@ public class TouchMgr : MonoBehaviour
         {
             // World offset from the map origin in units of 0.01, truncated toward zero: 1.237
             // becomes 123.
-            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / 0.01f);
-            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / 0.01f);
+            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / GameDataDef.LOGIC_POS_CELL);
+            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL);
             s_vLastClickPosition.x = x;
             s_vLastClickPosition.y = y;
 			LuaManager.Call("Operation:ClickMap", x, y, true);
@@ -344,8 +344,8 @@ public class TouchMgr : MonoBehaviour
         int layerMask = 1 << LayerMask.NameToLayer("Map");
         if (Physics.Raycast(ray, out hit, 200.0f, layerMask))
         {
-            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / 0.01f);
-            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / 0.01f);
+            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / GameDataDef.LOGIC_POS_CELL);
+            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL);
             LuaManager.Call("Operation:ClickMap", x, y);
         }
     }
@@ -377,8 +377,8 @@ public class TouchMgr : MonoBehaviour
         int layerMask = 1 << LayerMask.NameToLayer("Map");
         if (Physics.Raycast(ray, out hit, 200.0f, layerMask))
         {
-            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / 0.01f);
-            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / 0.01f);
+            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / GameDataDef.LOGIC_POS_CELL);
+            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL);
             // Slide is reported relative to the last map click position set by On_TouchStart.
             LuaManager.Call("Operation:Slide", x - s_vLastClickPosition.x, y - s_vLastClickPosition.y);
         }
@@ -429,8 +429,8 @@ public class TouchMgr : MonoBehaviour
         int layerMask = 1 << LayerMask.NameToLayer("Map");
         if (Physics.Raycast(ray, out hit, 200.0f, layerMask))
         {
-            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / 0.01f);
-            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / 0.01f);
+            int x = (int)((hit.point.x - SceneMgr.s_vCurMapInfo.x) / GameDataDef.LOGIC_POS_CELL);
+            int y = (int)((hit.point.z - SceneMgr.s_vCurMapInfo.z) / GameDataDef.LOGIC_POS_CELL);
             LuaManager.Call("Operation:DoubleTap", x, y);
         }
     }
