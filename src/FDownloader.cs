@@ -337,7 +337,7 @@ public class FDownloader
         // Written only after the response arrives, so a later run can tell whether the remote
         // length changed.
         SetResLength(lDstLen);
-        m_fPercent = (float)((double)fs.Length / (double)lDstLen);
+        m_fPercent = (float)((double)fs.Length / lDstLen);
         m_nCurReceived = fs.Length;
         int nLen = 0;
         while (nLen >= 0)
@@ -371,7 +371,7 @@ public class FDownloader
                 CoreInterface.CoreDll.Log(CoreInterface.CLogType.eLogError, "[FDownloader] Download File Error : " + m_szError);
             }
             m_nCurReceived += nLen;
-            m_fPercent = (float)((double)m_nCurReceived / (double)lDstLen);
+            m_fPercent = (float)((double)m_nCurReceived / lDstLen);
             if (!string.IsNullOrEmpty(m_szError))
             {
                 m_szInfo += " [download finish]";
