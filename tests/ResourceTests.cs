@@ -337,7 +337,9 @@ public class ResourceTests : EngineTest
             Write(m_szRes + szAB, "UI/Prefabs/Bag/Bag.prefab\nUI/Prefabs/Shop/Shop.prefab\n");
         }
         RunInit();
-        CacheAssetBundle.nMaxLoadingCount = 2;
+        // One load at a time: the queue drains as one chain (the subfolder bundles through WWW), so
+        // Bag's last bundle is cached before uishop.ab starts and Bag's asset task runs before Shop's.
+        CacheAssetBundle.nMaxLoadingCount = 1;
         bool bCommonKeptForShop = false;
         ResourceLoader.LoadResourceAsync("UI/Prefabs/Bag/Bag.prefab", (o, p) =>
         {
@@ -346,7 +348,7 @@ public class ResourceTests : EngineTest
         }, "bag");
         Load("UI/Prefabs/Shop/Shop.prefab", "shop");
 
-        Assert.Equal(new[] { "uiicon.ab", "uifont.ab", "uishop.ab" }, CacheAssetBundle.qCachePath.ToArray().Select(Path.GetFileName));
+        Assert.Equal(new[] { "uicommon.ab", "uiicon.ab", "uifont.ab", "uishop.ab" }, CacheAssetBundle.qCachePath.ToArray().Select(Path.GetFileName));
         StepUntil(() => m_lstDone.Count == 2);
         Assert.True(bCommonKeptForShop);
         Assert.Empty(CacheAssetBundle.dicCacheAB);
